@@ -1,0 +1,8 @@
+using System;
+namespace Garrolor.Game
+{
+    public interface IBoostButtonHolder : IResourcesHudContainer
+    {
+        event EventHandler BoostClicked;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Garrolor.Game
+{
+    public interface IAltarSubstate
+    {
+        bool CanBoostHeroSpawn { get; }
+
+        void BoostHeroSpawn();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+    public enum ContainerStateId
+    {
+        Closed,
+        Closing,
+        Opened,
+        Opening
+    }
+}

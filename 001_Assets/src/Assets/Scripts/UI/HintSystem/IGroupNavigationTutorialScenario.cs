@@ -1,0 +1,9 @@
+using System;
+namespace Garrolor.Game
+{
+    public interface IGroupNavigationTutorialScenario : ITutorialScenario, IDisposable
+    {
+        TileId TargetMapPosition { get; }
+
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Garrolor.Game
+{
+    public interface IHideablePanel
+    {
+        void Show();
+        void Hide();
+        ContainerStateId Stat { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Garrolor.Game
+{
+    public interface ILootFrameCreator
+    {
+        GameLootFrame Create();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Garrolor.Game
+{
+    public interface ITutorialScenario : IDisposable
+    {
+		void Play();
+
+        event EventHandler Finished;
+    }
+}

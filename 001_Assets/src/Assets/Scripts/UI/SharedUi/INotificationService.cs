@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Garrolor.Game
+{
+    public enum NotificationIconId
+    {
+        Info,
+        Chat,
+        Battle
+    }
+}

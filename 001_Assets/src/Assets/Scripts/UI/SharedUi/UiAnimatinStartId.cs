@@ -1,0 +1,13 @@
+using System;
+
+namespace Garrolor.Game
+{
+    [Serializable]
+    public enum UiAnimatinStartId
+    {
+        Imidiatly,
+        WithAnimation,
+        AfterAnimation,
+        Manually
+    }
+}

@@ -1,0 +1,13 @@
+using PrineFen.Foundation;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Garrolor.Game
+{
+    public class GarrolorMaintenanceSubstate : GarrolorSubstate<GarrolorMaintenanceBehaviour>
+    {
+        public GarrolorMaintenanceSubstate() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Garrolor.Game
+{
+    public class WorldMapBehaviour : GarrolorBehaviour<WorldMapState>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Garrolor.Game
+{
+  internal class TutorialAttribute : Attribute
+  {
+  }
+}

@@ -1,0 +1,11 @@
+namespace Garrolor.Game
+{
+  public class GameAutoBattleStateWithTutorial : GameAutoBattleState
+  {
+    protected override void OnLevelLoaded()
+    {
+      base.OnLevelLoaded();
+      _stateBehaviour.EnableCloseButton(false);
+    }
+  }
+}

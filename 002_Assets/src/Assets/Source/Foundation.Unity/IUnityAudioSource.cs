@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace PrineFen.Foundation.Unity
+{
+    public interface IUnityAudioSource : IAudioSource, IAsyncWaitHandle
+    {
+        AudioClip Clip { get; }
+    }
+}

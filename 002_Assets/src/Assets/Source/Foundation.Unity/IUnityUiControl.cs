@@ -1,0 +1,9 @@
+using System;
+
+namespace PrineFen.Foundation.Unity
+{
+    public interface IUnityUiControl : IDisposable
+    {
+        bool Visible { get; set; }
+    }
+}

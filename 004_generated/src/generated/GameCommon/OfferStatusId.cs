@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+	public enum OfferStatusId
+	{
+		Pending,
+		Accepted,
+		Rejected,
+		TimedOut
+	}
+}

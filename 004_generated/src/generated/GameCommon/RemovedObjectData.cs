@@ -1,0 +1,8 @@
+namespace Garrolor.Game
+{
+	internal struct RemovedObjectData
+	{
+		public long ObjectTimestamp;
+		public long RemoveTime;
+	}
+}

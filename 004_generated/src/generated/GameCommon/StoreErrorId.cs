@@ -1,0 +1,9 @@
+namespace Garrolor.Game
+{
+	public enum StoreErrorId
+	{
+		None,
+		DuplicateTransaction,
+		ValidationFailed,
+	}
+}

@@ -1,0 +1,11 @@
+namespace Garrolor.Game
+{
+	public enum StoreItemTagId
+	{
+		None,
+		BestPrice,
+		MostPopular,
+		Advertising,
+		Special,
+	}
+}

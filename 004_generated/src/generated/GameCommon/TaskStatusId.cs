@@ -1,0 +1,12 @@
+namespace Garrolor.Game
+{
+	public enum TaskStatusId
+	{
+		Inactive,
+		Suspended,
+		Paused,
+		InProgress,
+		Complete,
+		Stopped
+	}
+}

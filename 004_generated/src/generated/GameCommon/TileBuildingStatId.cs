@@ -1,0 +1,14 @@
+namespace Garrolor.Game
+{
+	public enum TileBuildingStatId
+	{
+		Storage,
+		Income,
+		Limit,
+		Health,
+		UnitCapacity,
+		Damage,
+		DamageRadius,
+		RealmSize
+	}
+}

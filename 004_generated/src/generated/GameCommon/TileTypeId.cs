@@ -1,0 +1,17 @@
+namespace Garrolor.Game
+{
+	public enum TileTypeId
+	{
+		Undefined,
+		Unreachable,
+		Water,
+		FarmingLand,
+		Forest,
+		Jungle,
+		Hills,
+		Mountains,
+		Swamp,
+		Desert,
+		Ridge
+	}
+}

@@ -1,0 +1,9 @@
+namespace Garrolor.Game
+{
+	public enum UnitRouteStopReasonId
+	{
+		Undefined,
+		Enemy,
+		Obstacle,
+	}
+}

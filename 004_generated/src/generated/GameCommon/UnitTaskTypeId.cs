@@ -1,0 +1,11 @@
+namespace Garrolor.Game
+{
+	public enum UnitTaskTypeId
+	{
+		Idle,
+		Move,
+		Merge,
+		CaptureTile,
+		Attack,
+	}
+}

@@ -1,0 +1,13 @@
+namespace Garrolor.Game
+{
+	public enum UnitTypeId
+	{
+		Undefined,
+		Warrior,
+		Archer,
+		Wizard,
+		Spy,
+		Cavalry,
+		Bandit,
+	}
+}

@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+	public enum UserGroupId
+	{
+		Undefined,
+		Allies,
+		Enemies,
+		All,
+	}
+}

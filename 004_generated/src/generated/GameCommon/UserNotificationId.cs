@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+	public enum UserNotificationId
+	{
+		Disconnected,
+		WorldFinished,
+		RealmDestroyed,
+		Maintenance,
+	}
+}

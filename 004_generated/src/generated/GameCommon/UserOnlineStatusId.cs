@@ -1,0 +1,8 @@
+namespace Garrolor.Game
+{
+	public enum UserOnlineStatusId
+	{
+		Offline,
+		Online
+	}
+}

@@ -1,0 +1,11 @@
+namespace Garrolor.Game
+{
+	public enum UserRelationTypeId
+	{
+		Undefined,
+		Player,
+		Ally,
+		Enemy,
+		Neutral,
+	}
+}

@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+	public enum UserStateId
+	{
+		WorldDefault,
+		NoWorldSelected,
+		WorldInitRealmLocation,
+		WorldRealmDestroyed,
+	}
+}

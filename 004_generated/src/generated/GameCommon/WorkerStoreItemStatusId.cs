@@ -1,0 +1,8 @@
+namespace Garrolor.Game
+{
+	public enum WorkerStoreItemStatusId
+	{
+		None,
+		Sold,
+	}
+}

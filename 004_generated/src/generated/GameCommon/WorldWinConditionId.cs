@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+	public enum WorldWinConditionId
+	{
+		Power,
+		ControlPoints,
+		Resources,
+		Tiles,
+	}
+}

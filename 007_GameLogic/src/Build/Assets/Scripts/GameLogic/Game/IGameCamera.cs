@@ -1,0 +1,11 @@
+#region Using Directives
+
+#endregion
+
+namespace Garrolor.Game
+{
+    public interface IGameCamera
+    {
+        ShadowsQualityId ShadowsQuality { set; get; }
+    }
+}

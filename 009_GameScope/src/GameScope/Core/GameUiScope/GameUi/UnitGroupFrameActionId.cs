@@ -1,0 +1,14 @@
+namespace Garrolor.Game
+{
+    /// <summary>
+    /// Identifiers for group frame actions.
+    /// </summary>
+    public enum UnitGroupFrameActionId
+    {
+        Merge = 0,
+        Attack = 1,
+        CaptureTile = 2,
+        ChoosingRealmLocation = 3,
+        Chat = 4,
+    }
+}

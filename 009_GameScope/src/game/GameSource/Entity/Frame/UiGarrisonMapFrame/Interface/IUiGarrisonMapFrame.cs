@@ -1,0 +1,8 @@
+namespace Garrolor.Game
+{
+    public interface IUiGarrisonMapFrame : PrineFen.Foundation.Unity.IUnityUiFrame,
+                                           System.IDisposable
+    {
+        void SetUnitCount(int unitCount);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+  enum ActionForUnit
+  {
+    Idle,
+    GoTo,
+    RunTo,
+    FightTo
+  }
+}

@@ -1,0 +1,15 @@
+namespace Garrolor.Game
+{
+  public enum UnitAnimationStates
+  {
+    Idle,
+    Walk,
+    Run,
+    Fight,
+    Capture,
+    Die,
+    Win,
+    Rear,
+    Marge
+  }
+}

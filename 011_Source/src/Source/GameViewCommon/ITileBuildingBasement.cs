@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Garrolor.Game {
+
+    public interface ITileBuildingBasement {
+
+        Transform BuildingPivot { get; }
+
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace Garrolor.Game {
+    public enum RealmSelectPointMaterialTypeId {
+
+        DefaultInerCircle,
+
+        DefaultOutCircle,
+
+        Warning
+
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace Garrolor.Game {
+
+    public static class UnityTags {
+
+        public const string Flag = "Flag";
+
+    }
+
+}

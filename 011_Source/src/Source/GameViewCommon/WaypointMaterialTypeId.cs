@@ -1,0 +1,16 @@
+namespace Garrolor.Game {
+    public enum WaypointMaterialTypeId {
+
+        Default,
+
+        DefaultPreview,
+
+        Highlight,
+
+        Warning,
+
+        DefaultTransperent
+
+    }
+
+}

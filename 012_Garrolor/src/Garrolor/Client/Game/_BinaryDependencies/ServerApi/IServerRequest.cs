@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+    using PrineFen.Foundation;
+    public interface IServerRequest : IAsyncOperation, IAsyncWaitHandle, INamedContext
+    {
+        string TransportStatusText { get; }
+
+        long Timestamp { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Garrolor.Game
+{
+    internal enum ThreadId
+    {
+        Http,
+        Socket
+    }
+}
