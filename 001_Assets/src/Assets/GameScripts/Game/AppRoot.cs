@@ -1,0 +1,60 @@
+using System.Diagnostics;
+using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
+using UnityEngine;
+
+namespace Garrolor.Game
+{
+    // The behaviour the Unity player creates first: creates and registers the application services.
+    public class AppRoot : MonoBehaviour
+    {
+        private static bool _reloadOnPauseLocked;
+        private UnityTraceListener _traceListener;
+
+        // While locked (login, purchases), a return from pause does not reload the application.
+        public static void LockReloadOnPause(bool locked)
+        {
+            _reloadOnPauseLocked = locked;
+        }
+
+        private void Awake()
+        {
+            DontDestroyOnLoad(gameObject);
+
+            var services = gameObject.AddComponent<UnityAppServices>();
+            UnityUtility.RegisterService(services);
+
+            services.Console = CreateService<UnityConsole>();
+            _traceListener = new UnityTraceListener(services.Console);
+            Trace.Listeners.Add(_traceListener);
+
+            services.UserSettings = CreateService<UnityUserSettings>();
+            services.FileSystem = new UnityFileSystem(Application.streamingAssetsPath);
+            UnityUtility.RegisterService(services.FileSystem);
+            services.ThreadManager = CreateService<UnityThreadManager>();
+            services.InputManager = CreateService<UnityInputManager>();
+            services.LocalizationManager = CreateService<UnityLocalizationManager>();
+            services.AudioManager = CreateService<UnityAudioManager>();
+            services.ResourceManager = CreateService<UnityResourceManager>();
+            services.SceneManager = CreateService<UnityAppSceneManager>();
+
+            var stateManager = gameObject.CreateChild("StateManager").AddComponent<UnityAppStateManager>();
+            UnityUtility.RegisterService(stateManager);
+            services.StateManager = stateManager;
+            services.Console.Log("Service created: {0}", stateManager.Name);
+        }
+
+        private T CreateService<T>() where T : UnityServiceManager
+        {
+            T service = UnityUtility.CreateServiceManager<T>(gameObject, true);
+            UnityUtility.ResolveService<IConsole>().Log("Service created: {0}", service.Name);
+            return service;
+        }
+
+        private void OnDestroy()
+        {
+            Trace.Listeners.Remove(_traceListener);
+            UnityUtility.ClearServices();
+        }
+    }
+}

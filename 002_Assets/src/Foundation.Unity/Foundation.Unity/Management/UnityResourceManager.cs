@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace PrineFen.Foundation.Unity
+{
+    // Pools the reusable resources that its factory creates, by resource type.
+    internal class UnityResourceManager : UnityServiceManager, IUnityResourceManager
+    {
+        private readonly Dictionary<int, Stack<IUnityResource>> _pool = new Dictionary<int, Stack<IUnityResource>>();
+
+        public IUnityResourceFactory ResourceFactory { get; set; }
+
+        public IUnityResource GetResource(int resourceTypeId)
+        {
+            Stack<IUnityResource> pooled;
+            if (_pool.TryGetValue(resourceTypeId, out pooled) && pooled.Count > 0)
+            {
+                IUnityResource resource = pooled.Pop();
+                resource.Enabled = true;
+                return resource;
+            }
+
+            GameObject go = ResourceFactory.CreateResource(resourceTypeId);
+            return go != null ? go.GetComponent<IUnityResource>() : null;
+        }
+
+        public T GetResource<T>(int resourceTypeId) where T : IUnityResource
+        {
+            return (T)GetResource(resourceTypeId);
+        }
+
+        // Keeps a reusable resource for later, disposes any other.
+        public void ReleaseResource(IUnityResource resource)
+        {
+            if (resource.IsReusable)
+            {
+                Stack<IUnityResource> pooled;
+                if (!_pool.TryGetValue(resource.TypeId, out pooled))
+                {
+                    _pool.Add(resource.TypeId, pooled = new Stack<IUnityResource>());
+                }
+                resource.ResetToDefaults();
+                resource.Enabled = false;
+                resource.ParentTransform = transform;
+                pooled.Push(resource);
+            }
+            else
+            {
+                resource.Dispose();
+            }
+        }
+
+        public void ClearResourcePool()
+        {
+            foreach (Stack<IUnityResource> pooled in _pool.Values)
+            {
+                foreach (IUnityResource resource in pooled)
+                {
+                    resource.Dispose();
+                }
+            }
+            _pool.Clear();
+        }
+
+        public override string Name
+        {
+            get { return "ResourceManager"; }
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.Collections;
+using System.Collections.Generic;
+
+namespace PrineFen.Foundation
+{
+    // A read-only keyed collection.
+    public interface IReadOnlyCollection<TKey, TValue>
+    {
+        TValue GetValue(TKey key);
+    }
+
+    // A read-only view of a list.
+    public class ReadOnlyList<T> : IEnumerable<T>
+    {
+        private readonly IList<T> _items;
+
+        public ReadOnlyList(IList<T> items)
+        {
+            _items = items;
+        }
+
+        public int Count { get { return _items.Count; } }
+        public bool IsEmpty { get { return _items.Count == 0; } }
+        public T this[int index] { get { return _items[index]; } }
+
+        public bool Contains(T item)
+        {
+            return _items.Contains(item);
+        }
+
+        public T[] ToArray()
+        {
+            var result = new T[_items.Count];
+            _items.CopyTo(result, 0);
+            return result;
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return _items.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    // Only named by four "using TileId = PrineFen.Foundation.ImmutablePoint2<int>;" aliases; the game's TileId stands for it.
+    public struct ImmutablePoint2<T>
+    {
+    }
+}

@@ -1,0 +1,499 @@
+// Part of the plain stand-in for the Unity engine (not Unity's code).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        private static Stopwatch _clock = Stopwatch.StartNew();
+
+        public static float time { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledDeltaTime { get; private set; }
+        public static int frameCount { get; private set; }
+        public static float timeScale { get; set; } = 1f;
+
+        public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
+
+        internal static void Advance(float realDelta)
+        {
+            frameCount++;
+            unscaledDeltaTime = realDelta;
+            deltaTime = realDelta * timeScale;
+            unscaledTime += realDelta;
+            time += deltaTime;
+        }
+
+        internal static void ResetTime()
+        {
+            _clock = Stopwatch.StartNew();
+            time = unscaledTime = deltaTime = unscaledDeltaTime = 0f;
+            frameCount = 0;
+            timeScale = 1f;
+        }
+    }
+
+    public static class Debug
+    {
+        private static readonly object _lock = new object();
+
+        private static void Write(TextWriter writer, string prefix, object message)
+        {
+            lock (_lock)
+            {
+                writer.WriteLine(prefix + (message ?? "Null"));
+                writer.Flush();
+            }
+        }
+
+        public static void Log(object message)
+        {
+            Write(Console.Out, string.Empty, message);
+        }
+
+        public static void Log(object message, Object context)
+        {
+            Log(message);
+        }
+
+        public static void LogWarning(object message)
+        {
+            Write(Console.Out, "Warning: ", message);
+        }
+
+        public static void LogWarning(object message, Object context)
+        {
+            LogWarning(message);
+        }
+
+        public static void LogError(object message)
+        {
+            Write(Console.Error, "Error: ", message);
+        }
+
+        public static void LogError(object message, Object context)
+        {
+            LogError(message);
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Write(Console.Error, "Exception: ", exception);
+        }
+
+        public static void LogException(Exception exception, Object context)
+        {
+            LogException(exception);
+        }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXPlayer,
+        WindowsPlayer,
+        LinuxPlayer,
+        Android,
+        IPhonePlayer
+    }
+
+    public static class Application
+    {
+        private static string _persistentDataPath;
+        internal static bool QuitRequested;
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                if (_persistentDataPath == null)
+                {
+                    string env = Environment.GetEnvironmentVariable("GARROLOR_DATA_PATH");
+                    string local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                    _persistentDataPath = !string.IsNullOrEmpty(env) ? env : Path.Combine(string.IsNullOrEmpty(local) ? Path.GetTempPath() : local, "Garrolor");
+                }
+                return _persistentDataPath;
+            }
+            set { _persistentDataPath = value; }
+        }
+
+        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
+
+        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
+
+        public static bool isPlaying { get; internal set; }
+
+        public static RuntimePlatform platform
+        {
+            get
+            {
+                return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
+                    : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+            }
+        }
+
+        public static string version => "1.0";
+
+        public static void Quit()
+        {
+            QuitRequested = true;
+        }
+    }
+
+    public static class PlayerPrefs
+    {
+        private sealed class Entry
+        {
+            public string Type { get; set; }
+            public string Value { get; set; }
+        }
+
+        private static readonly object _lock = new object();
+        private static Dictionary<string, Entry> _data;
+        private static string _file;
+
+        private static Dictionary<string, Entry> Data
+        {
+            get
+            {
+                string file = Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+                if (_data == null || _file != file)
+                {
+                    _file = file;
+                    _data = new Dictionary<string, Entry>();
+                    try
+                    {
+                        if (File.Exists(file))
+                        {
+                            _data = JsonSerializer.Deserialize<Dictionary<string, Entry>>(File.ReadAllText(file)) ?? _data;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogWarning("PlayerPrefs: can't read " + file + ": " + e.Message);
+                    }
+                }
+                return _data;
+            }
+        }
+
+        internal static void Invalidate()
+        {
+            lock (_lock)
+            {
+                _data = null;
+            }
+        }
+
+        private static void Set(string key, string type, string value)
+        {
+            lock (_lock)
+            {
+                Data[key] = new Entry { Type = type, Value = value };
+                Write();
+            }
+        }
+
+        private static string Get(string key, string type)
+        {
+            lock (_lock)
+            {
+                return Data.TryGetValue(key, out Entry e) && e.Type == type ? e.Value : null;
+            }
+        }
+
+        private static void Write()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(_file));
+            string tmp = _file + ".tmp";
+            File.WriteAllText(tmp, JsonSerializer.Serialize(_data));
+            File.Move(tmp, _file, true);
+        }
+
+        public static void SetString(string key, string value)
+        {
+            Set(key, "string", value ?? string.Empty);
+        }
+
+        public static string GetString(string key, string defaultValue = "") => Get(key, "string") ?? defaultValue;
+
+        public static void SetInt(string key, int value)
+        {
+            Set(key, "int", value.ToString(CultureInfo.InvariantCulture));
+        }
+
+        public static int GetInt(string key, int defaultValue = 0)
+        {
+            string s = Get(key, "int");
+            return s != null ? int.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
+        }
+
+        public static void SetFloat(string key, float value)
+        {
+            Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture));
+        }
+
+        public static float GetFloat(string key, float defaultValue = 0f)
+        {
+            string s = Get(key, "float");
+            return s != null ? float.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
+        }
+
+        public static bool HasKey(string key)
+        {
+            lock (_lock)
+            {
+                return Data.ContainsKey(key);
+            }
+        }
+
+        public static void DeleteKey(string key)
+        {
+            lock (_lock)
+            {
+                if (Data.Remove(key))
+                {
+                    Write();
+                }
+            }
+        }
+
+        public static void DeleteAll()
+        {
+            lock (_lock)
+            {
+                Data.Clear();
+                Write();
+            }
+        }
+
+        public static void Save()
+        {
+            lock (_lock)
+            {
+                _ = Data;
+                Write();
+            }
+        }
+    }
+
+    public static class Resources
+    {
+        internal static readonly Dictionary<(string, Type), Object> Cache = new Dictionary<(string, Type), Object>();
+
+        public static Object Load(string path) => Load(path, typeof(GameObject));
+
+        public static T Load<T>(string path) where T : Object
+        {
+            return (T)Load(path, typeof(T));
+        }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (Cache.TryGetValue((path, systemTypeInstance), out Object cached) && cached)
+            {
+                return cached;
+            }
+            string name = path.Substring(path.LastIndexOf('/') + 1);
+            Object asset = null;
+            if (systemTypeInstance == typeof(GameObject) || systemTypeInstance == typeof(Object))
+            {
+                asset = new GameObject(name, true, null) { IsPlaceholder = true };
+            }
+            else if (Placeholders.IsBlankable(systemTypeInstance))
+            {
+                var go = new GameObject(name, true, null) { IsPlaceholder = true };
+                asset = go.AddComponent(systemTypeInstance);
+            }
+            else if (typeof(Object).IsAssignableFrom(systemTypeInstance) && !systemTypeInstance.IsAbstract
+                && !typeof(Component).IsAssignableFrom(systemTypeInstance))
+            {
+                try
+                {
+                    asset = (Object)Activator.CreateInstance(systemTypeInstance, true);
+                    asset.name = name;
+                }
+                catch (MissingMethodException)
+                {
+                    asset = null;
+                }
+            }
+            if (asset != null)
+            {
+                Cache[(path, systemTypeInstance)] = asset;
+            }
+            return asset;
+        }
+
+        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(GameObject));
+
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object
+        {
+            return LoadAsync(path, typeof(T));
+        }
+
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            var request = new ResourceRequest();
+            Engine.PendingOps.Add(new KeyValuePair<AsyncOperation, Action>(request, () => request.asset = Load(path, type)));
+            return request;
+        }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var op = new AsyncOperation();
+            Engine.PendingOps.Add(new KeyValuePair<AsyncOperation, Action>(op, () => { }));
+            return op;
+        }
+    }
+
+    internal static class Placeholders
+    {
+        private const int MaxDepth = 3;
+
+        internal static bool IsBlankable(Type type)
+        {
+            return type != null && type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
+                && typeof(Component).IsAssignableFrom(type);
+        }
+
+        internal static void Fill(Component component, int depth)
+        {
+            for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (!f.IsDefined(typeof(SerializeField), true) || f.IsInitOnly)
+                    {
+                        continue;
+                    }
+                    object value = f.GetValue(component);
+                    Type ft = f.FieldType;
+                    if (ft.IsArray && value == null)
+                    {
+                        f.SetValue(component, Array.CreateInstance(ft.GetElementType(), 0));
+                    }
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && value == null)
+                    {
+                        f.SetValue(component, Activator.CreateInstance(ft));
+                    }
+                    else if (depth < MaxDepth && (value == null || (value is Object o && !o)))
+                    {
+                        if (ft == typeof(GameObject))
+                        {
+                            f.SetValue(component, NewChild(component, f.Name, depth).gameObject);
+                        }
+                        else if (ft == typeof(Transform))
+                        {
+                            f.SetValue(component, NewChild(component, f.Name, depth));
+                        }
+                        else if (IsBlankable(ft))
+                        {
+                            f.SetValue(component, NewChild(component, f.Name, depth).gameObject.AddComponent(ft));
+                        }
+                    }
+                }
+            }
+        }
+
+        private static Transform NewChild(Component owner, string name, int depth)
+        {
+            var go = new GameObject(name, true, null) { IsPlaceholder = true, PlaceholderDepth = depth + 1 };
+            go.IsAsset = false;
+            go.transform.Attach(owner.transform);
+            go.RefreshActivation();
+            return go.transform;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
+    public abstract class PropertyAttribute : Attribute
+    {
+        public int order { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class HideInInspector : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class HeaderAttribute : PropertyAttribute
+    {
+        public readonly string header;
+
+        public HeaderAttribute(string header)
+        {
+            this.header = header;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class TooltipAttribute : PropertyAttribute
+    {
+        public readonly string tooltip;
+
+        public TooltipAttribute(string tooltip)
+        {
+            this.tooltip = tooltip;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : PropertyAttribute
+    {
+        public readonly float min;
+        public readonly float max;
+
+        public RangeAttribute(float min, float max)
+        {
+            this.min = min;
+            this.max = max;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0;
+        public Type m_Type1;
+        public Type m_Type2;
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2 = null, Type requiredComponent3 = null)
+        {
+            m_Type0 = requiredComponent;
+            m_Type1 = requiredComponent2;
+            m_Type2 = requiredComponent3;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DisallowMultipleComponent : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ExecuteInEditMode : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class AddComponentMenu : Attribute
+    {
+        public AddComponentMenu(string menuName)
+        {
+        }
+    }
+}

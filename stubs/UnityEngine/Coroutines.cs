@@ -1,0 +1,328 @@
+// Part of the plain stand-in for the Unity engine (not Unity's code).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public class YieldInstruction
+    {
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour Owner;
+        internal readonly IEnumerator Routine;
+        internal readonly List<Coroutine> Waiters = new List<Coroutine>();
+        internal object Waiting;
+        internal int YieldFrame;
+        internal float ResumeTime;
+        internal bool AtEndOfFrame;
+        internal bool Finished;
+        private Coroutine _child;
+        private bool _running;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            Owner = owner;
+            Routine = routine;
+            owner.Coroutines.Add(this);
+            Engine.Coroutines.Add(this);
+        }
+
+        internal void Step()
+        {
+            if (Finished || _running)
+            {
+                return;
+            }
+            _running = true;
+            try
+            {
+                while (true)
+                {
+                    bool more;
+                    try
+                    {
+                        more = Routine.MoveNext();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                        more = false;
+                    }
+                    if (Finished)
+                    {
+                        return;
+                    }
+                    if (!more)
+                    {
+                        Stop(true);
+                        return;
+                    }
+                    object y = Routine.Current;
+                    if (y is IEnumerator e2 && !(y is CustomYieldInstruction))
+                    {
+                        var child = new Coroutine(Owner, e2);
+                        _child = child;
+                        Waiting = child;
+                        child.Waiters.Add(this);
+                        child.Step();
+                        if (Finished)
+                        {
+                            return;
+                        }
+                        if (child.Finished)
+                        {
+                            _child = null;
+                            Waiting = null;
+                            continue;
+                        }
+                        return;
+                    }
+                    Waiting = y;
+                    YieldFrame = Time.frameCount;
+                    AtEndOfFrame = y is WaitForEndOfFrame;
+                    if (y is WaitForSeconds w)
+                    {
+                        ResumeTime = Time.time + w.Seconds;
+                    }
+                    else if (y is Coroutine c && !c.Finished)
+                    {
+                        c.Waiters.Add(this);
+                    }
+                    return;
+                }
+            }
+            finally
+            {
+                _running = false;
+            }
+        }
+
+        internal bool IsReady()
+        {
+            if (Finished || AtEndOfFrame || YieldFrame >= Time.frameCount)
+            {
+                return false;
+            }
+            switch (Waiting)
+            {
+                case WaitForSeconds _:
+                    return Time.time >= ResumeTime;
+                case Coroutine c:
+                    return c.Finished;
+                case AsyncOperation op:
+                    return op.isDone;
+                case CustomYieldInstruction cy:
+                    try
+                    {
+                        return !cy.keepWaiting;
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                        Stop(true);
+                        return false;
+                    }
+                default:
+                    return true;
+            }
+        }
+
+        internal void Resume()
+        {
+            Waiting = null;
+            AtEndOfFrame = false;
+            _child = null;
+            Step();
+        }
+
+        internal void Stop(bool notify)
+        {
+            if (Finished)
+            {
+                return;
+            }
+            Finished = true;
+            Owner.Coroutines.Remove(this);
+            _child?.Stop(notify);
+            if (notify)
+            {
+                NotifyWaiters();
+            }
+        }
+
+        internal void NotifyWaiters()
+        {
+            Coroutine[] waiters = Waiters.ToArray();
+            Waiters.Clear();
+            foreach (Coroutine w in waiters)
+            {
+                if (!w.Finished && w.Waiting == this)
+                {
+                    w.Resume();
+                }
+            }
+        }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float Seconds;
+
+        public WaitForSeconds(float seconds)
+        {
+            Seconds = seconds;
+        }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction
+    {
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+
+        public object Current => null;
+
+        public bool MoveNext() => keepWaiting;
+
+        public virtual void Reset()
+        {
+        }
+    }
+
+    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        private readonly float _seconds;
+        private float _end = -1f;
+
+        public WaitForSecondsRealtime(float time)
+        {
+            _seconds = time;
+        }
+
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (_end < 0f)
+                {
+                    _end = Time.realtimeSinceStartup + _seconds;
+                }
+                if (Time.realtimeSinceStartup < _end)
+                {
+                    return true;
+                }
+                _end = -1f;
+                return false;
+            }
+        }
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly Func<bool> _predicate;
+
+        public WaitUntil(Func<bool> predicate)
+        {
+            _predicate = predicate;
+        }
+
+        public override bool keepWaiting => !_predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        private readonly Func<bool> _predicate;
+
+        public WaitWhile(Func<bool> predicate)
+        {
+            _predicate = predicate;
+        }
+
+        public override bool keepWaiting => _predicate();
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        private Action<AsyncOperation> _completed;
+
+        public bool isDone { get; private set; }
+        public float progress { get; internal set; }
+        public bool allowSceneActivation { get; set; } = true;
+        public int priority { get; set; }
+
+        public event Action<AsyncOperation> completed
+        {
+            add
+            {
+                if (isDone)
+                {
+                    value(this);
+                }
+                else
+                {
+                    _completed += value;
+                }
+            }
+            remove { _completed -= value; }
+        }
+
+        internal void Complete()
+        {
+            progress = 1f;
+            isDone = true;
+            try
+            {
+                _completed?.Invoke(this);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        private static readonly HttpClient _client = new HttpClient();
+        private readonly Task<byte[]> _task;
+
+        public WWW(string url)
+        {
+            this.url = url;
+            _task = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)
+                ? Task.Run(() => File.ReadAllBytes(new Uri(url).LocalPath))
+                : _client.GetByteArrayAsync(url);
+        }
+
+        public string url { get; }
+
+        public bool isDone => _task.IsCompleted;
+
+        public float progress => isDone ? 1f : 0f;
+
+        public string error => _task.IsFaulted ? _task.Exception.GetBaseException().Message : (_task.IsCanceled ? "Canceled" : null);
+
+        public byte[] bytes => _task.IsCompletedSuccessfully ? _task.Result : new byte[0];
+
+        public string text => System.Text.Encoding.UTF8.GetString(bytes);
+
+        public override bool keepWaiting => !isDone;
+
+        public void Dispose()
+        {
+        }
+    }
+}

@@ -1,0 +1,305 @@
+// Part of the plain stand-in for the Unity engine (not Unity's code).
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> Components = new List<Component>();
+        internal SceneData OwnerScene;
+        internal bool IsPlaceholder;
+        internal int PlaceholderDepth;
+        internal bool IsAsset;
+        internal bool BeingDestroyed;
+        private bool _activeSelf = true;
+        private Transform _transform;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name, params Type[] components) : this(name, false, components)
+        {
+        }
+
+        internal GameObject(string name, bool asset, Type[] components)
+        {
+            this.name = name;
+            IsAsset = asset;
+            _transform = new Transform();
+            _transform.Owner = this;
+            Components.Add(_transform);
+            if (!asset)
+            {
+                SceneManager.AddRoot(this, null);
+            }
+            if (components != null)
+            {
+                foreach (Type t in components)
+                {
+                    AddComponent(t);
+                }
+            }
+        }
+
+        public Transform transform => _transform;
+
+        public GameObject gameObject => this;
+
+        public bool activeSelf => _activeSelf;
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (!_activeSelf || IsAsset || BeingDestroyed || IsDestroyed)
+                {
+                    return false;
+                }
+                Transform p = _transform.parent;
+                return (object)p == null || p.gameObject.activeInHierarchy;
+            }
+        }
+
+        internal bool ActiveIgnoringAsset
+        {
+            get
+            {
+                Transform p = _transform.parent;
+                return _activeSelf && ((object)p == null || p.gameObject.ActiveIgnoringAsset);
+            }
+        }
+
+        public int layer { get; set; }
+
+        public string tag { get; set; } = "Untagged";
+
+        public bool CompareTag(string tag) => this.tag == tag;
+
+        public Scene scene
+        {
+            get
+            {
+                SceneData data = _transform.root.gameObject.OwnerScene;
+                return data != null ? new Scene(data.Handle) : default(Scene);
+            }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (IsDestroyed || _activeSelf == value)
+            {
+                return;
+            }
+            _activeSelf = value;
+            RefreshActivation();
+        }
+
+        internal void SetActiveSelfRaw(bool value)
+        {
+            _activeSelf = value;
+        }
+
+        internal void RefreshActivation()
+        {
+            foreach (Component c in Components.ToArray())
+            {
+                if (c is Behaviour b && !b.IsDestroyed)
+                {
+                    if (!b.Awoken && activeInHierarchy)
+                    {
+                        b.Awoken = true;
+                        Engine.Send(b, "Awake");
+                    }
+                    b.RefreshEnabledState();
+                }
+                if (c is MonoBehaviour mb && !activeInHierarchy)
+                {
+                    mb.StopAllCoroutines();
+                }
+            }
+            foreach (Transform child in _transform.Children.ToArray())
+            {
+                child.gameObject.RefreshActivation();
+            }
+        }
+
+        public T AddComponent<T>() where T : Component
+        {
+            return (T)AddComponent(typeof(T));
+        }
+
+        public Component AddComponent(Type type)
+        {
+            if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters)
+            {
+                Debug.LogError("AddComponent: invalid component type " + type);
+                return null;
+            }
+            if (IsDestroyed)
+            {
+                return null;
+            }
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                if (type == typeof(RectTransform) && !(_transform is RectTransform))
+                {
+                    SwapTransform(new RectTransform());
+                }
+                return type.IsInstanceOfType(_transform) ? _transform : null;
+            }
+            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                {
+                    if (rt != null && FindComponent(rt) == null)
+                    {
+                        AddComponent(rt);
+                    }
+                }
+            }
+            Component c;
+            try
+            {
+                c = (Component)Activator.CreateInstance(type, true);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+                return null;
+            }
+            AttachComponent(c);
+            if (IsPlaceholder)
+            {
+                Placeholders.Fill(c, PlaceholderDepth);
+            }
+            if (c is Behaviour b && activeInHierarchy && !b.IsDestroyed)
+            {
+                b.Awoken = true;
+                Engine.Send(b, "Awake");
+                b.RefreshEnabledState();
+            }
+            return c;
+        }
+
+        internal void AttachComponent(Component c)
+        {
+            c.Owner = this;
+            Components.Add(c);
+            if (c is Behaviour b)
+            {
+                Engine.Behaviours.Add(b);
+            }
+        }
+
+        private void SwapTransform(Transform replacement)
+        {
+            Transform old = _transform;
+            replacement.Owner = this;
+            replacement.SetLocalRaw(old.localPosition, old.localRotation, old.localScale);
+            replacement.ReplaceFrom(old);
+            Components[Components.IndexOf(old)] = replacement;
+            _transform = replacement;
+            old.IsDestroyed = true;
+        }
+
+        internal Component FindComponent(Type type)
+        {
+            foreach (Component c in Components)
+            {
+                if (!c.IsDestroyed && type.IsInstanceOfType(c))
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+
+        public Component GetComponent(Type type)
+        {
+            Component c = FindComponent(type);
+            if (c == null && IsPlaceholder && Placeholders.IsBlankable(type))
+            {
+                c = AddComponent(type);
+            }
+            return c;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            var result = new List<T>();
+            Collect(typeof(T), false, true, result);
+            return result.ToArray();
+        }
+
+        public Component[] GetComponents(Type type)
+        {
+            var result = new List<Component>();
+            Collect(type, false, true, result);
+            return result.ToArray();
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+
+        public Component GetComponentInChildren(Type type, bool includeInactive = false)
+        {
+            var result = new List<Component>();
+            Collect(type, true, includeInactive, result);
+            if (result.Count > 0)
+            {
+                return result[0];
+            }
+            return IsPlaceholder && Placeholders.IsBlankable(type) ? AddComponent(type) : null;
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            var result = new List<T>();
+            Collect(typeof(T), true, includeInactive, result);
+            return result.ToArray();
+        }
+
+        public T GetComponentInParent<T>(bool includeInactive = false)
+        {
+            for (Transform t = _transform; (object)t != null; t = t.parent)
+            {
+                if (includeInactive || t.gameObject.ActiveIgnoringAsset)
+                {
+                    Component c = t.gameObject.FindComponent(typeof(T));
+                    if (c != null)
+                    {
+                        return (T)(object)c;
+                    }
+                }
+            }
+            return default(T);
+        }
+
+        private void Collect<T>(Type type, bool recursive, bool includeInactive, List<T> result)
+        {
+            if (!includeInactive && !ActiveIgnoringAsset)
+            {
+                return;
+            }
+            foreach (Component c in Components)
+            {
+                if (!c.IsDestroyed && type.IsInstanceOfType(c))
+                {
+                    result.Add((T)(object)c);
+                }
+            }
+            if (recursive)
+            {
+                foreach (Transform child in _transform.Children)
+                {
+                    child.gameObject.Collect(type, true, includeInactive, result);
+                }
+            }
+        }
+    }
+}

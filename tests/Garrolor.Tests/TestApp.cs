@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using Garrolor.Game;
+using PrineFen.Foundation.Unity;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Garrolor.Tests
+{
+    // Starts the program as the start example does: a fresh player, then the GameObject with AppRoot.
+    internal static class TestApp
+    {
+        public static IUnityAppServices Start(string dataPath = null)
+        {
+            UnityPlayer.Reset();
+            Application.persistentDataPath = dataPath ?? NewDataPath();
+            new GameObject("AppRoot").AddComponent<AppRoot>();
+            UnityPlayer.Run(0.05);
+            return UnityUtility.ResolveService<IUnityAppServices>();
+        }
+
+        public static string NewDataPath()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "garrolor-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        // Runs frames until the condition holds; fails after the timeout.
+        public static void RunUntil(Func<bool> condition, double timeoutSeconds = 5)
+        {
+            UnityPlayer.Run(timeoutSeconds, condition);
+            Assert.True(condition(), "condition not met in time");
+        }
+    }
+}
