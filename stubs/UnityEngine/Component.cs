@@ -157,21 +157,11 @@ namespace UnityEngine
 
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
 
-        public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value); }
-
         public Vector3 position { get => (object)_parent == null ? _localPosition : _parent.TransformPoint(_localPosition); set => _localPosition = (object)_parent == null ? value : _parent.InverseTransformPoint(value); }
 
         public Quaternion rotation { get => (object)_parent == null ? _localRotation : _parent.rotation * _localRotation; set => _localRotation = (object)_parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-
         public Vector3 lossyScale => (object)_parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
-
-        public Vector3 forward => rotation * Vector3.forward;
-
-        public Vector3 up => rotation * Vector3.up;
-
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 point)
         {
