@@ -1,3 +1,4 @@
+using Core = Garrolor.Game;
 using System.Collections.Generic;
 
 namespace Garrolor.Game

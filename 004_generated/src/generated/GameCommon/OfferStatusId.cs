@@ -5,6 +5,9 @@ namespace Garrolor.Game
 		Pending,
 		Accepted,
 		Rejected,
-		TimedOut
+		TimedOut,
+		Confirmed,
+		New,
+		None,
 	}
 }

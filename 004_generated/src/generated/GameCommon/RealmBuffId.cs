@@ -2,6 +2,9 @@ namespace Garrolor.Game
 {
 	public enum RealmBuffId
 	{
-		Shield
+		Shield,
+		Citadel,
+		RealmProtection,
+		RealmShield,
 	}
 }

@@ -11,5 +11,18 @@ namespace Garrolor.Game
 		Mining,
 		Foresting,
 		Engineering,
+		AddWallToOldGarrolor,
+		ArmyDetails,
+		ArmyOnNeighborTiles,
+		BuildPalaceWall,
+		Health,
+		Investigation,
+		PalaceDefence,
+		ScoutsTrainingLevel,
+		Stronghold,
+		Town,
+		TroopsAttr6,
+		Unkn,
+		WallDefence,
 	}
 }

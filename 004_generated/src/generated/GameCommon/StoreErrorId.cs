@@ -5,5 +5,6 @@ namespace Garrolor.Game
 		None,
 		DuplicateTransaction,
 		ValidationFailed,
+		CheckFailed,
 	}
 }

@@ -3,6 +3,7 @@ namespace Garrolor.Game
 	public enum StoreId
 	{
 		AppleAppStore,
-		GooglePlay
+		GooglePlay,
+		AppStore,
 	}
 }

@@ -2,6 +2,7 @@ namespace Garrolor.Game
 {
 	public enum StoreItemId
 	{
-		Resource
+		Resource,
+		AutoChest,
 	}
 }

@@ -7,5 +7,9 @@ namespace Garrolor.Game
 		MostPopular,
 		Advertising,
 		Special,
+		Ads,
+		ForAdvertesing,
+		Purchase,
+		Value,
 	}
 }

@@ -7,6 +7,15 @@ namespace Garrolor.Game
 		Paused,
 		InProgress,
 		Complete,
-		Stopped
+		Stopped,
+		Active,
+		Canceled,
+		Cancelled,
+		Completed,
+		Executed,
+		Finished,
+		None,
+		NotStarted,
+		Progress,
 	}
 }

@@ -9,6 +9,13 @@ namespace Garrolor.Game
 		UnitCapacity,
 		Damage,
 		DamageRadius,
-		RealmSize
+		RealmSize,
+		Attack_Radius,
+		FoodLimit,
+		Realm_Size,
+		ResourceProduction,
+		StorageCapacity,
+		UnitsCapacity,
+		VisionDistance,
 	}
 }

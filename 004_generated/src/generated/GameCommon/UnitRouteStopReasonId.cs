@@ -5,5 +5,7 @@ namespace Garrolor.Game
 		Undefined,
 		Enemy,
 		Obstacle,
+		DestinationIsBusy,
+		None,
 	}
 }

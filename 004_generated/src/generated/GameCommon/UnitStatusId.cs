@@ -3,6 +3,10 @@ namespace Garrolor.Game
 	public enum UnitStatusId
 	{
 		Idle,
-		InGarrison
+		InGarrison,
+		Free,
+		Garrisoned,
+		ReadyToMove,
+		Stopped,
 	}
 }

@@ -7,5 +7,14 @@ namespace Garrolor.Game
 		Merge,
 		CaptureTile,
 		Attack,
+		Battle,
+		Capture,
+		DirectMoving,
+		Goto,
+		Marge,
+		Movement,
+		None,
+		PathMoving,
+		Route,
 	}
 }

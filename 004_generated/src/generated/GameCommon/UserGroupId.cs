@@ -6,5 +6,9 @@ namespace Garrolor.Game
 		Allies,
 		Enemies,
 		All,
+		Allys,
+		Everyone,
+		None,
+		Self,
 	}
 }

@@ -6,5 +6,9 @@ namespace Garrolor.Game
 		WorldFinished,
 		RealmDestroyed,
 		Maintenance,
+		Inactive,
+		NotSet,
+		PlayerUnderAttack,
+		WorldFinishReward,
 	}
 }

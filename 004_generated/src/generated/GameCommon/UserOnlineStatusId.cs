@@ -3,6 +3,7 @@ namespace Garrolor.Game
 	public enum UserOnlineStatusId
 	{
 		Offline,
-		Online
+		Online,
+		NotSet,
 	}
 }

@@ -7,5 +7,16 @@ namespace Garrolor.Game
 		Ally,
 		Enemy,
 		Neutral,
+		Allies,
+		Area,
+		ENEMY,
+		Friend,
+		Friends,
+		None,
+		NotSet,
+		Other,
+		Peace,
+		Self,
+		War,
 	}
 }

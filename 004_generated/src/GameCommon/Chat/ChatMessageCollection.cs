@@ -1,0 +1,68 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Garrolor.Game
+{
+	public interface IChatMessage
+	{
+		int SenderUserId { get; }
+		int RecipientUserId { get; }
+		long CreateTimestamp { get; }
+		DateTime ReceiveTime { get; }
+		string Text { get; }
+	}
+
+	public class MessageEventArgs : EventArgs
+	{
+		public IChatMessage Message { get; }
+
+		public MessageEventArgs(IChatMessage message)
+		{
+			Message = message;
+		}
+	}
+
+	// The world chat messages received in this session.
+	public sealed class ChatMessageCollection : IEnumerable<IChatMessage>
+	{
+		private sealed class ChatMessage : IChatMessage
+		{
+			public int SenderUserId { get; set; }
+			public int RecipientUserId { get; set; }
+			public long CreateTimestamp { get; set; }
+			public DateTime ReceiveTime { get; set; }
+			public string Text { get; set; }
+		}
+
+		private readonly List<IChatMessage> _messages = new List<IChatMessage>();
+
+		public event EventHandler<MessageEventArgs> MessageAdded;
+
+		public int Count { get { return _messages.Count; } }
+
+		public void AddMessage(int senderUserId, int recipientUserId, long timestamp, string text, DateTime receiveTime, IUserInfo sender)
+		{
+			var message = new ChatMessage
+			{
+				SenderUserId = senderUserId,
+				RecipientUserId = recipientUserId,
+				CreateTimestamp = timestamp,
+				ReceiveTime = receiveTime,
+				Text = text,
+			};
+			_messages.Add(message);
+			MessageAdded?.Invoke(this, new MessageEventArgs(message));
+		}
+
+		public IEnumerator<IChatMessage> GetEnumerator()
+		{
+			return _messages.GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
+		}
+	}
+}

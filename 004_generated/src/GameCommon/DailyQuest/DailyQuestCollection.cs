@@ -1,0 +1,48 @@
+namespace Garrolor.Game
+{
+	public sealed class DailyQuestInstance : RemoteObject
+	{
+		private DailyQuestInstanceData _data;
+
+		public DailyQuestTypeId Type { get { return _data.Type; } }
+		public string Name { get { return _data.Name; } }
+		public int CurrentProgress { get { return _data.ProgressArg1; } }
+		public int TargetProgress { get { return _data.Arg1; } }
+		public string QuestArgument { get { return _data.Arg2; } }
+		public bool IsCompleted { get { return _data.Completed; } }
+		public ResourceArray Rewards { get { return _data.Reward; } }
+
+		internal DailyQuestInstance(DailyQuestInstanceData data, long timestamp)
+			: base(data, timestamp)
+		{
+			_data = data;
+		}
+
+		protected override void SyncState(IRemoteObjectProxy data)
+		{
+			_data = (DailyQuestInstanceData)data;
+		}
+	}
+
+	public sealed class DailyQuestCollection : RemoteObjectCollection<DailyQuestInstance, DailyQuestInstanceData>
+	{
+		// The reward for completing all the quests.
+		public ResourceArray Rewards { get; set; }
+
+		internal DailyQuestCollection()
+			: base(16)
+		{
+		}
+
+		public void Sync(DailyQuestsInfo info, long timestamp)
+		{
+			Sync(info.Quests, timestamp);
+			Rewards = info.Reward;
+		}
+
+		protected override DailyQuestInstance CreateObject(DailyQuestInstanceData data, long timestamp)
+		{
+			return new DailyQuestInstance(data, timestamp);
+		}
+	}
+}

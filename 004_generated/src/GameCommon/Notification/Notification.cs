@@ -1,0 +1,106 @@
+using System;
+
+namespace Garrolor.Game
+{
+	// A message, diplomacy offer, battle result or stopped route sent to a user.
+	public class Notification<TData> : RemoteObject where TData : NotificationData
+	{
+		private TData _data;
+		protected TData Data { get { return _data; } }
+
+		public long CreateTimestamp { get { return _data.CreateTime; } }
+		public string Subject { get { return _data.Subject; } }
+		public string Text { get { return _data.Text; } }
+		public string[] TextArguments { get { return _data.TextArgs; } }
+		public int SenderUserId { get { return _data.SenderUserId; } }
+		public int RecipientUserId { get { return _data.RecipientUserId; } }
+		public bool IsSystem { get { return _data.SenderUserId == 0; } }
+
+		public Notification(TData data, long timestamp)
+			: base(data, timestamp)
+		{
+			_data = data;
+		}
+
+		protected override void SyncState(IRemoteObjectProxy data)
+		{
+			_data = (TData)data;
+		}
+	}
+
+	public sealed class DiplomacyOffer : Notification<DiplomacyOfferData>
+	{
+		public OfferStatusId OfferStatus { get { return Data.Status; } }
+		public UserRelationTypeId OfferRelation { get { return Data.Type; } }
+		public UserRelationTypeId PreviousRelation { get { return Data.PrevType; } }
+
+		public DiplomacyOffer(DiplomacyOfferData data, long timestamp)
+			: base(data, timestamp)
+		{
+		}
+	}
+
+	public sealed class BattleResultInfo : Notification<BattleResultInfoData>
+	{
+		public TileId Position { get { return Data.Position; } }
+		public int AttackerUserId { get { return Data.AttackerUserId; } }
+		public string AttackerUserName { get { return Data.AttackerUserName; } }
+		public int DefenderUserId { get { return Data.DefenderUserId; } }
+		public string DefenderUserName { get { return Data.DefenderUserName; } }
+		public BattleResult Result { get { return Data.Result; } }
+
+		public BattleResultInfo(BattleResultInfoData data, long timestamp)
+			: base(data, timestamp)
+		{
+		}
+	}
+
+	public sealed class StoppedRouteInfo : Notification<StoppedRouteInfoData>
+	{
+		public TileId ObstaclePosition { get { return Data.ObstaclePosition; } }
+		public UnitRouteStopReasonId StopReason { get { return Data.StopReason; } }
+
+		public StoppedRouteInfo(StoppedRouteInfoData data, long timestamp)
+			: base(data, timestamp)
+		{
+		}
+	}
+
+	public sealed class NotificationCollection<T, TData> : RemoteObjectCollection<T, TData>
+		where T : Notification<TData>
+		where TData : NotificationData
+	{
+		private readonly Func<TData, long, T> _factory;
+
+		internal NotificationCollection(Func<TData, long, T> factory)
+			: base(64)
+		{
+			_factory = factory;
+		}
+
+		protected override T CreateObject(TData data, long timestamp)
+		{
+			return _factory(data, timestamp);
+		}
+	}
+
+	public sealed class NotificationManager : IDisposable
+	{
+		public NotificationCollection<Notification<MessageInfoData>, MessageInfoData> Messages { get; }
+			= new NotificationCollection<Notification<MessageInfoData>, MessageInfoData>((d, t) => new Notification<MessageInfoData>(d, t));
+		public NotificationCollection<DiplomacyOffer, DiplomacyOfferData> DiplomacyOffers { get; }
+			= new NotificationCollection<DiplomacyOffer, DiplomacyOfferData>((d, t) => new DiplomacyOffer(d, t));
+		public NotificationCollection<BattleResultInfo, BattleResultInfoData> BattleResults { get; }
+			= new NotificationCollection<BattleResultInfo, BattleResultInfoData>((d, t) => new BattleResultInfo(d, t));
+		public NotificationCollection<StoppedRouteInfo, StoppedRouteInfoData> StoppedRoutes { get; }
+			= new NotificationCollection<StoppedRouteInfo, StoppedRouteInfoData>((d, t) => new StoppedRouteInfo(d, t));
+
+		public void Dispose()
+		{
+			Messages.Dispose();
+			DiplomacyOffers.Dispose();
+			BattleResults.Dispose();
+			StoppedRoutes.Dispose();
+		}
+	}
+}

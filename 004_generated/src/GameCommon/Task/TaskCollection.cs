@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+
+namespace Garrolor.Game
+{
+	public class TaskCollection<T, TData> : RemoteObjectCollection<T, TData>
+		where T : Task
+		where TData : TaskData
+	{
+		private readonly Func<TData, long, T> _factory;
+
+		public TaskCollection(Func<TData, long, T> factory)
+			: base(64)
+		{
+			_factory = factory;
+		}
+
+		protected override T CreateObject(TData data, long timestamp)
+		{
+			return _factory(data, timestamp);
+		}
+
+		internal void Update(float deltaTime)
+		{
+			var suspended = new List<T>();
+			foreach (var task in this)
+			{
+				if (task.Update(deltaTime))
+				{
+					suspended.Add(task);
+				}
+			}
+			foreach (var task in suspended)
+			{
+				OnObjectSuspended(task);
+			}
+		}
+	}
+}

@@ -1,0 +1,114 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Garrolor.Game
+{
+	// A rectangle of tiles; both corners are inside it.
+	public struct TileIdRect : IEquatable<TileIdRect>, IEnumerable<TileId>
+	{
+		public static readonly TileIdRect Empty = new TileIdRect(0, 0, -1, -1);
+		public static readonly IEqualityComparer<TileIdRect> EqualityComparer = EqualityComparer<TileIdRect>.Default;
+
+		public TileId Min;
+		public TileId Max;
+
+		public TileIdRect(int minX, int minY, int maxX, int maxY)
+		{
+			Min = new TileId(minX, minY);
+			Max = new TileId(maxX, maxY);
+		}
+
+		public TileIdRect(TileId min, TileId max)
+			: this(min.X, min.Y, max.X, max.Y)
+		{
+		}
+
+		// A width x height rect centred on a tile.
+		public TileIdRect(TileId center, int width, int height)
+			: this(center.X - width / 2, center.Y - height / 2, center.X - width / 2 + width - 1, center.Y - height / 2 + height - 1)
+		{
+		}
+
+		// The smallest rect holding all the tiles.
+		public TileIdRect(TileId[] tiles)
+		{
+			this = Empty;
+			if (tiles != null && tiles.Length > 0)
+			{
+				this = new TileIdRect(tiles[0], tiles[0]);
+				foreach (var tile in tiles)
+				{
+					Min = new TileId(Math.Min(Min.X, tile.X), Math.Min(Min.Y, tile.Y));
+					Max = new TileId(Math.Max(Max.X, tile.X), Math.Max(Max.Y, tile.Y));
+				}
+			}
+		}
+
+		public int Width { get { return Math.Max(0, Max.X - Min.X + 1); } }
+		public int Height { get { return Math.Max(0, Max.Y - Min.Y + 1); } }
+		public int TileCount { get { return Width * Height; } }
+
+		public bool Contains(TileId tile)
+		{
+			return tile.X >= Min.X && tile.X <= Max.X && tile.Y >= Min.Y && tile.Y <= Max.Y;
+		}
+
+		public TileIdRect Inflate(int dx, int dy)
+		{
+			return new TileIdRect(Min.X - dx, Min.Y - dy, Max.X + dx, Max.Y + dy);
+		}
+
+		public TileIdRect Normalize()
+		{
+			return new TileIdRect(Math.Min(Min.X, Max.X), Math.Min(Min.Y, Max.Y), Math.Max(Min.X, Max.X), Math.Max(Min.Y, Max.Y));
+		}
+
+		// The rect grown to corners on multiples of the step.
+		public TileIdRect Aligned(int step)
+		{
+			return new TileIdRect(FloorTo(Min.X, step), FloorTo(Min.Y, step), FloorTo(Max.X, step) + step - 1, FloorTo(Max.Y, step) + step - 1);
+		}
+
+		public bool Equals(TileIdRect other)
+		{
+			return Min == other.Min && Max == other.Max;
+		}
+
+		public override bool Equals(object obj)
+		{
+			return obj is TileIdRect && Equals((TileIdRect)obj);
+		}
+
+		public override int GetHashCode()
+		{
+			return Min.GetHashCode() * 31 + Max.GetHashCode();
+		}
+
+		public override string ToString()
+		{
+			return string.Format("[{0} - {1}]", Min, Max);
+		}
+
+		public IEnumerator<TileId> GetEnumerator()
+		{
+			for (int y = Min.Y; y <= Max.Y; ++y)
+			{
+				for (int x = Min.X; x <= Max.X; ++x)
+				{
+					yield return new TileId(x, y);
+				}
+			}
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
+		}
+
+		private static int FloorTo(int value, int step)
+		{
+			return (int)Math.Floor((double)value / step) * step;
+		}
+	}
+}

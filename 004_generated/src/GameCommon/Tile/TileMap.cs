@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Garrolor.Game
+{
+	public sealed class TileMap : TileInfoCollection
+	{
+		private readonly GameInfo _gameInfo;
+
+		public TileBuildingCollection Buildings { get; }
+		public MapSignCollection MapSigns { get; }
+		public BonusChestCollection BonusChests { get; }
+
+		public IUserInfo Player { get { return _gameInfo.Player; } }
+		public TileInfo CapitalTile { get { return GetValue(Player.Realm.CapitalPosition); } }
+
+		internal TileMap(GameInfo gameInfo, TileIdRect maxRect)
+			: base(maxRect)
+		{
+			_gameInfo = gameInfo;
+			Buildings = new TileBuildingCollection(this);
+			MapSigns = new MapSignCollection(this);
+			BonusChests = new BonusChestCollection(this);
+		}
+
+		// Tiles and buildings first, then what stands on them; buildings, signs and chests in the view rect are replaced.
+		public void Sync(TileMapData data, TileIdRect viewRect, long timestamp)
+		{
+			AddOrUpdate(data.Tiles.Values.ToArray(), timestamp);
+			Buildings.Sync(data.Buildings.Values, timestamp, building => viewRect.Contains(building.Position));
+			MapSigns.Sync(data.MapSigns, timestamp, sign => viewRect.Contains(sign.Position));
+			BonusChests.Sync(data.BonusChests, timestamp, chest => viewRect.Contains(chest.Position));
+		}
+
+		// The position of a tile given by its remote id.
+		public TileId GetPosition(int tileId)
+		{
+			var tile = GetValue(tileId);
+			return tile != null ? tile.Position : TileId.Invalid;
+		}
+
+		public List<TileInfo> GetNeighborTiles(TileId position, Predicate<TileInfo> match)
+		{
+			var tiles = new List<TileInfo>(6);
+			for (int side = 0; side < 6; ++side)
+			{
+				var tile = GetValue(position.GetNeighborId(side));
+				if (tile != null && (match == null || match(tile)))
+				{
+					tiles.Add(tile);
+				}
+			}
+			return tiles;
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			Buildings.Dispose();
+			MapSigns.Dispose();
+			BonusChests.Dispose();
+			base.Dispose(disposing);
+		}
+	}
+}

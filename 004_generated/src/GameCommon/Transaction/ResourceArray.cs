@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+
+namespace Garrolor.Game
+{
+	// Amounts of resources by type; only the types with a non-zero amount are listed (this[int]).
+	public struct ResourceArray
+	{
+		private readonly ResourceValue[] _values;
+
+		public ResourceArray(params ResourceValue[] values)
+		{
+			var amounts = new SortedDictionary<ResourceTypeId, int>();
+			if (values != null)
+			{
+				foreach (var value in values)
+				{
+					int amount;
+					amounts.TryGetValue(value.Type, out amount);
+					amounts[value.Type] = amount + value.Value;
+				}
+			}
+			var list = new List<ResourceValue>(amounts.Count);
+			foreach (var pair in amounts)
+			{
+				if (pair.Value != 0)
+				{
+					list.Add(new ResourceValue(pair.Key, pair.Value));
+				}
+			}
+			_values = list.ToArray();
+		}
+
+		public int Count { get { return _values == null ? 0 : _values.Length; } }
+		public bool IsEmpty { get { return Count == 0; } }
+		public ResourceValue this[int index] { get { return _values[index]; } }
+
+		public int this[ResourceTypeId type]
+		{
+			get
+			{
+				for (int i = 0; i < Count; ++i)
+				{
+					if (_values[i].Type == type)
+					{
+						return _values[i].Value;
+					}
+				}
+				return 0;
+			}
+		}
+
+		// The hexanite amount, the resource that boosts tasks.
+		public int Boosters { get { return this[ResourceTypeId.Hexanite]; } }
+
+		// True when there is at least as much of every resource as the other holds.
+		public bool IsGreater(ResourceArray other)
+		{
+			for (int i = 0; i < other.Count; ++i)
+			{
+				if (this[other._values[i].Type] < other._values[i].Value)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public static ResourceArray operator +(ResourceArray a, ResourceArray b)
+		{
+			var values = new List<ResourceValue>(a.Count + b.Count);
+			for (int i = 0; i < a.Count; ++i)
+			{
+				values.Add(a[i]);
+			}
+			for (int i = 0; i < b.Count; ++i)
+			{
+				values.Add(b[i]);
+			}
+			return new ResourceArray(values.ToArray());
+		}
+
+		public static ResourceArray operator *(ResourceArray a, float multiplier)
+		{
+			var values = new ResourceValue[a.Count];
+			for (int i = 0; i < values.Length; ++i)
+			{
+				values[i] = new ResourceValue(a[i].Type, (int)Math.Round(a[i].Value * multiplier, MidpointRounding.AwayFromZero));
+			}
+			return new ResourceArray(values);
+		}
+
+		public static ResourceArray operator *(ResourceArray a, int multiplier)
+		{
+			var values = new ResourceValue[a.Count];
+			for (int i = 0; i < values.Length; ++i)
+			{
+				values[i] = new ResourceValue(a[i].Type, a[i].Value * multiplier);
+			}
+			return new ResourceArray(values);
+		}
+
+		public override string ToString()
+		{
+			var parts = new string[Count];
+			for (int i = 0; i < parts.Length; ++i)
+			{
+				parts[i] = _values[i].Type + ":" + _values[i].Value;
+			}
+			return "{" + string.Join(", ", parts) + "}";
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Garrolor.Game
+{
+	public abstract class UnitBaseData : RemoteObjectData
+	{
+		public int GroupId { get; set; }
+	}
+}

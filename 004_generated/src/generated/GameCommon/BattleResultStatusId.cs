@@ -1,0 +1,12 @@
+namespace Garrolor.Game
+{
+	public enum BattleResultStatusId
+	{
+		Unknown,
+		AttackerWins,
+		AttackerWon,
+		DefenderWins,
+		DefenderWon,
+		VictoryAttacker,
+	}
+}

@@ -1,0 +1,14 @@
+namespace Garrolor.Game
+{
+	public enum DailyQuestTypeId
+	{
+		NotSet,
+		AttackEnemy,
+		BuildUnits,
+		CollectBonuses,
+		CollectResources,
+		DefeatBandits,
+		Diplomacy,
+		MoveArmy,
+	}
+}

@@ -1,0 +1,7 @@
+namespace Garrolor.Game
+{
+	public enum HeroItemQualityId
+	{
+		Unknown,
+	}
+}

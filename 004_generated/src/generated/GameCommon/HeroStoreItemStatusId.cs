@@ -1,0 +1,9 @@
+namespace Garrolor.Game
+{
+	public enum HeroStoreItemStatusId
+	{
+		Unknown,
+		Dead,
+		Hired,
+	}
+}
