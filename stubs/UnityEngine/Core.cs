@@ -141,6 +141,8 @@ namespace UnityEngine
 
         public static string version => "1.0";
 
+        public static bool isEditor => false;
+
         public static void Quit()
         {
             QuitRequested = true;

@@ -253,7 +253,9 @@ namespace UnityEngine
     {
         private Action<AsyncOperation> _completed;
 
-        public bool isDone { get; private set; }
+        private bool _isDone;
+
+        public virtual bool isDone { get { return _isDone; } }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
@@ -277,7 +279,7 @@ namespace UnityEngine
         internal void Complete()
         {
             progress = 1f;
-            isDone = true;
+            _isDone = true;
             try
             {
                 _completed?.Invoke(this);
@@ -320,6 +322,11 @@ namespace UnityEngine
         public string text => System.Text.Encoding.UTF8.GetString(bytes);
 
         public override bool keepWaiting => !isDone;
+
+        public static string EscapeURL(string s)
+        {
+            return System.Net.WebUtility.UrlEncode(s);
+        }
 
         public void Dispose()
         {

@@ -37,6 +37,7 @@ namespace Garrolor.Game
 
         private WwwServerApi _serverApi;
         private Thread _deserializationTask;
+        private volatile bool _stopped;
         private Queue<BackgroundDeserializationArgs> _incomeQueue = new Queue<BackgroundDeserializationArgs>(64);
         private Queue<BackgroundDeserializationArgs> _readyQueue = new Queue<BackgroundDeserializationArgs>(64);
 
@@ -86,12 +87,16 @@ namespace Garrolor.Game
 
         public void Dispose()
         {
+            // the thread stops itself (Thread.Abort is not supported on this runtime)
+            _stopped = true;
+            if (_deserializationTask != null && _deserializationTask != Thread.CurrentThread)
+                _deserializationTask.Join();
+
             if (_serverApi != null)
                 _serverApi = null;
 
             if (_deserializationTask != null)
             {
-                _deserializationTask.Abort();
                 _deserializationTask = null;
             }
 
@@ -110,7 +115,7 @@ namespace Garrolor.Game
 
         private void DeserializationTaskMethod()
         {
-            while (true)
+            while (!_stopped)
             {
                 var queueItem = default(BackgroundDeserializationArgs);
 

@@ -2153,6 +2153,8 @@ namespace Garrolor.Game
 				return _sandboxServerUrl;
 			else if (serverId == ServerId.GameResources)
 				return _resourcesServerUrl;
+			else if (serverId == ServerId.Custom && _userSettings.GetValue(_sandboxUrlValueName, out string customServerUrl))
+				return customServerUrl;
 			return string.Empty;
 		}
 

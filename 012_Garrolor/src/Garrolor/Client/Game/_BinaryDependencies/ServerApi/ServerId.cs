@@ -5,7 +5,10 @@ namespace Garrolor.Game
         Production,
         Development,
         Development2,
+        DevelopmentAlternative = Development2,
         Stage,
-        GameResources
+        GameResources,
+        GameImages = GameResources,
+        Custom
     }
 }

@@ -1,0 +1,6 @@
+namespace Garrolor.Game
+{
+    public interface IGameCommands_Debug
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Garrolor.Game
+{
+    using PrineFen.Foundation;
+    public interface IServerRequest<T> : IServerRequest, IAsyncOperation<T>
+    {
+    }
+}
