@@ -95,6 +95,13 @@ namespace UnityEngine
         }
     }
 
+    public enum SystemLanguage
+    {
+        English,
+        Russian,
+        Unknown
+    }
+
     public enum RuntimePlatform
     {
         OSXPlayer,
@@ -142,6 +149,11 @@ namespace UnityEngine
         public static string version => "1.0";
 
         public static bool isEditor => false;
+
+        public static SystemLanguage systemLanguage
+        {
+            get { return System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ru" ? SystemLanguage.Russian : SystemLanguage.English; }
+        }
 
         public static void Quit()
         {

@@ -337,3 +337,21 @@ namespace UnityEngine.UI
     {
     }
 }
+
+namespace UnityEngine
+{
+    public static class QualitySettings
+    {
+        private static int _level;
+
+        public static int GetQualityLevel()
+        {
+            return _level;
+        }
+
+        public static void SetQualityLevel(int index)
+        {
+            _level = index;
+        }
+    }
+}

@@ -5,6 +5,15 @@ namespace PrineFen.Foundation
 {
     public static class Utility
     {
+        // Raises the event if it has handlers.
+        public static void FireEvent<T>(this EventHandler<T> handler, object sender, T args)
+        {
+            if (handler != null)
+            {
+                handler(sender, args);
+            }
+        }
+
         public static int GetEnumLength(Type enumType)
         {
             return Enum.GetValues(enumType).Length;

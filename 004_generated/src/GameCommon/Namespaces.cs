@@ -6,3 +6,8 @@ namespace Garrolor.Common
 namespace Garrolor.Game.RemoteObjects
 {
 }
+
+// The older root namespace of the common game code.
+namespace GameCommon
+{
+}

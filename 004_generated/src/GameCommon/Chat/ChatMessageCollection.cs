@@ -13,16 +13,6 @@ namespace Garrolor.Game
 		string Text { get; }
 	}
 
-	public class MessageEventArgs : EventArgs
-	{
-		public IChatMessage Message { get; }
-
-		public MessageEventArgs(IChatMessage message)
-		{
-			Message = message;
-		}
-	}
-
 	// The world chat messages received in this session.
 	public sealed class ChatMessageCollection : IEnumerable<IChatMessage>
 	{

@@ -1,6 +1,17 @@
 namespace Garrolor.Game
 {
-	public sealed class DailyQuestInstance : RemoteObject
+	public interface IDailyQuestInstance : IRemoteObjectInstance
+	{
+		DailyQuestTypeId Type { get; }
+		string Name { get; }
+		int CurrentProgress { get; }
+		int TargetProgress { get; }
+		string QuestArgument { get; }
+		bool IsCompleted { get; }
+		ResourceArray Rewards { get; }
+	}
+
+	public sealed class DailyQuestInstance : RemoteObject, IDailyQuestInstance
 	{
 		private DailyQuestInstanceData _data;
 

@@ -2,8 +2,42 @@ using System;
 
 namespace Garrolor.Game
 {
+	public interface ITextNotification : IRemoteObjectInstance
+	{
+		long CreateTimestamp { get; }
+		string Subject { get; }
+		string Text { get; }
+		string[] TextArguments { get; }
+		int SenderUserId { get; }
+		int RecipientUserId { get; }
+		bool IsSystem { get; }
+	}
+
+	public interface IDiplomacyOffer : ITextNotification
+	{
+		OfferStatusId OfferStatus { get; }
+		UserRelationTypeId OfferRelation { get; }
+		UserRelationTypeId PreviousRelation { get; }
+	}
+
+	public interface IBattleResultInfo : ITextNotification
+	{
+		TileId Position { get; }
+		int AttackerUserId { get; }
+		string AttackerUserName { get; }
+		int DefenderUserId { get; }
+		string DefenderUserName { get; }
+		BattleResult Result { get; }
+	}
+
+	public interface IStoppedRouteInfo : ITextNotification
+	{
+		TileId ObstaclePosition { get; }
+		UnitRouteStopReasonId StopReason { get; }
+	}
+
 	// A message, diplomacy offer, battle result or stopped route sent to a user.
-	public class Notification<TData> : RemoteObject where TData : NotificationData
+	public class Notification<TData> : RemoteObject, ITextNotification where TData : NotificationData
 	{
 		private TData _data;
 		protected TData Data { get { return _data; } }
@@ -28,7 +62,7 @@ namespace Garrolor.Game
 		}
 	}
 
-	public sealed class DiplomacyOffer : Notification<DiplomacyOfferData>
+	public sealed class DiplomacyOffer : Notification<DiplomacyOfferData>, IDiplomacyOffer
 	{
 		public OfferStatusId OfferStatus { get { return Data.Status; } }
 		public UserRelationTypeId OfferRelation { get { return Data.Type; } }
@@ -40,7 +74,7 @@ namespace Garrolor.Game
 		}
 	}
 
-	public sealed class BattleResultInfo : Notification<BattleResultInfoData>
+	public sealed class BattleResultInfo : Notification<BattleResultInfoData>, IBattleResultInfo
 	{
 		public TileId Position { get { return Data.Position; } }
 		public int AttackerUserId { get { return Data.AttackerUserId; } }
@@ -55,7 +89,7 @@ namespace Garrolor.Game
 		}
 	}
 
-	public sealed class StoppedRouteInfo : Notification<StoppedRouteInfoData>
+	public sealed class StoppedRouteInfo : Notification<StoppedRouteInfoData>, IStoppedRouteInfo
 	{
 		public TileId ObstaclePosition { get { return Data.ObstaclePosition; } }
 		public UnitRouteStopReasonId StopReason { get { return Data.StopReason; } }
@@ -67,7 +101,7 @@ namespace Garrolor.Game
 	}
 
 	public sealed class NotificationCollection<T, TData> : RemoteObjectCollection<T, TData>
-		where T : Notification<TData>
+		where T : class, ITextNotification
 		where TData : NotificationData
 	{
 		private readonly Func<TData, long, T> _factory;
@@ -82,18 +116,40 @@ namespace Garrolor.Game
 		{
 			return _factory(data, timestamp);
 		}
+
+		public void Remove(int id)
+		{
+			T obj;
+			if (TryGetValue(id, out obj))
+			{
+				RemoveObject(obj);
+			}
+		}
+
+		public void Remove(int[] ids)
+		{
+			foreach (int id in ids)
+			{
+				Remove(id);
+			}
+		}
+
+		public void Remove(T obj, long timestamp)
+		{
+			Remove(new[] { obj.Id }, timestamp);
+		}
 	}
 
 	public sealed class NotificationManager : IDisposable
 	{
-		public NotificationCollection<Notification<MessageInfoData>, MessageInfoData> Messages { get; }
-			= new NotificationCollection<Notification<MessageInfoData>, MessageInfoData>((d, t) => new Notification<MessageInfoData>(d, t));
-		public NotificationCollection<DiplomacyOffer, DiplomacyOfferData> DiplomacyOffers { get; }
-			= new NotificationCollection<DiplomacyOffer, DiplomacyOfferData>((d, t) => new DiplomacyOffer(d, t));
-		public NotificationCollection<BattleResultInfo, BattleResultInfoData> BattleResults { get; }
-			= new NotificationCollection<BattleResultInfo, BattleResultInfoData>((d, t) => new BattleResultInfo(d, t));
-		public NotificationCollection<StoppedRouteInfo, StoppedRouteInfoData> StoppedRoutes { get; }
-			= new NotificationCollection<StoppedRouteInfo, StoppedRouteInfoData>((d, t) => new StoppedRouteInfo(d, t));
+		public NotificationCollection<ITextNotification, MessageInfoData> Messages { get; }
+			= new NotificationCollection<ITextNotification, MessageInfoData>((d, t) => new Notification<MessageInfoData>(d, t));
+		public NotificationCollection<IDiplomacyOffer, DiplomacyOfferData> DiplomacyOffers { get; }
+			= new NotificationCollection<IDiplomacyOffer, DiplomacyOfferData>((d, t) => new DiplomacyOffer(d, t));
+		public NotificationCollection<IBattleResultInfo, BattleResultInfoData> BattleResults { get; }
+			= new NotificationCollection<IBattleResultInfo, BattleResultInfoData>((d, t) => new BattleResultInfo(d, t));
+		public NotificationCollection<IStoppedRouteInfo, StoppedRouteInfoData> StoppedRoutes { get; }
+			= new NotificationCollection<IStoppedRouteInfo, StoppedRouteInfoData>((d, t) => new StoppedRouteInfo(d, t));
 
 		public void Dispose()
 		{

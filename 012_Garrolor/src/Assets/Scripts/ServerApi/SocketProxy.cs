@@ -39,7 +39,7 @@ namespace Garrolor.Game
         private EventHandler _openHandler;
         private EventHandler<CloseEventArgs> _closeHandler;
         private EventHandler<ErrorEventArgs> _errorHandler;
-        private EventHandler<MessageEventArgs> _messageHandler;
+        private EventHandler<WebSocketSharp.MessageEventArgs> _messageHandler;
 
         public event EventHandler OnOpen
         {
@@ -77,7 +77,7 @@ namespace Garrolor.Game
             }
         }
 
-        public event EventHandler<MessageEventArgs> OnMessage
+        public event EventHandler<WebSocketSharp.MessageEventArgs> OnMessage
         {
             add
             {
@@ -393,11 +393,11 @@ namespace Garrolor.Game
             });
         }
 
-        private void OnMessageInternal(object sender, MessageEventArgs e)
+        private void OnMessageInternal(object sender, WebSocketSharp.MessageEventArgs e)
         {
             _pingTimeout = 0f;
 
-            if (e.Type != Opcode.Ping)
+            if (!e.IsPing)
             {
                 UnityUtility.RunOnMainThread(() =>
                 {

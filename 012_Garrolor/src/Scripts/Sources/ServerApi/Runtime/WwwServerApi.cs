@@ -1839,11 +1839,11 @@ namespace Garrolor.Game
 		{
 		}
 
-		private void OnSocketMessage(object sender, MessageEventArgs e)
+		private void OnSocketMessage(object sender, WebSocketSharp.MessageEventArgs e)
 		{
 			var socket = sender as SocketProxy;
-			if (e.Type != Opcode.TEXT) {
-				_console.LogWarning(this, "Invalid socket message type: " + e.Type);
+			if (!e.IsText) {
+				_console.LogWarning(this, "Invalid socket message type: " + (e.IsBinary ? "Binary" : "Ping"));
 				return;
 			}
 

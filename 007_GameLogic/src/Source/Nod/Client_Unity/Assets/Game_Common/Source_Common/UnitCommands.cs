@@ -257,6 +257,19 @@ namespace Garrolor.Game
             }
         }
 
+        IEnumerator DismissUnitsRequest(int[] groupIds)
+        {
+            foreach (int groupId in groupIds)
+            {
+                var request = _serverApi.DismissUnits(groupId);
+                yield return request.WaitHandle;
+                if (request.IsCompletedSuccessfully)
+                {
+                    _gameInfo.UnitManager.Groups.Remove(groupId, request.Timestamp);
+                }
+            }
+        }
+
         IEnumerator CancelHeroSpawnRequest(TileInfo tile, HeroSpawn spawnTask)
         {
             if (tile.BeginCancelHero() == true)
