@@ -29,18 +29,19 @@ namespace Garrolor.Tests.Model
         }
 
         [Fact]
-        public void RectContainsItsCornersAndCountsItsTiles()
+        public void RectHoldsItsMinCornerNotItsMaxAndCountsItsTiles()
         {
             var rect = new TileIdRect(new TileId(10, 10), 4, 4);
 
+            Assert.True(default(TileIdRect).IsEmpty);
             Assert.Equal(new TileId(8, 8), rect.Min);
-            Assert.Equal(new TileId(11, 11), rect.Max);
+            Assert.Equal(new TileId(12, 12), rect.Max);
             Assert.Equal(16, rect.TileCount);
             Assert.Equal(16, rect.Count());
             Assert.True(rect.Contains(new TileId(11, 8)));
             Assert.False(rect.Contains(new TileId(12, 8)));
-            Assert.Equal(new TileIdRect(0, 0, 19, 19), rect.Aligned(10));
-            Assert.Equal(new TileIdRect(1, 2, 5, 7), new TileIdRect(new[] { new TileId(5, 2), new TileId(1, 7), new TileId(3, 3) }));
+            Assert.Equal(new TileIdRect(0, 0, 20, 20), rect.Aligned(10));
+            Assert.Equal(new TileIdRect(1, 2, 6, 8), new TileIdRect(new[] { new TileId(5, 2), new TileId(1, 7), new TileId(3, 3) }));
         }
     }
 }

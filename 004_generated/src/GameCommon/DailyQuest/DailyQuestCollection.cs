@@ -40,6 +40,23 @@ namespace Garrolor.Game
 		// The reward for completing all the quests.
 		public ResourceArray Rewards { get; set; }
 
+		// The quests whose reward is taken.
+		public int CompletedQuests
+		{
+			get
+			{
+				int count = 0;
+				foreach (var quest in this)
+				{
+					if (quest.IsCompleted)
+					{
+						++count;
+					}
+				}
+				return count;
+			}
+		}
+
 		internal DailyQuestCollection()
 			: base(16)
 		{

@@ -10,7 +10,9 @@ namespace Garrolor.Game
 		public int SellResourceAmount { get { return _data.SellResourceAmount; } }
 		public ResourceTypeId PurchaseResourceType { get { return _data.PurchaseResourceType; } }
 		public int PurchaseResourceAmount { get { return _data.PurchaseResourceAmount; } }
-		public bool IsUsed { get { return _data.IsUsed; } }
+		// Used once the client asks to use it, unless the server refuses.
+		private bool _isUsing;
+		public bool IsUsed { get { return _data.IsUsed || _isUsing; } }
 
 		internal MarketOffer(MarketOfferData data, long timestamp)
 			: base(data, timestamp)
@@ -18,9 +20,29 @@ namespace Garrolor.Game
 			_data = data;
 		}
 
+		public bool BeginUse()
+		{
+			if (IsUsed)
+			{
+				return false;
+			}
+			_isUsing = true;
+			return true;
+		}
+
+		public bool EndUse(bool success)
+		{
+			if (!success)
+			{
+				_isUsing = false;
+			}
+			return success;
+		}
+
 		protected override void SyncState(IRemoteObjectProxy data)
 		{
 			_data = (MarketOfferData)data;
+			_isUsing = false;
 		}
 	}
 

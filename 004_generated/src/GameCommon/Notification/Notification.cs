@@ -117,26 +117,12 @@ namespace Garrolor.Game
 			return _factory(data, timestamp);
 		}
 
-		public void Remove(int id)
-		{
-			T obj;
-			if (TryGetValue(id, out obj))
-			{
-				RemoveObject(obj);
-			}
-		}
-
 		public void Remove(int[] ids)
 		{
 			foreach (int id in ids)
 			{
 				Remove(id);
 			}
-		}
-
-		public void Remove(T obj, long timestamp)
-		{
-			Remove(new[] { obj.Id }, timestamp);
 		}
 	}
 

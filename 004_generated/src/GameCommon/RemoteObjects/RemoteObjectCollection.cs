@@ -119,19 +119,62 @@ namespace Garrolor.Game
 			}
 		}
 
+		public T Add(TData data, long timestamp)
+		{
+			return AddOrUpdate(data, timestamp);
+		}
+
+		// Registers an object the client made (no id yet) with the state the server gave it;
+		// an object already known by that id is kept instead and the client's one is disposed.
+		public T Add(T obj, TData data, long timestamp)
+		{
+			if (obj == null || obj.Id != 0)
+			{
+				return AddOrUpdate(data, timestamp);
+			}
+			if (data == null || data.Id == 0 || data.Removed || _objects.ContainsKey(data.Id) || !obj.Sync(data, timestamp))
+			{
+				var known = AddOrUpdate(data, timestamp);
+				obj.Dispose();
+				return known;
+			}
+			_objects[data.Id] = obj;
+			OnObjectAdded(obj);
+			return obj;
+		}
+
 		public void Remove(int[] ids, long timestamp)
 		{
 			if (ids != null)
 			{
 				foreach (var id in ids)
 				{
-					T obj;
-					if (_objects.TryGetValue(id, out obj) && timestamp >= obj.Version)
-					{
-						RemoveObject(obj);
-					}
+					Remove(id, timestamp);
 				}
 			}
+		}
+
+		public void Remove(int id, long timestamp)
+		{
+			T obj;
+			if (_objects.TryGetValue(id, out obj) && timestamp >= obj.Version)
+			{
+				RemoveObject(obj);
+			}
+		}
+
+		public void Remove(IRemoteObject obj, long timestamp)
+		{
+			if (obj != null)
+			{
+				Remove(obj.Id, timestamp);
+			}
+		}
+
+		// Removes the object whatever its version.
+		public void Remove(int id)
+		{
+			RemoveObject(GetValue(id));
 		}
 
 		public void Sync(TData[] data, long timestamp)
@@ -179,6 +222,16 @@ namespace Garrolor.Game
 				return true;
 			}
 			return false;
+		}
+
+		// Raises ObjectChanged for a registered object the client changed itself.
+		internal void NotifyChanged(T obj)
+		{
+			T known;
+			if (obj != null && _objects.TryGetValue(obj.Id, out known) && known == obj)
+			{
+				OnObjectChanged(obj);
+			}
 		}
 
 		protected virtual void OnObjectAdded(T obj)

@@ -19,23 +19,31 @@ namespace Garrolor.Game
 		{
 		}
 
-		protected void SetLocked(bool locked)
+		protected internal void SetLocked(bool locked)
 		{
 			_isLocked = locked;
 		}
 
 		// Drops the task; a task the server does not know yet goes away with it.
-		protected void CancelTask()
+		public void CancelTask()
 		{
-			var task = _task;
-			_task = null;
-			if (task != null && !task.IsInitialized)
+			CancelTask(_task);
+		}
+
+		// Drops the task if it is still this object's task.
+		public void CancelTask(T task)
+		{
+			if (task != null && task == _task)
 			{
-				task.Dispose();
+				ResetTaskReference(null);
+				if (!task.IsInitialized)
+				{
+					task.Dispose();
+				}
 			}
 		}
 
-		protected internal void ResetTaskReference(T task)
+		protected internal virtual void ResetTaskReference(T task)
 		{
 			_task = task;
 		}

@@ -1,15 +1,54 @@
 namespace Garrolor.Game
 {
-	// A task on a tile: road building.
+	// A task on a tile: road building. It is the task of the tile it stands on.
 	public abstract class TileTask : Task
 	{
 		private readonly TileMap _map;
+		private TileInfo _owner;
 		public TileInfo Tile { get { return _map.GetValue(Position); } }
 
 		protected TileTask(TileMap map, TaskData data, long timestamp)
 			: base(data, timestamp)
 		{
 			_map = map;
+			AttachToTile();
+		}
+
+		internal void AttachTo(TileInfo tile)
+		{
+			if (_owner != tile)
+			{
+				if (_owner != null && _owner.Task == this)
+				{
+					_owner.ResetTaskReference(null);
+				}
+				_owner = tile;
+				if (_owner != null)
+				{
+					_owner.ResetTaskReference(this);
+				}
+			}
+		}
+
+		protected override void SyncState(IRemoteObjectProxy data)
+		{
+			base.SyncState(data);
+			AttachToTile();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			AttachTo(null);
+			base.Dispose(disposing);
+		}
+
+		private void AttachToTile()
+		{
+			var tile = _map.GetValue(Position);
+			if (tile != null)
+			{
+				AttachTo(tile);
+			}
 		}
 	}
 
@@ -32,24 +71,54 @@ namespace Garrolor.Game
 	}
 
 	// A task run by a building: its construction, unit and hero spawns, unit and realm upgrades.
+	// It is the building's task, or waits in its queue while another one runs.
 	public abstract class TileBuildingTask : Task
 	{
 		private readonly TileMap _map;
+		private TileBuilding _owner;
 
 		private int _buildingId;
-		public ITileBuilding Building { get { return _map.Buildings.GetValue(_buildingId); } }
+		public ITileBuilding Building { get { return _map.Buildings.GetValue(_buildingId) ?? _owner; } }
 
 		protected TileBuildingTask(TileMap map, TileBuildingTaskData data, long timestamp)
 			: base(data, timestamp)
 		{
 			_map = map;
 			_buildingId = data.BuildingId;
+			AttachToBuilding();
+		}
+
+		internal void AttachTo(TileBuilding building)
+		{
+			if (_owner != building)
+			{
+				_owner?.DetachTask(this);
+				_owner = building;
+				_owner?.AttachTask(this);
+			}
 		}
 
 		protected override void SyncState(IRemoteObjectProxy data)
 		{
 			base.SyncState(data);
 			_buildingId = ((TileBuildingTaskData)data).BuildingId;
+			AttachToBuilding();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			AttachTo(null);
+			base.Dispose(disposing);
+		}
+
+		// A building the server has not sent yet keeps the one the task is on.
+		private void AttachToBuilding()
+		{
+			var building = _map.Buildings.GetValue(_buildingId) as TileBuilding;
+			if (building != null)
+			{
+				AttachTo(building);
+			}
 		}
 	}
 

@@ -70,6 +70,18 @@ namespace Garrolor.Game
 			_map = map;
 		}
 
+		public IMapSign GetMapSign(TileId position)
+		{
+			foreach (var sign in this)
+			{
+				if (sign.Position == position)
+				{
+					return sign;
+				}
+			}
+			return null;
+		}
+
 		protected override IMapSign CreateObject(MapSignData data, long timestamp)
 		{
 			return new MapSign(_map, data, timestamp);

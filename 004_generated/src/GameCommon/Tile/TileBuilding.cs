@@ -10,7 +10,10 @@ namespace Garrolor.Game
 		TileId Position { get; }
 		TileInfo Tile { get; }
 		TileBuildingStateId State { get; }
-		int IncomeSchemaIndex { get; set; }
+		byte IncomeSchemaIndex { get; set; }
+		TileBuildingTask Task { get; }
+		bool IsTaskAssigned { get; }
+		TileBuildingTask[] QueuedTasks { get; }
 	}
 
 	public interface ITileBuildingCollection : IRemoteObjectEvents<ITileBuilding>, IEnumerable<ITileBuilding>
@@ -19,18 +22,21 @@ namespace Garrolor.Game
 		ITileBuilding[] GetBuildings(TileBuildingId type, int userId);
 	}
 
-	public sealed class TileBuilding : RemoteObject, ITileBuilding
+	// A building on a tile; it runs one task at a time, the others wait in its queue.
+	public sealed class TileBuilding : TaskOwner<TileBuildingTask>, ITileBuilding
 	{
 		private readonly TileMap _map;
 		private TileBuildingInfoData _data;
+		private readonly List<TileBuildingTask> _queue = new List<TileBuildingTask>();
 
 		public TileBuildingId Type { get { return _data.Type; } }
 		public int Level { get { return _data.Level; } }
 		public TileBuildingStateId State { get { return _data.State; } }
-		public int IncomeSchemaIndex { get; set; }
+		public byte IncomeSchemaIndex { get; set; }
 		public TileInfo Tile { get { return _map.GetValue(_data.TileId); } }
 		public TileId Position { get { return _map.GetPosition(_data.TileId); } }
 		public int UserId { get { var tile = Tile; return tile != null ? tile.UserId : 0; } }
+		public TileBuildingTask[] QueuedTasks { get { return _queue.ToArray(); } }
 
 		internal TileBuilding(TileMap map, TileBuildingInfoData data, long timestamp)
 			: base(data, timestamp)
@@ -39,15 +45,72 @@ namespace Garrolor.Game
 			SyncBuilding(data);
 		}
 
+		internal void AttachTask(TileBuildingTask task)
+		{
+			if (Task == null)
+			{
+				ResetTaskReference(task);
+			}
+			else if (Task != task && !_queue.Contains(task))
+			{
+				_queue.Add(task);
+			}
+		}
+
+		internal void DetachTask(TileBuildingTask task)
+		{
+			if (Task == task)
+			{
+				ResetTaskReference(null);
+			}
+			else
+			{
+				_queue.Remove(task);
+			}
+		}
+
+		// With the task gone the first queued one runs.
+		protected internal override void ResetTaskReference(TileBuildingTask task)
+		{
+			if (task == null && _queue.Count > 0)
+			{
+				task = _queue[0];
+				_queue.RemoveAt(0);
+			}
+			base.ResetTaskReference(task);
+		}
+
 		protected override void SyncState(IRemoteObjectProxy data)
 		{
 			SyncBuilding(data as TileBuildingInfoData);
 		}
 
+		// Tasks the server does not know go away with the building; the others just lose it.
+		protected override void Dispose(bool disposing)
+		{
+			var tasks = new List<TileBuildingTask>(_queue);
+			if (Task != null)
+			{
+				tasks.Insert(0, Task);
+			}
+			foreach (var task in tasks)
+			{
+				if (task.IsInitialized)
+				{
+					task.AttachTo(null);
+				}
+				else
+				{
+					task.Dispose();
+				}
+			}
+			base.Dispose(disposing);
+		}
+
 		private void SyncBuilding(TileBuildingInfoData data)
 		{
 			_data = data;
-			IncomeSchemaIndex = data.IncomeSchemaIndex;
+			IncomeSchemaIndex = (byte)data.IncomeSchemaIndex;
 		}
 	}
 
@@ -66,6 +129,19 @@ namespace Garrolor.Game
 			foreach (var building in this)
 			{
 				if (building.Position == position)
+				{
+					return building;
+				}
+			}
+			return null;
+		}
+
+		// The first building of the type the user has, or null.
+		public ITileBuilding GetBuilding(TileBuildingId type, int userId)
+		{
+			foreach (var building in this)
+			{
+				if (building.Type == type && building.UserId == userId)
 				{
 					return building;
 				}

@@ -4,10 +4,10 @@ using System.Collections.Generic;
 
 namespace Garrolor.Game
 {
-	// A rectangle of tiles; both corners are inside it.
+	// A rectangle of tiles: Min is inside it, Max just outside (default is empty, as the readers of a missing rect expect).
 	public struct TileIdRect : IEquatable<TileIdRect>, IEnumerable<TileId>
 	{
-		public static readonly TileIdRect Empty = new TileIdRect(0, 0, -1, -1);
+		public static readonly TileIdRect Empty = default(TileIdRect);
 		public static readonly IEqualityComparer<TileIdRect> EqualityComparer = EqualityComparer<TileIdRect>.Default;
 
 		public TileId Min;
@@ -26,7 +26,7 @@ namespace Garrolor.Game
 
 		// A width x height rect centred on a tile.
 		public TileIdRect(TileId center, int width, int height)
-			: this(center.X - width / 2, center.Y - height / 2, center.X - width / 2 + width - 1, center.Y - height / 2 + height - 1)
+			: this(center.X - width / 2, center.Y - height / 2, center.X - width / 2 + width, center.Y - height / 2 + height)
 		{
 		}
 
@@ -36,22 +36,28 @@ namespace Garrolor.Game
 			this = Empty;
 			if (tiles != null && tiles.Length > 0)
 			{
-				this = new TileIdRect(tiles[0], tiles[0]);
+				this = new TileIdRect(tiles[0].X, tiles[0].Y, tiles[0].X + 1, tiles[0].Y + 1);
 				foreach (var tile in tiles)
 				{
 					Min = new TileId(Math.Min(Min.X, tile.X), Math.Min(Min.Y, tile.Y));
-					Max = new TileId(Math.Max(Max.X, tile.X), Math.Max(Max.Y, tile.Y));
+					Max = new TileId(Math.Max(Max.X, tile.X + 1), Math.Max(Max.Y, tile.Y + 1));
 				}
 			}
 		}
 
-		public int Width { get { return Math.Max(0, Max.X - Min.X + 1); } }
-		public int Height { get { return Math.Max(0, Max.Y - Min.Y + 1); } }
+		public int Width { get { return Math.Max(0, Max.X - Min.X); } }
+		public int Height { get { return Math.Max(0, Max.Y - Min.Y); } }
 		public int TileCount { get { return Width * Height; } }
+		public bool IsEmpty { get { return TileCount == 0; } }
 
 		public bool Contains(TileId tile)
 		{
-			return tile.X >= Min.X && tile.X <= Max.X && tile.Y >= Min.Y && tile.Y <= Max.Y;
+			return tile.X >= Min.X && tile.X < Max.X && tile.Y >= Min.Y && tile.Y < Max.Y;
+		}
+
+		public bool Contains(TileIdRect rect)
+		{
+			return rect.IsEmpty || (rect.Min.X >= Min.X && rect.Min.Y >= Min.Y && rect.Max.X <= Max.X && rect.Max.Y <= Max.Y);
 		}
 
 		public TileIdRect Inflate(int dx, int dy)
@@ -67,7 +73,7 @@ namespace Garrolor.Game
 		// The rect grown to corners on multiples of the step.
 		public TileIdRect Aligned(int step)
 		{
-			return new TileIdRect(FloorTo(Min.X, step), FloorTo(Min.Y, step), FloorTo(Max.X, step) + step - 1, FloorTo(Max.Y, step) + step - 1);
+			return new TileIdRect(FloorTo(Min.X, step), FloorTo(Min.Y, step), FloorTo(Max.X + step - 1, step), FloorTo(Max.Y + step - 1, step));
 		}
 
 		public bool Equals(TileIdRect other)
@@ -92,9 +98,9 @@ namespace Garrolor.Game
 
 		public IEnumerator<TileId> GetEnumerator()
 		{
-			for (int y = Min.Y; y <= Max.Y; ++y)
+			for (int y = Min.Y; y < Max.Y; ++y)
 			{
-				for (int x = Min.X; x <= Max.X; ++x)
+				for (int x = Min.X; x < Max.X; ++x)
 				{
 					yield return new TileId(x, y);
 				}

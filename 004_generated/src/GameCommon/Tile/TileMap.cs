@@ -40,6 +40,16 @@ namespace Garrolor.Game
 			return tile != null ? tile.Position : TileId.Invalid;
 		}
 
+		public TileInfo GetNeighbor(TileId position, int side)
+		{
+			return GetValue(position.GetNeighborId(side));
+		}
+
+		public int CalcTileDistance(TileId a, TileId b)
+		{
+			return a.GetDistance(b);
+		}
+
 		public List<TileInfo> GetNeighborTiles(TileId position, Predicate<TileInfo> match)
 		{
 			var tiles = new List<TileInfo>(6);

@@ -53,6 +53,42 @@ namespace Garrolor.Game
 		// The hexanite amount, the resource that boosts tasks.
 		public int Boosters { get { return this[ResourceTypeId.Hexanite]; } }
 
+		// The amount of the resources that take storage room.
+		internal int SumOfStorageResources
+		{
+			get
+			{
+				int sum = 0;
+				for (int i = 0; i < Count; ++i)
+				{
+					if (IsStorageResource(_values[i].Type))
+					{
+						sum += _values[i].Value;
+					}
+				}
+				return sum;
+			}
+		}
+
+		// The part of the resources that fits in the storage room given: the resources that take room
+		// fill it in type order, the others always fit.
+		public ResourceArray CalculateResourcesExcess(int capacity)
+		{
+			int room = Math.Max(0, capacity);
+			var values = new ResourceValue[Count];
+			for (int i = 0; i < values.Length; ++i)
+			{
+				int amount = _values[i].Value;
+				if (IsStorageResource(_values[i].Type))
+				{
+					amount = Math.Max(0, Math.Min(amount, room));
+					room -= amount;
+				}
+				values[i] = new ResourceValue(_values[i].Type, amount);
+			}
+			return new ResourceArray(values);
+		}
+
 		// True when there is at least as much of every resource as the other holds.
 		public bool IsGreater(ResourceArray other)
 		{
@@ -98,6 +134,12 @@ namespace Garrolor.Game
 				values[i] = new ResourceValue(a[i].Type, a[i].Value * multiplier);
 			}
 			return new ResourceArray(values);
+		}
+
+		// As GameRules.IsStorageResource.
+		private static bool IsStorageResource(ResourceTypeId type)
+		{
+			return type != ResourceTypeId.Hexanite && type != ResourceTypeId.Physical;
 		}
 
 		public override string ToString()

@@ -42,12 +42,24 @@ namespace Garrolor.Game
             UnityUtility.RegisterService(stateManager);
             services.StateManager = stateManager;
             services.Console.Log("Service created: {0}", stateManager.Name);
+
+            // the game services
+            Created(GameLogicRoot.InitializeGameSettings(gameObject));
+            var cryptographicService = new CryptographicService();
+            UnityUtility.RegisterService(cryptographicService);
+            Created(ServerApiRoot.InitializeServerApi(gameObject, DeviceInfoProvider.DeviceUniqueId, cryptographicService));
+            Created(GameLogicRoot.InitializeGameCommands(gameObject));
+        }
+
+        private static void Created(IServiceManager service)
+        {
+            UnityUtility.ResolveService<IConsole>().Log("Service created: {0}", service.Name);
         }
 
         private T CreateService<T>() where T : UnityServiceManager
         {
             T service = UnityUtility.CreateServiceManager<T>(gameObject, true);
-            UnityUtility.ResolveService<IConsole>().Log("Service created: {0}", service.Name);
+            Created(service);
             return service;
         }
 

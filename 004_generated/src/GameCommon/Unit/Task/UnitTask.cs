@@ -1,3 +1,5 @@
+using System;
+
 namespace Garrolor.Game
 {
 	// A task of a unit group: begun by the client (no id yet) or sent by the server.
@@ -77,6 +79,15 @@ namespace Garrolor.Game
 		public int Count { get { return _path.Length; } }
 		public TileId this[int index] { get { return _path[index]; } }
 
+		private UnitRouteStopReasonId _stopReason = UnitRouteStopReasonId.None;
+		public UnitRouteStopReasonId StopReason { get { return _stopReason; } }
+
+		// The task's position is where the group is on the path; off the path it counts as the start.
+		private int CurrentIndex { get { return Math.Max(0, Array.IndexOf(_path, Position)); } }
+		public TileId CurrentTile { get { return _path.Length > 0 ? _path[CurrentIndex] : Position; } }
+		public TileId NextTile { get { return _path.Length > 0 ? _path[Math.Min(CurrentIndex + 1, _path.Length - 1)] : Position; } }
+		public TileId EndTile { get { return _path.Length > 0 ? _path[_path.Length - 1] : TargetPosition; } }
+
 		public override UnitTaskTypeId Type { get { return UnitTaskTypeId.Move; } }
 
 		internal UnitRoute(UnitGroupManager groupManager, UnitGroup group, TileId[] path)
@@ -99,6 +110,7 @@ namespace Garrolor.Game
 
 		private void SyncRoute(UnitRouteData data)
 		{
+			_stopReason = data.StopReason;
 			var route = data.Route ?? new UnitRouteWaypoint[0];
 			_path = new TileId[route.Length];
 			for (int i = 0; i < route.Length; ++i)
