@@ -12,10 +12,16 @@ namespace Garrolor.Tests
     // Starts the program as the start example does: a fresh player, then the GameObject with AppRoot.
     internal static class TestApp
     {
-        public static IUnityAppServices Start(string dataPath = null)
+        // serverUrl: the user settings that point the client at a server of the user's choice.
+        public static IUnityAppServices Start(string dataPath = null, string serverUrl = null)
         {
             UnityPlayer.Reset();
             Application.persistentDataPath = dataPath ?? NewDataPath();
+            if (serverUrl != null)
+            {
+                PlayerPrefs.SetString("ServerApi.ServerId", "Custom");
+                PlayerPrefs.SetString("ServerApi.ServerUrl", serverUrl);
+            }
             new GameObject("AppRoot").AddComponent<AppRoot>();
             UnityPlayer.Run(0.05);
             return UnityUtility.ResolveService<IUnityAppServices>();

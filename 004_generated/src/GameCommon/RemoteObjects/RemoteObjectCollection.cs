@@ -177,7 +177,7 @@ namespace Garrolor.Game
 			RemoveObject(GetValue(id));
 		}
 
-		public void Sync(TData[] data, long timestamp)
+		public virtual void Sync(TData[] data, long timestamp)
 		{
 			Sync(data, timestamp, null);
 		}

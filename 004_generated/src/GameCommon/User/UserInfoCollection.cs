@@ -21,6 +21,12 @@ namespace Garrolor.Game
 			AddOrUpdate(player, timestamp);
 		}
 
+		// The contacts don't list the player: a sync keeps him.
+		public override void Sync(UserInfoData[] data, long timestamp)
+		{
+			Sync(data, timestamp, user => user.Id != _playerId);
+		}
+
 		public void UpdateChatOnlineStatuses(UserOnlineStatusInfo[] users, long timestamp)
 		{
 			if (users != null)

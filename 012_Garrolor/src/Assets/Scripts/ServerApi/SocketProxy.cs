@@ -397,7 +397,7 @@ namespace Garrolor.Game
         {
             _pingTimeout = 0f;
 
-            if (!e.IsPing)
+            if (e.Type != Opcode.Ping)
             {
                 UnityUtility.RunOnMainThread(() =>
                 {

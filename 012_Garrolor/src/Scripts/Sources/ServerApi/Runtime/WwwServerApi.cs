@@ -1842,8 +1842,8 @@ namespace Garrolor.Game
 		private void OnSocketMessage(object sender, WebSocketSharp.MessageEventArgs e)
 		{
 			var socket = sender as SocketProxy;
-			if (!e.IsText) {
-				_console.LogWarning(this, "Invalid socket message type: " + (e.IsBinary ? "Binary" : "Ping"));
+			if (e.Type != Opcode.TEXT) {
+				_console.LogWarning(this, "Invalid socket message type: " + e.Type);
 				return;
 			}
 

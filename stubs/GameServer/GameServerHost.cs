@@ -1,0 +1,336 @@
+// Plain stand-in for the game server (not the real server): Kestrel on 127.0.0.1 answering the client's
+// form POSTs with the envelope {success, timestamp, data}, the assets manifest and bundle, and two WebSockets
+// (main on Port for push events, chat on ChatPort for the chat requests) kept alive with WebSocket pings.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Linq;
+using System.Threading.Tasks;
+using Garrolor.Game.Serialization;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+using SimpleJSON;
+
+namespace Garrolor.GameServer
+{
+    public sealed class GameServerHost : IDisposable
+    {
+        public const string Address = "127.0.0.1";
+        public const string BundleName = "shared";
+
+        private readonly object _lock = new object();
+        private readonly List<Socket> _sockets = new List<Socket>();
+        private World _world;
+        private Handlers _handlers;
+        private WebApplication _app;
+
+        private GameServerHost(int port, int chatPort)
+        {
+            Port = port;
+            ChatPort = chatPort;
+        }
+
+        public int Port { get; }
+        public int ChatPort { get; }
+        public string MainUrl { get { return "http://" + Address + ":" + Port + "/api"; } }
+        public string ResourcesUrl { get { return "http://" + Address + ":" + Port + "/res"; } }
+
+        // Test switches. LoginError: when set, both logins answer success:false with this message.
+        // ClientOutdated: the logins answer clientVersion 99.0.0, which the client reports as error.client_outdate.
+        public string LoginError { get; set; }
+        public bool ClientOutdated { get; set; }
+
+        public static string DefaultWorldFile
+        {
+            get { return Path.Combine(AppContext.BaseDirectory, "world.json"); }
+        }
+
+        public static GameServerHost Start(int port, string worldFile = null, int chatPort = 0)
+        {
+            var host = new GameServerHost(port, chatPort > 0 ? chatPort : port + 1);
+            host._world = World.Load(worldFile ?? DefaultWorldFile);
+            host._handlers = new Handlers(host, host._world, host.Queue);
+            var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+            builder.Logging.ClearProviders();
+            builder.Services.Configure<HostOptions>(options => options.ShutdownTimeout = TimeSpan.FromSeconds(2));
+            builder.WebHost.ConfigureKestrel(options =>
+            {
+                options.Listen(IPAddress.Loopback, host.Port);
+                options.Listen(IPAddress.Loopback, host.ChatPort);
+            });
+            host._app = builder.Build();
+            host._app.UseWebSockets(new WebSocketOptions { KeepAliveInterval = TimeSpan.FromSeconds(1), KeepAliveTimeout = TimeSpan.FromSeconds(60) });
+            host._app.Run(host.HandleAsync);
+            host._app.StartAsync().GetAwaiter().GetResult();
+            return host;
+        }
+
+        public void Dispose()
+        {
+            if (_app != null)
+            {
+                Socket[] sockets;
+                lock (_sockets)
+                {
+                    sockets = _sockets.ToArray();
+                }
+                foreach (var socket in sockets)
+                {
+                    socket.CloseAsync().GetAwaiter().GetResult();
+                }
+                _app.StopAsync().GetAwaiter().GetResult();
+                _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
+                _app = null;
+            }
+        }
+
+        // Sends a push event {event, timestamp, data} to every open main socket.
+        public void Push(string eventName, string dataJson)
+        {
+            PushAsync(eventName, dataJson).GetAwaiter().GetResult();
+        }
+
+        private async Task PushAsync(string eventName, string dataJson)
+        {
+            var text = "{\"event\":\"" + eventName + "\",\"timestamp\":" + Now + ",\"data\":" + dataJson + "}";
+            Socket[] sockets;
+            lock (_sockets)
+            {
+                sockets = _sockets.Where(s => s.IsMain).ToArray();
+            }
+            foreach (var socket in sockets)
+            {
+                await socket.SendAsync(text);
+            }
+        }
+
+        private static long Now
+        {
+            get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+        }
+
+        // Events raised while answering a request (under _lock) go out after its answer.
+        private List<KeyValuePair<string, string>> _pending;
+
+        private void Queue(string eventName, string dataJson)
+        {
+            (_pending ?? (_pending = new List<KeyValuePair<string, string>>())).Add(new KeyValuePair<string, string>(eventName, dataJson));
+        }
+
+        // The envelope for one request: {"success":true,"timestamp":..,"data":..} or {"success":false,"timestamp":0,"message":..}.
+        private string Answer(string path, string jsonData, out List<KeyValuePair<string, string>> events)
+        {
+            string body;
+            lock (_lock)
+            {
+                _pending = null;
+                try
+                {
+                    Handler handler;
+                    if (!_handlers.TryGet(path, out handler))
+                    {
+                        throw new ServerError("error.unknown_request");
+                    }
+                    var args = string.IsNullOrEmpty(jsonData) ? new JSONClass() : JSON.Parse(jsonData);
+                    var data = handler(args);
+                    body = "\"success\":true,\"timestamp\":" + Now + (data != null ? ",\"data\":" + data : string.Empty);
+                }
+                catch (Exception e)
+                {
+                    var message = e is ServerError ? e.Message : "error.server: " + e.Message;
+                    body = "\"success\":false,\"timestamp\":0,\"message\":\"" + JsonHelpers.ToJsonString(message) + "\"";
+                    _pending = null;
+                }
+                events = _pending;
+                _pending = null;
+            }
+            return body;
+        }
+
+        private async Task SendEventsAsync(List<KeyValuePair<string, string>> events)
+        {
+            if (events != null)
+            {
+                foreach (var e in events)
+                {
+                    await PushAsync(e.Key, e.Value);
+                }
+            }
+        }
+
+        // "/api/game/realm/sync" -> "/game/realm/sync"
+        private static string RequestPath(string path)
+        {
+            foreach (var prefix in new[] { "/main/", "/game/" })
+            {
+                int i = path.IndexOf(prefix, StringComparison.Ordinal);
+                if (i >= 0)
+                {
+                    return path.Substring(i).TrimEnd('/');
+                }
+            }
+            return path;
+        }
+
+        private async Task HandleAsync(HttpContext context)
+        {
+            var request = context.Request;
+            var path = request.Path.Value ?? string.Empty;
+            if (context.WebSockets.IsWebSocketRequest)
+            {
+                await RunSocketAsync(context);
+            }
+            else if (HttpMethods.IsGet(request.Method) && path.EndsWith("/assets.json", StringComparison.Ordinal))
+            {
+                var hash = "00000000000000000000000000000001";
+                await WriteAsync(context, "application/json", "{\"assetbundles\":[{\"assetBundle\":\"" + BundleName + "\",\"hash\":\"" + hash + "\",\"crc\":0}]}");
+            }
+            else if (HttpMethods.IsGet(request.Method) && path.EndsWith("/assetbundles/" + BundleName, StringComparison.Ordinal))
+            {
+                context.Response.ContentType = "application/octet-stream";
+                await context.Response.Body.WriteAsync(Encoding.ASCII.GetBytes("GarrolorStandInBundle"));
+            }
+            else if (HttpMethods.IsPost(request.Method))
+            {
+                string jsonData = null;
+                if (request.HasFormContentType)
+                {
+                    var form = await request.ReadFormAsync();
+                    jsonData = form["jsonData"];
+                }
+                List<KeyValuePair<string, string>> events;
+                var body = Answer(RequestPath(path), jsonData, out events);
+                await WriteAsync(context, "application/json", "{" + body + "}");
+                await context.Response.CompleteAsync();
+                await SendEventsAsync(events);
+            }
+            else
+            {
+                context.Response.StatusCode = 404;
+            }
+        }
+
+        private static Task WriteAsync(HttpContext context, string contentType, string text)
+        {
+            context.Response.ContentType = contentType + "; charset=utf-8";
+            return context.Response.WriteAsync(text);
+        }
+
+        // A socket request {"url":..,"requestId":7,"token":..,"jsonData":{..}} is answered with
+        // {"requestId":7,"success":..,"timestamp":..,"data":..}; the chat requests come this way.
+        private async Task RunSocketAsync(HttpContext context)
+        {
+            var socket = new Socket(await context.WebSockets.AcceptWebSocketAsync(), context.Connection.LocalPort == Port);
+            lock (_sockets)
+            {
+                _sockets.Add(socket);
+            }
+            try
+            {
+                string text;
+                while ((text = await socket.ReceiveAsync()) != null)
+                {
+                    var frame = JSON.Parse(text);
+                    int requestId = JsonHelpers.DeserializeInt(frame["requestId"]);
+                    var jsonData = frame["jsonData"];
+                    List<KeyValuePair<string, string>> events;
+                    var body = Answer(RequestPath(JsonHelpers.DeserializeString(frame["url"], string.Empty)), jsonData != null ? jsonData.ToString() : null, out events);
+                    await socket.SendAsync("{\"requestId\":" + requestId + "," + body + "}");
+                    await SendEventsAsync(events);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                lock (_sockets)
+                {
+                    _sockets.Remove(socket);
+                }
+                await socket.CloseAsync();
+            }
+        }
+
+        private sealed class Socket
+        {
+            private readonly WebSocket _ws;
+            private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
+
+            public Socket(WebSocket ws, bool isMain)
+            {
+                _ws = ws;
+                IsMain = isMain;
+            }
+
+            public bool IsMain { get; }
+
+            public async Task SendAsync(string text)
+            {
+                await _sendLock.WaitAsync();
+                try
+                {
+                    if (_ws.State == WebSocketState.Open)
+                    {
+                        await _ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    _sendLock.Release();
+                }
+            }
+
+            // The next text message, or null when the socket closes.
+            public async Task<string> ReceiveAsync()
+            {
+                var buffer = new byte[8192];
+                using (var message = new MemoryStream())
+                {
+                    while (true)
+                    {
+                        var result = await _ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                        if (result.MessageType == WebSocketMessageType.Close)
+                        {
+                            return null;
+                        }
+                        message.Write(buffer, 0, result.Count);
+                        if (result.EndOfMessage)
+                        {
+                            if (result.MessageType == WebSocketMessageType.Text)
+                            {
+                                return Encoding.UTF8.GetString(message.ToArray());
+                            }
+                            message.SetLength(0);
+                        }
+                    }
+                }
+            }
+
+            public async Task CloseAsync()
+            {
+                try
+                {
+                    if (_ws.State == WebSocketState.Open || _ws.State == WebSocketState.CloseReceived)
+                    {
+                        await _ws.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+    }
+}
