@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Channels;
 using System.Linq;
 using System.Threading.Tasks;
 using Garrolor.Game.Serialization;
@@ -70,13 +71,22 @@ namespace Garrolor.GameServer
             host._app.UseWebSockets(new WebSocketOptions { KeepAliveInterval = TimeSpan.FromSeconds(1), KeepAliveTimeout = TimeSpan.FromSeconds(60) });
             host._app.Run(host.HandleAsync);
             host._app.StartAsync().GetAwaiter().GetResult();
+            host._sender = Task.Run(host.SendLoopAsync);
             return host;
+        }
+
+        // Blocks until Ctrl+C or a stop signal (SIGTERM).
+        public void WaitForShutdown()
+        {
+            _app.WaitForShutdown();
         }
 
         public void Dispose()
         {
             if (_app != null)
             {
+                _outbox.Writer.TryComplete();
+                _sender.Wait(TimeSpan.FromSeconds(2));
                 Socket[] sockets;
                 lock (_sockets)
                 {
@@ -95,20 +105,40 @@ namespace Garrolor.GameServer
         // Sends a push event {event, timestamp, data} to every open main socket.
         public void Push(string eventName, string dataJson)
         {
-            PushAsync(eventName, dataJson).GetAwaiter().GetResult();
+            Enqueue(eventName, dataJson, TimeSpan.Zero);
         }
 
-        private async Task PushAsync(string eventName, string dataJson)
+        // Events go out in order from one queue. Those a request raises wait EventDelay after its answer,
+        // so that the client has taken the answer before the event.
+        public static readonly TimeSpan EventDelay = TimeSpan.FromSeconds(0.3);
+
+        private readonly Channel<KeyValuePair<DateTime, string>> _outbox = Channel.CreateUnbounded<KeyValuePair<DateTime, string>>();
+        private Task _sender;
+
+        private void Enqueue(string eventName, string dataJson, TimeSpan delay)
         {
             var text = "{\"event\":\"" + eventName + "\",\"timestamp\":" + Now + ",\"data\":" + dataJson + "}";
-            Socket[] sockets;
-            lock (_sockets)
+            _outbox.Writer.TryWrite(new KeyValuePair<DateTime, string>(DateTime.UtcNow + delay, text));
+        }
+
+        private async Task SendLoopAsync()
+        {
+            await foreach (var item in _outbox.Reader.ReadAllAsync())
             {
-                sockets = _sockets.Where(s => s.IsMain).ToArray();
-            }
-            foreach (var socket in sockets)
-            {
-                await socket.SendAsync(text);
+                var wait = item.Key - DateTime.UtcNow;
+                if (wait > TimeSpan.Zero)
+                {
+                    await Task.Delay(wait);
+                }
+                Socket[] sockets;
+                lock (_sockets)
+                {
+                    sockets = _sockets.Where(s => s.IsMain).ToArray();
+                }
+                foreach (var socket in sockets)
+                {
+                    await socket.SendAsync(item.Value);
+                }
             }
         }
 
@@ -155,14 +185,11 @@ namespace Garrolor.GameServer
             return body;
         }
 
-        private async Task SendEventsAsync(List<KeyValuePair<string, string>> events)
+        private void SendEvents(List<KeyValuePair<string, string>> events)
         {
-            if (events != null)
+            foreach (var e in events ?? new List<KeyValuePair<string, string>>())
             {
-                foreach (var e in events)
-                {
-                    await PushAsync(e.Key, e.Value);
-                }
+                Enqueue(e.Key, e.Value, EventDelay);
             }
         }
 
@@ -210,7 +237,7 @@ namespace Garrolor.GameServer
                 var body = Answer(RequestPath(path), jsonData, out events);
                 await WriteAsync(context, "application/json", "{" + body + "}");
                 await context.Response.CompleteAsync();
-                await SendEventsAsync(events);
+                SendEvents(events);
             }
             else
             {
@@ -244,7 +271,7 @@ namespace Garrolor.GameServer
                     List<KeyValuePair<string, string>> events;
                     var body = Answer(RequestPath(JsonHelpers.DeserializeString(frame["url"], string.Empty)), jsonData != null ? jsonData.ToString() : null, out events);
                     await socket.SendAsync("{\"requestId\":" + requestId + "," + body + "}");
-                    await SendEventsAsync(events);
+                    SendEvents(events);
                 }
             }
             catch (Exception)

@@ -260,7 +260,15 @@ namespace Garrolor.GameServer
             {
                 throw new ServerError("error.route_invalid");
             }
-            _w.Routes.Where(r => r.GroupId == group.Id).ToList().ForEach(r => EndTask(_w.Routes, r, TaskStatusId.Canceled));
+            var replaced = _w.Routes.Where(r => r.GroupId == group.Id).ToArray();
+            if (replaced.Length > 0)
+            {
+                foreach (var route in replaced)
+                {
+                    EndTask(_w.Routes, route, TaskStatusId.Canceled);
+                }
+                PushUnitTasks("RoutesAddedOrUpdated", replaced, new[] { group });
+            }
             var waypoints = new UnitRouteWaypoint[path.Length];
             int total = 0;
             for (int i = 0; i < path.Length; ++i)

@@ -324,17 +324,14 @@ namespace Garrolor.GameServer
             On("/game/daily-quests/get", a => One(sb => JsonHelpers.Serialize(sb, _w.DailyQuests)));
             On("/game/daily-quests/collect-reward", a =>
             {
-                var quests = _w.DailyQuests.Quests.ToList();
-                var quest = World.Find(quests, JsonHelpers.DeserializeInt(a["questId"]), "error.quest_not_found");
-                if (!quest.Completed)
+                var quest = World.Find(_w.DailyQuests.Quests.ToList(), JsonHelpers.DeserializeInt(a["questId"]), "error.quest_not_found");
+                if (quest.Completed || quest.ProgressArg1 < quest.Arg1)
                 {
-                    throw new ServerError("error.quest_not_completed");
+                    throw new ServerError(quest.Completed ? "error.reward_collected" : "error.quest_not_done");
                 }
                 _w.AddResources(quest.Reward, 1);
-                quest.Removed = true;
+                quest.Completed = true;
                 _w.Stamp(quest);
-                quests.Remove(quest);
-                _w.DailyQuests.Quests = quests.ToArray();
                 PushStatistics();
                 _push("DailyQuestsAddedOrUpdated", Obj(sb => JsonHelpers.Serialize(sb, "quests", false, _w.DailyQuests)));
                 return One(sb => JsonHelpers.Serialize(sb, quest));
@@ -343,7 +340,7 @@ namespace Garrolor.GameServer
             {
                 if (_w.DailyQuests.Quests.Any(q => !q.Completed) || _w.DailyQuests.Reward.IsEmpty)
                 {
-                    throw new ServerError("error.quests_not_completed");
+                    throw new ServerError("error.quests_not_done");
                 }
                 _w.AddResources(_w.DailyQuests.Reward, 1);
                 _w.DailyQuests.Reward = new ResourceArray();
@@ -356,10 +353,18 @@ namespace Garrolor.GameServer
             On("/game/internal-store/buy", a =>
             {
                 var id = JsonHelpers.DeserializeInt(a["productId"]).ToString();
-                var item = _w.Workers.Items.FirstOrDefault(i => i.Id == id || i.Id.EndsWith(id)) ?? throw new ServerError("error.product_not_found");
+                var item = _w.Workers.Items.FirstOrDefault(i => i.Id == id) ?? throw new ServerError("error.product_not_found");
                 var rule = _w.Rules.InternalStoreEstimations?.Workers?.FirstOrDefault(r => r.Id == item.Id);
+                if (item.Status == WorkerStoreItemStatusId.Sold)
+                {
+                    throw new ServerError("error.product_sold");
+                }
                 item.Status = WorkerStoreItemStatusId.Sold;
                 item.Timeout = rule != null ? rule.Time : 0;
+                var builders = _w.Statistics.Limits.BuilderLimits;
+                builders.MaxValue += 1;
+                _w.Statistics.Limits.BuilderLimits = builders;
+                PushStatistics();
                 return One(sb => JsonHelpers.Serialize(sb, _w.Workers));
             });
             On("/game/internal-store/sale-disable", a =>

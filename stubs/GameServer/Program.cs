@@ -1,6 +1,5 @@
 // Plain stand-in for the game server (not the real server): starts it on the port given as argument (default 8080).
 using System;
-using System.Threading;
 
 namespace Garrolor.GameServer
 {
@@ -15,13 +14,7 @@ namespace Garrolor.GameServer
                 Console.WriteLine("Game-server stand-in on 127.0.0.1 (main socket {0}, chat socket {1}).", host.Port, host.ChatPort);
                 Console.WriteLine("Point the client at it: PlayerPrefs ServerApi.ServerId = Custom, ServerApi.ServerUrl = {0}", host.MainUrl);
                 Console.WriteLine("Ctrl+C stops it.");
-                var stop = new ManualResetEventSlim();
-                Console.CancelKeyPress += (sender, e) =>
-                {
-                    e.Cancel = true;
-                    stop.Set();
-                };
-                stop.Wait();
+                host.WaitForShutdown();
             }
             return 0;
         }

@@ -51,7 +51,6 @@ namespace Garrolor.GameServer
 
         public TileIdRect ViewRect;
         private int _nextId = 1000;
-        private long _version = 1;
 
         public UserInfoData Player { get { return User(PlayerId); } }
 
@@ -119,22 +118,12 @@ namespace Garrolor.GameServer
             {
                 Note(note);
             }
-            foreach (var data in w.AllObjects().Where(o => o.Version == 0))
-            {
-                data.Version = 1;
-            }
             return w;
         }
 
         private static List<T> List<T>(T[] items)
         {
             return items != null ? new List<T>(items) : new List<T>();
-        }
-
-        private IEnumerable<RemoteObjectData> AllObjects()
-        {
-            return Users.Cast<RemoteObjectData>().Concat(Tiles.Values).Concat(Buildings).Concat(Groups).Concat(Heroes).Concat(AltarHeroes)
-                .Concat(Messages).Concat(DiplomacyOffers).Concat(BattleResults).Concat(MarketOffers).Concat(DailyQuests.Quests ?? new DailyQuestInstanceData[0]);
         }
 
         // The JsonHelpers writers need the texts and lists of a notification non-null.
@@ -151,11 +140,11 @@ namespace Garrolor.GameServer
             return ++_nextId;
         }
 
-        // The version of a changed object: grows with each change.
-        public long Stamp(RemoteObjectData data)
+        // The version of a changed object is the time of the change (unix seconds), as the client compares
+        // versions with the answers' and events' timestamps.
+        public void Stamp(RemoteObjectData data)
         {
-            data.Version = ++_version;
-            return data.Version;
+            data.Version = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
 
         public int TileIdOf(TileId position)
