@@ -54,6 +54,31 @@ namespace Garrolor.Tests.Game
         }
 
         [Fact]
+        public void PathfinderTakesTheShortestWayAndGoesRoundWater()
+        {
+            UnitGroup group = Group(2);
+
+            TileId[] open = _commands.Pathfinder.GetPath(group, new TileId(12, 16));
+            TileId[] roundWater = _commands.Pathfinder.GetPath(group, new TileId(4, 5));
+
+            Assert.Equal(group.Position.GetDistance(new TileId(12, 16)) + 1, open.Length);
+            Assert.Equal(group.Position, roundWater.First());
+            Assert.Equal(new TileId(4, 5), roundWater.Last());
+            for (int n = 1; n < roundWater.Length; n++)
+            {
+                Assert.Equal(1, roundWater[n - 1].GetDistance(roundWater[n]));
+                Assert.NotEqual(TileTypeId.Water, _game.Map.GetValue(roundWater[n]).Type);
+            }
+            Assert.Null(_commands.Pathfinder.GetPath(group, new TileId(5, 5)));
+        }
+
+        [Fact]
+        public void PathfinderRefusesATargetOffTheMap()
+        {
+            Assert.ThrowsAny<Exception>(() => _commands.Pathfinder.GetPath(Group(2), new TileId(40, 40)));
+        }
+
+        [Fact]
         public void UnitsMoveAGroupAlongThePathfindersRoute()
         {
             UnitGroup group = Group(2);
@@ -63,6 +88,18 @@ namespace Garrolor.Tests.Game
             Until(() => _game.TaskManager.Routes.Any(route => route.Id > 0 && route.Group == group));
 
             Assert.Equal(new TileId(14, 12), _game.TaskManager.Routes.First(route => route.Group == group).EndTile);
+        }
+
+        [Fact]
+        public void ARouteTheServerRefusesLeavesTheGroupIdle()
+        {
+            UnitGroup group = Group(2);
+
+            _commands.Units.Move(group, new[] { group.Position, new TileId(5, 5) });
+            Assert.True(group.IsTaskAssigned);
+            Until(() => !group.IsTaskAssigned);
+
+            Assert.Empty(_game.TaskManager.Routes);
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace Garrolor.Game
             services.Console.Log("Service created: {0}", stateManager.Name);
 
             // the game services
+            CreateService<GoogleAnalyticsGameEvents>();
             Created(GameLogicRoot.InitializeGameSettings(gameObject));
             var cryptographicService = new CryptographicService();
             UnityUtility.RegisterService(cryptographicService);
