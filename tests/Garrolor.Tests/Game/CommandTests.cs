@@ -138,6 +138,16 @@ namespace Garrolor.Tests.Game
         }
 
         [Fact]
+        public void ChatSendsAndMutesOverTheChatSocket()
+        {
+            var neighbour = (IUserChatStatusInfo)_game.Users.GetValue(2);
+
+            _commands.Messages.SendChatMessage(2, "hi there");
+            _commands.Messages.SetMuteFlag(2, true);
+            Until(() => _game.Chat.Any(message => message.Text == "hi there") && neighbour.MuteState);
+        }
+
+        [Fact]
         public void DiplomacySendsAnOffer()
         {
             IUserInfo neighbour = _game.Users.GetValue(2);
