@@ -1,5 +1,4 @@
 // Part of the plain stand-in for the Unity engine (not Unity's code).
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -13,8 +12,6 @@ namespace UnityEngine
         public GameObject gameObject => Owner;
 
         public Transform transform => Owner?.transform;
-
-        public string tag { get => Owner.tag; set => Owner.tag = value; }
 
         internal override string GetName() => (object)Owner != null ? Owner.name : base.GetName();
 
@@ -30,17 +27,7 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string tag) => Owner.CompareTag(tag);
-
         public T GetComponent<T>() => Owner.GetComponent<T>();
-
-        public Component GetComponent(Type type) => Owner.GetComponent(type);
-
-        public T[] GetComponents<T>() => Owner.GetComponents<T>();
-
-        public T GetComponentInChildren<T>(bool includeInactive = false) => Owner.GetComponentInChildren<T>(includeInactive);
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Owner.GetComponentsInChildren<T>(includeInactive);
 
         public T GetComponentInParent<T>(bool includeInactive = false) => Owner.GetComponentInParent<T>(includeInactive);
     }
@@ -119,12 +106,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Coroutine c = Coroutines.Find(x => x.Routine == routine && !x.Finished);
-            c?.Stop(true);
-        }
-
         public void StopAllCoroutines()
         {
             Coroutine[] all = Coroutines.ToArray();
@@ -139,13 +120,12 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform _parent;
         internal List<Transform> Children = new List<Transform>();
         private Vector3 _localPosition;
         private Quaternion _localRotation = Quaternion.identity;
-        private Vector3 _localScale = Vector3.one;
 
         internal Transform()
         {
@@ -155,41 +135,29 @@ namespace UnityEngine
 
         public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
 
-        public Vector3 localScale { get => _localScale; set => _localScale = value; }
-
         public Vector3 position { get => (object)_parent == null ? _localPosition : _parent.TransformPoint(_localPosition); set => _localPosition = (object)_parent == null ? value : _parent.InverseTransformPoint(value); }
 
         public Quaternion rotation { get => (object)_parent == null ? _localRotation : _parent.rotation * _localRotation; set => _localRotation = (object)_parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
 
-        public Vector3 lossyScale => (object)_parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
-
         public Vector3 TransformPoint(Vector3 point)
         {
-            Vector3 v = _localPosition + _localRotation * Vector3.Scale(_localScale, point);
+            Vector3 v = _localPosition + _localRotation * point;
             return (object)_parent == null ? v : _parent.TransformPoint(v);
         }
 
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 v = (object)_parent == null ? point : _parent.InverseTransformPoint(point);
-            v = Quaternion.Inverse(_localRotation) * (v - _localPosition);
-            return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
+            return Quaternion.Inverse(_localRotation) * (v - _localPosition);
         }
 
-        private static float Div(float a, float b) => b == 0f ? 0f : a / b;
-
-        public Transform parent { get => _parent; set => SetParent(value, true); }
+        public Transform parent => _parent;
 
         public Transform root => (object)_parent == null ? this : _parent.root;
 
         public int childCount => Children.Count;
 
         public Transform GetChild(int index) => Children[index];
-
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
-        }
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -206,7 +174,6 @@ namespace UnityEngine
             bool wasActive = go.activeInHierarchy;
             Vector3 p = position;
             Quaternion r = rotation;
-            Vector3 s = lossyScale;
             SceneManagement.SceneData scene = root.Owner.OwnerScene;
             Detach();
             if ((object)parent != null)
@@ -221,8 +188,6 @@ namespace UnityEngine
             {
                 position = p;
                 rotation = r;
-                Vector3 ps = (object)_parent == null ? Vector3.one : _parent.lossyScale;
-                _localScale = new Vector3(Div(s.x, ps.x), Div(s.y, ps.y), Div(s.z, ps.z));
             }
             if (go.activeInHierarchy != wasActive)
             {
@@ -250,11 +215,10 @@ namespace UnityEngine
             parent.Children.Add(this);
         }
 
-        internal void SetLocalRaw(Vector3 p, Quaternion r, Vector3 s)
+        internal void SetLocalRaw(Vector3 p, Quaternion r)
         {
             _localPosition = p;
             _localRotation = r;
-            _localScale = s;
         }
 
         internal void ReplaceFrom(Transform old)
@@ -283,22 +247,6 @@ namespace UnityEngine
             }
             return false;
         }
-
-        public Transform Find(string n)
-        {
-            Transform current = this;
-            foreach (string part in n.Split('/'))
-            {
-                current = current.Children.Find(c => c.name == part);
-                if ((object)current == null)
-                {
-                    return null;
-                }
-            }
-            return current;
-        }
-
-        public IEnumerator GetEnumerator() => Children.ToArray().GetEnumerator();
     }
 
     public sealed class RectTransform : Transform
@@ -310,7 +258,5 @@ namespace UnityEngine
         public Vector2 offsetMax { get; set; }
         public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
     }
 }

@@ -1,6 +1,5 @@
 // Part of the plain stand-in for the Unity engine (not Unity's code).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -15,29 +14,23 @@ namespace UnityEngine
         private static Stopwatch _clock = Stopwatch.StartNew();
 
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
-        public static float timeScale { get; set; } = 1f;
 
         public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
 
         internal static void Advance(float realDelta)
         {
             frameCount++;
-            unscaledDeltaTime = realDelta;
-            deltaTime = realDelta * timeScale;
-            unscaledTime += realDelta;
+            deltaTime = realDelta;
             time += deltaTime;
         }
 
         internal static void ResetTime()
         {
             _clock = Stopwatch.StartNew();
-            time = unscaledTime = deltaTime = unscaledDeltaTime = 0f;
+            time = deltaTime = 0f;
             frameCount = 0;
-            timeScale = 1f;
         }
     }
 
@@ -59,19 +52,9 @@ namespace UnityEngine
             Write(Console.Out, string.Empty, message);
         }
 
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
         public static void LogWarning(object message)
         {
             Write(Console.Out, "Warning: ", message);
-        }
-
-        public static void LogWarning(object message, Object context)
-        {
-            LogWarning(message);
         }
 
         public static void LogError(object message)
@@ -79,27 +62,16 @@ namespace UnityEngine
             Write(Console.Error, "Error: ", message);
         }
 
-        public static void LogError(object message, Object context)
-        {
-            LogError(message);
-        }
-
         public static void LogException(Exception exception)
         {
             Write(Console.Error, "Exception: ", exception);
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
         }
     }
 
     public enum SystemLanguage
     {
         English,
-        Russian,
-        Unknown
+        Russian
     }
 
     public enum RuntimePlatform
@@ -145,8 +117,6 @@ namespace UnityEngine
                     : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
             }
         }
-
-        public static string version => "1.0";
 
         public static bool isEditor => false;
 
@@ -302,8 +272,6 @@ namespace UnityEngine
     {
         internal static readonly Dictionary<(string, Type), Object> Cache = new Dictionary<(string, Type), Object>();
 
-        public static Object Load(string path) => Load(path, typeof(GameObject));
-
         public static T Load<T>(string path) where T : Object
         {
             return (T)Load(path, typeof(T));
@@ -344,27 +312,6 @@ namespace UnityEngine
                 Cache[(path, systemTypeInstance)] = asset;
             }
             return asset;
-        }
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(GameObject));
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            return LoadAsync(path, typeof(T));
-        }
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var request = new ResourceRequest();
-            Engine.PendingOps.Add(new KeyValuePair<AsyncOperation, Action>(request, () => request.asset = Load(path, type)));
-            return request;
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var op = new AsyncOperation();
-            Engine.PendingOps.Add(new KeyValuePair<AsyncOperation, Action>(op, () => { }));
-            return op;
         }
     }
 
@@ -435,79 +382,33 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public abstract class PropertyAttribute : Attribute
     {
-        public int order { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute
-    {
     }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-
         public HeaderAttribute(string header)
         {
-            this.header = header;
         }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public class TooltipAttribute : PropertyAttribute
     {
-        public readonly string tooltip;
-
         public TooltipAttribute(string tooltip)
         {
-            this.tooltip = tooltip;
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : PropertyAttribute
-    {
-        public readonly float min;
-        public readonly float max;
-
-        public RangeAttribute(float min, float max)
-        {
-            this.min = min;
-            this.max = max;
-        }
-    }
-
+    // Only the stand-in's own components use it (Canvas and Graphic need a RectTransform); AddComponent honours it.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
+        internal readonly Type Required;
 
-        public RequireComponent(Type requiredComponent, Type requiredComponent2 = null, Type requiredComponent3 = null)
+        public RequireComponent(Type requiredComponent)
         {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class AddComponentMenu : Attribute
-    {
-        public AddComponentMenu(string menuName)
-        {
+            Required = requiredComponent;
         }
     }
 }

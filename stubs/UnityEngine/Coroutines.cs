@@ -2,9 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using System.Net.Http;
-using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -197,34 +194,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float _seconds;
-        private float _end = -1f;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            _seconds = time;
-        }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (_end < 0f)
-                {
-                    _end = Time.realtimeSinceStartup + _seconds;
-                }
-                if (Time.realtimeSinceStartup < _end)
-                {
-                    return true;
-                }
-                _end = -1f;
-                return false;
-            }
-        }
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         private readonly Func<bool> _predicate;
@@ -237,99 +206,41 @@ namespace UnityEngine
         public override bool keepWaiting => !_predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> _completed;
-
         private bool _isDone;
 
         public virtual bool isDone { get { return _isDone; } }
-        public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value(this);
-                }
-                else
-                {
-                    _completed += value;
-                }
-            }
-            remove { _completed -= value; }
-        }
+        public float progress { get; private set; }
 
         internal void Complete()
         {
             progress = 1f;
             _isDone = true;
-            try
-            {
-                _completed?.Invoke(this);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
         }
     }
 
+    // Nothing creates one (there is no Resources.LoadAsync here): the game only tests for the type, so asset is null.
     public class ResourceRequest : AsyncOperation
     {
-        public Object asset { get; internal set; }
+        public Object asset => null;
     }
 
-    public class WWW : CustomYieldInstruction, IDisposable
+    // Nothing in the build creates a WWW (the game only tests for the type, reads these and calls EscapeURL),
+    // so it does no HTTP: the members give plain values.
+    public class WWW
     {
-        private static readonly HttpClient _client = new HttpClient();
-        private readonly Task<byte[]> _task;
+        public string url => string.Empty;
 
-        public WWW(string url)
-        {
-            this.url = url;
-            _task = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)
-                ? Task.Run(() => File.ReadAllBytes(new Uri(url).LocalPath))
-                : _client.GetByteArrayAsync(url);
-        }
+        public bool isDone => false;
 
-        public string url { get; }
+        public float progress => 0f;
 
-        public bool isDone => _task.IsCompleted;
-
-        public float progress => isDone ? 1f : 0f;
-
-        public string error => _task.IsFaulted ? _task.Exception.GetBaseException().Message : (_task.IsCanceled ? "Canceled" : null);
-
-        public byte[] bytes => _task.IsCompletedSuccessfully ? _task.Result : new byte[0];
-
-        public string text => System.Text.Encoding.UTF8.GetString(bytes);
-
-        public override bool keepWaiting => !isDone;
+        public string error => null;
 
         public static string EscapeURL(string s)
         {
             return System.Net.WebUtility.UrlEncode(s);
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

@@ -17,10 +17,6 @@ namespace UnityEngine
         private bool _activeSelf = true;
         private Transform _transform;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] components) : this(name, false, components)
         {
         }
@@ -47,8 +43,6 @@ namespace UnityEngine
 
         public Transform transform => _transform;
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => _activeSelf;
 
         public bool activeInHierarchy
@@ -73,20 +67,7 @@ namespace UnityEngine
             }
         }
 
-        public int layer { get; set; }
-
         public string tag { get; set; } = "Untagged";
-
-        public bool CompareTag(string tag) => this.tag == tag;
-
-        public Scene scene
-        {
-            get
-            {
-                SceneData data = _transform.root.gameObject.OwnerScene;
-                return data != null ? new Scene(data.Handle) : default(Scene);
-            }
-        }
 
         public void SetActive(bool value)
         {
@@ -96,11 +77,6 @@ namespace UnityEngine
             }
             _activeSelf = value;
             RefreshActivation();
-        }
-
-        internal void SetActiveSelfRaw(bool value)
-        {
-            _activeSelf = value;
         }
 
         internal void RefreshActivation()
@@ -153,12 +129,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                if (FindComponent(req.Required) == null)
                 {
-                    if (rt != null && FindComponent(rt) == null)
-                    {
-                        AddComponent(rt);
-                    }
+                    AddComponent(req.Required);
                 }
             }
             Component c;
@@ -199,7 +172,7 @@ namespace UnityEngine
         {
             Transform old = _transform;
             replacement.Owner = this;
-            replacement.SetLocalRaw(old.localPosition, old.localRotation, old.localScale);
+            replacement.SetLocalRaw(old.localPosition, old.localRotation);
             replacement.ReplaceFrom(old);
             Components[Components.IndexOf(old)] = replacement;
             _transform = replacement;
@@ -230,26 +203,12 @@ namespace UnityEngine
             return c;
         }
 
-        public T[] GetComponents<T>()
-        {
-            var result = new List<T>();
-            Collect(typeof(T), false, true, result);
-            return result.ToArray();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            var result = new List<Component>();
-            Collect(type, false, true, result);
-            return result.ToArray();
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
             var result = new List<Component>();
-            Collect(type, true, includeInactive, result);
+            Collect(type, includeInactive, result);
             if (result.Count > 0)
             {
                 return result[0];
@@ -260,7 +219,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var result = new List<T>();
-            Collect(typeof(T), true, includeInactive, result);
+            Collect(typeof(T), includeInactive, result);
             return result.ToArray();
         }
 
@@ -280,7 +239,7 @@ namespace UnityEngine
             return default(T);
         }
 
-        private void Collect<T>(Type type, bool recursive, bool includeInactive, List<T> result)
+        private void Collect<T>(Type type, bool includeInactive, List<T> result)
         {
             if (!includeInactive && !ActiveIgnoringAsset)
             {
@@ -293,12 +252,9 @@ namespace UnityEngine
                     result.Add((T)(object)c);
                 }
             }
-            if (recursive)
+            foreach (Transform child in _transform.Children)
             {
-                foreach (Transform child in _transform.Children)
-                {
-                    child.gameObject.Collect(type, true, includeInactive, result);
-                }
+                child.gameObject.Collect(type, includeInactive, result);
             }
         }
     }

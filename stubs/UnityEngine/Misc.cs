@@ -1,54 +1,33 @@
 // Part of the plain stand-in for the Unity engine (not Unity's code).
 using System;
-using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public class Texture : Object
-    {
-    }
-
-    public class Cubemap : Texture
+    public class Cubemap : Object
     {
     }
 
     public class Material : Object
     {
-        public Material(Material source)
-        {
-            name = source?.name;
-            color = source?.color ?? Color.white;
-        }
-
         internal Material()
         {
         }
-
-        public Color color { get; set; } = Color.white;
     }
 
+    // Resources.Load gives a blank one.
     public class TextAsset : Object
     {
-        public TextAsset() : this(string.Empty)
+        internal TextAsset()
         {
         }
 
-        public TextAsset(string text)
-        {
-            this.text = text;
-        }
-
-        public string text { get; }
-
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
+        public string text => string.Empty;
     }
 
     public enum FogMode
     {
-        Linear = 1,
-        Exponential,
-        ExponentialSquared
+        ExponentialSquared = 3
     }
 
     public static class RenderSettings
@@ -110,7 +89,7 @@ namespace UnityEngine
             {
                 foreach (Behaviour b in Engine.Behaviours)
                 {
-                    if (b is Camera c && c.EnabledState && c.CompareTag("MainCamera"))
+                    if (b is Camera c && c.EnabledState && c.gameObject.tag == "MainCamera")
                     {
                         return c;
                     }
@@ -119,37 +98,22 @@ namespace UnityEngine
             }
         }
 
-        public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
+        // A perspective camera with Unity's default vertical field of view.
+        private const double FieldOfViewDegrees = 60.0;
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 p = transform.InverseTransformPoint(position);
             float aspect = (float)Screen.width / Screen.height;
-            float halfHeight = orthographic ? orthographicSize : Math.Max(p.z, 1e-5f) * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+            float halfHeight = Math.Max(p.z, 1e-5f) * (float)Math.Tan(FieldOfViewDegrees * Math.PI / 360.0);
             return new Vector3(0.5f + p.x / (2f * halfHeight * aspect), 0.5f + p.y / (2f * halfHeight), p.z);
         }
     }
 
+    // No sound data here: a clip (from Resources.Load) has length 0.
     public sealed class AudioClip : Object
     {
-        public float length { get; private set; }
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            return new AudioClip
-            {
-                name = name,
-                samples = lengthSamples,
-                channels = channels,
-                frequency = frequency,
-                length = frequency > 0 ? (float)lengthSamples / frequency : 0f
-            };
-        }
+        public float length => 0f;
     }
 
     // Nothing is heard: isPlaying stays true for the clip's length of game time, and at least for the frame of Play().
@@ -218,23 +182,17 @@ namespace UnityEngine
 
     public sealed class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public enum RenderMode
     {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        ScreenSpaceOverlay
     }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
     }
 
     public sealed class CanvasRenderer : Component
@@ -243,10 +201,8 @@ namespace UnityEngine
 
     public sealed class CanvasGroup : Behaviour
     {
-        public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 }
 
@@ -254,16 +210,12 @@ namespace UnityEngine.Rendering
 {
     public enum AmbientMode
     {
-        Skybox = 0,
-        Trilight = 1,
-        Flat = 3,
-        Custom = 4
+        Skybox = 0
     }
 
     public enum DefaultReflectionMode
     {
-        Skybox,
-        Custom
+        Skybox
     }
 
     public struct SphericalHarmonicsL2
@@ -273,12 +225,8 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.EventSystems
 {
-    public abstract class UIBehaviour : MonoBehaviour
-    {
-    }
-
     // current is the most recently enabled EventSystem; it stays set while disabled (until destroyed).
-    public class EventSystem : UIBehaviour
+    public class EventSystem : MonoBehaviour
     {
         private static EventSystem _current;
 
@@ -295,8 +243,6 @@ namespace UnityEngine.EventSystems
             set { _current = value; }
         }
 
-        public bool IsPointerOverGameObject() => false;
-
         public bool IsPointerOverGameObject(int pointerId) => false;
 
         private void OnEnable()
@@ -305,15 +251,7 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public abstract class BaseInputModule : UIBehaviour
-    {
-    }
-
-    public class StandaloneInputModule : BaseInputModule
-    {
-    }
-
-    public abstract class BaseRaycaster : UIBehaviour
+    public class StandaloneInputModule : MonoBehaviour
     {
     }
 }
@@ -321,7 +259,7 @@ namespace UnityEngine.EventSystems
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : EventSystems.UIBehaviour
+    public abstract class Graphic : MonoBehaviour
     {
         public Color color { get; set; } = Color.white;
 
@@ -329,11 +267,6 @@ namespace UnityEngine.UI
     }
 
     public class Image : Graphic
-    {
-    }
-
-    [RequireComponent(typeof(Canvas))]
-    public class GraphicRaycaster : EventSystems.BaseRaycaster
     {
     }
 }

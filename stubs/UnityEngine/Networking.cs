@@ -40,9 +40,7 @@ namespace UnityEngine.Networking
 
         public string url { get; private set; }
         public DownloadHandler downloadHandler { get; private set; }
-        public long responseCode { get; private set; }
         public string error { get; private set; }
-        public bool isError { get { return error != null; } }
         public bool isDone { get { return _task != null && _task.IsCompleted; } }
         public float downloadProgress { get { return isDone ? 1f : 0f; } }
         public ulong downloadedBytes { get { return (ulong)(downloadHandler.data != null ? downloadHandler.data.Length : 0); } }
@@ -59,7 +57,6 @@ namespace UnityEngine.Networking
             {
                 using (HttpResponseMessage response = await _client.SendAsync(_message()).ConfigureAwait(false))
                 {
-                    responseCode = (long)response.StatusCode;
                     byte[] data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                     downloadHandler.data = data;
                     if ((int)response.StatusCode >= 400)
@@ -83,14 +80,14 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
+        private readonly UnityWebRequest _request;
+
         public UnityWebRequestAsyncOperation(UnityWebRequest request)
         {
-            webRequest = request;
+            _request = request;
         }
 
-        public UnityWebRequest webRequest { get; private set; }
-
-        public override bool isDone { get { return webRequest.isDone; } }
+        public override bool isDone { get { return _request.isDone; } }
     }
 
     public class DownloadHandler
@@ -156,10 +153,8 @@ namespace UnityEngine
 
     public enum DeviceType
     {
-        Unknown,
-        Handheld,
-        Console,
-        Desktop
+        Handheld = 1,
+        Desktop = 3
     }
 
     public static class SystemInfo

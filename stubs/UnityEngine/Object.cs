@@ -1,7 +1,6 @@
 // Part of the plain stand-in for the Unity engine (not Unity's code).
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -25,8 +24,6 @@ namespace UnityEngine
         {
             _name = value;
         }
-
-        public int GetInstanceID() => _instanceId;
 
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
@@ -85,134 +82,6 @@ namespace UnityEngine
                 return;
             }
             SceneManagement.SceneManager.MoveRoot(go, SceneManagement.SceneManager.DontDestroyScene);
-        }
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Clone(original, null, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Clone(original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Clone(original, parent, worldPositionStays);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T clone = (T)Clone(original, null, false);
-            Transform t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            return clone;
-        }
-
-        public static Object Instantiate(Object original) => Clone(original, null, false);
-
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false);
-
-        private static Object Clone(Object original, Transform parent, bool worldPositionStays)
-        {
-            if (IsNull(original))
-            {
-                throw new ArgumentException("The Object you want to instantiate is null.");
-            }
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null)
-            {
-                Object copy = (Object)original.MemberwiseClone();
-                copy._instanceId = ++_nextInstanceId;
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
-            var map = new Dictionary<Object, Object>();
-            GameObject clone = CloneTree(source, map);
-            clone.name = source.name + "(Clone)";
-            foreach (var pair in map)
-            {
-                if (pair.Key is Component c && !(c is Transform && !(c is RectTransform)))
-                {
-                    CopyFields(c, (Component)pair.Value, map);
-                }
-            }
-            clone.IsAsset = false;
-            if ((object)parent != null)
-            {
-                clone.transform.Attach(parent);
-                if (worldPositionStays)
-                {
-                    clone.transform.position = source.transform.position;
-                    clone.transform.rotation = source.transform.rotation;
-                }
-            }
-            else
-            {
-                SceneManagement.SceneManager.AddRoot(clone, null);
-            }
-            clone.RefreshActivation();
-            return original is Component ? map[original] : clone;
-        }
-
-        private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
-        {
-            var go = new GameObject(source.name, true, null);
-            go.IsPlaceholder = source.IsPlaceholder;
-            go.PlaceholderDepth = source.PlaceholderDepth;
-            go.layer = source.layer;
-            go.tag = source.tag;
-            go.SetActiveSelfRaw(source.activeSelf);
-            if (source.transform is RectTransform)
-            {
-                go.AddComponent(typeof(RectTransform));
-            }
-            Transform st = source.transform;
-            go.transform.SetLocalRaw(st.localPosition, st.localRotation, st.localScale);
-            map[source] = go;
-            map[st] = go.transform;
-            foreach (Component c in source.Components)
-            {
-                if (c is Transform || c.IsDestroyed)
-                {
-                    continue;
-                }
-                var copy = (Component)Activator.CreateInstance(c.GetType(), true);
-                go.AttachComponent(copy);
-                map[c] = copy;
-            }
-            foreach (Transform child in st.Children)
-            {
-                GameObject childClone = CloneTree(child.gameObject, map);
-                childClone.IsAsset = false;
-                childClone.transform.Attach(go.transform);
-            }
-            return go;
-        }
-
-        private static void CopyFields(Component source, Component target, Dictionary<Object, Object> map)
-        {
-            if (source is Behaviour sb)
-            {
-                ((Behaviour)target).EnabledFlag = sb.EnabledFlag;
-            }
-            for (Type t = source.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Transform) && t != typeof(Component); t = t.BaseType)
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    object value = f.GetValue(source);
-                    if (value is Object o && map.TryGetValue(o, out Object mapped))
-                    {
-                        value = mapped;
-                    }
-                    f.SetValue(target, value);
-                }
-            }
         }
     }
 }

@@ -40,8 +40,6 @@ namespace UnityEngine.SceneManagement
 
         public bool isLoaded => Data?.IsLoaded ?? false;
 
-        public int rootCount => Data?.Roots.Count ?? 0;
-
         public bool IsValid() => Data != null;
 
         public GameObject[] GetRootGameObjects() => Data?.Roots.ToArray() ?? new GameObject[0];
@@ -170,20 +168,6 @@ namespace UnityEngine.SceneManagement
             RemoveScene(src, dst);
         }
 
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            SceneData data = Find(scene.handle);
-            if (data != null && (object)go.transform.parent == null)
-            {
-                MoveRoot(go, data);
-            }
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            LoadSceneAsync(sceneName, mode);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             SceneData data = NewScene(sceneName, false);
@@ -223,20 +207,6 @@ namespace UnityEngine.SceneManagement
         {
             SceneData data = Find(scene.handle);
             return data != null && data != _dontDestroy && Unload(data, true);
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            SceneData data = Find(scene.handle);
-            if (data == null || data == _dontDestroy)
-            {
-                return null;
-            }
-            var op = new AsyncOperation();
-            Engine.PendingOps.Add(new KeyValuePair<AsyncOperation, Action>(op, () => Unload(data, true)));
-            return op;
         }
 
         private static bool Unload(SceneData data, bool keepOneLoaded)

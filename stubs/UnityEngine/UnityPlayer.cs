@@ -46,11 +46,6 @@ namespace UnityEngine
             }
         }
 
-        public static void Quit()
-        {
-            Application.Quit();
-        }
-
         public static void Reset()
         {
             foreach (SceneData scene in SceneManager.AllScenes())
@@ -140,23 +135,16 @@ namespace UnityEngine
             Time.Advance(realDelta);
             foreach (var op in PendingOps.ToArray())
             {
-                if (op.Key.allowSceneActivation)
+                PendingOps.Remove(op);
+                try
                 {
-                    PendingOps.Remove(op);
-                    try
-                    {
-                        op.Value();
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
-                    op.Key.Complete();
+                    op.Value();
                 }
-                else
+                catch (Exception e)
                 {
-                    op.Key.progress = 0.9f;
+                    Debug.LogException(e);
                 }
+                op.Key.Complete();
             }
             Behaviour[] starts = PendingStarts.ToArray();
             PendingStarts.Clear();
