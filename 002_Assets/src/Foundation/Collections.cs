@@ -20,20 +20,7 @@ namespace PrineFen.Foundation
         }
 
         public int Count { get { return _items.Count; } }
-        public bool IsEmpty { get { return _items.Count == 0; } }
         public T this[int index] { get { return _items[index]; } }
-
-        public bool Contains(T item)
-        {
-            return _items.Contains(item);
-        }
-
-        public T[] ToArray()
-        {
-            var result = new T[_items.Count];
-            _items.CopyTo(result, 0);
-            return result;
-        }
 
         public IEnumerator<T> GetEnumerator()
         {
