@@ -30,6 +30,10 @@ namespace UnityEngine
         public T GetComponent<T>() => Owner.GetComponent<T>();
 
         public T GetComponentInParent<T>(bool includeInactive = false) => Owner.GetComponentInParent<T>(includeInactive);
+
+        public T[] GetComponents<T>() => Owner.FindComponents<T>();
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Owner.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -120,12 +124,14 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component
+    // Local position, rotation and scale; world values through the parents (scale applies before rotation).
+    public class Transform : Component, IEnumerable
     {
         private Transform _parent;
         internal List<Transform> Children = new List<Transform>();
         private Vector3 _localPosition;
         private Quaternion _localRotation = Quaternion.identity;
+        private Vector3 _localScale = Vector3.one;
 
         internal Transform()
         {
@@ -135,29 +141,72 @@ namespace UnityEngine
 
         public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
 
+        public Vector3 localScale { get => _localScale; set => _localScale = value; }
+
+        public Vector3 localEulerAngles => _localRotation.eulerAngles;
+
         public Vector3 position { get => (object)_parent == null ? _localPosition : _parent.TransformPoint(_localPosition); set => _localPosition = (object)_parent == null ? value : _parent.InverseTransformPoint(value); }
 
         public Quaternion rotation { get => (object)_parent == null ? _localRotation : _parent.rotation * _localRotation; set => _localRotation = (object)_parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
 
+        // The product of the scales up the hierarchy (exact without rotated non-uniform scales).
+        internal Vector3 LossyScale => (object)_parent == null ? _localScale : Vector3.Scale(_parent.LossyScale, _localScale);
+
         public Vector3 TransformPoint(Vector3 point)
         {
-            Vector3 v = _localPosition + _localRotation * point;
+            Vector3 v = _localPosition + _localRotation * Vector3.Scale(_localScale, point);
             return (object)_parent == null ? v : _parent.TransformPoint(v);
         }
 
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 v = (object)_parent == null ? point : _parent.InverseTransformPoint(point);
-            return Quaternion.Inverse(_localRotation) * (v - _localPosition);
+            return Vector3.Scale(Inverse(_localScale), Quaternion.Inverse(_localRotation) * (v - _localPosition));
         }
 
-        public Transform parent => _parent;
+        // A zero scale component maps to zero.
+        private static Vector3 Inverse(Vector3 s) => new Vector3(s.x == 0f ? 0f : 1f / s.x, s.y == 0f ? 0f : 1f / s.y, s.z == 0f ? 0f : 1f / s.z);
+
+        // Turns the forward axis to the point and the up axis as near to worldUp as it can.
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 forward = worldPosition - position;
+            if (forward.sqrMagnitude > 0f)
+            {
+                rotation = Quaternion.LookRotation(forward, worldUp);
+            }
+        }
+
+        // Turns position and rotation by angle degrees about the world axis through point.
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        // Setting it keeps the world position, rotation and scale, as SetParent(value) does.
+        public Transform parent { get => _parent; set => SetParent(value); }
 
         public Transform root => (object)_parent == null ? this : _parent.root;
 
         public int childCount => Children.Count;
 
         public Transform GetChild(int index) => Children[index];
+
+        // The children in order (foreach (Transform child in transform)).
+        public IEnumerator GetEnumerator()
+        {
+            for (int i = 0; i < Children.Count; i++)
+            {
+                yield return Children[i];
+            }
+        }
+
+        public void SetParent(Transform parent)
+        {
+            SetParent(parent, true);
+        }
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -174,6 +223,7 @@ namespace UnityEngine
             bool wasActive = go.activeInHierarchy;
             Vector3 p = position;
             Quaternion r = rotation;
+            Vector3 s = LossyScale;
             SceneManagement.SceneData scene = root.Owner.OwnerScene;
             Detach();
             if ((object)parent != null)
@@ -188,6 +238,7 @@ namespace UnityEngine
             {
                 position = p;
                 rotation = r;
+                _localScale = (object)_parent == null ? s : Vector3.Scale(Inverse(_parent.LossyScale), s);
             }
             if (go.activeInHierarchy != wasActive)
             {
@@ -215,10 +266,11 @@ namespace UnityEngine
             parent.Children.Add(this);
         }
 
-        internal void SetLocalRaw(Vector3 p, Quaternion r)
+        internal void SetLocalRaw(Transform from)
         {
-            _localPosition = p;
-            _localRotation = r;
+            _localPosition = from._localPosition;
+            _localRotation = from._localRotation;
+            _localScale = from._localScale;
         }
 
         internal void ReplaceFrom(Transform old)
@@ -249,14 +301,69 @@ namespace UnityEngine
         }
     }
 
+    // The rectangle's size is sizeDelta plus the anchors' share of the parent's rectangle; anchoredPosition is the
+    // pivot's local position from the anchors' reference point (Unity's layout rules, without any layout components).
     public sealed class RectTransform : Transform
     {
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 offsetMin { get; set; }
-        public Vector2 offsetMax { get; set; }
-        public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        private Rect ParentRect => parent is RectTransform p ? p.rect : default(Rect);
+
+        public Rect rect
+        {
+            get
+            {
+                Rect p = ParentRect;
+                float w = p.width * (anchorMax.x - anchorMin.x) + sizeDelta.x;
+                float h = p.height * (anchorMax.y - anchorMin.y) + sizeDelta.y;
+                return new Rect(-pivot.x * w, -pivot.y * h, w, h);
+            }
+        }
+
+        private Vector2 AnchorReference
+        {
+            get
+            {
+                Rect p = ParentRect;
+                float ax = anchorMin.x + (anchorMax.x - anchorMin.x) * pivot.x;
+                float ay = anchorMin.y + (anchorMax.y - anchorMin.y) * pivot.y;
+                return new Vector2(p.x + p.width * ax, p.y + p.height * ay);
+            }
+        }
+
+        public Vector2 anchoredPosition
+        {
+            get { return (Vector2)localPosition - AnchorReference; }
+            set
+            {
+                Vector2 p = AnchorReference + value;
+                localPosition = new Vector3(p.x, p.y, localPosition.z);
+            }
+        }
+
+        public Vector2 offsetMin
+        {
+            get { return anchoredPosition - new Vector2(sizeDelta.x * pivot.x, sizeDelta.y * pivot.y); }
+            set
+            {
+                Vector2 d = value - offsetMin;
+                sizeDelta = sizeDelta - d;
+                anchoredPosition = anchoredPosition + new Vector2(d.x * (1f - pivot.x), d.y * (1f - pivot.y));
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get { return anchoredPosition + new Vector2(sizeDelta.x * (1f - pivot.x), sizeDelta.y * (1f - pivot.y)); }
+            set
+            {
+                Vector2 d = value - offsetMax;
+                sizeDelta = sizeDelta + d;
+                anchoredPosition = anchoredPosition + new Vector2(d.x * pivot.x, d.y * pivot.y);
+            }
+        }
     }
 }

@@ -69,6 +69,9 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
+        // See LayerMask for the layer names.
+        public int layer { get; set; }
+
         public void SetActive(bool value)
         {
             if (IsDestroyed || _activeSelf == value)
@@ -172,7 +175,7 @@ namespace UnityEngine
         {
             Transform old = _transform;
             replacement.Owner = this;
-            replacement.SetLocalRaw(old.localPosition, old.localRotation);
+            replacement.SetLocalRaw(old);
             replacement.ReplaceFrom(old);
             Components[Components.IndexOf(old)] = replacement;
             _transform = replacement;
@@ -189,6 +192,19 @@ namespace UnityEngine
                 }
             }
             return null;
+        }
+
+        internal T[] FindComponents<T>()
+        {
+            var result = new List<T>();
+            foreach (Component c in Components)
+            {
+                if (!c.IsDestroyed && c is T t)
+                {
+                    result.Add(t);
+                }
+            }
+            return result.ToArray();
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));

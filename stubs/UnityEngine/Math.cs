@@ -278,7 +278,7 @@ namespace UnityEngine
             return v + q.w * t + Vector3.Cross(u, t);
         }
 
-        // The same rotation (q and -q included), to within Unity's tolerance.
+        // Dot product close to 1 (so q and -q, the same rotation, are not equal).
         public static bool operator ==(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 0.999999f;
         public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
