@@ -98,16 +98,54 @@ namespace UnityEngine
             }
         }
 
-        // A perspective camera with Unity's default vertical field of view.
-        private const double FieldOfViewDegrees = 60.0;
+        private float? _aspect;
 
+        // A perspective camera looking along its +z, with y up; its transform's scale is not used.
+        public bool orthographic => false;
+
+        // Vertical, in degrees.
+        public float fieldOfView { get; set; } = 60f;
+
+        // Width over height; the screen's until set.
+        public float aspect { get => _aspect ?? (float)Screen.width / Screen.height; set => _aspect = value; }
+
+        public float farClipPlane { get; set; } = 1000f;
+
+        private const float NearClipPlane = 0.3f;
+
+        // Viewport x and y run 0..1 from the bottom left; z is the distance in front of the camera.
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
-            Vector3 p = transform.InverseTransformPoint(position);
-            float aspect = (float)Screen.width / Screen.height;
-            float halfHeight = Math.Max(p.z, 1e-5f) * (float)Math.Tan(FieldOfViewDegrees * Math.PI / 360.0);
+            Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            if (Math.Abs(p.z) < 1e-7f)
+            {
+                return Vector3.zero;
+            }
+            float halfHeight = p.z * HalfHeightPerDistance;
             return new Vector3(0.5f + p.x / (2f * halfHeight * aspect), 0.5f + p.y / (2f * halfHeight), p.z);
         }
+
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            float halfHeight = position.z * HalfHeightPerDistance;
+            var p = new Vector3((position.x - 0.5f) * 2f * halfHeight * aspect, (position.y - 0.5f) * 2f * halfHeight, position.z);
+            return transform.position + transform.rotation * p;
+        }
+
+        // From the near clip plane away from the camera; z is not used.
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, NearClipPlane));
+            return new Ray(origin, origin - transform.position);
+        }
+
+        // Screen points are pixels from the bottom left of the screen.
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            return ViewportPointToRay(new Vector3(position.x / Screen.width, position.y / Screen.height, 0f));
+        }
+
+        private float HalfHeightPerDistance => (float)Math.Tan(fieldOfView * Math.PI / 360.0);
     }
 
     // No sound data here: a clip (from Resources.Load) has length 0.
@@ -193,6 +231,10 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
+
+        public float planeDistance { get; set; } = 100f;
+
+        public Camera worldCamera { get; set; }
     }
 
     public sealed class CanvasRenderer : Component
