@@ -239,6 +239,13 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+        {
+            var result = new List<Component>();
+            Collect(type, includeInactive, result);
+            return result.ToArray();
+        }
+
         public T GetComponentInParent<T>(bool includeInactive = false)
         {
             for (Transform t = _transform; (object)t != null; t = t.parent)

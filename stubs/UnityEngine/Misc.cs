@@ -13,6 +13,8 @@ namespace UnityEngine
         internal Material()
         {
         }
+
+        public Color color { get; set; } = Color.white;
     }
 
     // Resources.Load gives a blank one.
