@@ -185,6 +185,29 @@ namespace UnityEngine
             return n > 0f ? new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n) : identity;
         }
 
+        // Spherical interpolation the short way round; t is clamped to [0, 1].
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            double dot = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+            if (dot < 0.0)
+            {
+                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+                dot = -dot;
+            }
+            double ka = 1.0 - t, kb = t;
+            if (dot < 0.9995)
+            {
+                double angle = Math.Acos(dot);
+                double sin = Math.Sin(angle);
+                ka = Math.Sin((1.0 - t) * angle) / sin;
+                kb = Math.Sin(t * angle) / sin;
+            }
+            var q = new Quaternion((float)(ka * a.x + kb * b.x), (float)(ka * a.y + kb * b.y), (float)(ka * a.z + kb * b.z), (float)(ka * a.w + kb * b.w));
+            float n = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
+        }
+
         internal static Quaternion AngleAxis(float degrees, Vector3 axis)
         {
             Vector3 a = axis.normalized;

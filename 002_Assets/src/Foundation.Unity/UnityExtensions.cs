@@ -19,6 +19,27 @@ namespace PrineFen.Foundation.Unity
             return child;
         }
 
+        // The first T on the component's object or its parents; inactive objects only when asked; when required, none is an error.
+        public static T GetComponentInParent<T>(this Component component, bool includeInactive, bool required) where T : class
+        {
+            for (Transform t = component.transform; t != null; t = t.parent)
+            {
+                if (includeInactive || t.gameObject.activeInHierarchy)
+                {
+                    T result = t.GetComponent<T>();
+                    if (result != null)
+                    {
+                        return result;
+                    }
+                }
+            }
+            if (required)
+            {
+                throw new InvalidOperationException(typeof(T).Name + " not found in the parents of " + component.name);
+            }
+            return null;
+        }
+
         public static void DestroyChildren(this GameObject parent)
         {
             Transform transform = parent.transform;

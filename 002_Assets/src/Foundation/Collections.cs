@@ -3,6 +3,20 @@ using System.Collections.Generic;
 
 namespace PrineFen.Foundation
 {
+    // The shape of the framework's collections.
+    public interface IReadOnlyCollection<T> : IEnumerable<T>
+    {
+        int Count { get; }
+        bool IsEmpty { get; }
+
+        bool Contains(T item);
+        T[] ToArray();
+    }
+
+    public interface IReadOnlyList<T> : System.Collections.Generic.IReadOnlyList<T>
+    {
+    }
+
     // A read-only keyed collection.
     public interface IReadOnlyCollection<TKey, TValue>
     {

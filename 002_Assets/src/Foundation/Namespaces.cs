@@ -7,3 +7,44 @@ namespace PrineFen.Foundation.Serialization
 namespace Foundation
 {
 }
+
+// Namespaces of other framework and game versions that the view and controller files import.
+namespace PrineFen.Foundation.Dialogs
+{
+}
+
+namespace PrineFen.Foundation.Precondition
+{
+}
+
+namespace PrineFen.Foundation.Threading
+{
+}
+
+namespace PrineFen.Infrastructure
+{
+}
+
+namespace PrineFen.Game.Ui
+{
+}
+
+namespace PrineFen.Garrolor.GameLogic
+{
+}
+
+namespace PrineFen.Garrolor.Unity
+{
+}
+
+namespace PrineFen.Garrolor.GameViews
+{
+}
+
+namespace Garrolor.Game.Map
+{
+}
+
+namespace Garrolor.Game.GameViewCommon
+{
+}

@@ -3,6 +3,7 @@ using UnityEngine;
 
 using PrineFen.Foundation;
 using PrineFen.Foundation.Unity;
+using Garrolor.Game.Resources;
 
 
 namespace Garrolor.Game

@@ -259,7 +259,7 @@ namespace Garrolor.Game
 
             IUserInfo userInfo = _gameInfo.Users.GetValue(model.UserId);
 
-            bool isEnemy = _gameInfo.Users.CanAttack(model.UserId) && _gameInfo.Users.GetRelation(model.UserId) != UserRelation.None;
+            bool isEnemy = _gameInfo.Users.CanAttack(model.UserId) && _gameInfo.Users.GetRelation(model.UserId) != UserRelationTypeId.None;
             bool isUserUnderShield = (userInfo != null) && userInfo.Realm.IsUnderShieldProtection;
 
             // modify frame

@@ -77,7 +77,7 @@ namespace Garrolor.Game
             Vector3 tileBasementSpot = UnityTileHelpers.CalcTileBasementPosition3d(_gameInfo.Map, _task.TargetTile);
             Vector3 pos = transform.parent.TransformPoint(tileBasementSpot + _tileOffset);
 
-            var targetPointResourceId = _gameResources.ResourceTypes.GetObjectTypeId(ObjectTypeId.ForwardRushTeleport);
+            var targetPointResourceId = _gameResources.GetObjectTypeId(ObjectTypeId.ForwardRushTeleport);
             _targetPointResource = _gameResources.GetResource(targetPointResourceId);
 
             _targetPointResource.ParentTransform = gameObject.transform;

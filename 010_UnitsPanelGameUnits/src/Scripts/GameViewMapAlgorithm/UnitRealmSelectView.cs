@@ -145,7 +145,7 @@ namespace Garrolor.Game
                     Vector3 tileBasementSpot = UnityTileHelpers.CalcTileBasementPosition3d(_gameInfo.Map, tile.Position);
                     Vector3 pos              = transform.parent.TransformPoint(tileBasementSpot + _tileOffset);
 
-                    var const21Id = _gameResources.ResourceTypes.GetObjectTypeId(ObjectTypeId.ConstView22x13);
+                    var const21Id = _gameResources.GetObjectTypeId(ObjectTypeId.ConstView22x13);
                     var resourseSpot = _gameResources.GetResource(const21Id);
                     var materialComp = resourseSpot.RootTransform.GetComponent<MeshRenderer>();
 

@@ -61,7 +61,104 @@ namespace Garrolor.Game {
 
         FireballEffect,
 
-        MoveInstantlyPoint
+        MoveInstantlyPoint,
+
+        ResourceBox,
+
+        WorldHexRelationSign,
+
+        ForwardRushTeleport,
+
+        ConstView22x13,
+
+        LargeExplosionRight,
+
+        Melee2EffectLeft,
+
+        Melee2EffectRight,
+
+        LeftSideUnitGroupRootView,
+
+        RightSideUnitGroupRootView,
+
+        BackgroundHighlightSide,
+
+        BackgroundHighlightSideDamaged,
+
+        DamageForeground,
+
+        DangerForeground,
+
+        // Other versions' names.
+        Selection_Tile = TileSelection,
+
+        Selection_WorldTile = WorldTileSelection,
+
+        WorldGarrolorSelection = WorldTileSelection,
+
+        Troopers = WorldUnit,
+
+        Hero = WorldHero,
+
+        Water = MapWater,
+
+        WaterTileBump = MapWater,
+
+        Storage = SubtileStorage,
+
+        Scaffoldings = SubtileScaffolding,
+
+        ScaffoldingConstruction = SubtileScaffolding,
+
+        BuildingConstruction = SubtileScaffolding,
+
+        AutomaticScaffolding = TileScaffolding,
+
+        RoadScaffoldings = TileScaffolding,
+
+        RoadScaffholdings = TileScaffolding,
+
+        WallScaffoldings = WallsScaffolding,
+
+        DestroyBuildingScaffoldings = DestroyBuildingEffect,
+
+        AutoBattleBuildingDestruction = DestroyBuildingEffect,
+
+        BattleFog = TileBattleDust,
+
+        BattleEffectFogTypeId = TileBattleDust,
+
+        BattleGroupFriendly = AutoBattleFriendlyGroup,
+
+        BattleGroupEnemy = AutoBattleEnemyGroup,
+
+        MapUnitWaypointSmall = UnitRouteSegment,
+
+        RouteWaypointSmall = UnitRouteSegment,
+
+        MapUnitWaypointBig = UnitRouteSegmentNode,
+
+        RouteWaypointBig = UnitRouteSegmentNode,
+
+        RealmSelectPointHigLite = UnitRealmSelectSegment,
+
+        RealmDamageRangeIntermediateSelection = DamageRangeIntermediateSelection,
+
+        RealmDamageRangeFinalSelection = DamageRangeFinalSelection,
+
+        BattleEffectWallDamageTypeId = WallExplosionEffect,
+
+        BattleEffectFriendlyUnitExplosionTypeId = FriendlyUnitExplosionEffect,
+
+        BattleEffectEnemyUnitExplosionTypeId = EnemyUnitExplosionEffect,
+
+        AutoBattleArrowRound = ArrowEffect,
+
+        BattleEffectArrowTypeId = ArrowEffect,
+
+        AutoBattleFireballRound = FireballEffect,
+
+        BattleEffectFireballTypeId = FireballEffect
         
 
     }

@@ -5,7 +5,14 @@ namespace Garrolor.Game {
 
         DefaultOutCircle,
 
-        Warning
+        Warning,
+
+        // Other versions' names.
+        WhiteColor = DefaultInerCircle,
+
+        GrayColor = DefaultOutCircle,
+
+        RedColor = Warning
 
     }
 

@@ -9,7 +9,18 @@ namespace Garrolor.Game {
 
         Warning,
 
-        DefaultTransperent
+        DefaultTransperent,
+
+        // Other versions' names.
+        Route = Default,
+
+        Direction = DefaultPreview,
+
+        HighlightDirection = Highlight,
+
+        WarningDirection = Warning,
+
+        LastPoint = DefaultTransperent
 
     }
 

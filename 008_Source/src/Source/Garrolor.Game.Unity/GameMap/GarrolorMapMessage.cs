@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using Garrolor.Game.Resources;
+using PrineFen.Foundation.Unity;
 
 
 namespace Garrolor.Game

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
 using UnityEngine;
 
 namespace Garrolor.Game

@@ -2,6 +2,7 @@ using System;
 using PrineFen.Foundation;
 using PrineFen.Foundation.Unity;
 using UnityEngine;
+using Object = System.Object;
 
 namespace Garrolor.Game
 {

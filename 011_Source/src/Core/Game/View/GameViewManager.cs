@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using PrineFen.Foundation;
 using PrineFen.Foundation.Unity;
 using UnityEngine;
+using Object = System.Object;
 
 namespace Garrolor.Game
 {

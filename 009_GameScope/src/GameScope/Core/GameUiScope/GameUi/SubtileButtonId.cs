@@ -22,5 +22,22 @@ namespace Garrolor.Game
         Blacksmith = 14,
         PalaceRealmUpgrade = 15,
         Embassy = 16,
+        BuildMenuSwitch = 17,
+        UpgradeRoadsMenuSwitch = 18,
+
+        // Other versions' names.
+        Construct = Build,
+        Primary = Build,
+        Choose = SwitchIncome,
+        Income = SwitchIncome,
+        DestroyBuilding = Destroy,
+        DevelopRealm = TrainUnit,
+        HeroTrain = TrainHero,
+        RoadsUpgrade = UpgradeRoads,
+        RealmStatsUpgrade = PalaceRealmUpgrade,
+        Diplomacy = Embassy,
+        Stora = Storage,
+        ClaimResource = Upgrade,
+        AddResource = Upgrade,
     }
 }

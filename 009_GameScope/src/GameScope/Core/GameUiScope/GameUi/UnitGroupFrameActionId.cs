@@ -10,5 +10,10 @@ namespace Garrolor.Game
         CaptureTile = 2,
         ChoosingRealmLocation = 3,
         Chat = 4,
+
+        // Other versions' names.
+        Capture = CaptureTile,
+        ChooseTileLocation = ChoosingRealmLocation,
+        CreateGroupChat = Chat,
     }
 }

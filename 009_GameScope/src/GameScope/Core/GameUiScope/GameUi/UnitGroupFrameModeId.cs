@@ -12,5 +12,15 @@ namespace Garrolor.Game
         ChoosingRealmLocation = 4,
         UnderShieldProtection = 5,
         Chat = 6,
+
+        // Other versions' names.
+        None = Default,
+        Transfer = Merge,
+        Assault = Attack,
+        Attacked = Attack,
+        PlaceHero = ChoosingRealmLocation,
+        Untouchable = UnderShieldProtection,
+        Shield = UnderShieldProtection,
+        ReadChat = Chat,
     }
 }

@@ -127,6 +127,12 @@ namespace Garrolor.Game
 			_children.Clear();
 		}
 
+		// The tile view goes back to the pool: its children leave it.
+		public void Release()
+		{
+			Clear();
+		}
+
 		public void CopyTo(T[] array, int arrayIndex)
 		{
 			_children.CopyTo(array, arrayIndex);

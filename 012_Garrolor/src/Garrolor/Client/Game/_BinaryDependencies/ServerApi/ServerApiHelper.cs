@@ -13,7 +13,7 @@ namespace Garrolor.Game
 
         internal static void InitializeBuildCodeValue()
         {
-            var textAsset = Resources.Load<TextAsset>(BuildCodeResourceName);
+            var textAsset = UnityEngine.Resources.Load<TextAsset>(BuildCodeResourceName);
             if (textAsset == null || !int.TryParse(textAsset.text, out _buildCodeValue))
             {
                 Debug.LogWarning($"Can't load buildCode file :'{BuildCodeResourceName}' from resources");

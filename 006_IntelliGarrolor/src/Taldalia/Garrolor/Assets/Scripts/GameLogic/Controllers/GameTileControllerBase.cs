@@ -7,7 +7,6 @@ using PrineFen.Garrolor.GameLogic;
 using PrineFen.Garrolor.Unity;
 using PrineFen.Garrolor.GameViews;
 using UnityEngine;
-using KeyCode = PrineFen.Foundation.KeyCode;
 
 namespace Garrolor.Game
 {

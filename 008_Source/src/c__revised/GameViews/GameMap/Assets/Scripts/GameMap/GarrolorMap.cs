@@ -5,7 +5,7 @@ using PrineFen.Foundation.Unity;
 
 namespace Garrolor.Game
 {
-	class GarrolorMap : GarrolorMapView<IGarrolorTileView>
+	class GarrolorMap : GarrolorMapView<IGarrolorTileView>, IGarrolorMapView
 	{
 		const int _waterTileSize = 10;
 

@@ -1,0 +1,8 @@
+using System;
+
+namespace Garrolor.Game
+{
+    public interface IAutoBattleView : IMvcView<UnitBattle>, IMvcView, IDisposable
+    {
+    }
+}

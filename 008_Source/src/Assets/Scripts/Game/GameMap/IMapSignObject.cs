@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+    public interface IMapSignObject : IMapObject
+    {
+    }
+
+    public interface IMapRangeItem : IMapObject
+    {
+    }
+}

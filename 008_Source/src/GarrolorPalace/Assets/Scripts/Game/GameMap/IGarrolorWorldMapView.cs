@@ -1,0 +1,10 @@
+namespace Garrolor.Game
+{
+    public interface IGarrolorWorldMapView : ITileMapView<IGarrolorWorldTileView>
+    {
+    }
+
+    public interface IGarrolorWorldTileView : ITileView
+    {
+    }
+}

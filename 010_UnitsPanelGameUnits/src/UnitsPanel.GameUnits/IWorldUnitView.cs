@@ -1,0 +1,16 @@
+namespace Garrolor.Game
+{
+  /// <summary>
+  /// Unit view on world map.
+  /// </summary>
+  public interface IWorldUnitView : IUnitView
+  {
+  }
+
+  /// <summary>
+  /// Unit Manager of the world map.
+  /// </summary>
+  public interface IWorldUnitViewManager : IUnitViewManager<IWorldUnitView>
+  {
+  }
+}
