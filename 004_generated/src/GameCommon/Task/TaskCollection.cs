@@ -36,4 +36,12 @@ namespace Garrolor.Game
 			}
 		}
 	}
+
+	public sealed class UnitRouteTaskCollection : TaskCollection<UnitRoute, UnitRouteData>
+	{
+		public UnitRouteTaskCollection(Func<UnitRouteData, long, UnitRoute> factory)
+			: base(factory)
+		{
+		}
+	}
 }

@@ -5,7 +5,7 @@ namespace Garrolor.Game
 {
 	public sealed class TaskManager : IDisposable
 	{
-		public TaskCollection<UnitRoute, UnitRouteData> Routes { get; }
+		public UnitRouteTaskCollection Routes { get; }
 		public TaskCollection<UnitNpcRoute, UnitNpcRouteData> NpcRoutes { get; }
 		public TaskCollection<UnitMerge, UnitMergeData> Merges { get; }
 		public TaskCollection<UnitCapture, UnitCaptureData> Captures { get; }
@@ -23,7 +23,8 @@ namespace Garrolor.Game
 
 		internal TaskManager(TileMap map, UnitGroupManager groups)
 		{
-			Routes = Add(new TaskCollection<UnitRoute, UnitRouteData>((d, t) => new UnitRoute(groups, d, t)));
+			Routes = new UnitRouteTaskCollection((d, t) => new UnitRoute(groups, d, t));
+			Add(Routes);
 			NpcRoutes = Add(new TaskCollection<UnitNpcRoute, UnitNpcRouteData>((d, t) => new UnitNpcRoute(groups, d, t)));
 			Merges = Add(new TaskCollection<UnitMerge, UnitMergeData>((d, t) => new UnitMerge(groups, d, t)));
 			Captures = Add(new TaskCollection<UnitCapture, UnitCaptureData>((d, t) => new UnitCapture(groups, d, t)));

@@ -15,6 +15,11 @@ namespace Garrolor.Game
 		RewardInfo Reward { get; }
 	}
 
+	public interface IBonusChestCollection : IRemoteObjectEvents<IBonusChest>
+	{
+		IBonusChest this[TileId position] { get; }
+	}
+
 	public sealed class MapSign : RemoteObject, IMapSign
 	{
 		private readonly TileMap _map;
@@ -88,7 +93,7 @@ namespace Garrolor.Game
 		}
 	}
 
-	public sealed class BonusChestCollection : RemoteObjectCollection<IBonusChest, BonusChestData>
+	public sealed class BonusChestCollection : RemoteObjectCollection<IBonusChest, BonusChestData>, IBonusChestCollection
 	{
 		private readonly TileMap _map;
 
@@ -108,6 +113,16 @@ namespace Garrolor.Game
 				}
 			}
 			return null;
+		}
+
+		// The chest on the tile at the position, if any.
+		public IBonusChest this[TileId position]
+		{
+			get
+			{
+				var tile = _map.GetValue(position);
+				return tile != null ? GetBonusChest(tile.Id) : null;
+			}
 		}
 
 		protected override IBonusChest CreateObject(BonusChestData data, long timestamp)
