@@ -45,6 +45,7 @@ namespace Garrolor.Game
 
 		public bool IsNetural { get { return UserId == 0; } }
 		public bool IsNeturalCamp { get { return BuildingType == TileBuildingId.NeutralCamp; } }
+		public bool IsNeutralPalace { get { return BuildingType == TileBuildingId.NeutralPalace; } }
 		public bool IsPassable { get { return _type != TileTypeId.Water && _type != TileTypeId.Unreachable && _type != TileTypeId.Undefined; } }
 
 		// A tile the map knows only by position, not yet sent by the server.
@@ -60,6 +61,13 @@ namespace Garrolor.Game
 		{
 			_map = map;
 			SyncTile(data);
+		}
+
+		// The tile this one belongs to (ParentTileId), if it is known.
+		public bool TryGetParentTile(out TileInfo parent)
+		{
+			parent = ParentTileId != 0 ? _map.GetValue(ParentTileId) : null;
+			return parent != null;
 		}
 
 		public TileInfo GetNeighbor(int side)

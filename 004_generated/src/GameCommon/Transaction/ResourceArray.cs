@@ -136,6 +136,43 @@ namespace Garrolor.Game
 			return new ResourceArray(values);
 		}
 
+		// The lists are kept sorted by type without zero amounts, so equal arrays list the same values in order.
+		public static bool operator ==(ResourceArray a, ResourceArray b)
+		{
+			if (a.Count != b.Count)
+			{
+				return false;
+			}
+			for (int i = 0; i < a.Count; ++i)
+			{
+				if (a[i].Type != b[i].Type || a[i].Value != b[i].Value)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public static bool operator !=(ResourceArray a, ResourceArray b)
+		{
+			return !(a == b);
+		}
+
+		public override bool Equals(object obj)
+		{
+			return obj is ResourceArray && this == (ResourceArray)obj;
+		}
+
+		public override int GetHashCode()
+		{
+			int hash = 0;
+			for (int i = 0; i < Count; ++i)
+			{
+				hash = hash * 31 + ((int)_values[i].Type << 20 ^ _values[i].Value);
+			}
+			return hash;
+		}
+
 		// As GameRules.IsStorageResource.
 		private static bool IsStorageResource(ResourceTypeId type)
 		{

@@ -65,6 +65,13 @@ namespace Garrolor.Game
 			base.OnObjectRemoved(obj);
 		}
 
+		// Whether the unit is this collection's object of its id.
+		public bool Contains(T unit)
+		{
+			T known;
+			return unit != null && TryGetValue(unit.Id, out known) && known == unit;
+		}
+
 		public ReadOnlyList<T> Select(TileId position)
 		{
 			Dictionary<int, T> map;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Garrolor.Game
 {
@@ -11,7 +12,7 @@ namespace Garrolor.Game
 		public UnitGroup Group { get { return _group; } }
 
 		private int _targetGroupId;
-		public UnitGroup TargetGroup { get { return _groupManager.GetValue(_targetGroupId); } }
+		public UnitGroup TargetGroup { get { return _groupManager != null ? _groupManager.GetValue(_targetGroupId) : null; } }
 
 		private TileId _initialPosition;
 		public TileId InitialPosition { get { return _initialPosition; } }
@@ -29,6 +30,14 @@ namespace Garrolor.Game
 			_targetPosition = targetPosition;
 			SetPosition(group.Position);
 			AssignGroup(group);
+		}
+
+		// A task of no group yet, e.g. a route shown before it is sent.
+		protected UnitTask(TileId initialPosition, TileId targetPosition)
+		{
+			_initialPosition = initialPosition;
+			_targetPosition = targetPosition;
+			SetPosition(initialPosition);
 		}
 
 		protected UnitTask(UnitGroupManager groupManager, UnitTaskData data, long timestamp)
@@ -77,15 +86,20 @@ namespace Garrolor.Game
 		private TileId[] _path;
 		public TileId[] Path { get { return _path; } }
 		public int Count { get { return _path.Length; } }
-		public TileId this[int index] { get { return _path[index]; } }
+		public UnitRouteWaypoint this[int index] { get { return _waypoints[index]; } }
+		private UnitRouteWaypoint[] _waypoints;
+
+		public UnitGroup Owner { get { return Group; } }
 
 		private UnitRouteStopReasonId _stopReason = UnitRouteStopReasonId.None;
 		public UnitRouteStopReasonId StopReason { get { return _stopReason; } }
 
 		// The task's position is where the group is on the path; off the path it counts as the start.
-		private int CurrentIndex { get { return Math.Max(0, Array.IndexOf(_path, Position)); } }
-		public TileId CurrentTile { get { return _path.Length > 0 ? _path[CurrentIndex] : Position; } }
-		public TileId NextTile { get { return _path.Length > 0 ? _path[Math.Min(CurrentIndex + 1, _path.Length - 1)] : Position; } }
+		public int CurrentWaypointIndex { get { return Math.Max(0, Array.IndexOf(_path, Position)); } }
+		public TileId CurrentTile { get { return _path.Length > 0 ? _path[CurrentWaypointIndex] : Position; } }
+		public TileId NextTile { get { return _path.Length > 0 ? _path[Math.Min(CurrentWaypointIndex + 1, _path.Length - 1)] : Position; } }
+		public TileId[] PathLeft { get { return _path.Skip(CurrentWaypointIndex).ToArray(); } }
+		public TileId StartTile { get { return _path.Length > 0 ? _path[0] : InitialPosition; } }
 		public TileId EndTile { get { return _path.Length > 0 ? _path[_path.Length - 1] : TargetPosition; } }
 
 		public override UnitTaskTypeId Type { get { return UnitTaskTypeId.Move; } }
@@ -93,7 +107,20 @@ namespace Garrolor.Game
 		internal UnitRoute(UnitGroupManager groupManager, UnitGroup group, TileId[] path)
 			: base(groupManager, group, null, path.Length > 0 ? path[path.Length - 1] : group.Position)
 		{
+			SetPath(path);
+		}
+
+		// A route of no group: the path shown before the group is sent along it.
+		public UnitRoute(TileId[] path)
+			: base(path.Length > 0 ? path[0] : TileId.Invalid, path.Length > 0 ? path[path.Length - 1] : TileId.Invalid)
+		{
+			SetPath(path);
+		}
+
+		private void SetPath(TileId[] path)
+		{
 			_path = path;
+			_waypoints = Array.ConvertAll(path, position => new UnitRouteWaypoint { Position = position });
 		}
 
 		internal UnitRoute(UnitGroupManager groupManager, UnitRouteData data, long timestamp)
@@ -112,6 +139,7 @@ namespace Garrolor.Game
 		{
 			_stopReason = data.StopReason;
 			var route = data.Route ?? new UnitRouteWaypoint[0];
+			_waypoints = route;
 			_path = new TileId[route.Length];
 			for (int i = 0; i < route.Length; ++i)
 			{
@@ -184,6 +212,16 @@ namespace Garrolor.Game
 		public BattleState State { get { return _data != null ? _data.State : default(BattleState); } }
 		public BattleResult Result { get { return _data != null ? _data.Result : null; } }
 		public bool PreparationEnded { get { return IsInitialized && ElapsedTime >= PreparationTime; } }
+		public BattleResultStatusId ResultStatus { get { return Result != null ? Result.Status : BattleResultStatusId.Unknown; } }
+		public TileId AttackerPosition { get { return InitialPosition; } }
+		public TileId DefenderPosition { get { return TargetPosition; } }
+		public int UnitCount { get { return GetUnitCount(State.ArmyState); } }
+		public int TargetUnitCount { get { return GetUnitCount(State.TargetArmyState); } }
+
+		public int GetAttackerUserId()
+		{
+			return UserId;
+		}
 
 		public override UnitTaskTypeId Type { get { return UnitTaskTypeId.Attack; } }
 
@@ -209,6 +247,11 @@ namespace Garrolor.Game
 		{
 			base.SyncState(data);
 			_data = data as UnitBattleData;
+		}
+
+		private static int GetUnitCount(BattleArmyState army)
+		{
+			return army == null ? 0 : (army.Units ?? new int[0]).Sum() + (army.Heroes ?? new int[0]).Sum();
 		}
 	}
 }
