@@ -47,7 +47,7 @@ namespace Garrolor.Game
 		public static Vector3 CalcTileBasementPosition3d(TileMap map, TileId tilePosition)
 		{
 			Vector2 point = default(Vector2);
-			map.CalcTilePosition(tilePosition, ref point.x, ref point.y);
+			map.CalcTilePosition(tilePosition, out point.x, out point.y);
 			return Tile2UnityPosition(point, UnityTileHelpers.DefaultTileBasementY);
 		}
 		#endregion

@@ -59,6 +59,20 @@ namespace Garrolor.Game
 			return new ResourceArray();
 		}
 
+		// True when some of the resources fit in the realm's free storage room.
+		public bool CanCollectResources(ResourceArray resources)
+		{
+			var collected = resources.CalculateResourcesExcess(TotalStorageCapacity - StorageFilling);
+			for (int i = 0; i < collected.Count; ++i)
+			{
+				if (collected[i].Value > 0)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
 		public TileId[] GetAllStoragesPositions()
 		{
 			var positions = new List<TileId>();

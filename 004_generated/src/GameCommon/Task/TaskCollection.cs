@@ -44,4 +44,34 @@ namespace Garrolor.Game
 		{
 		}
 	}
+
+	public sealed class UnitBattleTaskCollection : TaskCollection<UnitBattle, UnitBattleData>
+	{
+		private readonly TileMap _map;
+
+		public UnitBattleTaskCollection(TileMap map, Func<UnitBattleData, long, UnitBattle> factory)
+			: base(factory)
+		{
+			_map = map;
+		}
+
+		// A battle is fought on the tile: attacking from it or onto it.
+		public bool ContainsTile(TileId position)
+		{
+			foreach (var battle in this)
+			{
+				if (battle.InitialPosition == position || battle.TargetPosition == position)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public bool ContainsBuildingInBattle(int buildingId)
+		{
+			var building = _map.Buildings.GetValue(buildingId);
+			return building != null && ContainsTile(building.Position);
+		}
+	}
 }

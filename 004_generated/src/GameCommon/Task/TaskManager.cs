@@ -9,7 +9,7 @@ namespace Garrolor.Game
 		public TaskCollection<UnitNpcRoute, UnitNpcRouteData> NpcRoutes { get; }
 		public TaskCollection<UnitMerge, UnitMergeData> Merges { get; }
 		public TaskCollection<UnitCapture, UnitCaptureData> Captures { get; }
-		public TaskCollection<UnitBattle, UnitBattleData> Battles { get; }
+		public UnitBattleTaskCollection Battles { get; }
 		public TaskCollection<UnitSpawn, UnitSpawnData> UnitSpawns { get; }
 		public TaskCollection<HeroSpawn, HeroSpawnData> HeroSpawns { get; }
 		public TaskCollection<UnitUpgrade, UnitUpgradeData> UnitUpgrades { get; }
@@ -28,7 +28,8 @@ namespace Garrolor.Game
 			NpcRoutes = Add(new TaskCollection<UnitNpcRoute, UnitNpcRouteData>((d, t) => new UnitNpcRoute(groups, d, t)));
 			Merges = Add(new TaskCollection<UnitMerge, UnitMergeData>((d, t) => new UnitMerge(groups, d, t)));
 			Captures = Add(new TaskCollection<UnitCapture, UnitCaptureData>((d, t) => new UnitCapture(groups, d, t)));
-			Battles = Add(new TaskCollection<UnitBattle, UnitBattleData>((d, t) => new UnitBattle(groups, d, t)));
+			Battles = new UnitBattleTaskCollection(map, (d, t) => new UnitBattle(groups, d, t));
+			Add(Battles);
 			UnitSpawns = Add(new TaskCollection<UnitSpawn, UnitSpawnData>((d, t) => new UnitSpawn(map, d, t)));
 			HeroSpawns = Add(new TaskCollection<HeroSpawn, HeroSpawnData>((d, t) => new HeroSpawn(map, d, t)));
 			UnitUpgrades = Add(new TaskCollection<UnitUpgrade, UnitUpgradeData>((d, t) => new UnitUpgrade(map, d, t)));

@@ -1,9 +1,9 @@
 namespace Garrolor.Game
 {
-	// A task on a tile: road building. It is the task of the tile it stands on.
+	// A task on a tile: road building, the task of the tile it stands on; or a building's task (TileBuildingTask).
 	public abstract class TileTask : Task
 	{
-		private readonly TileMap _map;
+		protected readonly TileMap _map;
 		private TileInfo _owner;
 		public TileInfo Tile { get { return _map.GetValue(Position); } }
 
@@ -42,7 +42,7 @@ namespace Garrolor.Game
 			base.Dispose(disposing);
 		}
 
-		private void AttachToTile()
+		protected virtual void AttachToTile()
 		{
 			var tile = _map.GetValue(Position);
 			if (tile != null)
@@ -72,20 +72,18 @@ namespace Garrolor.Game
 
 	// A task run by a building: its construction, unit and hero spawns, unit and realm upgrades.
 	// It is the building's task, or waits in its queue while another one runs.
-	public abstract class TileBuildingTask : Task
+	public abstract class TileBuildingTask : TileTask
 	{
-		private readonly TileMap _map;
 		private TileBuilding _owner;
 
 		private int _buildingId;
 		public ITileBuilding Building { get { return _map.Buildings.GetValue(_buildingId) ?? _owner; } }
 
 		protected TileBuildingTask(TileMap map, TileBuildingTaskData data, long timestamp)
-			: base(data, timestamp)
+			: base(map, data, timestamp)
 		{
-			_map = map;
 			_buildingId = data.BuildingId;
-			AttachToBuilding();
+			AttachToTile();
 		}
 
 		internal void AttachTo(TileBuilding building)
@@ -102,17 +100,17 @@ namespace Garrolor.Game
 		{
 			base.SyncState(data);
 			_buildingId = ((TileBuildingTaskData)data).BuildingId;
-			AttachToBuilding();
+			AttachToTile();
 		}
 
 		protected override void Dispose(bool disposing)
 		{
-			AttachTo(null);
+			AttachTo((TileBuilding)null);
 			base.Dispose(disposing);
 		}
 
-		// A building the server has not sent yet keeps the one the task is on.
-		private void AttachToBuilding()
+		// It stands on its building, not on the tile. A building the server has not sent yet keeps the one the task is on.
+		protected override void AttachToTile()
 		{
 			var building = _map.Buildings.GetValue(_buildingId) as TileBuilding;
 			if (building != null)

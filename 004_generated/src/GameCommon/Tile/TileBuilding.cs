@@ -14,6 +14,7 @@ namespace Garrolor.Game
 		TileBuildingTask Task { get; }
 		bool IsTaskAssigned { get; }
 		TileBuildingTask[] QueuedTasks { get; }
+		int Seed { get; }
 	}
 
 	public interface ITileBuildingCollection : IRemoteObjectEvents<ITileBuilding>, IEnumerable<ITileBuilding>
@@ -37,6 +38,8 @@ namespace Garrolor.Game
 		public TileId Position { get { return _map.GetPosition(_data.TileId); } }
 		public int UserId { get { var tile = Tile; return tile != null ? tile.UserId : 0; } }
 		public TileBuildingTask[] QueuedTasks { get { return _queue.ToArray(); } }
+		// The building's look varies with its tile's seed.
+		public int Seed { get { var tile = Tile; return tile != null ? tile.Seed : 0; } }
 
 		internal TileBuilding(TileMap map, TileBuildingInfoData data, long timestamp)
 			: base(data, timestamp)

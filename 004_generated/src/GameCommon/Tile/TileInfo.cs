@@ -46,6 +46,12 @@ namespace Garrolor.Game
 		public bool IsNetural { get { return UserId == 0; } }
 		public bool IsNeturalCamp { get { return BuildingType == TileBuildingId.NeutralCamp; } }
 		public bool IsNeutralPalace { get { return BuildingType == TileBuildingId.NeutralPalace; } }
+		// A tile the server has sent; the others are only known by their position.
+		public bool IsEnabled { get { return _data != null; } }
+		public bool IsStronghold { get { return IsCapital || BuildingType == TileBuildingId.Stronghold; } }
+		// A tile runs one task at a time, its roads; its building keeps the queue.
+		public TileTask[] QueuedTasks { get { return new TileTask[0]; } }
+
 		public bool IsPassable { get { return _type != TileTypeId.Water && _type != TileTypeId.Unreachable && _type != TileTypeId.Undefined; } }
 
 		// A tile the map knows only by position, not yet sent by the server.
@@ -68,6 +74,16 @@ namespace Garrolor.Game
 		{
 			parent = ParentTileId != 0 ? _map.GetValue(ParentTileId) : null;
 			return parent != null;
+		}
+
+		public void CalcPosition(ref float x, ref float y)
+		{
+			_map.CalcTilePosition(_position, out x, out y);
+		}
+
+		public void CalcVertexPosition(byte vertexId, out float x, out float y)
+		{
+			TileHelpers.GetTileVertexPosition(_position, _map.PivotTileId, vertexId, out x, out y);
 		}
 
 		public TileInfo GetNeighbor(int side)
@@ -317,7 +333,7 @@ namespace Garrolor.Game
 		// A task the server knows, of the tile or of its building.
 		public bool BeginBoostTask(Task task)
 		{
-			if (task is TileTask)
+			if (task is TileTask && !(task is TileBuildingTask))
 			{
 				if (task != Task || !task.IsInitialized || IsLocked)
 				{
@@ -331,7 +347,7 @@ namespace Garrolor.Game
 
 		public bool EndBoostTask(bool success, Task task)
 		{
-			if (task is TileTask)
+			if (task is TileTask && !(task is TileBuildingTask))
 			{
 				SetLocked(false);
 				return success;

@@ -45,6 +45,34 @@ namespace Garrolor.Game
 			return GetValue(position.GetNeighborId(side));
 		}
 
+		// The tile that positions on the map are measured from: the middle of the map.
+		public TileId PivotTileId
+		{
+			get { return new TileId((MaxRect.Min.X + MaxRect.Max.X) / 2, (MaxRect.Min.Y + MaxRect.Max.Y) / 2); }
+		}
+
+		// The map that groups move over: this one.
+		public TileMap MovementMap { get { return this; } }
+
+		public int RealmSize { get { return _gameInfo.RealmStats.RealmSize; } }
+
+		public void CalcTilePosition(TileId position, out float x, out float y)
+		{
+			TileHelpers.GetTilePosition2d(position, PivotTileId, out x, out y);
+		}
+
+		public TileId CalcTileId(float x, float y)
+		{
+			return TileHelpers.GetTileId(x, y, PivotTileId);
+		}
+
+		// A realm's border runs between an owned tile and land of another owner.
+		public bool IsBorderTiles(TileInfo tile, TileInfo neighbor)
+		{
+			return tile != null && neighbor != null && tile.UserId != 0 && tile.UserId != neighbor.UserId
+				&& neighbor.Type.IsNotWaterAndUnreachableTile();
+		}
+
 		public int CalcTileDistance(TileId a, TileId b)
 		{
 			return a.GetDistance(b);

@@ -92,7 +92,7 @@ namespace Garrolor.Game
         private Vector3 GetPosition(TileId position)
         {
             Vector2 pos = Vector2.zero;
-            TileHelpers.GetTilePosition2d(position, TileId.Zero, ref pos.x, ref pos.y);
+            TileHelpers.GetTilePosition2d(position, TileId.Zero, out pos.x, out pos.y);
             return UnityTileHelpers.Tile2UnityPosition(pos, -1.8f);
         }
 

@@ -633,7 +633,7 @@ namespace Garrolor.Game {
 			}
 		}
 
-		public static string GetLocalizedArmyName (UnitGroup unitGroup)
+		public static string GetLocalizedArmyName (this UnitGroup unitGroup)
 		{
 			if (unitGroup.Hero != null)
 				return GetHeroLocalizedDescription (unitGroup.Hero.Type).Name;

@@ -455,7 +455,7 @@ namespace Garrolor.Game
 
 				if( tile.RidgePivot == tile.Position )
 				{
-					int typeId = _gameResources.GetRidgeTypeId( tile.RidgeId, tile.Seed );
+					int typeId = _gameResources.GetRidgeTypeId( (int)tile.RidgeId, tile.Seed );
 					if( _ridge == null || _ridge.TypeId != typeId )
 					{
 						_ridge?.Dispose();
