@@ -47,6 +47,30 @@ namespace PrineFen.Foundation
         }
     }
 
+    // A read-only view of an array.
+    public class ReadOnlyArray<T> : IReadOnlyList<T>
+    {
+        private readonly T[] _items;
+
+        public ReadOnlyArray(T[] items)
+        {
+            _items = items ?? new T[0];
+        }
+
+        public int Count { get { return _items.Length; } }
+        public T this[int index] { get { return _items[index]; } }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return ((IEnumerable<T>)_items).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
     // Only named by four "using TileId = PrineFen.Foundation.ImmutablePoint2<int>;" aliases; the game's TileId stands for it.
     public struct ImmutablePoint2<T>
     {

@@ -48,3 +48,140 @@ namespace Garrolor.Game.Map
 namespace Garrolor.Game.GameViewCommon
 {
 }
+
+namespace Garrolor.Game.Config
+{
+}
+
+namespace Garrolor.Game.Controllers
+{
+}
+
+namespace Garrolor.Game.Requests
+{
+}
+
+namespace Garrolor.Game.StarterKit.V2
+{
+}
+
+namespace Garrolor.Game.TaskManagement
+{
+}
+
+namespace Garrolor.Game.UnitManagement
+{
+}
+
+namespace Garrolor.Game.View
+{
+}
+
+namespace Garrolor.Game.WorldManagement
+{
+}
+
+namespace Garrolor.Common.ServerApiCommands
+{
+}
+
+namespace Garrolor.Foundation
+{
+}
+
+namespace Garrolor.GameLogic
+{
+}
+
+namespace Garrolor.Localization
+{
+}
+
+namespace Garrolor.Server
+{
+}
+
+namespace PrineFen.Garrolor.Controllers
+{
+}
+
+namespace PrineFen.Garrolor.ServerApi
+{
+}
+
+namespace PrineFen.Foundation.Audio
+{
+}
+
+namespace PrineFen.Foundation.Helpers
+{
+}
+
+namespace PrineFen.Foundation.MvcViewModel
+{
+}
+
+namespace PrineFen.Foundation.ServerApi
+{
+}
+
+namespace PrineFen.Foundation.UI
+{
+}
+
+namespace PrineFen.Foundation.Unity.Animation
+{
+}
+
+namespace Foundation.Tasks
+{
+}
+
+namespace Foundation.Tutorial
+{
+}
+
+namespace Foundation.Unity
+{
+}
+
+// Root namespaces of other versions that the screens import.
+namespace Assets.Scripts.UnitViewSet
+{
+}
+
+namespace Controllers
+{
+}
+
+namespace EnumerableExtensionNs
+{
+}
+
+namespace Game.UserInterface.VillageMapScene
+{
+}
+
+namespace Game.Views
+{
+}
+
+namespace GameLogic
+{
+}
+
+namespace GameUi
+{
+}
+
+namespace Gui
+{
+}
+
+namespace ServerApi
+{
+}
+
+namespace UI
+{
+}
