@@ -4,13 +4,9 @@ using System.Collections.Generic;
 
 namespace Garrolor.Game
 {
-	public interface IChatMessage
+	public interface IChatMessage : ITextMessage
 	{
-		int SenderUserId { get; }
 		int RecipientUserId { get; }
-		long CreateTimestamp { get; }
-		DateTime ReceiveTime { get; }
-		string Text { get; }
 	}
 
 	// The world chat messages received in this session.
@@ -23,6 +19,7 @@ namespace Garrolor.Game
 			public long CreateTimestamp { get; set; }
 			public DateTime ReceiveTime { get; set; }
 			public string Text { get; set; }
+			public bool IsNew { get; set; }
 		}
 
 		private readonly List<IChatMessage> _messages = new List<IChatMessage>();
@@ -40,6 +37,7 @@ namespace Garrolor.Game
 				CreateTimestamp = timestamp,
 				ReceiveTime = receiveTime,
 				Text = text,
+				IsNew = true,
 			};
 			_messages.Add(message);
 			MessageAdded?.Invoke(this, new MessageEventArgs(message));

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Garrolor.Game
 {
 	public interface IDailyQuestInstance : IRemoteObjectInstance
@@ -35,7 +37,7 @@ namespace Garrolor.Game
 		}
 	}
 
-	public sealed class DailyQuestCollection : RemoteObjectCollection<DailyQuestInstance, DailyQuestInstanceData>
+	public sealed class DailyQuestCollection : RemoteObjectCollection<DailyQuestInstance, DailyQuestInstanceData>, IDailyQuestCollection
 	{
 		// The reward for completing all the quests.
 		public ResourceArray Rewards { get; set; }
@@ -57,6 +59,23 @@ namespace Garrolor.Game
 			}
 		}
 
+		// The quests done whose reward is not taken yet.
+		public int ReadyToCollectCount
+		{
+			get
+			{
+				int count = 0;
+				foreach (var quest in this)
+				{
+					if (!quest.IsCompleted && quest.TargetProgress > 0 && quest.CurrentProgress >= quest.TargetProgress)
+					{
+						++count;
+					}
+				}
+				return count;
+			}
+		}
+
 		internal DailyQuestCollection()
 			: base(16)
 		{
@@ -66,6 +85,11 @@ namespace Garrolor.Game
 		{
 			Sync(info.Quests, timestamp);
 			Rewards = info.Reward;
+		}
+
+		IEnumerator<IDailyQuestInstance> IEnumerable<IDailyQuestInstance>.GetEnumerator()
+		{
+			return GetEnumerator();
 		}
 
 		protected override DailyQuestInstance CreateObject(DailyQuestInstanceData data, long timestamp)

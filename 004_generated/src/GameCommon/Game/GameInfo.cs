@@ -45,6 +45,7 @@ namespace Garrolor.Game
 			Chat = new ChatMessageCollection();
 			DailyQuests = new DailyQuestCollection();
 			Market = new MarketOfferCollection();
+			Store = new StoreInfo();
 			HeroStore = new HeroStoreItemCollection();
 			InternalWorkerStore = new InternalWorkerStore();
 			Instance = this;

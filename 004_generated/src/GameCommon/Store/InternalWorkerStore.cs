@@ -4,16 +4,21 @@ using System.Collections.Generic;
 namespace Garrolor.Game
 {
 	// The extra builders sold for hexanite.
-	public sealed class InternalWorkerStore : IEnumerable<WorkerStoreItem>
+	public sealed class InternalWorkerStore : IInternalWorkerStoreInfo
 	{
-		private WorkerStoreItem[] _items = new WorkerStoreItem[0];
+		private InternalWorkerStoreItem[] _items = new InternalWorkerStoreItem[0];
 		private long _timestamp;
 
 		public int Count { get { return _items.Length; } }
 
 		public void Create(WorkerStoreInfo info, long timestamp)
 		{
-			_items = info.Items ?? new WorkerStoreItem[0];
+			var items = info.Items ?? new WorkerStoreItem[0];
+			_items = new InternalWorkerStoreItem[items.Length];
+			for (int i = 0; i < items.Length; i++)
+			{
+				_items[i] = new InternalWorkerStoreItem(items[i]);
+			}
 			_timestamp = timestamp;
 		}
 
@@ -25,9 +30,26 @@ namespace Garrolor.Game
 			}
 		}
 
-		public IEnumerator<WorkerStoreItem> GetEnumerator()
+		public bool ContainsPurchasedWorker()
 		{
-			return ((IEnumerable<WorkerStoreItem>)_items).GetEnumerator();
+			return GetPurchasedWorkerId() != null;
+		}
+
+		public string GetPurchasedWorkerId()
+		{
+			foreach (var item in _items)
+			{
+				if (item.IsPurchased)
+				{
+					return item.Id;
+				}
+			}
+			return null;
+		}
+
+		public IEnumerator<IInternalWorkerStoreItem> GetEnumerator()
+		{
+			return ((IEnumerable<IInternalWorkerStoreItem>)_items).GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
