@@ -13,17 +13,17 @@ namespace Garrolor.Game
         private Sprite[] _avatars;
         [SerializeField]
         private Sprite _banditsAvatar;
-        private IReadOnlyList<Sprite> _cachedEmblems;
-        private IReadOnlyList<Sprite> _cachedAvatars;
+        private PrineFen.Foundation.IReadOnlyList<Sprite> _cachedEmblems;
+        private PrineFen.Foundation.IReadOnlyList<Sprite> _cachedAvatars;
         #endregion
 
         #region Properties
-        public IReadOnlyList<Sprite> UserEmblems
+        public PrineFen.Foundation.IReadOnlyList<Sprite> UserEmblems
         {
             get { return _cachedEmblems; }
         }
 
-        public IReadOnlyList<Sprite> UserAvatars
+        public PrineFen.Foundation.IReadOnlyList<Sprite> UserAvatars
         {
             get { return _cachedAvatars; }
         }

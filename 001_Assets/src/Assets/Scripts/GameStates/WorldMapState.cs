@@ -199,6 +199,19 @@ namespace Garrolor.Game
             return MoveCameraOnTile(group.Position, animationTime);
         }
 
+        public override void OpenStore()
+        {
+            var resourcesHud = ContentManager.GetComponent<IResourcesHudContainer>();
+            if (ResolveDependency<IPurchaseManager>().IsInitialized && resourcesHud != null)
+            {
+                StateManager.PushState<StoreState>(StoreState.StoreType.RealStore, resourcesHud.HexanitesPivot, resourcesHud.HudCanvas);
+            }
+            else
+            {
+                AppTools.MessageBox(UnityExtensions.Localized("purchase.store_unavailable"), UnityExtensions.Localized("purchase.store"), PopupMessageTypeId.WarningMessage);
+            }
+        }
+
         IEnumerator MoveCameraToTileAnimation(TileId tileId, float animationTime = 0.5f)
         {
             float endX;

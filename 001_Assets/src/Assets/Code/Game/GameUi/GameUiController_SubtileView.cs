@@ -175,7 +175,7 @@ namespace Garrolor.Game
 			}
 		}
 
-		public void UpdateMenu(Garrolor.GameLogic.TileInfo tileInfo, bool isPlayerTile)
+		public void UpdateMenu(TileInfo tileInfo, bool isPlayerTile)
 		{
 			ITileBuilding building = tileInfo.Building;
 			if(building != null)
@@ -262,7 +262,7 @@ namespace Garrolor.Game
 			_blacksmithButton.Buttton.onClick.RemoveAllListeners();
 		}
 
-		private void ResetNewBuildingMenu(Garrolor.GameLogic.TileInfo tile, bool isPlayerTile)
+		private void ResetNewBuildingMenu(TileInfo tile, bool isPlayerTile)
 		{
 			Task buildingTask = tile.Task;
 			bool isTaskAssigned = tile.IsTaskAssigned;
@@ -309,7 +309,7 @@ namespace Garrolor.Game
 			this._progressFrame.UpdateFrame(buildingTask);
 		}
 
-		private void ResetMenu(Garrolor.GameLogic.TileInfo tile, bool isPlayerTile)
+		private void ResetMenu(TileInfo tile, bool isPlayerTile)
 		{
 			Task buildingTask = (tile.IsTaskAssigned ? tile.Task : tile.Building.Task);
 			TileTask[] queuedTasks = (tile.IsTaskAssigned ? tile.QueuedTasks : tile.Building.QueuedTasks);

@@ -49,6 +49,16 @@ namespace Garrolor.Game
             StartCoroutine(DeselectTileInternal());
         }
 
+        public IAsyncWaitHandle SelectTile(TileId tileId)
+        {
+            return UnityUtility.CreateWaitObject(this, StartCoroutine(SelectTileInternal(tileId)));
+        }
+
+        public void EnableUnitMapGroupViewManager(bool isEnabled)
+        {
+            StartCoroutine(EnableUnitMapGroupViewManagerInternal(isEnabled));
+        }
+
         protected override void CreateUiModule()
         {
             base.CreateUiModule();
@@ -212,6 +222,23 @@ namespace Garrolor.Game
                 yield return endOfFrame;
             }
             (SubstateManager.ActiveState as GameMapController).DeselectTile();
+        }
+
+        private IEnumerator SelectTileInternal(TileId tileId)
+        {
+            yield return MoveCameraOnTile(tileId, 0.5f);
+            (SubstateManager.ActiveState as GameMapController).SelectTile(_gameInfo.Map.GetValue(tileId));
+        }
+
+        private IEnumerator EnableUnitMapGroupViewManagerInternal(bool isEnabled)
+        {
+            WaitForEndOfFrame endOfFrame = new WaitForEndOfFrame();
+            while (!(SubstateManager.ActiveState is GameMapControllerBase))
+            {
+                yield return endOfFrame;
+            }
+            _unitGroupViewManager.Enabled = isEnabled;
+            _mapView.UpdateView();
         }
     }
 
@@ -537,6 +564,11 @@ namespace Garrolor.Game
             StartCoroutine(DeselectTileInternal());
         }
 
+        public IAsyncWaitHandle SelectTile(TileId tileId)
+        {
+            return UnityUtility.CreateWaitObject(this, StartCoroutine(SelectTileInternal(tileId)));
+        }
+
         public override void OpenUserInfoDialog(IUserInfo userInfo)
         {
             var pushParams = new UserProfileState.PushParams(userInfo, this, _gameInfo.World.Name, null, null, null);
@@ -723,6 +755,12 @@ namespace Garrolor.Game
         {
             yield return WaitForGameMapControllerIsActive();
             (SubstateManager.ActiveState as GameMapController).DeselectTile();
+        }
+
+        private IEnumerator SelectTileInternal(TileId tileId)
+        {
+            yield return MoveCameraOnTile(tileId, 0.5f);
+            (SubstateManager.ActiveState as GameMapController).SelectTile(_gameInfo.Map.GetValue(tileId));
         }
 
         private IEnumerator WaitForGameMapControllerIsActive()

@@ -170,7 +170,7 @@ namespace Garrolor.Game
 
 		#region IGameUi_Frames
 
-		public IUnityUiFrameCapital CreateCapitalTileMenuFrame (IUserInfo user, IReadOnlyList<Sprite> emblems, Transform anchor, float buildingRoofOffsetY)
+		public IUnityUiFrameCapital CreateCapitalTileMenuFrame (IUserInfo user, PrineFen.Foundation.IReadOnlyList<Sprite> emblems, Transform anchor, float buildingRoofOffsetY)
 		{
 			var frame = GameObject.Instantiate (_strongholdFrame);
 			frame.Initialize (this, GetLayerRoot (UiLayerId.MapUi), anchor, user, emblems, buildingRoofOffsetY);

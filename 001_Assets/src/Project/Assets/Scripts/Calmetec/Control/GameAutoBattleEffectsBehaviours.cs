@@ -1,7 +1,7 @@
 namespace Garrolor.Game
 {
-    using Garrolor.Game.Config;
-    using Garrolor.Game.Resources;
+    using global::Garrolor.Game.Config;
+    using global::Garrolor.Game.Resources;
 
     using PrineFen.Foundation.Unity;
 

@@ -1,6 +1,6 @@
 namespace Garrolor.Game
 {
-    using Garrolor.Game.Resources;
+    using global::Garrolor.Game.Resources;
 
     using UnityEngine;
 

@@ -48,6 +48,11 @@ namespace Garrolor.Game
             return UnityUtility.CreateWaitObject(this, StartCoroutine(SelectTileInternal(tileId)));
         }
 
+        public void EnableUnitMapGroupViewManager(bool isEnabled)
+        {
+            StartCoroutine(EnableUnitMapGroupViewManagerInternal(isEnabled));
+        }
+
         public override void OpenUserInfoDialog(IUserInfo userInfo)
         {
             var parameter = new UserProfileState.PushParams(userInfo, this,
@@ -286,6 +291,18 @@ namespace Garrolor.Game
             yield return MoveCameraOnTile(tileId, 0.5f);
 
             (SubstateManager.ActiveState as GameMapController).SelectTile(_gameInfo.Map.GetValue(tileId));
+        }
+
+        private System.Collections.IEnumerator EnableUnitMapGroupViewManagerInternal(bool isEnabled)
+        {
+            var endOfFrame = new WaitForEndOfFrame();
+            while (!(SubstateManager.ActiveState is GameMapControllerBase))
+            {
+                yield return endOfFrame;
+            }
+
+            _unitGroupViewManager.Enabled = isEnabled;
+            _mapView.UpdateView();
         }
     }
 }

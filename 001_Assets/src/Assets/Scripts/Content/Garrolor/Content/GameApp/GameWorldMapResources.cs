@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Garrolor.Game
@@ -54,6 +55,21 @@ namespace Garrolor.Game
             {
                 return "WorldMap";
             }
+        }
+
+        public override void RegisterResourcesToMap(Dictionary<int, GameObject> resourceMap, IGameResources gameResources)
+        {
+            foreach (TileTypeId tileType in Enum.GetValues(typeof(TileTypeId)))
+            {
+                var basement = GetTileData(tileType).Basement;
+                for (int i = 0; i < basement.Length; i++)
+                    resourceMap.Add(gameResources.GetTileWorldTypeId(tileType, i), basement[i]);
+            }
+
+            resourceMap.Add(gameResources.GetTileWorldTypeId(TileTypeId.Undefined, 0, true), _capital);
+            resourceMap.Add(gameResources.GetTileWorldTypeId(TileTypeId.Undefined, 0, false, true), _neutralCamp);
+            resourceMap.Add(gameResources.GetObjectTypeId(ObjectTypeId.WorldHexRelationSign), _mapSign);
+            resourceMap.Add(gameResources.GetObjectTypeId(ObjectTypeId.WorldBonusChest), _bonusChest);
         }
 
         private WorldTileData GetTileData(TileTypeId tileTypeId)

@@ -2,7 +2,7 @@ using System;
 using PrineFen.Foundation;
 using UnityEngine;
 using System.Collections;
-using ServerApiData;
+using static Garrolor.Game.ServerApiData;
 
 namespace Garrolor.Game
 {

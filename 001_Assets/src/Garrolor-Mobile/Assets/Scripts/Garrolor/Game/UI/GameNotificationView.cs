@@ -11,6 +11,12 @@ namespace Garrolor.Game
     {
         private const int _maxMessageText = 127;
         private const string _messageSufix = " ...";    
+
+        public const int FirstButtonIndex = 0;
+        public const int SecondButtonIndex = 1;
+        public const int ThirdButtonIndex = 2;
+        public const int CloseButtonIndex = 3;
+        public const int MaxButtonsCount = 3;
     
         [SerializeField]
         [Header("Root")]
@@ -117,7 +123,7 @@ namespace Garrolor.Game
             }  
         }
 
-        public void EnableButton(int index, bool enabled)
+        public void EnableButton(int index, bool enabled = true)
         {
             if (index == 0)
             {
@@ -182,7 +188,7 @@ namespace Garrolor.Game
             _isRootButtonEnabled = isEnabled;
         }
 
-        public void EnableIcon(NotificationIconId iconId, bool enabled)
+        public void EnableIcon(NotificationIconId iconId, bool enabled = true)
         {
             switch (iconId)
             {

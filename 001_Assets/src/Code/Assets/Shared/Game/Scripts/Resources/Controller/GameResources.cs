@@ -153,17 +153,17 @@ namespace Garrolor.Game
 			return this;
 		}
 
-		public IReadOnlyList<Sprite> UserEmblems 
+		public PrineFen.Foundation.IReadOnlyList<Sprite> UserEmblems 
 		{
 			get { return _profileResources.UserEmblems; }
 		}
 		
-		public IReadOnlyList<Sprite> UserAvatars 
+		public PrineFen.Foundation.IReadOnlyList<Sprite> UserAvatars 
 		{
 			get { return _profileResources.UserAvatars; }
 		}
 
-		public IReadOnlyList<Sprite> WorldIcons 
+		public PrineFen.Foundation.IReadOnlyList<Sprite> WorldIcons 
 		{
 			get { return _uiResources.WorldIcons; }
 		}
