@@ -185,3 +185,12 @@ namespace ServerApi
 namespace UI
 {
 }
+
+// Named only by two unused aliases in MapBaseState.
+namespace PrineFen.Foundation.MvcViewModel.MvcView
+{
+}
+
+namespace PrineFen.Foundation.MvcViewModel.MvcViewModel
+{
+}

@@ -1,0 +1,7 @@
+namespace Garrolor.Game
+{
+    // A scenario during which the whole HUD stays usable.
+    public interface IAllowAllHudTutorialScenario : ITutorialScenario
+    {
+    }
+}

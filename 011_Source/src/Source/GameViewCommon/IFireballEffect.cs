@@ -1,0 +1,7 @@
+namespace Garrolor.Game {
+
+    public interface IFireballEffect : ITargetableEffect {
+
+    }
+
+}
