@@ -10,6 +10,10 @@ namespace Garrolor.Game
     Die,
     Win,
     Rear,
-    Marge
+    Marge,
+
+    // Other versions' names: the capture is the action a group begins on arrival.
+    BeginAction = Capture,
+    Jump = Capture
   }
 }

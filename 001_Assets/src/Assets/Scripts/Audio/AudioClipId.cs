@@ -35,6 +35,10 @@ namespace Garrolor.Game
         GroupMerge,
         GroupSelect,
         SelectTile,
-        ResourceBoxOpened
+        ResourceBoxOpened,
+
+        // Other versions' names.
+        SelectAlliedGroup = GroupSelect,
+        SelectEnemyGroup = GroupSelect,
     }
 }

@@ -14,12 +14,20 @@ public enum ButtonClickId
     WindowOpen,
     WindowClose,
     WindowWarOpen,
-    WindowWarClose
+    WindowWarClose,
+
+    // Other versions' names.
+    BoxOpen = WindowOpen,
+    BoxClose = WindowClose
 }
 
 public enum GameNotificationId
 {
     Default,
     BattleWin,
-    BattleLose
+    BattleLose,
+
+    // Other versions' names.
+    BattleWon = BattleWin,
+    BattleLost = BattleLose
 }

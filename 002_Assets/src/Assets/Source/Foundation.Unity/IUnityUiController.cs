@@ -8,6 +8,11 @@ namespace PrineFen.Foundation.Unity
         Frames,
         Hud,
         Menu,
+
+        // Other versions' names, lowest to topmost.
+        MapUi = Frames,
+        Upper = Hud,
+        Top = Menu,
     }
 
     public interface IUnityUiController

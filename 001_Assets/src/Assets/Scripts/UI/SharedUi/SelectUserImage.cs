@@ -10,6 +10,9 @@ namespace Garrolor.Game
     {
         Undefined,
         Avatars,
-        Coats
+        Coats,
+
+        // Other versions' names.
+        None = Undefined
     }
 }

@@ -8,6 +8,9 @@ namespace Garrolor.Game
     public enum RatingDialogViewModeId
     {
         RealmRating,
-        GlobalRating
+        GlobalRating,
+
+        // Other versions' names.
+        Realm = RealmRating
     }
 }
