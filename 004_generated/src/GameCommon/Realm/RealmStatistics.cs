@@ -22,6 +22,10 @@ namespace Garrolor.Game
 		public int TotalStorageCapacity { get { return _data.Limits.StorageLimits.MaxValue; } }
 		public int StorageFilling { get { return _data.Limits.StorageLimits.Value; } }
 
+		// The map signs the player may write and has written.
+		public int MaxMapSigns { get { return _data.Limits.MapSignLimits.MaxValue; } }
+		public int MapSignsSended { get { return _data.Limits.MapSignLimits.Value; } }
+
 		// The number of the player's tiles.
 		public int RealmSize
 		{

@@ -57,6 +57,13 @@ namespace Garrolor.Game
 
 		public int Count { get { return _objects.Count; } }
 
+		public T[] ToArray()
+		{
+			var objects = new T[_objects.Count];
+			_objects.Values.CopyTo(objects, 0);
+			return objects;
+		}
+
 		public T this[int id] { get { return _objects[id]; } }
 
 		public T GetValue(int id)

@@ -17,11 +17,14 @@ namespace Garrolor.Game
 		private float _timeLeft;
 		public float TimeLeft { get { return _timeLeft; } }
 		public float ElapsedTime { get { return _totalTime - _timeLeft; } }
+		// Whole seconds until the task ends.
+		public int TimeToNextEvent { get { return (int)Math.Ceiling(_timeLeft); } }
 		public float Progress { get { return _totalTime > 0 ? Math.Min(1.0f, ElapsedTime / _totalTime) : 1.0f; } }
 
 		// Known to the server (a task begun by the client has no id until it answers).
 		public bool IsInitialized { get { return Id != 0; } }
 		public bool IsRunning { get { return _status == TaskStatusId.InProgress || _status == TaskStatusId.Active; } }
+		public bool IsFinishedOrSuspended { get { return IsFinished || IsSuspended; } }
 		public bool IsFinished { get { return IsInitialized && (_timeLeft <= 0 || _status == TaskStatusId.Complete || _status == TaskStatusId.Completed || _status == TaskStatusId.Finished); } }
 
 		protected Task()

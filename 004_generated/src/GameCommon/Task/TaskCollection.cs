@@ -68,6 +68,20 @@ namespace Garrolor.Game
 			return false;
 		}
 
+		// A battle between the two users, whichever attacks.
+		public bool ContainsBattleBetweenUsers(int userId, int otherUserId)
+		{
+			foreach (var battle in this)
+			{
+				if ((battle.UserId == userId && battle.TargetUserId == otherUserId)
+					|| (battle.UserId == otherUserId && battle.TargetUserId == userId))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
 		public bool ContainsBuildingInBattle(int buildingId)
 		{
 			var building = _map.Buildings.GetValue(buildingId);

@@ -75,7 +75,7 @@ namespace Garrolor.Game
 			_map = map;
 		}
 
-		public IMapSign GetMapSign(TileId position)
+		public IMapSign SelectOne(TileId position)
 		{
 			foreach (var sign in this)
 			{

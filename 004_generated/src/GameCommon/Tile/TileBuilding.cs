@@ -20,7 +20,9 @@ namespace Garrolor.Game
 	public interface ITileBuildingCollection : IRemoteObjectEvents<ITileBuilding>, IEnumerable<ITileBuilding>
 	{
 		ITileBuilding GetBuilding(TileId position);
+		ITileBuilding GetBuilding(TileBuildingId type, int userId);
 		ITileBuilding[] GetBuildings(TileBuildingId type, int userId);
+		int GetBuildingsCount(TileBuildingId type, int userId);
 	}
 
 	// A building on a tile; it runs one task at a time, the others wait in its queue.
@@ -163,6 +165,19 @@ namespace Garrolor.Game
 				}
 			}
 			return buildings.ToArray();
+		}
+
+		public int GetBuildingsCount(TileBuildingId type, int userId)
+		{
+			int count = 0;
+			foreach (var building in this)
+			{
+				if (building.Type == type && building.UserId == userId)
+				{
+					++count;
+				}
+			}
+			return count;
 		}
 
 		protected override ITileBuilding CreateObject(TileBuildingInfoData data, long timestamp)

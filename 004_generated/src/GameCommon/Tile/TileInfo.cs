@@ -41,7 +41,7 @@ namespace Garrolor.Game
 		public bool HasBuilding { get { return Building != null; } }
 		public TileBuildingId BuildingType { get { var building = Building; return building != null ? building.Type : TileBuildingId.None; } }
 		public IBonusChest BonusChest { get { return _map.BonusChests.GetBonusChest(Id); } }
-		public IMapSign MapSign { get { return _map.MapSigns.GetMapSign(_position); } }
+		public IMapSign MapSign { get { return _map.MapSigns.SelectOne(_position); } }
 
 		public bool IsNetural { get { return UserId == 0; } }
 		public bool IsNeturalCamp { get { return BuildingType == TileBuildingId.NeutralCamp; } }

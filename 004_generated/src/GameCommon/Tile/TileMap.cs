@@ -13,7 +13,8 @@ namespace Garrolor.Game
 		public BonusChestCollection BonusChests { get; }
 
 		public IUserInfo Player { get { return _gameInfo.Player; } }
-		public TileInfo CapitalTile { get { return GetValue(Player.Realm.CapitalPosition); } }
+		public TileId CapitalTileId { get { return Player.Realm.CapitalPosition; } }
+		public TileInfo CapitalTile { get { return GetValue(CapitalTileId); } }
 
 		internal TileMap(GameInfo gameInfo, TileIdRect maxRect)
 			: base(maxRect)
