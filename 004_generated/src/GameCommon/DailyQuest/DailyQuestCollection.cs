@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Garrolor.Game
 {
 	public interface IDailyQuestInstance : IRemoteObjectInstance
@@ -37,7 +35,7 @@ namespace Garrolor.Game
 		}
 	}
 
-	public sealed class DailyQuestCollection : RemoteObjectCollection<DailyQuestInstance, DailyQuestInstanceData>, IDailyQuestCollection
+	public sealed class DailyQuestCollection : RemoteObjectCollection<IDailyQuestInstance, DailyQuestInstanceData>, IDailyQuestCollection
 	{
 		// The reward for completing all the quests.
 		public ResourceArray Rewards { get; set; }
@@ -87,12 +85,7 @@ namespace Garrolor.Game
 			Rewards = info.Reward;
 		}
 
-		IEnumerator<IDailyQuestInstance> IEnumerable<IDailyQuestInstance>.GetEnumerator()
-		{
-			return GetEnumerator();
-		}
-
-		protected override DailyQuestInstance CreateObject(DailyQuestInstanceData data, long timestamp)
+		protected override IDailyQuestInstance CreateObject(DailyQuestInstanceData data, long timestamp)
 		{
 			return new DailyQuestInstance(data, timestamp);
 		}
