@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
 
 namespace Garrolor.Game
 {
