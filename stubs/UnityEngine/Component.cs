@@ -31,6 +31,8 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>(bool includeInactive = false) => Owner.GetComponentInParent<T>(includeInactive);
 
+        public T GetComponentInChildren<T>(bool includeInactive = false) => Owner.GetComponentInChildren<T>(includeInactive);
+
         public T[] GetComponents<T>() => Owner.FindComponents<T>();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Owner.GetComponentsInChildren<T>(includeInactive);
@@ -143,7 +145,11 @@ namespace UnityEngine
 
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
 
-        public Vector3 localEulerAngles => _localRotation.eulerAngles;
+        public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value); }
+
+        public Vector3 eulerAngles => rotation.eulerAngles;
+
+        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 position { get => (object)_parent == null ? _localPosition : _parent.TransformPoint(_localPosition); set => _localPosition = (object)_parent == null ? value : _parent.InverseTransformPoint(value); }
 
@@ -193,6 +199,35 @@ namespace UnityEngine
         public int childCount => Children.Count;
 
         public Transform GetChild(int index) => Children[index];
+
+        public void SetAsFirstSibling()
+        {
+            SetSiblingIndex(0);
+        }
+
+        public void SetAsLastSibling()
+        {
+            SetSiblingIndex(int.MaxValue);
+        }
+
+        // Moves this transform among its parent's children (a root among its scene's roots); the index is clamped.
+        public void SetSiblingIndex(int index)
+        {
+            if ((object)_parent != null)
+            {
+                MoveInList(_parent.Children, this, index);
+            }
+            else if (Owner.OwnerScene != null)
+            {
+                MoveInList(Owner.OwnerScene.Roots, Owner, index);
+            }
+        }
+
+        private static void MoveInList<T>(List<T> list, T item, int index)
+        {
+            list.Remove(item);
+            list.Insert(Mathf.Clamp(index, 0, list.Count), item);
+        }
 
         // The children in order (foreach (Transform child in transform)).
         public IEnumerator GetEnumerator()
@@ -305,6 +340,12 @@ namespace UnityEngine
     // pivot's local position from the anchors' reference point (Unity's layout rules, without any layout components).
     public sealed class RectTransform : Transform
     {
+        public enum Axis
+        {
+            Horizontal,
+            Vertical
+        }
+
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
@@ -342,6 +383,37 @@ namespace UnityEngine
                 Vector2 p = AnchorReference + value;
                 localPosition = new Vector3(p.x, p.y, localPosition.z);
             }
+        }
+
+        // Sets the rectangle's width or height (the anchors stay).
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            Rect p = ParentRect;
+            Vector2 d = sizeDelta;
+            if (axis == Axis.Horizontal)
+            {
+                d.x = size - p.width * (anchorMax.x - anchorMin.x);
+            }
+            else
+            {
+                d.y = size - p.height * (anchorMax.y - anchorMin.y);
+            }
+            sizeDelta = d;
+        }
+
+        // The rectangle's corners in world space: bottom left, top left, top right, bottom right.
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            if (fourCornersArray == null || fourCornersArray.Length < 4)
+            {
+                Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
+                return;
+            }
+            Rect r = rect;
+            fourCornersArray[0] = TransformPoint(new Vector3(r.x, r.y, 0f));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.x, r.y + r.height, 0f));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.x + r.width, r.y + r.height, 0f));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.x + r.width, r.y, 0f));
         }
 
         public Vector2 offsetMin

@@ -62,6 +62,11 @@ namespace UnityEngine
             Write(Console.Error, "Error: ", message);
         }
 
+        public static void LogWarningFormat(string format, params object[] args)
+        {
+            LogWarning(string.Format(format, args));
+        }
+
         public static void LogException(Exception exception)
         {
             Write(Console.Error, "Exception: ", exception);
@@ -120,6 +125,15 @@ namespace UnityEngine
 
         public static bool isEditor => false;
 
+        public static bool isMobilePlatform => false;
+
+        public static string productName => "Garrolor";
+
+        // The application's id (Unity 5's name for it; later identifier).
+        public static string bundleIdentifier => "com.Company.Garrolor";
+
+        public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), "Garrolor");
+
         public static SystemLanguage systemLanguage
         {
             get { return System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ru" ? SystemLanguage.Russian : SystemLanguage.English; }
@@ -128,6 +142,28 @@ namespace UnityEngine
         public static void Quit()
         {
             QuitRequested = true;
+        }
+    }
+
+    // Public fields (and [SerializeField] ones) of plain types, as Unity's serializer reads them.
+    public static class JsonUtility
+    {
+        private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
+
+        public static T FromJson<T>(string json)
+        {
+            if (string.IsNullOrEmpty(json))
+            {
+                return default(T);
+            }
+            try
+            {
+                return JsonSerializer.Deserialize<T>(json, Options);
+            }
+            catch (JsonException e)
+            {
+                throw new ArgumentException("JSON parse error: " + e.Message, e);
+            }
         }
     }
 
@@ -283,30 +319,7 @@ namespace UnityEngine
             {
                 return cached;
             }
-            string name = path.Substring(path.LastIndexOf('/') + 1);
-            Object asset = null;
-            if (systemTypeInstance == typeof(GameObject) || systemTypeInstance == typeof(Object))
-            {
-                asset = new GameObject(name, true, null) { IsPlaceholder = true };
-            }
-            else if (Placeholders.IsBlankable(systemTypeInstance))
-            {
-                var go = new GameObject(name, true, null) { IsPlaceholder = true };
-                asset = go.AddComponent(systemTypeInstance);
-            }
-            else if (typeof(Object).IsAssignableFrom(systemTypeInstance) && !systemTypeInstance.IsAbstract
-                && !typeof(Component).IsAssignableFrom(systemTypeInstance))
-            {
-                try
-                {
-                    asset = (Object)Activator.CreateInstance(systemTypeInstance, true);
-                    asset.name = name;
-                }
-                catch (MissingMethodException)
-                {
-                    asset = null;
-                }
-            }
+            Object asset = Placeholders.CreateAsset(path.Substring(path.LastIndexOf('/') + 1), systemTypeInstance);
             if (asset != null)
             {
                 Cache[(path, systemTypeInstance)] = asset;
@@ -318,6 +331,34 @@ namespace UnityEngine
     internal static class Placeholders
     {
         private const int MaxDepth = 3;
+
+        // A scene-less placeholder asset of the type (a GameObject, a component on one, or a blank object), or null.
+        internal static Object CreateAsset(string name, Type type)
+        {
+            if (type == typeof(GameObject) || type == typeof(Object))
+            {
+                return new GameObject(name, true, null) { IsPlaceholder = true };
+            }
+            if (IsBlankable(type))
+            {
+                var go = new GameObject(name, true, null) { IsPlaceholder = true };
+                return go.AddComponent(type);
+            }
+            if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Component).IsAssignableFrom(type))
+            {
+                try
+                {
+                    var asset = (Object)Activator.CreateInstance(type, true);
+                    asset.name = name;
+                    return asset;
+                }
+                catch (MissingMethodException)
+                {
+                    return null;
+                }
+            }
+            return null;
+        }
 
         internal static bool IsBlankable(Type type)
         {
@@ -413,15 +454,28 @@ namespace UnityEngine
     {
     }
 
-    // Only the stand-in's own components use it (Canvas and Graphic need a RectTransform); AddComponent honours it.
+    // AddComponent honours it (Canvas and Graphic need a RectTransform, and the game's own components name theirs).
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal readonly Type Required;
+        internal readonly Type[] Required;
 
         public RequireComponent(Type requiredComponent)
         {
-            Required = requiredComponent;
+            Required = new[] { requiredComponent };
+        }
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2)
+        {
+            Required = new[] { requiredComponent, requiredComponent2 };
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class SpaceAttribute : PropertyAttribute
+    {
+        public SpaceAttribute(float height)
+        {
         }
     }
 }

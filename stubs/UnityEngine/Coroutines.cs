@@ -181,6 +181,11 @@ namespace UnityEngine
     {
     }
 
+    // No physics steps here: it waits for the next frame.
+    public sealed class WaitForFixedUpdate : YieldInstruction
+    {
+    }
+
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }

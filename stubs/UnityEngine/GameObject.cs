@@ -43,6 +43,8 @@ namespace UnityEngine
 
         public Transform transform => _transform;
 
+        public GameObject gameObject => this;
+
         public bool activeSelf => _activeSelf;
 
         public bool activeInHierarchy
@@ -80,6 +82,12 @@ namespace UnityEngine
             }
             _activeSelf = value;
             RefreshActivation();
+        }
+
+        // Sets activeSelf without activating anything (for a copy being made).
+        internal void SetActiveRaw(bool value)
+        {
+            _activeSelf = value;
         }
 
         internal void RefreshActivation()
@@ -132,9 +140,12 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                if (FindComponent(req.Required) == null)
+                foreach (Type required in req.Required)
                 {
-                    AddComponent(req.Required);
+                    if (FindComponent(required) == null)
+                    {
+                        AddComponent(required);
+                    }
                 }
             }
             Component c;

@@ -29,6 +29,7 @@ namespace UnityEngine
     public static class Input
     {
         public static bool mousePresent => false;
+        public static bool multiTouchEnabled { get; set; } = true;
         public static bool touchSupported => false;
         public static int touchCount => 0;
         public static Vector3 mousePosition => Vector3.zero;
@@ -49,5 +50,27 @@ namespace UnityEngine
     {
         public static int width => 1920;
         public static int height => 1080;
+    }
+
+    public enum TouchScreenKeyboardType
+    {
+        Default = 0,
+        NumbersAndPunctuation = 2
+    }
+
+    // There is no on-screen keyboard: an opened one is not active, as where the platform has none.
+    public class TouchScreenKeyboard
+    {
+        private TouchScreenKeyboard()
+        {
+        }
+
+        public bool active { get; set; }
+
+        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection,
+            bool multiline, bool secure, bool alert, string textPlaceholder)
+        {
+            return new TouchScreenKeyboard();
+        }
     }
 }

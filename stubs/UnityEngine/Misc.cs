@@ -1,5 +1,6 @@
 // Part of the plain stand-in for the Unity engine (not Unity's code).
 using System;
+using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -15,6 +16,20 @@ namespace UnityEngine
         }
 
         public Color color { get; set; } = Color.white;
+
+        private readonly Dictionary<string, Vector4> _vectors = new Dictionary<string, Vector4>();
+        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
+
+        // Shader properties are only kept.
+        public void SetVector(string name, Vector4 value)
+        {
+            _vectors[name] = value;
+        }
+
+        public void SetFloat(string name, float value)
+        {
+            _floats[name] = value;
+        }
     }
 
     // Resources.Load gives a blank one.
@@ -113,6 +128,11 @@ namespace UnityEngine
 
         public float farClipPlane { get; set; } = 1000f;
 
+        // Kept; the camera stays perspective.
+        public float orthographicSize { get; set; } = 5f;
+
+        public int pixelHeight => Screen.height;
+
         private const float NearClipPlane = 0.3f;
 
         // Viewport x and y run 0..1 from the bottom left; z is the distance in front of the camera.
@@ -141,7 +161,18 @@ namespace UnityEngine
             return new Ray(origin, origin - transform.position);
         }
 
-        // Screen points are pixels from the bottom left of the screen.
+        // Screen points are pixels from the bottom left of the screen; z is the distance in front of the camera.
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            return ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
+        }
+
         public Ray ScreenPointToRay(Vector3 position)
         {
             return ViewportPointToRay(new Vector3(position.x / Screen.width, position.y / Screen.height, 0f));
@@ -237,6 +268,11 @@ namespace UnityEngine
         public float planeDistance { get; set; } = 100f;
 
         public Camera worldCamera { get; set; }
+
+        // Nothing is laid out.
+        public static void ForceUpdateCanvases()
+        {
+        }
     }
 
     public sealed class CanvasRenderer : Component
@@ -245,6 +281,7 @@ namespace UnityEngine
 
     public sealed class CanvasGroup : Behaviour
     {
+        public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
@@ -263,54 +300,6 @@ namespace UnityEngine.Rendering
     }
 
     public struct SphericalHarmonicsL2
-    {
-    }
-}
-
-namespace UnityEngine.EventSystems
-{
-    // current is the most recently enabled EventSystem; it stays set while disabled (until destroyed).
-    public class EventSystem : MonoBehaviour
-    {
-        private static EventSystem _current;
-
-        public static EventSystem current
-        {
-            get
-            {
-                if (!_current)
-                {
-                    _current = (EventSystem)Engine.Behaviours.Find(b => b is EventSystem e && e.EnabledState);
-                }
-                return _current ? _current : null;
-            }
-            set { _current = value; }
-        }
-
-        public bool IsPointerOverGameObject(int pointerId) => false;
-
-        private void OnEnable()
-        {
-            _current = this;
-        }
-    }
-
-    public class StandaloneInputModule : MonoBehaviour
-    {
-    }
-}
-
-namespace UnityEngine.UI
-{
-    [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : MonoBehaviour
-    {
-        public Color color { get; set; } = Color.white;
-
-        public RectTransform rectTransform => transform as RectTransform;
-    }
-
-    public class Image : Graphic
     {
     }
 }

@@ -41,6 +41,7 @@ namespace UnityEngine.Networking
         public string url { get; private set; }
         public DownloadHandler downloadHandler { get; private set; }
         public string error { get; private set; }
+        public bool isError => error != null;
         public bool isDone { get { return _task != null && _task.IsCompleted; } }
         public float downloadProgress { get { return isDone ? 1f : 0f; } }
         public ulong downloadedBytes { get { return (ulong)(downloadHandler.data != null ? downloadHandler.data.Length : 0); } }
@@ -123,8 +124,45 @@ namespace UnityEngine.Networking
 
 namespace UnityEngine
 {
+    // A downloaded bundle can't be read here: its assets are placeholders named as asked (as Resources.Load gives).
     public class AssetBundle : Object
     {
+        private readonly Dictionary<(string, Type), Object> _assets = new Dictionary<(string, Type), Object>();
+
+        public AssetBundleRequest LoadAssetAsync<T>(string name)
+        {
+            if (!_assets.TryGetValue((name, typeof(T)), out Object asset) || !asset)
+            {
+                asset = Placeholders.CreateAsset(name, typeof(T));
+                _assets[(name, typeof(T))] = asset;
+            }
+            return new AssetBundleRequest(asset);
+        }
+
+        // With unloadAllLoadedObjects, the assets loaded from the bundle are destroyed too.
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects)
+            {
+                foreach (Object asset in _assets.Values)
+                {
+                    DestroyImmediate(asset);
+                }
+            }
+            _assets.Clear();
+            DestroyImmediate(this);
+        }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        internal AssetBundleRequest(Object asset)
+        {
+            this.asset = asset;
+            Complete();
+        }
+
+        public Object asset { get; private set; }
     }
 
     public struct Hash128

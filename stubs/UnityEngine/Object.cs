@@ -69,6 +69,26 @@ namespace UnityEngine
             Engine.DestroyNow(obj);
         }
 
+        // A copy as Unity makes it: a GameObject (or a component's GameObject) with its children and components at
+        // the root of the active scene, named "<name>(Clone)", at the original's world position and rotation; the
+        // components' serialized fields are copied, with references into the copied hierarchy turned to the copies.
+        // Other objects are copied field by field.
+        public static T Instantiate<T>(T original) where T : Object
+        {
+            if (IsNull(original))
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
+            return (T)Instantiation.Clone(original);
+        }
+
+        internal Object CopyRaw()
+        {
+            var copy = (Object)MemberwiseClone();
+            copy._instanceId = ++_nextInstanceId;
+            return copy;
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;

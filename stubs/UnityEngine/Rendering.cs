@@ -1,4 +1,5 @@
 // Part of the plain stand-in for the Unity engine (not Unity's code).
+using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -31,6 +32,13 @@ namespace UnityEngine
 
         // Nothing to measure: a zero-size box at the object's position.
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+    }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+
+        public Color color { get; set; } = Color.white;
     }
 
     public sealed class MeshRenderer : Renderer
@@ -85,11 +93,33 @@ namespace UnityEngine
         public bool IsAlive() => _alive;
     }
 
+    // Nothing is lit; only enabled is used.
+    public sealed class Light : Behaviour
+    {
+    }
+
+    // The legacy animation component: nothing is animated; only enabled is used.
+    public sealed class Animation : Behaviour
+    {
+    }
+
+    // The game only evaluates curves set in its assets, which aren't here: a curve has no keys, and a curve
+    // without keys evaluates to 0, as in Unity.
+    [Serializable]
+    public sealed class AnimationCurve
+    {
+        public float Evaluate(float time)
+        {
+            return 0f;
+        }
+    }
+
     // Nothing is animated: a state stays at the normalized time it was played at; parameters are only kept.
     public sealed class Animator : Behaviour
     {
         private readonly Dictionary<int, AnimatorStateInfo> _states = new Dictionary<int, AnimatorStateInfo>();
         internal readonly Dictionary<string, bool> Bools = new Dictionary<string, bool>();
+        internal readonly Dictionary<string, int> Integers = new Dictionary<string, int>();
         internal readonly HashSet<string> Triggers = new HashSet<string>();
 
         public void Play(string stateName, int layer, float normalizedTime)
@@ -101,6 +131,11 @@ namespace UnityEngine
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
             _states[layer] = new AnimatorStateInfo(stateNameHash, normalizedTime);
+        }
+
+        public void SetInteger(string name, int value)
+        {
+            Integers[name] = value;
         }
 
         public void SetBool(string name, bool value)
