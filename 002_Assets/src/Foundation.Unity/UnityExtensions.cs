@@ -40,6 +40,17 @@ namespace PrineFen.Foundation.Unity
             return null;
         }
 
+        // Puts the object and all its children on the given layer.
+        public static void SetLayer(this GameObject gameObject, int layer)
+        {
+            gameObject.layer = layer;
+            Transform transform = gameObject.transform;
+            for (int n = 0; n < transform.childCount; n++)
+            {
+                transform.GetChild(n).gameObject.SetLayer(layer);
+            }
+        }
+
         public static void DestroyChildren(this GameObject parent)
         {
             Transform transform = parent.transform;

@@ -7,6 +7,7 @@ namespace PrineFen.Foundation.Unity
     internal class UnityResourceManager : UnityServiceManager, IUnityResourceManager
     {
         private readonly Dictionary<int, Stack<IUnityResource>> _pool = new Dictionary<int, Stack<IUnityResource>>();
+        private int _lastResourceId;
 
         public IUnityResourceFactory ResourceFactory { get; set; }
 
@@ -16,12 +17,22 @@ namespace PrineFen.Foundation.Unity
             if (_pool.TryGetValue(resourceTypeId, out pooled) && pooled.Count > 0)
             {
                 IUnityResource resource = pooled.Pop();
+                SetInPool(resource, false);
                 resource.Enabled = true;
                 return resource;
             }
 
             GameObject go = ResourceFactory.CreateResource(resourceTypeId);
-            return go != null ? go.GetComponent<IUnityResource>() : null;
+            if (go == null)
+            {
+                return null;
+            }
+            var behaviour = go.GetComponent<UnityResourceBehaviour>();
+            if (behaviour != null)
+            {
+                behaviour.Initialize(this, resourceTypeId, ++_lastResourceId);
+            }
+            return go.GetComponent<IUnityResource>();
         }
 
         public T GetResource<T>(int resourceTypeId) where T : IUnityResource
@@ -39,6 +50,7 @@ namespace PrineFen.Foundation.Unity
                 {
                     _pool.Add(resource.TypeId, pooled = new Stack<IUnityResource>());
                 }
+                SetInPool(resource, true);
                 resource.ResetToDefaults();
                 resource.Enabled = false;
                 resource.ParentTransform = transform;
@@ -60,6 +72,15 @@ namespace PrineFen.Foundation.Unity
                 }
             }
             _pool.Clear();
+        }
+
+        private static void SetInPool(IUnityResource resource, bool inPool)
+        {
+            var behaviour = resource as UnityResourceBehaviour;
+            if (behaviour != null)
+            {
+                behaviour.InPool = inPool;
+            }
         }
 
         public override string Name
