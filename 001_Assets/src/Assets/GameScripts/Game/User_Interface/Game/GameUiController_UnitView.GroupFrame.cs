@@ -9,7 +9,7 @@ namespace Garrolor.Game
 {
     partial class GameUiController_UnitView
     {
-        class GameUnitGroupFrame : UnityUiFrameBase, IUiUnitGroupFrame
+        internal class GameUnitGroupFrame : UnityUiFrameBase, IUiUnitGroupFrame
         {
             [SerializeField, Header("Mode")]
             private Button _defaultButton = null;
