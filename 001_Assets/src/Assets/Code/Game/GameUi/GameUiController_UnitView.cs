@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace Garrolor.Game
 {
-	internal class GameUiController_UnitView : MonoBehaviour, IGameUi_UnitView
+	internal partial class GameUiController_UnitView : MonoBehaviour, IGameUi_UnitView
 	{
 		[SerializeField]
 		private Button _stopButton;
