@@ -55,6 +55,32 @@ namespace UnityEngine.EventSystems
         }
 
         public Vector2 position { get; set; }
+        public Vector2 pressPosition { get; set; }
+    }
+
+    // The handlers a behaviour implements to take pointer events; none arrive here but a test's own calls.
+    public interface IEventSystemHandler
+    {
+    }
+
+    public interface IPointerDownHandler : IEventSystemHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+
+    public interface IPointerUpHandler : IEventSystemHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
+    }
+
+    public interface IDragHandler : IEventSystemHandler
+    {
+        void OnDrag(PointerEventData eventData);
+    }
+
+    public interface IEndDragHandler : IEventSystemHandler
+    {
+        void OnEndDrag(PointerEventData eventData);
     }
 
     public struct RaycastResult

@@ -183,6 +183,9 @@ namespace UnityEngine
 
         public int fullPathHash { get; }
 
+        // No clips here: a state lasts no time.
+        public float length => 0f;
+
         public float normalizedTime { get; }
 
         public bool IsName(string name) => _played && Animator.Hash(name) == fullPathHash;

@@ -259,7 +259,7 @@ namespace UnityEngine.UI
         }
     }
 
-    // The value stays within minValue..maxValue; setting it runs onValueChanged when it changes.
+    // The value stays within minValue..maxValue (whole numbers if asked); setting it runs onValueChanged when it changes.
     public class Slider : Selectable
     {
         public class SliderEvent : UnityEvent<float>
@@ -271,6 +271,8 @@ namespace UnityEngine.UI
         private float _value;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        public bool wholeNumbers { get; set; }
 
         public float minValue
         {
@@ -301,6 +303,10 @@ namespace UnityEngine.UI
         private void Set(float input)
         {
             float v = Mathf.Clamp(input, _minValue, _maxValue);
+            if (wholeNumbers)
+            {
+                v = Mathf.Round(v);
+            }
             if (_value == v)
             {
                 return;
@@ -336,11 +342,21 @@ namespace UnityEngine.UI
         }
     }
 
+    // Nothing is laid out.
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+        }
+    }
+
     // Nothing scrolls: the positions are kept (0..1).
     public class ScrollRect : MonoBehaviour
     {
         private float _horizontalNormalizedPosition;
         private float _verticalNormalizedPosition;
+
+        public RectTransform content { get; set; }
 
         public bool vertical { get; set; } = true;
 
@@ -373,7 +389,14 @@ namespace UnityEngine.UI
         private string _text = string.Empty;
         private int _characterLimit;
 
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+
+        // Runs when the user ends editing: nobody edits here.
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
         public Graphic placeholder => m_Placeholder;
 

@@ -374,4 +374,13 @@ namespace WebSocketSharp
             }
         }
     }
+
+    // The library's string helpers that the game calls.
+    public static class Ext
+    {
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+    }
 }

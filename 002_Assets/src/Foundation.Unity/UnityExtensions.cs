@@ -51,6 +51,29 @@ namespace PrineFen.Foundation.Unity
             }
         }
 
+        // The rect's centre and size as parts of the screen (0..1): from its corners, through the canvas's camera
+        // if it has one, else the corners are screen points already.
+        public static void GetVieportCoordinates(this RectTransform rect, out Vector2 center, out Vector2 size)
+        {
+            var corners = new Vector3[4];
+            rect.GetWorldCorners(corners);
+            Vector2 min = corners[0];
+            Vector2 max = corners[2];
+            Canvas canvas = rect.GetComponentInParent<Canvas>();
+            if (canvas != null && canvas.worldCamera != null)
+            {
+                min = canvas.worldCamera.WorldToViewportPoint(corners[0]);
+                max = canvas.worldCamera.WorldToViewportPoint(corners[2]);
+            }
+            else
+            {
+                min = new Vector2(min.x / Screen.width, min.y / Screen.height);
+                max = new Vector2(max.x / Screen.width, max.y / Screen.height);
+            }
+            center = new Vector2((min.x + max.x) * 0.5f, (min.y + max.y) * 0.5f);
+            size = new Vector2(max.x - min.x, max.y - min.y);
+        }
+
         public static void DestroyChildren(this GameObject parent)
         {
             Transform transform = parent.transform;

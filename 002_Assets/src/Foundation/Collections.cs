@@ -20,6 +20,8 @@ namespace PrineFen.Foundation
     // A read-only keyed collection.
     public interface IReadOnlyCollection<TKey, TValue>
     {
+        TValue this[TKey key] { get; }
+
         TValue GetValue(TKey key);
     }
 

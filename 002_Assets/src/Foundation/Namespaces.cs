@@ -154,8 +154,17 @@ namespace Controllers
 {
 }
 
+// An extension library of another version; of it the game calls only As.
 namespace EnumerableExtensionNs
 {
+    public static class ObjectExtensions
+    {
+        // The value as the type it holds (an enum value kept as an object, say).
+        public static T As<T>(this object value)
+        {
+            return (T)value;
+        }
+    }
 }
 
 namespace Game.UserInterface.VillageMapScene

@@ -90,7 +90,7 @@ namespace Garrolor.Game
 			return Math.Max(0, endTime - now);
 		}
 
-		public static IDiplomacyOffer FindOfferFromUserToPlayer(int userId, UserRelationTypeId offerRelation, OfferStatusId offerStatus)
+		public static IDiplomacyOffer FindOfferFromUserToPlayer(int userId, UserRelationTypeId offerRelation, OfferStatusId offerStatus = OfferStatusId.Pending)
 		{
 			var gameInfo = GameInfo.Instance;
 			if (gameInfo != null)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Garrolor.Game
 {
@@ -100,7 +101,11 @@ namespace Garrolor.Game
 		}
 	}
 
-	public sealed class NotificationCollection<T, TData> : RemoteObjectCollection<T, TData>
+	public interface IDiplomacyOfferCollection : IEnumerable<IDiplomacyOffer>
+	{
+	}
+
+	public class NotificationCollection<T, TData> : RemoteObjectCollection<T, TData>
 		where T : class, ITextNotification
 		where TData : NotificationData
 	{
@@ -111,6 +116,9 @@ namespace Garrolor.Game
 		{
 			_factory = factory;
 		}
+
+		// Nothing marks a notification read: the ones the mailbox still holds are new.
+		public int NewCount { get { return Count; } }
 
 		protected override T CreateObject(TData data, long timestamp)
 		{
@@ -126,12 +134,19 @@ namespace Garrolor.Game
 		}
 	}
 
+	public sealed class DiplomacyOfferCollection : NotificationCollection<IDiplomacyOffer, DiplomacyOfferData>, IDiplomacyOfferCollection
+	{
+		internal DiplomacyOfferCollection()
+			: base((d, t) => new DiplomacyOffer(d, t))
+		{
+		}
+	}
+
 	public sealed class NotificationManager : IDisposable
 	{
 		public NotificationCollection<ITextNotification, MessageInfoData> Messages { get; }
 			= new NotificationCollection<ITextNotification, MessageInfoData>((d, t) => new Notification<MessageInfoData>(d, t));
-		public NotificationCollection<IDiplomacyOffer, DiplomacyOfferData> DiplomacyOffers { get; }
-			= new NotificationCollection<IDiplomacyOffer, DiplomacyOfferData>((d, t) => new DiplomacyOffer(d, t));
+		public DiplomacyOfferCollection DiplomacyOffers { get; } = new DiplomacyOfferCollection();
 		public NotificationCollection<IBattleResultInfo, BattleResultInfoData> BattleResults { get; }
 			= new NotificationCollection<IBattleResultInfo, BattleResultInfoData>((d, t) => new BattleResultInfo(d, t));
 		public NotificationCollection<IStoppedRouteInfo, StoppedRouteInfoData> StoppedRoutes { get; }

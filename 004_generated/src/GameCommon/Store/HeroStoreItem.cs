@@ -8,8 +8,19 @@ namespace Garrolor.Game
 		public HeroTypeId Type { get { return _data.Type; } }
 		public bool IsEnabled { get { return _data.Enabled; } }
 		public HeroStoreItemStatusId Status { get { return _data.Status; } }
-		public LevelInfo Level { get { return _data.Level; } }
-		public int[] Stats { get { return _data.Stats; } }
+		public int Level { get { return _data.Level.Level; } }
+		public BattleStats Stats
+		{
+			get
+			{
+				var stats = new BattleStats();
+				if (_data.Stats != null && _data.Stats.Length >= 5)
+				{
+					stats.Sync(_data.Stats);
+				}
+				return stats;
+			}
+		}
 		public ResourceArray Price { get { return _data.Price; } }
 		public int CreateTime { get { return _data.CreateTime; } }
 

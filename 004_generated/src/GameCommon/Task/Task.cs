@@ -16,10 +16,10 @@ namespace Garrolor.Game
 
 		private float _timeLeft;
 		public float TimeLeft { get { return _timeLeft; } }
-		public float ElapsedTime { get { return _totalTime - _timeLeft; } }
-		// Whole seconds until the task ends.
+		// Whole seconds until the task ends, and since it began.
 		public int TimeToNextEvent { get { return (int)Math.Ceiling(_timeLeft); } }
-		public float Progress { get { return _totalTime > 0 ? Math.Min(1.0f, ElapsedTime / _totalTime) : 1.0f; } }
+		public int ElapsedTime { get { return _totalTime - TimeToNextEvent; } }
+		public float Progress { get { return _totalTime > 0 ? Math.Min(1.0f, (_totalTime - _timeLeft) / _totalTime) : 1.0f; } }
 
 		// Known to the server (a task begun by the client has no id until it answers).
 		public bool IsInitialized { get { return Id != 0; } }

@@ -1,7 +1,13 @@
 namespace Garrolor.Game
 {
+	public interface ITaskOwner<out T> where T : Task
+	{
+		T Task { get; }
+		bool IsTaskAssigned { get; }
+	}
+
 	// An object that runs at most one task at a time.
-	public abstract class TaskOwner<T> : RemoteObject where T : Task
+	public abstract class TaskOwner<T> : RemoteObject, ITaskOwner<T> where T : Task
 	{
 		private T _task;
 		public T Task { get { return _task; } }

@@ -5,7 +5,7 @@ namespace Garrolor.Game
 	public interface ITileBuilding : IRemoteObjectInstance
 	{
 		TileBuildingId Type { get; }
-		int Level { get; }
+		byte Level { get; }
 		int UserId { get; }
 		TileId Position { get; }
 		TileInfo Tile { get; }
@@ -33,7 +33,7 @@ namespace Garrolor.Game
 		private readonly List<TileBuildingTask> _queue = new List<TileBuildingTask>();
 
 		public TileBuildingId Type { get { return _data.Type; } }
-		public int Level { get { return _data.Level; } }
+		public byte Level { get { return (byte)_data.Level; } }
 		public TileBuildingStateId State { get { return _data.State; } }
 		public byte IncomeSchemaIndex { get; set; }
 		public TileInfo Tile { get { return _map.GetValue(_data.TileId); } }
@@ -165,6 +165,12 @@ namespace Garrolor.Game
 				}
 			}
 			return buildings.ToArray();
+		}
+
+		// The user has a building of the type.
+		public bool Contains(TileBuildingId type, int userId)
+		{
+			return GetBuilding(type, userId) != null;
 		}
 
 		public int GetBuildingsCount(TileBuildingId type, int userId)

@@ -14,13 +14,13 @@ namespace Garrolor.Game
 		private static readonly int[,] _evenRowOffsets = { { 1, 0 }, { 0, -1 }, { -1, -1 }, { -1, 0 }, { -1, 1 }, { 0, 1 } };
 		private static readonly int[,] _oddRowOffsets = { { 1, 0 }, { 1, -1 }, { 0, -1 }, { -1, 0 }, { 0, 1 }, { 1, 1 } };
 
-		public int X;
-		public int Y;
+		public short X;
+		public short Y;
 
 		public TileId(int x, int y)
 		{
-			X = x;
-			Y = y;
+			X = (short)x;
+			Y = (short)y;
 		}
 
 		public TileId GetNeighborId(int side)

@@ -116,6 +116,11 @@ namespace Garrolor.Game
 			return new ResourceArray(values.ToArray());
 		}
 
+		public static ResourceArray operator -(ResourceArray a, ResourceArray b)
+		{
+			return a + b * -1;
+		}
+
 		public static ResourceArray operator *(ResourceArray a, float multiplier)
 		{
 			var values = new ResourceValue[a.Count];

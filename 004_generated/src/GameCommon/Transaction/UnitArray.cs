@@ -69,6 +69,17 @@ namespace Garrolor.Game
 			return this[type] > 0;
 		}
 
+		// The units of a that b does not hold, type by type.
+		public static UnitArray operator -(UnitArray a, UnitArray b)
+		{
+			var pairs = new List<UnitTypeCountPair>();
+			foreach (var pair in a)
+			{
+				pairs.Add(new UnitTypeCountPair(pair.Type, pair.Count - b[pair.Type]));
+			}
+			return new UnitArray(pairs.ToArray());
+		}
+
 		public IEnumerator<UnitTypeCountPair> GetEnumerator()
 		{
 			return ((IEnumerable<UnitTypeCountPair>)(_pairs ?? new UnitTypeCountPair[0])).GetEnumerator();

@@ -66,7 +66,7 @@ namespace Garrolor.Game {
 
 		public void CollectAllResources() {
 			RealmStatistics realmStatistics = _gameInfo.RealmStats;
-			ResourceArray realmResourcesCapasity = realmStatistics.TotalStorageCapacity - realmStatistics.StorageFilling;
+			int realmResourcesCapasity = realmStatistics.TotalStorageCapacity - realmStatistics.StorageFilling;
 			TileId[] storages = _gameInfo.RealmStats.GetAllStoragesPositions();
 			IMapObjectCollection<IResourceBox> resourceBoxesView = _mapObjectsManager.ResourceBoxes;
 			for (int i = 0; i < storages.Length; i++) {

@@ -1,3 +1,6 @@
+// Another version names the panel states HideablePanelStat; an open panel is Visible there.
+global using HideablePanelStat = Garrolor.Game.ContainerStateId;
+
 namespace Garrolor.Game
 {
     public enum ContainerStateId
@@ -5,6 +8,7 @@ namespace Garrolor.Game
         Closed,
         Closing,
         Opened,
-        Opening
+        Opening,
+        Visible = Opened
     }
 }

@@ -8,7 +8,6 @@ using PrineFen.Foundation.Unity;
 using Foundation.Tutorial;
 using PrineFen.Foundation;
 using GameLogic;
-using GameUnitGroupFrame = Garrolor.Game.GameUiController_UnitView.GameUnitGroupFrame;
 using Controllers;
 
 namespace Garrolor.Game

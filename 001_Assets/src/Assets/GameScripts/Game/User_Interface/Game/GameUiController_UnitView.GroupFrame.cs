@@ -1,3 +1,5 @@
+// The UI controller and the tutorials name the group frame without its outer class.
+global using GameUnitGroupFrame = Garrolor.Game.GameUiController_UnitView.GameUnitGroupFrame;
 using PrineFen.Foundation;
 using PrineFen.Foundation.Unity;
 using System;

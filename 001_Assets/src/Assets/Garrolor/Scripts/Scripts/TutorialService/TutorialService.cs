@@ -84,7 +84,7 @@ namespace Garrolor.Game
             }
 
             MapBaseState state = (MapBaseState)stateManager.ActiveState;
-            _workingButton = state.TutorialUiButton;
+            _workingButton = ((ITutorialUiButtonHolder)state).TutorialUiButton;
             _workingButton.SetGlowFlag(NewMessage);
         }
         

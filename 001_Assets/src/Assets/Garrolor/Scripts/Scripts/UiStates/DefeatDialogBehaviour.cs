@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using PrineFen.Foundation.Unity;
 
 namespace Garrolor.Game
 {

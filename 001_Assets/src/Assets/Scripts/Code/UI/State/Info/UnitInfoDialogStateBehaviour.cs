@@ -1,4 +1,5 @@
 using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

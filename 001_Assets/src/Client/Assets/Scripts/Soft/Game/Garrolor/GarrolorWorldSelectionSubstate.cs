@@ -1,5 +1,6 @@
 using System;
 using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
 using UnityEngine;
 using System.Collections;
 using static Garrolor.Game.ServerApiData;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using PrineFen.Foundation;
 using PrineFen.Foundation.Unity;
 using System;
 

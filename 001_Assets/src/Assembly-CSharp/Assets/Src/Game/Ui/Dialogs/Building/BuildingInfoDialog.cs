@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
 using UnityEngine;
 
 namespace Garrolor.Game
