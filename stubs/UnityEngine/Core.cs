@@ -366,43 +366,100 @@ namespace UnityEngine
                 && typeof(Component).IsAssignableFrom(type);
         }
 
+        // A blank asset as Unity's serializer would load it: no serialized field is null. Arrays and lists are
+        // empty, strings empty, serializable classes blank instances, and objects blank children (a few levels deep).
         internal static void Fill(Component component, int depth)
         {
-            for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            FillFields(component, component, depth, typeof(MonoBehaviour));
+        }
+
+        private static void FillFields(object target, Component owner, int depth, Type stopAt)
+        {
+            for (Type t = target.GetType(); t != null && t != stopAt && t != typeof(object); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (!f.IsDefined(typeof(SerializeField), true) || f.IsInitOnly)
+                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
                     {
                         continue;
                     }
-                    object value = f.GetValue(component);
+                    object value = f.GetValue(target);
                     Type ft = f.FieldType;
                     if (ft.IsArray && value == null)
                     {
-                        f.SetValue(component, Array.CreateInstance(ft.GetElementType(), 0));
+                        f.SetValue(target, BlankArray(ft.GetElementType(), owner, f.Name, depth));
                     }
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && value == null)
                     {
-                        f.SetValue(component, Activator.CreateInstance(ft));
+                        f.SetValue(target, Activator.CreateInstance(ft));
+                    }
+                    else if (ft == typeof(string) && value == null)
+                    {
+                        f.SetValue(target, string.Empty);
+                    }
+                    else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute), false)
+                        && value == null && depth < MaxDepth && ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        object blank = Activator.CreateInstance(ft);
+                        FillFields(blank, owner, depth + 1, typeof(object));
+                        f.SetValue(target, blank);
                     }
                     else if (depth < MaxDepth && (value == null || (value is Object o && !o)))
                     {
                         if (ft == typeof(GameObject))
                         {
-                            f.SetValue(component, NewChild(component, f.Name, depth).gameObject);
+                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject);
                         }
                         else if (ft == typeof(Transform))
                         {
-                            f.SetValue(component, NewChild(component, f.Name, depth));
+                            f.SetValue(target, NewChild(owner, f.Name, depth));
                         }
                         else if (IsBlankable(ft))
                         {
-                            f.SetValue(component, NewChild(component, f.Name, depth).gameObject.AddComponent(ft));
+                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(ft));
                         }
                     }
                 }
             }
+        }
+
+        // An array of art (objects, or serializable entries of them) has BlankArrayLength blank elements, as the game
+        // reads such arrays by fixed positions (a level, a variant); any other array is empty.
+        private const int BlankArrayLength = 10;
+
+        private static Array BlankArray(Type elementType, Component owner, string name, int depth)
+        {
+            bool isObject = typeof(Object).IsAssignableFrom(elementType) && (elementType == typeof(GameObject) || IsBlankable(elementType) || !typeof(Component).IsAssignableFrom(elementType));
+            bool isEntry = !elementType.IsPrimitive && !elementType.IsEnum && elementType != typeof(string) && !typeof(Object).IsAssignableFrom(elementType)
+                && elementType.IsDefined(typeof(SerializableAttribute), false) && (elementType.IsValueType || elementType.GetConstructor(Type.EmptyTypes) != null);
+            if (depth >= MaxDepth || !(isObject || isEntry))
+            {
+                return Array.CreateInstance(elementType, 0);
+            }
+            Array array = Array.CreateInstance(elementType, BlankArrayLength);
+            for (int i = 0; i < BlankArrayLength; i++)
+            {
+                object element;
+                if (isEntry)
+                {
+                    element = Activator.CreateInstance(elementType);
+                    FillFields(element, owner, depth + 1, typeof(object));
+                }
+                else if (elementType == typeof(GameObject))
+                {
+                    element = NewChild(owner, name + i, depth).gameObject;
+                }
+                else if (IsBlankable(elementType))
+                {
+                    element = NewChild(owner, name + i, depth).gameObject.AddComponent(elementType);
+                }
+                else
+                {
+                    element = CreateAsset(name + i, elementType);
+                }
+                array.SetValue(element, i);
+            }
+            return array;
         }
 
         private static Transform NewChild(Component owner, string name, int depth)

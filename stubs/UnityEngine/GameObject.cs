@@ -240,7 +240,30 @@ namespace UnityEngine
             {
                 return result[0];
             }
-            return IsPlaceholder && Placeholders.IsBlankable(type) ? AddComponent(type) : null;
+            // none: the first placeholder of the hierarchy stands for the object that has it
+            GameObject placeholder = Placeholders.IsBlankable(type) ? FindPlaceholder(includeInactive) : null;
+            return placeholder != null ? placeholder.AddComponent(type) : null;
+        }
+
+        private GameObject FindPlaceholder(bool includeInactive)
+        {
+            if (!includeInactive && !ActiveIgnoringAsset)
+            {
+                return null;
+            }
+            if (IsPlaceholder)
+            {
+                return this;
+            }
+            foreach (Transform child in _transform.Children)
+            {
+                GameObject placeholder = child.gameObject.FindPlaceholder(includeInactive);
+                if (placeholder != null)
+                {
+                    return placeholder;
+                }
+            }
+            return null;
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -270,7 +293,13 @@ namespace UnityEngine
                     }
                 }
             }
-            return default(T);
+            // none: the outermost placeholder above stands for the object that has it
+            GameObject placeholder = null;
+            for (Transform t = _transform; (object)t != null && t.gameObject.IsPlaceholder; t = t.parent)
+            {
+                placeholder = t.gameObject;
+            }
+            return placeholder != null && Placeholders.IsBlankable(typeof(T)) ? (T)(object)placeholder.AddComponent(typeof(T)) : default(T);
         }
 
         private void Collect<T>(Type type, bool includeInactive, List<T> result)

@@ -27,6 +27,15 @@ namespace Garrolor.Tests
             return UnityUtility.ResolveService<IUnityAppServices>();
         }
 
+        // The start with its first state, the main menu, popped: for tests of the framework's own states.
+        public static IUnityAppServices StartWithEmptyStack()
+        {
+            IUnityAppServices services = Start();
+            services.StateManager.PopAll();
+            RunUntil(() => services.StateManager.ActiveState == null);
+            return services;
+        }
+
         public static string NewDataPath()
         {
             string path = Path.Combine(Path.GetTempPath(), "garrolor-tests", Guid.NewGuid().ToString("N"));

@@ -40,7 +40,7 @@ namespace Garrolor.Tests.Framework
         [Fact]
         public void PushSetAndPopRunTheStatesInOrder()
         {
-            IAppStateManager manager = TestApp.Start().StateManager;
+            IAppStateManager manager = TestApp.StartWithEmptyStack().StateManager;
             Log.Clear();
             manager.StatePushed += (s, e) => Log.Add("Pushed " + e.State.Name + " " + e.OpType);
             manager.StatePopped += (s, e) => Log.Add("Popped " + e.State.Name + " " + e.OpType);
@@ -67,7 +67,7 @@ namespace Garrolor.Tests.Framework
         [Fact]
         public void AStateLoadsItsSceneAsItsContentAndUnloadsItOnPop()
         {
-            IAppStateManager manager = TestApp.Start().StateManager;
+            IAppStateManager manager = TestApp.StartWithEmptyStack().StateManager;
             manager.PushState<MapState>();
             TestApp.RunUntil(() => manager.ActiveState is MapState && manager.ActiveState.IsActive);
 
@@ -88,7 +88,7 @@ namespace Garrolor.Tests.Framework
         [Fact]
         public void AMessageBoxReportsTheCommandItWasClosedWith()
         {
-            IUnityAppServices services = TestApp.Start();
+            IUnityAppServices services = TestApp.StartWithEmptyStack();
             var appServices = (UnityAppServices)services;
             appServices.MessageBoxType = typeof(UnityPopupState);
 

@@ -50,6 +50,26 @@ namespace Garrolor.Game
             UnityUtility.RegisterService(cryptographicService);
             Created(ServerApiRoot.InitializeServerApi(gameObject, DeviceInfoProvider.DeviceUniqueId, cryptographicService));
             Created(GameLogicRoot.InitializeGameCommands(gameObject));
+            CreateService<GameResources>();
+            CreateService<AudioService>();
+            CreateService<GameHintService>();
+            CreateService<GameNotificationService>();
+            CreateService<PurchaseManager>();
+            CreateService<PushNotificationServiceManager>();
+            CreateService<FacebookController>();
+            CreateService<AdsManager>();
+            CreateService<DebugStatistics>();
+
+            // the framework's popups: one state shows message, confirmation and wait boxes
+            services.MessageBoxType = typeof(MessageBoxState);
+            services.ConfirmationBoxType = typeof(MessageBoxState);
+            services.WaitBoxType = typeof(MessageBoxState);
+        }
+
+        // The first state: the main menu, which logs in.
+        private void Start()
+        {
+            UnityUtility.ResolveService<IAppStateManager>().PushState<MainMenuState>(new MainMenuState.PushParams { IsLoginRequired = true });
         }
 
         private static void Created(IServiceManager service)

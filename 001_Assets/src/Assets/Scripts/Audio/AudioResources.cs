@@ -24,20 +24,29 @@ namespace Garrolor.Game
 
         public static string FileName { get { return "Audio"; } }
 
+        private readonly Dictionary<AudioClipId, AudioClip> _missingClips = new Dictionary<AudioClipId, AudioClip>();
+
+        // A clip the resources lack is missing art: a blank clip of its name stands for it.
         public AudioClip GetAudioClip(AudioClipId id)
         {
             if (_clips != null)
             {
                 for (int i = 0; i < _clips.Length; i++)
                 {
-                    if (_clips[i].Id == id)
+                    if (_clips[i].Id == id && _clips[i].Clip != null)
                     {
                         return _clips[i].Clip;
                     }
                 }
             }
 
-            return null;
+            AudioClip clip;
+            if (!_missingClips.TryGetValue(id, out clip))
+            {
+                clip = UnityEngine.Resources.Load<AudioClip>("Audio/" + id);
+                _missingClips.Add(id, clip);
+            }
+            return clip;
         }
 
         public override void RegisterResourcesToMap(Dictionary<int, GameObject> resourceMap, IGameResources gameResources)

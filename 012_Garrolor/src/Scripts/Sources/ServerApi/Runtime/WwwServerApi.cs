@@ -2143,6 +2143,8 @@ namespace Garrolor.Game
 
 		public string GetServerUrl(ServerId serverId)
 		{
+			if (serverId == ServerId.Production && _userSettings.GetValue(_sandboxUrlValueName, out string userServerUrl))
+				return userServerUrl;
 			if (serverId == ServerId.Production)
 				return _productionServerUrl;
 			else if (serverId == ServerId.Development)
