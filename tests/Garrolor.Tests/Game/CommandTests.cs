@@ -18,7 +18,7 @@ namespace Garrolor.Tests.Game
         public CommandTests()
         {
             _commands = LoginTests.StartClient(_server);
-            _game = LoginTests.EnterWorld(_commands);
+            _game = GameInfo.Instance;
         }
 
         public void Dispose()

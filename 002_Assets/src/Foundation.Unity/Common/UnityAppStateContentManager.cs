@@ -119,10 +119,27 @@ namespace PrineFen.Foundation.Unity
                 T component = go.GetComponent<T>();
                 if (component != null)
                 {
+                    SetSceneOwner(component as UnitySceneBehaviour, go);
                     return component;
                 }
             }
             return null;
+        }
+
+        // A scene's view that was not there when the scene was loaded (a blank one) belongs to the scene's owner too.
+        private void SetSceneOwner(UnitySceneBehaviour view, GameObject go)
+        {
+            if (view == null || view.Owner != null)
+            {
+                return;
+            }
+            foreach (IUnityScene scene in _scenes)
+            {
+                if (System.Array.IndexOf(scene.Content, go) >= 0)
+                {
+                    view.Owner = scene.Owner;
+                }
+            }
         }
 
         public T GetComponentRecursive<T>(bool includeInactive = false) where T : class
