@@ -49,6 +49,33 @@ namespace Garrolor.GameServer
         public string LoginError { get; set; }
         public bool ClientOutdated { get; set; }
 
+        // NewPlayer: the player is in no world (state NotInWorld, so the main login answers no world URL) and has
+        // tutorial progress 0, as the world file's "state" and "tutorialProgress" of the player would say.
+        public bool NewPlayer
+        {
+            set
+            {
+                lock (_lock)
+                {
+                    _world.Player.State = value ? Garrolor.Game.UserStateId.NotInWorld : Garrolor.Game.UserStateId.Regular;
+                    _world.Player.TutorialProgress = value ? 0 : 10;
+                }
+            }
+        }
+
+        // Notifications: the player's offline notifications (the world file's "notifications"): the main login answers
+        // them until they are cleared; while they hold Maintenance, the world login answers only that and lets nobody in.
+        public Garrolor.Game.UserNotificationId[] Notifications
+        {
+            set
+            {
+                lock (_lock)
+                {
+                    _world.Notifications = new List<Garrolor.Game.UserNotificationId>(value ?? new Garrolor.Game.UserNotificationId[0]);
+                }
+            }
+        }
+
         public static string DefaultWorldFile
         {
             get { return Path.Combine(AppContext.BaseDirectory, "world.json"); }

@@ -82,14 +82,23 @@ namespace Garrolor.GameServer
 
         private void AddLoginHandlers()
         {
-            On("/main/main/login", a => Login());
-            On("/game/world/login", a => Login());
-            On("/main/main/clear-user-notifications", a => null);
+            On("/main/main/login", a => Login(false));
+            On("/game/world/login", a => Login(true));
+            On("/main/main/clear-user-notifications", a =>
+            {
+                _w.Notifications.Clear();
+                return null;
+            });
             On("/main/main/save-push-notification-token", a => null);
-            On("/main/world/get-worlds", a => Obj(sb => JsonHelpers.Serialize(sb, "worlds", false, new[] { WorldInfo() })));
+            On("/main/world/get-worlds", a => Obj(sb => JsonHelpers.Serialize(sb, "worlds", false, ListedWorlds())));
             On("/main/world/get-bank", a => One(sb => JsonHelpers.Serialize(sb, _w.Bank)));
             On("/game/world/get-info", a => One(sb => JsonHelpers.Serialize(sb, WorldInfo())));
-            On("/game/world/exit", a => WithoutEmptyNotifications(One(sb => JsonHelpers.Serialize(sb, _w.Player))));
+            On("/game/world/exit", a =>
+            {
+                _w.Player.State = UserStateId.NotInWorld;
+                _w.Stamp(_w.Player);
+                return WithoutEmptyNotifications(One(sb => JsonHelpers.Serialize(sb, _w.Player)));
+            });
             On("/game/store/get", a => One(sb => JsonHelpers.Serialize(sb, _w.Store)));
             On("/game/realm/get-game-rules", a => One(sb => JsonHelpers.Serialize(sb, _w.Rules)));
             On("/game/realm/get-statistics", a => One(sb => JsonHelpers.Serialize(sb, _w.Statistics)));
@@ -117,7 +126,29 @@ namespace Garrolor.GameServer
             return _w.Info;
         }
 
-        private string Login()
+        // The world list: the one world under each world type the client's screens tell apart (a plain row and
+        // the world-info dialog for Release, hidden unless debug for Arena, a plain row for Normal, the tutorial
+        // missions), all at this server's URL.
+        private static readonly WorldTypeId[] ListedTypes =
+        {
+            WorldTypeId.Release, WorldTypeId.Arena, WorldTypeId.Normal, WorldTypeId.TutorialQuests, WorldTypeId.TutorialPvp, WorldTypeId.TutorialCooperation,
+        };
+
+        private WorldInfo[] ListedWorlds()
+        {
+            var json = JSON.Parse(One(sb => JsonHelpers.Serialize(sb, WorldInfo())));
+            return ListedTypes.Select((type, i) =>
+            {
+                var world = JsonHelpers.DeserializeWorldInfo(json);
+                world.Id = _w.Info.Id + i;
+                world.Type = type;
+                return world;
+            }).ToArray();
+        }
+
+        // The main login tells the world the player is in (none while NotInWorld) and the offline notifications;
+        // the world login enters the world, unless it is under maintenance.
+        private string Login(bool world)
         {
             var error = !string.IsNullOrEmpty(_host.LoginError) ? _host.LoginError : _w.LoginError;
             if (!string.IsNullOrEmpty(error))
@@ -125,8 +156,15 @@ namespace Garrolor.GameServer
                 throw new ServerError(error);
             }
             var user = _w.Player;
+            bool maintenance = _w.Notifications.Contains(UserNotificationId.Maintenance);
+            if (world && !maintenance && user.State == UserStateId.NotInWorld)
+            {
+                user.State = UserStateId.Regular;
+                _w.Stamp(user);
+            }
             user.RealmInfo = user.RealmInfo ?? new UserRealmInfo { UserId = user.Id };
-            user.RealmInfo.WorldUrl = _host.MainUrl;
+            user.RealmInfo.WorldUrl = user.State == UserStateId.NotInWorld ? string.Empty : _host.MainUrl;
+            var notifications = world ? (maintenance ? new[] { UserNotificationId.Maintenance } : null) : _w.Notifications.ToArray();
             var info = new LoginInfo
             {
                 User = user,
@@ -138,7 +176,15 @@ namespace Garrolor.GameServer
                 WsInfo = new WsInfo { WsAddress = GameServerHost.Address, WsPort = _host.Port, WsDisconnectTimeout = _w.WsDisconnectTimeout },
                 WsChatInfo = new WsInfo { WsAddress = GameServerHost.Address, WsPort = _host.ChatPort, WsDisconnectTimeout = _w.WsDisconnectTimeout },
             };
-            return WithoutEmptyNotifications(One(sb => JsonHelpers.Serialize(sb, info)));
+            user.Notifications = notifications != null && notifications.Length > 0 ? notifications : null;
+            try
+            {
+                return WithoutEmptyNotifications(One(sb => JsonHelpers.Serialize(sb, info)));
+            }
+            finally
+            {
+                user.Notifications = null;
+            }
         }
 
         private string SyncJson(TileIdRect rect)

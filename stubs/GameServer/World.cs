@@ -14,6 +14,7 @@ namespace Garrolor.GameServer
     {
         public int PlayerId;
         public string LoginError;
+        public List<UserNotificationId> Notifications;
         public VersionInfo ClientVersion;
         public int WsDisconnectTimeout;
         public WorldInfo Info;
@@ -61,6 +62,7 @@ namespace Garrolor.GameServer
             w.PlayerId = JsonHelpers.DeserializeInt(root["playerId"], 1);
             w.LoginError = JsonHelpers.DeserializeString(root["loginError"], string.Empty);
             w.ClientVersion = JsonHelpers.DeserializeVersionInfo(root["clientVersion"]);
+            w.Notifications = List(JsonHelpers.DeserializeEnumArray(root["notifications"], UserNotificationId.NotSet));
             w.WsDisconnectTimeout = JsonHelpers.DeserializeInt(root["wsDisconnectTimeout"], 30);
             w.Info = JsonHelpers.DeserializeWorldInfo(root["world"]);
             w.Size = w.Info.Size;

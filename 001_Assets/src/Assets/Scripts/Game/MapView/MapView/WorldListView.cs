@@ -30,7 +30,7 @@ namespace Garrolor.Game
             var worldTime = new TimeValueColumn(GameHelpers.GetTimeToEndOfWorld(worldInfo));
             var playersNumber = new LimitedValueColumn(worldInfo.PlayersCount);
 
-            if (worldType == WorldTypeId.Normal || worldType == WorldTypeId.TimeLimited)
+            if (worldType == WorldTypeId.Normal || worldType == WorldTypeId.TimeLimited || worldType == WorldTypeId.Release || worldType == WorldTypeId.Arena)
             {
                 behaviour.Initialize(this, worldInfo, icon);
             }

@@ -1,0 +1,69 @@
+using System;
+using Garrolor.Game;
+using Garrolor.GameServer;
+using Garrolor.Tests.Server;
+using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Garrolor.Tests.Screens
+{
+    // The main menu's pages from the start: start page, world selection, world info, maintenance, pause.
+    public class MainMenuTests
+    {
+        private static MainMenuState _menu;
+
+        // Starts the program and runs it until the main menu shows the page T; returns the page's view.
+        private static TView StartUntilPage<TPage, TView>(GameServerHost server) where TPage : class, IAppState where TView : Component
+        {
+            _menu = StartTests.StartUntil<MainMenuState>(server);
+            return UntilPage<TPage, TView>();
+        }
+
+        private static TView UntilPage<TPage, TView>() where TPage : class, IAppState where TView : Component
+        {
+            TestApp.RunUntil(() => _menu.SubstateManager.ActiveState is TPage && _menu.SubstateManager.ActiveState.IsActive, 20);
+            return _menu.ContentManager.GetComponent<TView>();
+        }
+
+        // A tap on a button the view wires in its Start: the button is the view's child named after its field.
+        private static void Tap(Component view, string buttonField)
+        {
+            UnityPlayer.Run(0.1);
+            for (int i = 0; i < view.transform.childCount; i++)
+            {
+                Transform child = view.transform.GetChild(i);
+                if (child.name == buttonField)
+                {
+                    child.GetComponent<Button>().onClick.Invoke();
+                    return;
+                }
+            }
+            throw new InvalidOperationException(buttonField + " not found");
+        }
+
+        [Fact]
+        public void ANewPlayerChoosesAWorldFromTheStartPageAndPlaysIntoItsMap()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                server.NewPlayer = true;
+                var start = StartUntilPage<GarrolorStartSubstate, GarrolorStartBehaviour>(server);
+
+                start.WorldButon.onClick.Invoke();
+                var selection = UntilPage<GarrolorWorldSelectionSubstate, GarrolorWorldSelectionBehaviour>();
+                TestApp.RunUntil(() => selection.GetComponentsInChildren<WorldListContentElementBehaviour>(true).Length == 5);
+
+                selection.GetElementAt(0).OnClicked();
+                var states = _menu.StateManager;
+                TestApp.RunUntil(() => states.ActiveState is WorldInfoDialogState && states.ActiveState.IsActive);
+                Tap(((WorldInfoDialogState)states.ActiveState).ContentManager.GetComponent<WorldInfoSubstateBehaviour>(), "_playButton");
+
+                TestApp.RunUntil(() => states.ActiveState is GameMapState, 20);
+                Assert.Equal(UserStateId.Regular, GameInfo.Instance.Player.State);
+            }
+        }
+    }
+}
