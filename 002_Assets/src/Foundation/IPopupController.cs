@@ -34,8 +34,9 @@ namespace PrineFen.Foundation
         Ok,
         OK = Ok,
         Cancel,
-        Yes,
-        No,
+        // The game's boxes have an OK and a Cancel button; the callers of a Yes/No box read them as Yes and No.
+        Yes = Ok,
+        No = Cancel,
         Close,
     }
 

@@ -65,5 +65,50 @@ namespace Garrolor.Tests.Screens
                 Assert.Equal(UserStateId.Regular, GameInfo.Instance.Player.State);
             }
         }
+    
+        [Fact]
+        public void MaintenanceShowsItsPageAndOfflineNotificationsQueueTheirDialogs()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                server.Notifications = new[] { UserNotificationId.Inactive, UserNotificationId.Maintenance };
+                StartUntilPage<GarrolorMaintenanceSubstate, GarrolorMaintenanceBehaviour>(server);
+
+                server.Notifications = new[] { UserNotificationId.Inactive };
+                IAppStateManager states = TestApp.Start(serverUrl: server.MainUrl).StateManager;
+                TestApp.RunUntil(() => states.ActiveState is DisconnectDialogState && states.ActiveState.IsActive, 20);
+            }
+        }
+
+        [Fact]
+        public void ThePausePageContinuesOrLeavesTheWorldForTheWorldList()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var map = StartTests.StartUntil<GameMapState>(server);
+                IAppStateManager states = map.StateManager;
+                map.ContentManager.GetComponent<GameUiBehaviour>().OnExitClicked();
+                TestApp.RunUntil(() => states.ActiveState is SettingsState && states.ActiveState.IsActive);
+                ((SettingsState)states.ActiveState).ContentManager.GetComponent<SettingsBehaviour>().OnHomeButtonClicked();
+                TestApp.RunUntil(() => states.ActiveState is MainMenuState);
+                _menu = (MainMenuState)states.ActiveState;
+
+                Tap(UntilPage<GarrolorPauseSubstate, GarrolorPauseBehaviour>(), "_continueButton");
+                TestApp.RunUntil(() => states.ActiveState is GameMapState && states.ActiveState.IsActive);
+
+                map.ContentManager.GetComponent<GameUiBehaviour>().OnExitClicked();
+                TestApp.RunUntil(() => states.ActiveState is SettingsState && states.ActiveState.IsActive);
+                ((SettingsState)states.ActiveState).ContentManager.GetComponent<SettingsBehaviour>().OnHomeButtonClicked();
+                TestApp.RunUntil(() => states.ActiveState is MainMenuState);
+                _menu = (MainMenuState)states.ActiveState;
+                Tap(UntilPage<GarrolorPauseSubstate, GarrolorPauseBehaviour>(), "_exitButton");
+                TestApp.RunUntil(() => states.ActiveState is MessageBoxState && states.ActiveState.IsActive);
+                ((MessageBoxState)states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>().OnOk();
+
+                TestApp.RunUntil(() => states.ActiveState is MainMenuState && states.ActiveState != _menu, 20);
+                _menu = (MainMenuState)states.ActiveState;
+                UntilPage<GarrolorWorldSelectionSubstate, GarrolorWorldSelectionBehaviour>();
+            }
+        }
     }
 }
