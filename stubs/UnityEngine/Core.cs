@@ -360,6 +360,52 @@ namespace UnityEngine
             return null;
         }
 
+        private static readonly Dictionary<Type, Type> BlankTypes = new Dictionary<Type, Type>();
+
+        // The component a placeholder gives when asked for the type: the type itself when it is a concrete component;
+        // for an interface or an abstract component, the one concrete component implementing it from which every
+        // other implementing component derives (a prefab's behaviour of that kind), unless the program holds one live
+        // outside the placeholders; else none.
+        internal static Type BlankType(Type type)
+        {
+            if (IsBlankable(type) || type == null)
+            {
+                return IsBlankable(type) ? type : null;
+            }
+            Type blank;
+            if (!BlankTypes.TryGetValue(type, out blank))
+            {
+                var implementers = new List<Type>();
+                if (type.IsInterface || (type.IsAbstract && typeof(Component).IsAssignableFrom(type)))
+                {
+                    string asked = type.Assembly.GetName().Name;
+                    foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                    {
+                        if (assembly != type.Assembly && !Array.Exists(assembly.GetReferencedAssemblies(), a => a.Name == asked))
+                        {
+                            continue;
+                        }
+                        Type[] types;
+                        try
+                        {
+                            types = assembly.GetTypes();
+                        }
+                        catch (ReflectionTypeLoadException e)
+                        {
+                            types = Array.FindAll(e.Types, t => t != null);
+                        }
+                        implementers.AddRange(Array.FindAll(types, t => IsBlankable(t) && type.IsAssignableFrom(t)));
+                    }
+                }
+                List<Type> roots = implementers.FindAll(t => !implementers.Exists(other => other != t && other.IsAssignableFrom(t)));
+                blank = roots.Count == 1 ? roots[0] : null;
+                BlankTypes[type] = blank;
+            }
+            // a kind the program holds live outside any prefab (a service) is that object, not a blank one
+            Type live = blank;
+            return blank != null && Engine.Behaviours.Exists(b => b.GetType() == live && !b.gameObject.IsPlaceholder) ? null : blank;
+        }
+
         internal static bool IsBlankable(Type type)
         {
             return type != null && type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
@@ -367,7 +413,8 @@ namespace UnityEngine
         }
 
         // A blank asset as Unity's serializer would load it: no serialized field is null. Arrays and lists are
-        // empty, strings empty, serializable classes blank instances, and objects blank children (a few levels deep).
+        // empty, strings empty, serializable classes and structs blank instances, objects blank children and other
+        // assets (materials, sprites, ...) blank ones (a few levels deep).
         internal static void Fill(Component component, int depth)
         {
             FillFields(component, component, depth, typeof(MonoBehaviour));
@@ -397,6 +444,11 @@ namespace UnityEngine
                     {
                         f.SetValue(target, string.Empty);
                     }
+                    else if (IsSerializableStruct(ft) && depth < MaxDepth)
+                    {
+                        FillFields(value, owner, depth + 1, typeof(object));
+                        f.SetValue(target, value);
+                    }
                     else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute), false)
                         && value == null && depth < MaxDepth && ft.GetConstructor(Type.EmptyTypes) != null)
                     {
@@ -414,13 +466,24 @@ namespace UnityEngine
                         {
                             f.SetValue(target, NewChild(owner, f.Name, depth));
                         }
-                        else if (IsBlankable(ft))
+                        else if (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)
                         {
-                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(ft));
+                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(BlankType(ft)));
+                        }
+                        else if (!typeof(Component).IsAssignableFrom(ft))
+                        {
+                            f.SetValue(target, CreateAsset(f.Name, ft));
                         }
                     }
                 }
             }
+        }
+
+        // A [Serializable] struct of the game's (its fields are filled in a boxed copy, as a class's are).
+        private static bool IsSerializableStruct(Type type)
+        {
+            return type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.IsDefined(typeof(SerializableAttribute), false)
+                && type.Namespace?.StartsWith("UnityEngine") != true;
         }
 
         // An array of art (objects, or serializable entries of them) has BlankArrayLength blank elements, as the game

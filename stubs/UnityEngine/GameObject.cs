@@ -223,9 +223,10 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             Component c = FindComponent(type);
-            if (c == null && IsPlaceholder && Placeholders.IsBlankable(type))
+            Type blank = c == null && IsPlaceholder ? Placeholders.BlankType(type) : null;
+            if (blank != null)
             {
-                c = AddComponent(type);
+                c = AddComponent(blank);
             }
             return c;
         }
@@ -241,8 +242,9 @@ namespace UnityEngine
                 return result[0];
             }
             // none: the first placeholder of the hierarchy stands for the object that has it
-            GameObject placeholder = Placeholders.IsBlankable(type) ? FindPlaceholder(includeInactive) : null;
-            return placeholder != null ? placeholder.AddComponent(type) : null;
+            Type blank = Placeholders.BlankType(type);
+            GameObject placeholder = blank != null ? FindPlaceholder(includeInactive) : null;
+            return placeholder != null ? placeholder.AddComponent(blank) : null;
         }
 
         private GameObject FindPlaceholder(bool includeInactive)
@@ -299,7 +301,8 @@ namespace UnityEngine
             {
                 placeholder = t.gameObject;
             }
-            return placeholder != null && Placeholders.IsBlankable(typeof(T)) ? (T)(object)placeholder.AddComponent(typeof(T)) : default(T);
+            Type blank = Placeholders.BlankType(typeof(T));
+            return placeholder != null && blank != null ? (T)(object)placeholder.AddComponent(blank) : default(T);
         }
 
         private void Collect<T>(Type type, bool includeInactive, List<T> result)

@@ -103,7 +103,7 @@ namespace Garrolor.Game
       {
          for (int i = 0; i < buildingData.Length; ++i)
          {
-            resourceMap.Add(gameResources.GetTileBuildingTypeId(type, i + 1, 0), buildingData[i].Model);
+            resourceMap[gameResources.GetTileBuildingTypeId(type, i + 1, 0)] = buildingData[i].Model;
          }
       }
 

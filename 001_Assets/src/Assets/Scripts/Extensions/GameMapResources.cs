@@ -190,13 +190,13 @@ namespace Garrolor.Game
             for (int i = 0; i < _ridges.Length; i++)
                 resourceMap.Add(gameResources.GetRidgeTypeId(i + 1, 0), _ridges[i]);
             for (int i = 0; i < _stronghold.Models.Length; i++)
-                resourceMap.Add(gameResources.GetTileStrongholdTypeId(TileTypeId.Undefined, i), _stronghold.Models[i]);
+                resourceMap[gameResources.GetTileStrongholdTypeId(TileTypeId.Undefined, i)] = _stronghold.Models[i];
 
             for (int i = 0; i < _coasts.Length; i++)
                 resourceMap.Add(gameResources.GetTileCoastsTypeId(TileTypeId.Undefined, i, 0), _coasts[i]);
 
             for (int i = 0; i < _undefined.Length; i++)
-                resourceMap.Add(gameResources.GetTileTypeId(TileTypeId.Undefined, i), _undefined[i]);
+                resourceMap[gameResources.GetTileTypeId(TileTypeId.Undefined, i)] = _undefined[i];
 
             for (int i = 0; i < _water.Length; i++)
                 resourceMap.Add(gameResources.GetTileTypeId(TileTypeId.Water, i), _water[i]);

@@ -147,7 +147,7 @@ namespace Garrolor.Game
         
         public override void RegisterResourcesToMap(Dictionary<int, GameObject> resourceMap, IGameResources gameResources)
         {
-            foreach (UnitTypeId unitType in Enum.GetValues(typeof (UnitTypeId)))
+            foreach (UnitTypeId unitType in new[] { UnitTypeId.Archer, UnitTypeId.Infantry, UnitTypeId.Mage, UnitTypeId.Spearmen, UnitTypeId.LightCavalry, UnitTypeId.HeavyCavalry }) // the types with tents (UnitTypeId holds every version's names)
             {
                 if (unitType!=UnitTypeId.Unknown)
                     resourceMap.Add(gameResources.GetUnitTentTypeId(unitType),GetTent(unitType));

@@ -13,6 +13,12 @@ namespace PrineFen.Foundation.Unity
 
         public IUnityResource GetResource(int resourceTypeId)
         {
+            return GetResource(resourceTypeId, typeof(IUnityResource));
+        }
+
+        // A new resource is the prefab's component of the type asked for.
+        private IUnityResource GetResource(int resourceTypeId, System.Type type)
+        {
             Stack<IUnityResource> pooled;
             if (_pool.TryGetValue(resourceTypeId, out pooled) && pooled.Count > 0)
             {
@@ -27,17 +33,18 @@ namespace PrineFen.Foundation.Unity
             {
                 return null;
             }
-            var behaviour = go.GetComponent<UnityResourceBehaviour>();
+            var created = go.GetComponent(type) as IUnityResource;
+            var behaviour = created as UnityResourceBehaviour ?? go.GetComponent<UnityResourceBehaviour>();
             if (behaviour != null)
             {
                 behaviour.Initialize(this, resourceTypeId, ++_lastResourceId);
             }
-            return go.GetComponent<IUnityResource>();
+            return created;
         }
 
         public T GetResource<T>(int resourceTypeId) where T : IUnityResource
         {
-            return (T)GetResource(resourceTypeId);
+            return (T)GetResource(resourceTypeId, typeof(T));
         }
 
         // Keeps a reusable resource for later, disposes any other.

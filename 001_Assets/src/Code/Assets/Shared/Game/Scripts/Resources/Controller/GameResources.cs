@@ -299,7 +299,7 @@ namespace Garrolor.Game
 			{
 				_resourceManager = this.ResolveDependency<IUnityResourceManager>();
 			}
-			return (T)_resourceManager.GetResource(resourceTypeId);
+			return _resourceManager.GetResource<T>(resourceTypeId);
 		}
 		
 		public int GetTileTypeId(TileTypeId type, int seed)

@@ -65,13 +65,13 @@ namespace Garrolor.Game
 			resourceMap.Add(gameResources.GetUnitTypeId(HeroTypeId.Hunter, true), _hunter.MapModel);
             resourceMap.Add(gameResources.GetUnitTypeId(HeroTypeId.Barbarian, true), _barbarian.MapModel);
 
-			resourceMap.Add(gameResources.GetUnitTypeId(HeroTypeId.Alchemist, false), _alchemist.TileModel);
-			resourceMap.Add(gameResources.GetUnitTypeId(HeroTypeId.Assasin, false), _assassin.TileModel);
-			resourceMap.Add(gameResources.GetUnitTypeId(HeroTypeId.Defender, false), _defender.TileModel);
-			resourceMap.Add(gameResources.GetUnitTypeId(HeroTypeId.Engineer, false), _engineer.TileModel);
-			resourceMap.Add(gameResources.GetUnitTypeId(HeroTypeId.General, false), _general.TileModel);
-			resourceMap.Add(gameResources.GetUnitTypeId(HeroTypeId.Hunter, false), _hunter.TileModel);
-            resourceMap.Add(gameResources.GetUnitTypeId(HeroTypeId.Barbarian, false), _barbarian.TileModel);
+			resourceMap[gameResources.GetUnitTypeId(HeroTypeId.Alchemist, false)] = _alchemist.TileModel;
+			resourceMap[gameResources.GetUnitTypeId(HeroTypeId.Assasin, false)] = _assassin.TileModel;
+			resourceMap[gameResources.GetUnitTypeId(HeroTypeId.Defender, false)] = _defender.TileModel;
+			resourceMap[gameResources.GetUnitTypeId(HeroTypeId.Engineer, false)] = _engineer.TileModel;
+			resourceMap[gameResources.GetUnitTypeId(HeroTypeId.General, false)] = _general.TileModel;
+			resourceMap[gameResources.GetUnitTypeId(HeroTypeId.Hunter, false)] = _hunter.TileModel;
+            resourceMap[gameResources.GetUnitTypeId(HeroTypeId.Barbarian, false)] = _barbarian.TileModel;
 
 			resourceMap.Add(gameResources.GetObjectTypeId(ObjectTypeId.WorldHero), _worldHero);
 		}
