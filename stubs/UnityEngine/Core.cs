@@ -330,7 +330,9 @@ namespace UnityEngine
 
     internal static class Placeholders
     {
-        private const int MaxDepth = 3;
+        // How deep blank objects fill their fields with blank objects; arrays of art branch, so only near the top.
+        private const int MaxDepth = 6;
+        private const int ArrayMaxDepth = 2;
 
         // A scene-less placeholder asset of the type (a GameObject, a component on one, or a blank object), or null.
         internal static Object CreateAsset(string name, Type type)
@@ -495,7 +497,7 @@ namespace UnityEngine
             bool isObject = typeof(Object).IsAssignableFrom(elementType) && (elementType == typeof(GameObject) || IsBlankable(elementType) || !typeof(Component).IsAssignableFrom(elementType));
             bool isEntry = !elementType.IsPrimitive && !elementType.IsEnum && elementType != typeof(string) && !typeof(Object).IsAssignableFrom(elementType)
                 && elementType.IsDefined(typeof(SerializableAttribute), false) && (elementType.IsValueType || elementType.GetConstructor(Type.EmptyTypes) != null);
-            if (depth >= MaxDepth || !(isObject || isEntry))
+            if (depth >= ArrayMaxDepth || !(isObject || isEntry))
             {
                 return Array.CreateInstance(elementType, 0);
             }

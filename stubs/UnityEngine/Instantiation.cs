@@ -43,6 +43,14 @@ namespace UnityEngine
                     CopyComponent(from, (Component)pair.Value, map);
                 }
             }
+            // A copy of a blank prefab is a blank object of its own: it fills what the prefab left empty at its depth.
+            foreach (Object copy in new List<Object>(map.Values))
+            {
+                if (copy is Component component && !(component is Transform) && component.gameObject.IsPlaceholder)
+                {
+                    Placeholders.Fill(component, 0);
+                }
+            }
             root.name = source.name + "(Clone)";
             root.transform.localPosition = source.transform.position;
             root.transform.localRotation = source.transform.rotation;
