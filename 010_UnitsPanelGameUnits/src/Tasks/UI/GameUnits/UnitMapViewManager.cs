@@ -210,8 +210,10 @@ namespace Garrolor.Game
             base.Dispose(disposing);
             _unitRoutView?.Dispose();
             _unitRoutView = null;
-            _unitRoutView?.Dispose();
-            _unitRoutView = null;
+            _realmSelectView?.Dispose();
+            _realmSelectView = null;
+            _moveInstantlyView?.Dispose();
+            _moveInstantlyView = null;
         }
 
         protected override void OnDisable()
