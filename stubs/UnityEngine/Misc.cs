@@ -111,22 +111,8 @@ namespace UnityEngine
                         return c;
                     }
                 }
-                return SceneCamera();
-            }
-        }
-
-        // A game's scenes hold its main camera: with none tagged MainCamera, the scene loaded last (by name) provides
-        // one, a child "Main Camera" of its root at the origin; none while no such scene is loaded.
-        private static Camera SceneCamera()
-        {
-            GameObject root = SceneManagement.SceneManager.LastLoadedSceneRoot();
-            if (root == null)
-            {
                 return null;
             }
-            var go = new GameObject("Main Camera") { tag = "MainCamera" };
-            go.transform.SetParent(root.transform, false);
-            return go.AddComponent<Camera>();
         }
 
         private float? _aspect;

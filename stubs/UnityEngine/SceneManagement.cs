@@ -121,20 +121,6 @@ namespace UnityEngine.SceneManagement
             AddRoot(go, scene);
         }
 
-        // The active root object of the scene loaded last by name.
-        internal static GameObject LastLoadedSceneRoot()
-        {
-            for (int i = _scenes.Count - 1; i >= 0; i--)
-            {
-                GameObject root = _scenes[i].IsLoaded ? _scenes[i].Roots.Find(r => r.IsPlaceholder && r.activeInHierarchy) : null;
-                if (root != null)
-                {
-                    return root;
-                }
-            }
-            return null;
-        }
-
         public static int sceneCount => _scenes.Count;
 
         public static Scene GetSceneAt(int index) => new Scene(_scenes[index].Handle);

@@ -17,11 +17,9 @@ namespace Garrolor.Tests
         {
             UnityPlayer.Reset();
             Application.persistentDataPath = dataPath ?? NewDataPath();
-            if (serverUrl != null)
-            {
-                PlayerPrefs.SetString("ServerApi.ServerId", "Custom");
-                PlayerPrefs.SetString("ServerApi.ServerUrl", serverUrl);
-            }
+            // no test reaches the game's own servers: without a server, the login goes to a closed port on this machine
+            PlayerPrefs.SetString("ServerApi.ServerId", "Custom");
+            PlayerPrefs.SetString("ServerApi.ServerUrl", serverUrl ?? "http://127.0.0.1:1/api");
             new GameObject("AppRoot").AddComponent<AppRoot>();
             UnityPlayer.Run(0.05);
             return UnityUtility.ResolveService<IUnityAppServices>();
