@@ -25,10 +25,15 @@ namespace Garrolor.Tests
             return UnityUtility.ResolveService<IUnityAppServices>();
         }
 
-        // The start with its first state, the main menu, popped: for tests of the framework's own states.
+        private static GameServer.GameServerHost _server;
+
+        // The start, logged into the stand-in's world, with all its states popped: for tests of the framework's own
+        // states (a login left failing would keep pushing its message box).
         public static IUnityAppServices StartWithEmptyStack()
         {
-            IUnityAppServices services = Start();
+            _server = _server ?? Server.TestServer.Start();
+            IUnityAppServices services = Start(serverUrl: _server.MainUrl);
+            RunUntil(() => services.StateManager.ActiveState is GameMapState, 20);
             services.StateManager.PopAll();
             RunUntil(() => services.StateManager.ActiveState == null);
             return services;
