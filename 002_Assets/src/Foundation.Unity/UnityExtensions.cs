@@ -22,16 +22,10 @@ namespace PrineFen.Foundation.Unity
         // The first T on the component's object or its parents; inactive objects only when asked; when required, none is an error.
         public static T GetComponentInParent<T>(this Component component, bool includeInactive, bool required) where T : class
         {
-            for (Transform t = component.transform; t != null; t = t.parent)
+            T result = component.GetComponentInParent<T>(includeInactive);
+            if (result != null)
             {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    T result = t.GetComponent<T>();
-                    if (result != null)
-                    {
-                        return result;
-                    }
-                }
+                return result;
             }
             if (required)
             {
