@@ -468,9 +468,13 @@ namespace UnityEngine
                         {
                             f.SetValue(target, NewChild(owner, f.Name, depth));
                         }
+                        else if (ft == typeof(Camera) && !owner.gameObject.IsAsset)
+                        {
+                            f.SetValue(target, SceneCamera(owner));
+                        }
                         else if (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)
                         {
-                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(BlankType(ft)));
+                            f.SetValue(target, BlankAbove(owner, BlankType(ft)) ?? NewChild(owner, f.Name, depth).gameObject.AddComponent(BlankType(ft)));
                         }
                         else if (!typeof(Component).IsAssignableFrom(ft))
                         {
@@ -525,6 +529,69 @@ namespace UnityEngine
                 array.SetValue(element, i);
             }
             return array;
+        }
+
+        // A blank scene has one camera, as a new Unity scene has: "Main Camera", tagged MainCamera. A blank camera field
+        // of an object in a scene refers to it (made with the first such field).
+        private static Camera SceneCamera(Component owner)
+        {
+            Camera camera = Camera.main;
+            if (camera == null)
+            {
+                var go = new GameObject("Main Camera") { tag = "MainCamera" };
+                SceneManagement.SceneManager.MoveRoot(go, owner.transform.root.gameObject.OwnerScene);
+                camera = go.AddComponent<Camera>();
+            }
+            return camera;
+        }
+
+        // The view of a scene no code asks for by type: the scene behaviour named after the scene ("GameMap" holds
+        // GameMapBehaviour), as the game's scenes and their views are named.
+        internal static Type SceneView(string sceneName)
+        {
+            Type view;
+            if (!SceneViews.TryGetValue(sceneName, out view))
+            {
+                string asked = typeof(MonoBehaviour).Assembly.GetName().Name;
+                foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (view == null && Array.Exists(assembly.GetReferencedAssemblies(), a => a.Name == asked))
+                    {
+                        view = Array.Find(SafeTypes(assembly), t => t.Name == sceneName + "Behaviour" && IsBlankable(t) && typeof(MonoBehaviour).IsAssignableFrom(t));
+                    }
+                }
+                SceneViews[sceneName] = view;
+            }
+            return view;
+        }
+
+        private static readonly Dictionary<string, Type> SceneViews = new Dictionary<string, Type>();
+
+        private static Type[] SafeTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return Array.FindAll(e.Types, t => t != null);
+            }
+        }
+
+        // Two blank objects that refer to each other (a manager and its panel) do so, as in a scene: a field of a kind
+        // that the owner or a blank object above it already is refers to that one, not to a new nested copy.
+        private static Component BlankAbove(Component owner, Type type)
+        {
+            for (Transform t = owner.transform; (object)t != null && t.gameObject.IsPlaceholder; t = t.parent)
+            {
+                Component found = t.gameObject.Components.Find(c => c.GetType() == type);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
         }
 
         private static Transform NewChild(Component owner, string name, int depth)

@@ -187,6 +187,11 @@ namespace UnityEngine.SceneManagement
             root.IsPlaceholder = true;
             root.IsAsset = false;
             AddRoot(root, data);
+            Type view = Placeholders.SceneView(data.Name);
+            if (view != null)
+            {
+                root.AddComponent(view);
+            }
             root.RefreshActivation();
             if (mode == LoadSceneMode.Single)
             {

@@ -60,14 +60,18 @@ namespace Garrolor.Game
 			return rect.IsEmpty || (rect.Min.X >= Min.X && rect.Min.Y >= Min.Y && rect.Max.X <= Max.X && rect.Max.Y <= Max.Y);
 		}
 
+		// Grows the rect in place (its callers use it as a mutator); returns it too.
 		public TileIdRect Inflate(int dx, int dy)
 		{
-			return new TileIdRect(Min.X - dx, Min.Y - dy, Max.X + dx, Max.Y + dy);
+			this = new TileIdRect(Min.X - dx, Min.Y - dy, Max.X + dx, Max.Y + dy);
+			return this;
 		}
 
+		// Orders the corners in place (its callers use it as a mutator); returns the rect too.
 		public TileIdRect Normalize()
 		{
-			return new TileIdRect(Math.Min(Min.X, Max.X), Math.Min(Min.Y, Max.Y), Math.Max(Min.X, Max.X), Math.Max(Min.Y, Max.Y));
+			this = new TileIdRect(Math.Min(Min.X, Max.X), Math.Min(Min.Y, Max.Y), Math.Max(Min.X, Max.X), Math.Max(Min.Y, Max.Y));
+			return this;
 		}
 
 		// The rect grown to corners on multiples of the step.

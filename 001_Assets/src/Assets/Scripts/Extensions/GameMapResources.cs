@@ -161,17 +161,17 @@ namespace Garrolor.Game
         {
             switch (tileTypeId)
             {
-                case TileTypeId.Land:
+                case TileTypeId.FarmingLand:
                     return _farmingLand;
-                case TileTypeId.Wood:
+                case TileTypeId.Forest:
                     return _forest;
-                case TileTypeId.Mountain:
+                case TileTypeId.Mountains:
                     return _mountains;
                 case TileTypeId.Swamp:
                     return _swamp;
                 case TileTypeId.Desert:
                     return _desert;
-                case TileTypeId.Hill:
+                case TileTypeId.Hills:
                     return _hills;
                 case TileTypeId.Jungle:
                     return _jungle;
@@ -213,20 +213,20 @@ namespace Garrolor.Game
             for (int i = 0; i < 10; i++)
                 resourceMap.Add(gameResources.GetTileRoadsTypeId(TileTypeId.Undefined, i + 1, 0, true), _roads[0].RoadLevels[i]);
 
-            InitTileData(TileTypeId.Land, resourceMap, gameResources);
-            InitTileData(TileTypeId.Wood, resourceMap, gameResources);
-            InitTileData(TileTypeId.Mountain, resourceMap, gameResources);
+            InitTileData(TileTypeId.FarmingLand, resourceMap, gameResources);
+            InitTileData(TileTypeId.Forest, resourceMap, gameResources);
+            InitTileData(TileTypeId.Mountains, resourceMap, gameResources);
             InitTileData(TileTypeId.Swamp, resourceMap, gameResources);
             InitTileData(TileTypeId.Desert, resourceMap, gameResources);
-            InitTileData(TileTypeId.Hill, resourceMap, gameResources);
+            InitTileData(TileTypeId.Hills, resourceMap, gameResources);
             InitTileData(TileTypeId.Jungle, resourceMap, gameResources);
 
-            InitTilePatches(TileTypeId.Land, resourceMap, gameResources);
-            InitTilePatches(TileTypeId.Wood, resourceMap, gameResources);
-            InitTilePatches(TileTypeId.Mountain, resourceMap, gameResources);
+            InitTilePatches(TileTypeId.FarmingLand, resourceMap, gameResources);
+            InitTilePatches(TileTypeId.Forest, resourceMap, gameResources);
+            InitTilePatches(TileTypeId.Mountains, resourceMap, gameResources);
             InitTilePatches(TileTypeId.Swamp, resourceMap, gameResources);
             InitTilePatches(TileTypeId.Desert, resourceMap, gameResources);
-            InitTilePatches(TileTypeId.Hill, resourceMap, gameResources);
+            InitTilePatches(TileTypeId.Hills, resourceMap, gameResources);
             InitTilePatches(TileTypeId.Jungle, resourceMap, gameResources);
         }
 

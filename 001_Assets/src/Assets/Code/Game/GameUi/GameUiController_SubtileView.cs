@@ -268,7 +268,7 @@ namespace Garrolor.Game
 			bool isTaskAssigned = tile.IsTaskAssigned;
 			bool interactableTasks = tile.IsSuspended || isTaskAssigned && !buildingTask.IsInitialized;
 			TileTypeId tileType = tile.RidgeId == TileRidgeId.Nothing ? tile.Type : TileTypeId.Swamp;
-			bool isActiveTileNameRoot = tileType != TileTypeId.Plain && tileType != TileTypeId.Swamp && tileType != TileTypeId.Hill && tileType != TileTypeId.Mountain;
+			bool isActiveTileNameRoot = tileType != TileTypeId.Plain && tileType != TileTypeId.Swamp && tileType != TileTypeId.Hills && tileType != TileTypeId.Mountains;
 			this._buttonsRoot.SetActive(isPlayerTile);
 			this._upgradeButton.GameObject.SetActive(false);
 			this._destroyButton.GameObject.SetActive(false);
