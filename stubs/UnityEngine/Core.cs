@@ -492,7 +492,7 @@ namespace UnityEngine
                 && type.Namespace?.StartsWith("UnityEngine") != true;
         }
 
-        // An array of art (objects, or serializable entries of them) has BlankArrayLength blank elements, as the game
+        // An array of art (objects, engine values such as colours, or serializable entries of them) has BlankArrayLength blank elements, as the game
         // reads such arrays by fixed positions (a level, a variant); any other array is empty.
         private const int BlankArrayLength = 10;
 
@@ -501,6 +501,11 @@ namespace UnityEngine
             bool isObject = typeof(Object).IsAssignableFrom(elementType) && (elementType == typeof(GameObject) || IsBlankable(elementType) || !typeof(Component).IsAssignableFrom(elementType));
             bool isEntry = !elementType.IsPrimitive && !elementType.IsEnum && elementType != typeof(string) && !typeof(Object).IsAssignableFrom(elementType)
                 && elementType.IsDefined(typeof(SerializableAttribute), false) && (elementType.IsValueType || elementType.GetConstructor(Type.EmptyTypes) != null);
+            bool isEngineValue = elementType.IsValueType && !elementType.IsPrimitive && !elementType.IsEnum && elementType.Namespace == "UnityEngine";
+            if (isEngineValue && depth < ArrayMaxDepth)
+            {
+                return Array.CreateInstance(elementType, BlankArrayLength); // colours, points: default values
+            }
             if (depth >= ArrayMaxDepth || !(isObject || isEntry))
             {
                 return Array.CreateInstance(elementType, 0);

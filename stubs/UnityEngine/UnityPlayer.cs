@@ -159,6 +159,7 @@ namespace UnityEngine
                     }
                 }
             }
+            CallAll("FixedUpdate"); // one fixed step a frame
             CallAll("Update");
             foreach (Coroutine c in Coroutines.ToArray())
             {

@@ -16,6 +16,8 @@ namespace Garrolor.Tests
         public static IUnityAppServices Start(string dataPath = null, string serverUrl = null)
         {
             UnityPlayer.Reset();
+            // a new process: the states' static cache of the game resources starts empty
+            typeof(GarrolorState).GetField("_gameResources", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             Application.persistentDataPath = dataPath ?? NewDataPath();
             // no test reaches the game's own servers: without a server, the login goes to a closed port on this machine
             PlayerPrefs.SetString("ServerApi.ServerId", "Custom");
