@@ -531,6 +531,8 @@ namespace UnityEngine
         {
             var go = new GameObject(name, true, null) { IsPlaceholder = true, PlaceholderDepth = depth + 1 };
             go.IsAsset = false;
+            // blank parts of views are UI objects, whose code takes their transforms as RectTransforms (one is a Transform)
+            go.AddComponent(typeof(RectTransform));
             go.transform.Attach(owner.transform);
             go.RefreshActivation();
             return go.transform;

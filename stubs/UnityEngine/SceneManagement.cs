@@ -186,6 +186,7 @@ namespace UnityEngine.SceneManagement
             var root = new GameObject(data.Name, true, null);
             root.IsPlaceholder = true;
             root.IsAsset = false;
+            root.AddComponent(typeof(RectTransform));
             AddRoot(root, data);
             root.RefreshActivation();
             if (mode == LoadSceneMode.Single)
