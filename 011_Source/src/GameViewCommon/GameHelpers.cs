@@ -53,9 +53,9 @@ namespace Garrolor.Game
 		{
 			var player = GameInfo.Instance.Player;
 
-			return offer.SenderUserId == player.Id && offer.OfferStatus != OfferStatusId.None
+			return offer.SenderUserId == player.Id && offer.OfferStatus != OfferStatusId.Pending
 				|| offer.RecipientUserId == player.Id
-					&& (offer.OfferStatus == OfferStatusId.None
+					&& (offer.OfferStatus == OfferStatusId.Pending
 						|| offer.OfferRelation == UserRelationTypeId.Area
 						|| offer.OfferStatus == OfferStatusId.Pending
 							&& ( offer.OfferRelation == UserRelationTypeId.Enemy
@@ -119,7 +119,7 @@ namespace Garrolor.Game
 
 				foreach (var offer in offers)
 				{
-					if (offer.RecipientUserId == userId && offer.OfferStatus == OfferStatusId.None && offer.OfferRelation != UserRelationTypeId.Area)
+					if (offer.RecipientUserId == userId && offer.OfferStatus == OfferStatusId.Pending && offer.OfferRelation != UserRelationTypeId.Area)
 					{
 						return offer;
 					}

@@ -50,7 +50,7 @@ namespace Garrolor.Game
 		private void Initialize( IDiplomacyOffer diplomacyOffer )
 		{
 			// Check if notification is new offer.
-			bool isNewOffer = diplomacyOffer.OfferStatus == OfferStatusId.New;
+			bool isNewOffer = diplomacyOffer.OfferStatus == OfferStatusId.Pending;
 			string text = string.Empty;
 			TooltipController tooltipController = _rejectButton.gameObject.GetComponent<TooltipController>();
 

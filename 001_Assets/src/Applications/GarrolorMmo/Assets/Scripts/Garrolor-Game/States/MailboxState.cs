@@ -277,7 +277,7 @@ namespace Garrolor.Game
 		private void OnOfferViewRejectClicked( IDiplomacyOffer offer )
 		{
 			// Check if notification is log or is it offer to current user.
-			if( offer.OfferStatus == OfferStatusId.New )
+			if( offer.OfferStatus == OfferStatusId.Pending )
 			{
 				_gameCommands.Diplomacy.RejectDiplomacyOffer( offer );
 			}
