@@ -28,6 +28,7 @@ namespace Garrolor.GameServer
             AddTileHandlers();
             AddUnitHandlers();
             AddSocialHandlers();
+            AddSocial2Handlers();
         }
 
         public bool TryGet(string path, out Handler handler)

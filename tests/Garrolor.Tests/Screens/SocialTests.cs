@@ -1,0 +1,187 @@
+using System;
+using System.IO;
+using System.Linq;
+using Garrolor.Game;
+using Garrolor.GameServer;
+using Garrolor.Tests.Server;
+using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Garrolor.Tests.Screens
+{
+    // The social screens from the realm map: diplomacy, mailbox, chat, ratings, profile.
+    public class SocialTests
+    {
+        private static GameMapState _map;
+
+        // The map after the start; withEmbassy: the player's realm has an embassy (the world file's buildings plus one).
+        private static GameMapState StartMap(GameServerHost server)
+        {
+            return _map = StartTests.StartUntil<GameMapState>(server);
+        }
+
+        private static GameServerHost ServerWithEmbassy()
+        {
+            string file = Path.Combine(TestApp.NewDataPath(), "world.json");
+            File.WriteAllText(file, File.ReadAllText(GameServerHost.DefaultWorldFile).Replace("\"buildings\": [",
+                "\"buildings\": [{\"id\": 6, \"position\": {\"x\": 9, \"y\": 11}, \"type\": \"Embassy\", \"level\": 1},"));
+            return TestServer.Start(file);
+        }
+
+        private static T Until<T>() where T : UnityAppStateBase
+        {
+            IAppStateManager states = _map.StateManager;
+            TestApp.RunUntil(() => states.ActiveState is T && states.ActiveState.IsActive, 10);
+            return (T)states.ActiveState;
+        }
+
+        private static TView View<TState, TView>() where TState : UnityAppStateBase where TView : Component
+        {
+            return Until<TState>().ContentManager.GetComponent<TView>();
+        }
+
+        // A tap on a button the view wires in its Start: the button is the view's child named after its field.
+        private static void Tap(Component view, string buttonField)
+        {
+            UnityPlayer.Run(0.1);
+            Child(view, buttonField).GetComponent<Button>().onClick.Invoke();
+        }
+
+        private static Transform Child(Component view, string field)
+        {
+            for (int i = 0; i < view.transform.childCount; i++)
+            {
+                if (view.transform.GetChild(i).name == field)
+                {
+                    return view.transform.GetChild(i);
+                }
+            }
+            throw new InvalidOperationException(field + " not found");
+        }
+
+        // The rows a view made from its prefabs (the blank prefabs themselves are the view's own children).
+        private static T[] Rows<T>(Component view) where T : Component
+        {
+            return view.GetComponentsInChildren<T>().Where(row => row.transform.parent != view.transform).ToArray();
+        }
+
+        private static IUserInfo Neighbour
+        {
+            get { return GameInfo.Instance.Users.GetValue(2); }
+        }
+
+        [Fact]
+        public void AnAllianceOfferedInTheEmbassyIsAcceptedInTheMailbox()
+        {
+            using (GameServerHost server = ServerWithEmbassy())
+            {
+                StartMap(server);
+                _map.OpenDiplomacyDialog(GameInfo.Instance.Map.GetValue(new TileId(9, 11)));
+                var diplomacy = View<DiplomacyState, DiplomacyBehaviour>();
+                var neighbour = Rows<DiplomacyContentBehaviour>(diplomacy).Single(v => v.Model.Id == 2);
+                Tap(neighbour, "_offerAllianceButton");
+
+                var offer = Rows<DiplomacyOfferBehaviour>(View<MailboxState, MailboxBehaviour>()).Single();
+                Tap(offer, "_confirmButton");
+                TestApp.RunUntil(() => Neighbour.Relation == UserRelationTypeId.Ally, 5);
+            }
+        }
+
+        [Fact]
+        public void WithoutAnEmbassyTheDiplomacyButtonShowsAMessageBox()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartMap(server);
+                _map.OpenDiplomacyDialog(GameInfo.Instance.Map.GetValue(new TileId(10, 10)));
+                Assert.Equal("embassy.build_embassy_message".Localized(), Until<MessageBoxState>().Controller.Text);
+            }
+        }
+
+        [Fact]
+        public void AChatMessageSentFromAProfileIsShownInThePrivateChat()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartMap(server);
+                _map.OpenUserInfoDialog(Neighbour);
+                View<UserProfileState, UserProfileBehaviour>().OnChatClicked();
+                var chat = (ChatManager)_map.ContentManager.GetComponent<SharedUiBehaviour>().Chat;
+                Until<GameMapState>();
+
+                Child(chat, "_messageInput").GetComponent<InputField>().text = "Hello there";
+                Tap(chat, "_sendButton");
+                TestApp.RunUntil(() => Rows<ChatElement>(chat).Any(e => e.Data != null && e.Data.Message != null && e.Data.Message.Text == "Hello there"), 5);
+            }
+        }
+
+        [Fact]
+        public void TheProfileSavesTheNameAndTheCoatChosen()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartMap(server);
+                _map.ContentManager.GetComponent<GameUiBehaviour>().OnAvatarClicked();
+                var profile = View<UserProfileState, UserProfileBehaviour>();
+                profile.UserNameField.text = "Renamed";
+                profile.UserNameField.onEndEdit.Invoke("Renamed");
+                profile.OnSelectCoatClicked();
+                View<SelectCoat, SelectCoatBehaviour>().OnImageSelected(3);
+                Until<UserProfileState>().ContentManager.GetComponent<UserProfileBehaviour>().OnSaveClicked();
+
+                TestApp.RunUntil(() => GameInfo.Instance.Player.Name == "Renamed" && GameInfo.Instance.Player.EmblemId == 3, 5);
+            }
+        }
+
+        [Fact]
+        public void TheRealmRatingListsItsPlayers()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartMap(server);
+                _map.ContentManager.GetComponent<GameUiBehaviour>().OnRatinButtonClicked();
+                var rating = View<RatingDialogState, RatingDialogBehaviour>();
+                TestApp.RunUntil(() => Rows<UserRatingInfoBehaviour>(rating).Length == 2, 5);
+            }
+        }
+        // ---- Error paths and branches the jobs rest on ----
+
+        [Fact]
+        public void AnEmailTheStandInRefusesShowsTheSignInServicesError()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartMap(server);
+                _map.ContentManager.GetComponent<GameUiBehaviour>().OnAvatarClicked();
+                View<UserProfileState, UserProfileBehaviour>().OnRegisterEmailClicked();
+                var register = View<RegisterEmailState, RegisterEmailBehaviour>();
+                Child(register, "_emailInput").GetComponent<InputField>().text = "player@example.com";
+                Child(register, "_passwordInput").GetComponent<InputField>().text = "secret";
+                register.OnRegister();
+
+                string refused = "login_email.bound_by_email_failed".Localized();
+                TestApp.RunUntil(() => _map.StateManager.ActiveState is MessageBoxState box && box.Controller.Text == refused, 5);
+            }
+        }
+
+        [Fact]
+        public void TheMailboxDeletesTheBattleResultsOfItsTab()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartMap(server);
+                _map.ContentManager.GetComponent<GameUiBehaviour>().OnMailboxClicked();
+                var mailbox = View<MailboxState, MailboxBehaviour>();
+                Assert.Single(Rows<BattleResultNotificationBehaviour>(mailbox));
+
+                Tap(mailbox, "_deleteAllButton");
+                TestApp.RunUntil(() => GameInfo.Instance.NotificationManager.BattleResults.Count == 0, 5);
+                Assert.Empty(Rows<BattleResultNotificationBehaviour>(mailbox));
+                Assert.NotEmpty(Rows<MessageNotificationBehaviour>(mailbox));
+            }
+        }
+    }
+}
