@@ -17,12 +17,13 @@ namespace Garrolor.Tests.Screens
     {
         private static GameMapState _map;
 
-        // The map after the start; withEmbassy: the player's realm has an embassy (the world file's buildings plus one).
+        // The map after the start.
         private static GameMapState StartMap(GameServerHost server)
         {
             return _map = StartTests.StartUntil<GameMapState>(server);
         }
 
+        // The stand-in with the world file's buildings plus an embassy in the player's realm.
         private static GameServerHost ServerWithEmbassy()
         {
             string file = Path.Combine(TestApp.NewDataPath(), "world.json");
@@ -181,6 +182,40 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => GameInfo.Instance.NotificationManager.BattleResults.Count == 0, 5);
                 Assert.Empty(Rows<BattleResultNotificationBehaviour>(mailbox));
                 Assert.NotEmpty(Rows<MessageNotificationBehaviour>(mailbox));
+            }
+        }
+        [Fact]
+        public void AWarDeclaredInTheEmbassyIsCancelledThere()
+        {
+            using (GameServerHost server = ServerWithEmbassy())
+            {
+                StartMap(server);
+                _map.OpenDiplomacyDialog(GameInfo.Instance.Map.GetValue(new TileId(9, 11)));
+                var neighbour = Rows<DiplomacyContentBehaviour>(View<DiplomacyState, DiplomacyBehaviour>()).Single(v => v.Model.Id == 2);
+                Tap(neighbour, "_declareWarButton");
+                Assert.Equal(UserRelationTypeId.Enemy, Neighbour.Relation);
+                TestApp.RunUntil(() => GameHelpers.FindOfferToUser(2) != null && Child(neighbour, "_cancelOfferButton").gameObject.activeSelf, 5);
+
+                Tap(neighbour, "_cancelOfferButton");
+                TestApp.RunUntil(() => GameHelpers.FindOfferToUser(2) == null, 5);
+            }
+        }
+
+        [Fact]
+        public void AChatMessageReceivedIsListedAndItsSenderMuted()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartMap(server);
+                var chat = (ChatManager)_map.ContentManager.GetComponent<SharedUiBehaviour>().Chat;
+                Tap(chat, "_openCloseButton");
+                server.Push("ChatMessageReceived", "{\"senderUserId\":2,\"recipientUserId\":1,\"createTime\":1700000000,\"text\":\"Hi\"}");
+                ChatElement row = null;
+                TestApp.RunUntil(() => (row = Rows<ChatElement>(chat).FirstOrDefault(e => e.Data != null && e.Data.Sender == Neighbour)) != null, 5);
+
+                row.GetComponent<Button>().onClick.Invoke();
+                Tap(Child(chat, "_subMenu").GetComponent<ChatSubMenu>(), "_muteButton");
+                TestApp.RunUntil(() => Neighbour.ChatStatus.MuteState, 5);
             }
         }
     }
