@@ -44,7 +44,7 @@ namespace Garrolor.Tests.Views
                 Assert.Equal(capital, map.GetView(capital).Model.Position);
 
                 TileId[] before = map.Select(v => v.Model.Position).ToArray();
-                var far = new TileId(capital.X < 10 ? 19 : 0, capital.Y < 10 ? 19 : 0);
+                var far = new TileId(capital.X - 8, capital.Y - 7);
                 Assert.Null(map.GetView(far));
                 controller.FocuseOnTile(far, 0.1f);
 
