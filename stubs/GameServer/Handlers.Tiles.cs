@@ -72,6 +72,7 @@ namespace Garrolor.GameServer
                 foreach (var b in buildings)
                 {
                     _w.AddResources(b.Resources, 1);
+                    _w.TakeFromStorage(b.Position, b.Resources);
                 }
                 return CollectedStorage(buildings.Select(b => b.Position).ToArray());
             });

@@ -217,6 +217,27 @@ namespace Garrolor.GameServer
             Statistics.Resources = new ResourceArray(values.Select(v => new ResourceValue(v.Key, v.Value)).ToArray());
         }
 
+        // Collected resources leave the building's storage and fill the realm's storage room (those that take room:
+        // the ones that fit in none).
+        public void TakeFromStorage(TileId position, ResourceArray resources)
+        {
+            var storage = Statistics.Storage ?? new TileBuildingStorageInfo[0];
+            for (int i = 0; i < storage.Length; ++i)
+            {
+                if (storage[i].Position == position)
+                {
+                    storage[i].Resources = storage[i].Resources - resources;
+                }
+            }
+            var room = resources - resources.CalculateResourcesExcess(0);
+            var limits = Statistics.Limits.StorageLimits;
+            for (int i = 0; i < room.Count; ++i)
+            {
+                limits.Value += room[i].Value;
+            }
+            Statistics.Limits.StorageLimits = limits;
+        }
+
         public static ResourceArray Resources(ResourceTypeId type, int amount)
         {
             return new ResourceArray(new[] { new ResourceValue(type, amount) });

@@ -267,7 +267,8 @@ namespace UnityEngine
 
         public float planeDistance { get; set; } = 100f;
 
-        public Camera worldCamera { get; set; }
+        // Serialized (m_Camera): a blank canvas gets its camera as a blank object's camera field does.
+        public Camera worldCamera;
 
         // Nothing is laid out.
         public static void ForceUpdateCanvases()

@@ -3,6 +3,7 @@ using UnityEngine;
 namespace Garrolor.Game
 {
     /// <summary>Moves its rect (anchored position) along a quadratic Bezier curve: start, control point, finish.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class BezierCurveMoveUiAnimation : UiAnimation
     {
         private Vector2 _startPosition;

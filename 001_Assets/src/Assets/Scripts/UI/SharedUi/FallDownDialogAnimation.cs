@@ -3,6 +3,7 @@ using UnityEngine;
 namespace Garrolor.Game
 {
     /// <summary>A dialog falls from above its place into it.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class FallDownDialogAnimation : UiAnimation
     {
         [SerializeField]

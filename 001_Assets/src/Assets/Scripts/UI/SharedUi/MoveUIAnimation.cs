@@ -3,6 +3,7 @@ using UnityEngine;
 namespace Garrolor.Game
 {
     /// <summary>Moves its rect (anchored position) from the start position to the finish position.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class MoveUIAnimation : UiAnimation
     {
         [SerializeField]

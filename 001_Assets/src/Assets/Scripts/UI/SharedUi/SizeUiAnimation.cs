@@ -3,6 +3,7 @@ using UnityEngine;
 namespace Garrolor.Game
 {
     /// <summary>Resizes its rect from the start size to the finish size.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class SizeUiAnimation : UiAnimation
     {
         [SerializeField]
