@@ -106,5 +106,107 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => Toast()?.EndsWith("new_message") == true);
             }
         }
+    
+        [Fact]
+        public void TheHudsStorageAndWorldInfoButtonsOpenTheirDialogs()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartMap(server);
+                GameUiBehaviour buttons = _map.ContentManager.GetComponent<GameUiBehaviour>();
+
+                buttons.OnStorageInfoClicked();
+                RunUntilActive<StorageState>();
+                ((UnityAppState)_map.StateManager.ActiveState).Exit();
+                RunUntilActive<GameMapState>();
+
+                buttons.OnOpenWorldInfoDialogClicked();
+                RunUntilActive<WorldInfoDialogState>();
+            }
+        }
+
+        // A world larger than the realm map's view, so the world map has tiles to fetch.
+        private static GameServerHost StartLargeWorld()
+        {
+            JSONNode world = JSON.Parse(File.ReadAllText(GameServerHost.DefaultWorldFile));
+            world["world"]["size"]["rightBottomCorner"] = JSON.Parse("{\"x\":60,\"y\":60}");
+            string file = Path.Combine(TestApp.NewDataPath(), "world.json");
+            File.WriteAllText(file, world.ToString());
+            return TestServer.Start(file);
+        }
+
+        // From the HUD into the world map (it fetches the tiles it shows); its search finds a far tile (fetched and
+        // selected, the view centred on it). Returns the world map.
+        private static WorldMapState SearchTheWorldMap(TileId far)
+        {
+            TileMap tiles = GameInfo.Instance.Map;
+            int loaded = tiles.Count;
+            _map.ContentManager.GetComponent<GameUiBehaviour>().OnOpenWorldMapClick();
+            RunUntilActive<WorldMapState>();
+            var world = (WorldMapState)_map.StateManager.ActiveState;
+            TestApp.RunUntil(() => tiles.Count > loaded);
+            Assert.False(tiles.Contains(far));
+
+            world.ContentManager.GetComponent<WorldUiBehaviour>().OpenSearchTileWindow();
+            TestApp.RunUntil(() => world.SubstateManager.ActiveState is SearchTileWindowSubstate && world.SubstateManager.ActiveState.IsActive);
+            var search = world.ContentManager.GetComponent<SearchTileWindowBehaviour>();
+            foreach (InputField input in search.GetComponentsInChildren<InputField>(true))
+            {
+                input.text = input.name == "_xInput" ? far.X.ToString() : far.Y.ToString();
+            }
+            search.Search();
+
+            var view = world.DependencyContainer.Resolve<IGarrolorWorldMapView>();
+            TestApp.RunUntil(() => view.SelectedTileId == far && At(view.Offset, Centred(view.Model, far)));
+            Assert.True(tiles.Contains(far));
+            return world;
+        }
+
+        private static bool At(Vector2 offset, Vector2 expected)
+        {
+            return (offset - expected).magnitude < 0.01f;
+        }
+
+        private static Vector2 Centred(TileMap map, TileId tile)
+        {
+            float x, y;
+            map.CalcTilePosition(tile, out x, out y);
+            return new Vector2(-x, -y);
+        }
+
+        [Fact]
+        public void TheWorldMapFetchesItsTilesFindsASearchedTileGoesHomeAndBackToTheRealm()
+        {
+            using (GameServerHost server = StartLargeWorld())
+            {
+                StartMap(server);
+                WorldMapState world = SearchTheWorldMap(new TileId(50, 50));
+                var view = world.DependencyContainer.Resolve<IGarrolorWorldMapView>();
+                WorldUiBehaviour buttons = world.ContentManager.GetComponent<WorldUiBehaviour>();
+
+                buttons.SetHomeCapetal();
+                TestApp.RunUntil(() => At(view.Offset, Centred(view.Model, GameInfo.Instance.Player.Realm.CapitalPosition)));
+
+                buttons.SetGameView();
+                RunUntilActive<GameMapState>();
+            }
+        }
+
+        [Fact]
+        public void GoToCapitalOnTheHudBringsTheRealmMapBackFromATileChosenOnTheWorldMap()
+        {
+            using (GameServerHost server = StartLargeWorld())
+            {
+                StartMap(server);
+                var realm = _map.DependencyContainer.Resolve<IGarrolorMapView>();
+                SearchTheWorldMap(new TileId(50, 50)).ContentManager.GetComponent<WorldUiBehaviour>().SetGameView();
+                RunUntilActive<GameMapState>();
+                TestApp.RunUntil(() => At(realm.Offset, Centred(GameInfo.Instance.Map, new TileId(50, 50))));
+                UnityPlayer.Run(1); // the move onto the chosen tile ends (a move in progress ignores another)
+
+                _map.ContentManager.GetComponent<GameUiBehaviour>().OnGoToCapitalClicked();
+                TestApp.RunUntil(() => At(realm.Offset, Centred(GameInfo.Instance.Map, GameInfo.Instance.Player.Realm.CapitalPosition)));
+            }
+        }
     }
 }

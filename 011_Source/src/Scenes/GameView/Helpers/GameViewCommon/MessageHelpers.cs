@@ -147,7 +147,7 @@ namespace Garrolor.Game {
 				return UnityExtensions.Localized ("game.tiles.forest.name");
 			case TileTypeId.Desert:
 				return UnityExtensions.Localized ("game.tiles.desert.name");
-			case TileTypeId.Plains:
+			case TileTypeId.FarmingLand:
 				return UnityExtensions.Localized ("game.tiles.farming_land.name");
 			case TileTypeId.Hills:
 				return UnityExtensions.Localized ("game.tiles.hills.name");
@@ -173,7 +173,7 @@ namespace Garrolor.Game {
 				return UnityExtensions.Localized ("game.tiles.forest.description");
 			case TileTypeId.Desert:
 				return UnityExtensions.Localized ("game.tiles.desert.description");
-			case TileTypeId.Plains:
+			case TileTypeId.FarmingLand:
 				return UnityExtensions.Localized ("game.tiles.farming_land.description");
 			case TileTypeId.Hills:
 				return UnityExtensions.Localized ("game.tiles.hills.description");
