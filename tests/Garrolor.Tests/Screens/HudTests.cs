@@ -1,0 +1,212 @@
+using System.IO;
+using Garrolor.Game;
+using Garrolor.GameServer;
+using Garrolor.Tests.Server;
+using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
+using SimpleJSON;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Garrolor.Tests.Screens
+{
+    // The realm map's HUD and the world map, from the start: the HUD's counters, its buttons, the world map.
+    public class HudTests
+    {
+        private static GameMapState _map;
+
+        // Starts the program into the realm map; returns its HUD (the state's game UI, as it registers it).
+        private static GameHud StartMap(GameServerHost server)
+        {
+            _map = StartTests.StartUntil<GameMapState>(server);
+            return (GameHud)_map.DependencyContainer.Resolve<IGameUi>().Hud;
+        }
+
+        // The text of the HUD's value shown under the child named after its field.
+        private static string Shown(Component hud, string field)
+        {
+            foreach (Text text in hud.GetComponentsInChildren<Text>(true))
+            {
+                if (text.transform.parent.name == field || text.name == field)
+                {
+                    return text.text;
+                }
+            }
+            return null;
+        }
+
+        // The toast shown by the notifications' middle (default) place.
+        private static string Toast()
+        {
+            GameObject root = UnityEngine.SceneManagement.SceneManager.GetSceneByName("GameNotifications").GetRootGameObjects()[0];
+            foreach (Text text in root.GetComponentsInChildren<Text>(true))
+            {
+                if (text.name == "_notificationText" && text.transform.parent.parent.name == "_middleRightNotificationManager")
+                {
+                    return text.text;
+                }
+            }
+            return null;
+        }
+
+        private static void RunUntilActive<T>() where T : class, IAppState
+        {
+            TestApp.RunUntil(() => _map.StateManager.ActiveState is T && _map.StateManager.ActiveState.IsActive, 10);
+        }
+
+        [Fact]
+        public void TheRealmMapAfterLoginShowsThePlayersCountersOnItsHud()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                GameHud hud = StartMap(server);
+
+                RealmStatistics stats = GameInfo.Instance.RealmStats;
+                TestApp.RunUntil(() => Shown(hud, "_storage") == stats.StorageFilling + "/" + stats.TotalStorageCapacity);
+                Assert.Equal(stats.AvailableBuilders + "/" + stats.TotalBuilders, Shown(hud, "_builders"));
+                Assert.Equal(stats.Count + "/" + stats.Limit, Shown(hud, "_limit"));
+                Assert.Equal(GameInfo.Instance.Player.Level.Level.ToString(), Shown(hud, "_levelText"));
+            }
+        }
+
+        [Fact]
+        public void CollectAllOnTheHudEmptiesTheStoragesIntoTheRealmAndTheHudFollows()
+        {
+            JSONNode world = JSON.Parse(File.ReadAllText(GameServerHost.DefaultWorldFile));
+            world["statistics"]["storage"] = JSON.Parse("[{\"position\":{\"x\":11,\"y\":10},\"resources\":{\"Wood\":300}}]");
+            string file = Path.Combine(TestApp.NewDataPath(), "world.json");
+            File.WriteAllText(file, world.ToString());
+            using (GameServerHost server = TestServer.Start(file))
+            {
+                GameHud hud = StartMap(server);
+                RealmStatistics stats = GameInfo.Instance.RealmStats;
+                TestApp.RunUntil(() => Shown(hud, "_storage") == "21500/50000");
+
+                hud.GetCollectAllResourcesButton().onClick.Invoke();
+
+                TestApp.RunUntil(() => Shown(hud, "_storage") == "21800/50000");
+                UnityPlayer.Run(1);
+                Assert.Equal("21800/50000", Shown(hud, "_storage"));
+                Assert.Equal(5300, stats.Resources[ResourceTypeId.Wood]);
+                Assert.Empty(stats.GetAllStoragesPositions());
+            }
+        }
+
+        [Fact]
+        public void AMessageFromANeighbourReachesTheMapAsAToastAndOnTheHudsCounter()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                GameHud hud = StartMap(server);
+
+                server.Push("MessagesAddedOrUpdated", "{\"messages\":[{\"id\":7,\"version\":1,\"text\":\"new_message\",\"senderUserId\":2,\"recipientUserId\":1}]}");
+
+                TestApp.RunUntil(() => Shown(hud, "_unreadMessageCountText") == "3"); // the world's offer and message, and this one
+                TestApp.RunUntil(() => Toast()?.EndsWith("new_message") == true);
+            }
+        }
+    
+        [Fact]
+        public void TheHudsStorageAndWorldInfoButtonsOpenTheirDialogs()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartMap(server);
+                GameUiBehaviour buttons = _map.ContentManager.GetComponent<GameUiBehaviour>();
+
+                buttons.OnStorageInfoClicked();
+                RunUntilActive<StorageState>();
+                ((UnityAppState)_map.StateManager.ActiveState).Exit();
+                RunUntilActive<GameMapState>();
+
+                buttons.OnOpenWorldInfoDialogClicked();
+                RunUntilActive<WorldInfoDialogState>();
+            }
+        }
+
+        // A world larger than the realm map's view, so the world map has tiles to fetch.
+        private static GameServerHost StartLargeWorld()
+        {
+            JSONNode world = JSON.Parse(File.ReadAllText(GameServerHost.DefaultWorldFile));
+            world["world"]["size"]["rightBottomCorner"] = JSON.Parse("{\"x\":60,\"y\":60}");
+            string file = Path.Combine(TestApp.NewDataPath(), "world.json");
+            File.WriteAllText(file, world.ToString());
+            return TestServer.Start(file);
+        }
+
+        // From the HUD into the world map (it fetches the tiles it shows); its search finds a far tile (fetched and
+        // selected, the view centred on it). Returns the world map.
+        private static WorldMapState SearchTheWorldMap(TileId far)
+        {
+            TileMap tiles = GameInfo.Instance.Map;
+            int loaded = tiles.Count;
+            _map.ContentManager.GetComponent<GameUiBehaviour>().OnOpenWorldMapClick();
+            RunUntilActive<WorldMapState>();
+            var world = (WorldMapState)_map.StateManager.ActiveState;
+            TestApp.RunUntil(() => tiles.Count > loaded);
+            Assert.False(tiles.Contains(far));
+
+            world.ContentManager.GetComponent<WorldUiBehaviour>().OpenSearchTileWindow();
+            TestApp.RunUntil(() => world.SubstateManager.ActiveState is SearchTileWindowSubstate && world.SubstateManager.ActiveState.IsActive);
+            var search = world.ContentManager.GetComponent<SearchTileWindowBehaviour>();
+            foreach (InputField input in search.GetComponentsInChildren<InputField>(true))
+            {
+                input.text = input.name == "_xInput" ? far.X.ToString() : far.Y.ToString();
+            }
+            search.Search();
+
+            var view = world.DependencyContainer.Resolve<IGarrolorWorldMapView>();
+            TestApp.RunUntil(() => view.SelectedTileId == far && At(view.Offset, Centred(view.Model, far)));
+            Assert.True(tiles.Contains(far));
+            return world;
+        }
+
+        private static bool At(Vector2 offset, Vector2 expected)
+        {
+            return (offset - expected).magnitude < 0.01f;
+        }
+
+        private static Vector2 Centred(TileMap map, TileId tile)
+        {
+            float x, y;
+            map.CalcTilePosition(tile, out x, out y);
+            return new Vector2(-x, -y);
+        }
+
+        [Fact]
+        public void TheWorldMapFetchesItsTilesFindsASearchedTileGoesHomeAndBackToTheRealm()
+        {
+            using (GameServerHost server = StartLargeWorld())
+            {
+                StartMap(server);
+                WorldMapState world = SearchTheWorldMap(new TileId(50, 50));
+                var view = world.DependencyContainer.Resolve<IGarrolorWorldMapView>();
+                WorldUiBehaviour buttons = world.ContentManager.GetComponent<WorldUiBehaviour>();
+
+                buttons.SetHomeCapetal();
+                TestApp.RunUntil(() => At(view.Offset, Centred(view.Model, GameInfo.Instance.Player.Realm.CapitalPosition)));
+
+                buttons.SetGameView();
+                RunUntilActive<GameMapState>();
+            }
+        }
+
+        [Fact]
+        public void GoToCapitalOnTheHudBringsTheRealmMapBackFromATileChosenOnTheWorldMap()
+        {
+            using (GameServerHost server = StartLargeWorld())
+            {
+                StartMap(server);
+                var realm = _map.DependencyContainer.Resolve<IGarrolorMapView>();
+                SearchTheWorldMap(new TileId(50, 50)).ContentManager.GetComponent<WorldUiBehaviour>().SetGameView();
+                RunUntilActive<GameMapState>();
+                TestApp.RunUntil(() => At(realm.Offset, Centred(GameInfo.Instance.Map, new TileId(50, 50))));
+                UnityPlayer.Run(1); // the move onto the chosen tile ends (a move in progress ignores another)
+
+                _map.ContentManager.GetComponent<GameUiBehaviour>().OnGoToCapitalClicked();
+                TestApp.RunUntil(() => At(realm.Offset, Centred(GameInfo.Instance.Map, GameInfo.Instance.Player.Realm.CapitalPosition)));
+            }
+        }
+    }
+}
