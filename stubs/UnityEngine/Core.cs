@@ -362,7 +362,7 @@ namespace UnityEngine
             return null;
         }
 
-        private static readonly Dictionary<Type, Type> BlankTypes = new Dictionary<Type, Type>();
+        private static readonly Dictionary<KeyValuePair<Type, string>, Type> BlankTypes = new Dictionary<KeyValuePair<Type, string>, Type>();
 
         // The component a placeholder gives when asked for the type: the type itself when it is a concrete component;
         // for an interface or an abstract component, the one concrete component implementing it from which every
@@ -370,12 +370,18 @@ namespace UnityEngine
         // outside the placeholders; else none.
         internal static Type BlankType(Type type)
         {
+            return BlankType(type, null);
+        }
+
+        // prefix: among several such components, the one whose name begins with it (a scene's view named after the scene).
+        internal static Type BlankType(Type type, string prefix)
+        {
             if (IsBlankable(type) || type == null)
             {
                 return IsBlankable(type) ? type : null;
             }
             Type blank;
-            if (!BlankTypes.TryGetValue(type, out blank))
+            if (!BlankTypes.TryGetValue(new KeyValuePair<Type, string>(type, prefix), out blank))
             {
                 var implementers = new List<Type>();
                 if (type.IsInterface || (type.IsAbstract && typeof(Component).IsAssignableFrom(type)))
@@ -400,8 +406,12 @@ namespace UnityEngine
                     }
                 }
                 List<Type> roots = implementers.FindAll(t => !implementers.Exists(other => other != t && other.IsAssignableFrom(t)));
+                if (prefix != null)
+                {
+                    roots = roots.FindAll(t => t.Name.StartsWith(prefix, StringComparison.Ordinal));
+                }
                 blank = roots.Count == 1 ? roots[0] : null;
-                BlankTypes[type] = blank;
+                BlankTypes[new KeyValuePair<Type, string>(type, prefix)] = blank;
             }
             // a kind the program holds live outside any prefab (a service) is that object, not a blank one
             Type live = blank;
@@ -468,9 +478,19 @@ namespace UnityEngine
                         {
                             f.SetValue(target, NewChild(owner, f.Name, depth));
                         }
+                        else if (typeof(Component).IsAssignableFrom(ft) && Ancestor(owner, ft) != null)
+                        {
+                            f.SetValue(target, Ancestor(owner, ft));
+                        }
                         else if (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)
                         {
-                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(BlankType(ft)));
+                            Transform child = NewChild(owner, f.Name, depth);
+                            // a template the view copies (a "prefab" field) waits in the scene inactive
+                            if (f.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
+                            {
+                                child.gameObject.SetActive(false);
+                            }
+                            f.SetValue(target, child.gameObject.AddComponent(BlankType(ft)));
                         }
                         else if (!typeof(Component).IsAssignableFrom(ft))
                         {
@@ -479,6 +499,20 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        // A reference back to a component of the hierarchy above (a prefab's element pointing at its parent view).
+        private static Component Ancestor(Component owner, Type type)
+        {
+            for (Transform t = owner.transform.parent; (object)t != null; t = t.parent)
+            {
+                Component c = t.gameObject.FindComponent(type);
+                if (c != null)
+                {
+                    return c;
+                }
+            }
+            return null;
         }
 
         // A [Serializable] struct of the game's (its fields are filled in a boxed copy, as a class's are).

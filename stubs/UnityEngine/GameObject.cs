@@ -224,6 +224,11 @@ namespace UnityEngine
         {
             Component c = FindComponent(type);
             Type blank = c == null && IsPlaceholder ? Placeholders.BlankType(type) : null;
+            // a scene's blank root: the scene's view is the implementing component named after the scene
+            if (c == null && IsPlaceholder && blank == null && OwnerScene != null && (object)_transform.parent == null)
+            {
+                blank = Placeholders.BlankType(type, name);
+            }
             if (blank != null)
             {
                 c = AddComponent(blank);

@@ -1,0 +1,71 @@
+using System;
+using System.Linq;
+using Garrolor.Game;
+using Garrolor.GameServer;
+using Garrolor.Tests.Server;
+using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Garrolor.Tests.Screens
+{
+    // The dialogs of the player's own buildings, opened from the map as the tile menu opens them (IGameAppTools):
+    // barracks, unit info, blacksmith, altar, realm upgrades, market, storage, garrison.
+    public class ArmyDialogTests
+    {
+        private static IAppStateManager _states;
+
+        // Starts into the map and opens the dialog of the player's tile at (x, y); returns the tile and the dialog's view.
+        private static TView Open<TState, TView>(GameServerHost server, int x, int y, Action<IGameAppTools, TileInfo> open, out TileInfo tile)
+            where TState : class, IAppState where TView : Component
+        {
+            var map = StartTests.StartUntil<GameMapState>(server);
+            _states = map.StateManager;
+            tile = GameInfo.Instance.Map.GetValue(new TileId(x, y));
+            open(map, tile);
+            return Until<TState, TView>();
+        }
+
+        private static TView Until<TState, TView>() where TState : class, IAppState where TView : Component
+        {
+            TestApp.RunUntil(() => _states.ActiveState is TState && _states.ActiveState.IsActive);
+            return ((UnityAppState)_states.ActiveState).ContentManager.GetComponent<TView>();
+        }
+
+        // A tap on a button the view wires in its Start: the child object along the path of field names.
+        private static void Tap(Component view, params string[] path)
+        {
+            UnityPlayer.Run(0.1);
+            Transform t = view.transform;
+            foreach (string name in path)
+            {
+                t = Enumerable.Range(0, t.childCount).Select(t.GetChild).First(c => c.name == name);
+            }
+            t.GetComponent<Button>().onClick.Invoke();
+        }
+
+        private static int Units(TileId position, UnitTypeId type)
+        {
+            return GameInfo.Instance.UnitManager.Groups.Select(position).Sum(g => g.GetUnitCount(type));
+        }
+
+        [Fact]
+        public void UnitsTrainedInTheBarracksAreSentInOneBatchAndBoostedIntoTheTilesGroup()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, (tools, t) => tools.OpenTrainUnitDialog(t), out TileInfo tile);
+                view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
+                view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
+                view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
+                TestApp.RunUntil(() => tile.Building.Task is UnitSpawn task && task.IsInitialized && tile.Building.QueuedTasks.Length == 1
+                    && ((UnitSpawn)tile.Building.QueuedTasks[0]).Count == 2 && tile.Building.QueuedTasks[0].IsInitialized);
+
+                Tap(view, "_hudContainer", "_boostButton");
+                TestApp.RunUntil(() => Units(tile.Position, UnitTypeId.Warrior) == 3);
+            }
+        }
+    }
+}
