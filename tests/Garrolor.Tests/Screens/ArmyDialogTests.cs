@@ -67,5 +67,20 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => Units(tile.Position, UnitTypeId.Warrior) == 3);
             }
         }
+
+        [Fact]
+        public void AUnitTypeUpgradedFromTheBlacksmithsInfoDialogIsBoostedToItsNextLevel()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(server, 10, 9, (tools, t) => tools.OpenBlacksmithDialog(t), out TileInfo tile);
+                view.OnUpgradeClicked(UnitTypeId.Warrior);
+                Tap(Until<UnitInfoDialogNewState, UnitInfoDialogNewStateBehaviour>(), "_upgradeButton");
+                TestApp.RunUntil(() => tile.Building.Task is UnitUpgrade task && task.IsInitialized && _states.ActiveState is BlacksmithDialogState);
+
+                Tap(view, "_hudContainer", "_boostButton");
+                TestApp.RunUntil(() => GameInfo.Instance.Player.Realm.GetUnitTypeLevel(UnitTypeId.Warrior) == 2);
+            }
+        }
     }
 }

@@ -31,7 +31,7 @@ namespace Garrolor.Game
             {
                 ITileBuilding building = _tile.Building;
                 return building != null && building.IsTaskAssigned  &&
-                    _gameInfo.Rules.GetBoostPrice(building.Task).Boosters <= _gameInfo.RealmStats.Resources[ResourceTypeId.Builders];
+                    _gameInfo.Rules.GetBoostPrice(building.Task).Boosters <= _gameInfo.RealmStats.Resources.Boosters;
             }
         }
 
