@@ -73,13 +73,31 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(server, 10, 9, (tools, t) => tools.OpenBlacksmithDialog(t), out TileInfo tile);
+                var view = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(server, 8, 9, (tools, t) => tools.OpenBlacksmithDialog(t), out TileInfo tile);
                 view.OnUpgradeClicked(UnitTypeId.Warrior);
                 Tap(Until<UnitInfoDialogNewState, UnitInfoDialogNewStateBehaviour>(), "_upgradeButton");
                 TestApp.RunUntil(() => tile.Building.Task is UnitUpgrade task && task.IsInitialized && _states.ActiveState is BlacksmithDialogState);
 
                 Tap(view, "_hudContainer", "_boostButton");
                 TestApp.RunUntil(() => GameInfo.Instance.Player.Realm.GetUnitTypeLevel(UnitTypeId.Warrior) == 2);
+            }
+        }
+
+        [Fact]
+        public void AHeroHiredFromItsInfoPageAtTheAltarIsBoostedIntoTheTilesGroup()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<AltarDialog, AltarDialogBehaviour>(server, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out TileInfo tile);
+                var altar = (AltarDialog)_states.ActiveState;
+                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroStoreSubstate && altar.SubstateManager.ActiveState.IsActive);
+                Tap(altar.ContentManager.GetComponent<HeroStoreSubstateBehaviour>(), "_infoButton");
+                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroInfoSubstate && altar.SubstateManager.ActiveState.IsActive);
+                Tap(altar.ContentManager.GetComponent<HeroInfoSubstateBehaviour>(), "_hireButton");
+                TestApp.RunUntil(() => tile.Building.Task is HeroSpawn task && task.IsInitialized);
+
+                Tap(view, "_hudContainer", "_boostButton");
+                TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Heroes.Any(h => h.Position == tile.Position && h.Type == HeroTypeId.Archer));
             }
         }
     }
