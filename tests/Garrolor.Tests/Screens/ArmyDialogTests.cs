@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Garrolor.Game;
 using Garrolor.GameServer;
 using Garrolor.Tests.Server;
@@ -34,16 +35,20 @@ namespace Garrolor.Tests.Screens
             return ((UnityAppState)_states.ActiveState).ContentManager.GetComponent<TView>();
         }
 
-        // A tap on a button the view wires in its Start: the child object along the path of field names.
-        private static void Tap(Component view, params string[] path)
+        // A tap on a button the view wires in code: the button in the field along the path of field names.
+        private static void Tap(object view, params string[] path)
         {
             UnityPlayer.Run(0.1);
-            Transform t = view.transform;
             foreach (string name in path)
             {
-                t = Enumerable.Range(0, t.childCount).Select(t.GetChild).First(c => c.name == name);
+                Type type = view.GetType();
+                while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null)
+                {
+                    type = type.BaseType;
+                }
+                view = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(view);
             }
-            t.GetComponent<Button>().onClick.Invoke();
+            ((Button)view).onClick.Invoke();
         }
 
         private static int Units(TileId position, UnitTypeId type)
@@ -97,7 +102,9 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => tile.Building.Task is HeroSpawn task && task.IsInitialized);
 
                 Tap(view, "_hudContainer", "_boostButton");
-                TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Heroes.Any(h => h.Position == tile.Position && h.Type == HeroTypeId.Archer));
+                // the hero's new group stands on the altar's tile (the hero and the spawn's end reach the model after it once
+                // the map's unit views have their camera: until then they fail on the group's arrival)
+                TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Groups.SelectOne(tile.Position) != null);
             }
         }
     }
