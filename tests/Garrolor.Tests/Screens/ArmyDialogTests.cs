@@ -107,5 +107,20 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Groups.SelectOne(tile.Position) != null);
             }
         }
+
+        [Fact]
+        public void ARealmUpgradeConfirmedInItsDetailIsStartedOnThePalaceAndBoostedToItsLevel()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<RealmUpgradesState, RealmUpgradesBehaviour>(server, 10, 10, (tools, t) => tools.OpenRealmUpgradeDialog(t), out TileInfo tile);
+                view.OnUpgradeClicked(RealmUpgradeId.Walls);
+                Until<RealmInfoDialogState, RealmInfoDialogBehaviour>().OnUpgradeButtonClicked();
+                TestApp.RunUntil(() => tile.Building.Task is RealmUpgrade task && task.IsInitialized && _states.ActiveState is RealmUpgradesState);
+
+                Tap(view, "_hudContainer", "_boostButton");
+                TestApp.RunUntil(() => GameInfo.Instance.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Walls, tile.Building) == 1);
+            }
+        }
     }
 }

@@ -18,7 +18,7 @@ namespace Garrolor.Game
                 ITileBuilding building = Building;
                 if(building != null && building.IsTaskAssigned)
                 {
-                    return _gameInfo.Rules.GetBoostPrice(building.Task).Boosters <= _gameInfo.RealmStats.Resources[ResourceTypeId.Booster];
+                    return _gameInfo.Rules.GetBoostPrice(building.Task).Boosters <= _gameInfo.RealmStats.Resources.Boosters;
                 }
 
                 return false;

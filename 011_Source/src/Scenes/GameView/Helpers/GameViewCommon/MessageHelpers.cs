@@ -13,32 +13,43 @@ namespace Garrolor.Game {
 			switch (buildingType) {
 			case TileBuildingId.None:
 				return string.Empty;
+			case TileBuildingId.Palace:
 			case TileBuildingId.Residence:
 				return UnityExtensions.Localized ("game.palace");
+			case TileBuildingId.NeutralPalace:
 			case TileBuildingId.Neutral_Residence:
 				return UnityExtensions.Localized ("game.neutral_palace");
 			case TileBuildingId.Market:
 				return UnityExtensions.Localized ("game.market");
 			case TileBuildingId.Barracks:
 				return UnityExtensions.Localized ("game.barracks");
+			case TileBuildingId.Academy:
 			case TileBuildingId.Rune_Magic:
 				return UnityExtensions.Localized ("game.academy");
+			case TileBuildingId.Blacksmith:
 			case TileBuildingId.Pioneer_School:
 				return UnityExtensions.Localized ("game.blacksmith");
+			case TileBuildingId.Farm:
 			case TileBuildingId.Food_Storage:
 				return UnityExtensions.Localized ("game.farm");
+			case TileBuildingId.Mine:
 			case TileBuildingId.Mana_Storage:
 				return UnityExtensions.Localized ("game.mine");
+			case TileBuildingId.Garrison:
 			case TileBuildingId.Defense_Castle:
 				return UnityExtensions.Localized ("game.garrison");
+			case TileBuildingId.Altar:
 			case TileBuildingId.Weapon_Magic:
 				return UnityExtensions.Localized ("game.altar");
+			case TileBuildingId.Sawmill:
 			case TileBuildingId.Stone_Storage:
 				return UnityExtensions.Localized ("game.sawmill");
+			case TileBuildingId.Watchtower:
 			case TileBuildingId.Spy_Tower:
 				return UnityExtensions.Localized ("game.watchtower");
 			case TileBuildingId.Embassy:
 				return UnityExtensions.Localized ("game.embassy");
+			case TileBuildingId.Storage:
 			case TileBuildingId.Warehouse:
 				return UnityExtensions.Localized ("game.storage");
 			case TileBuildingId.NeutralCamp:
