@@ -122,5 +122,24 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => GameInfo.Instance.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Walls, tile.Building) == 1);
             }
         }
+
+        [Fact]
+        public void AMarketOfferConfirmedFromTheOffersListTradesTheResources()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<MarketState, MarketStateBehaviour>(server, 8, 11, (tools, t) => tools.OpenMarketDialog(t), out TileInfo tile);
+                MarketDialogContentBehaviour offer = null;
+                TestApp.RunUntil(() => (offer = view.GetComponentInChildren<MarketDialogContentBehaviour>()) != null);
+                ResourceArray before = GameInfo.Instance.RealmStats.Resources;
+
+                offer.OnButtonClicked();
+                view.GetComponentInChildren<MarketConfirmDialogBehaviour>(true).OnBuyButtonClicked();
+                TestApp.RunUntil(() => GameInfo.Instance.Market.Count(o => o.IsUsed) == 1);
+                MarketOffer used = GameInfo.Instance.Market.First(o => o.IsUsed);
+                TestApp.RunUntil(() => GameInfo.Instance.RealmStats.Resources[used.PurchaseResourceType] == before[used.PurchaseResourceType] + used.PurchaseResourceAmount);
+                Assert.Equal(before[used.SellResourceType] - used.SellResourceAmount, GameInfo.Instance.RealmStats.Resources[used.SellResourceType]);
+            }
+        }
     }
 }
