@@ -141,5 +141,17 @@ namespace Garrolor.Tests.Screens
                 Assert.Equal(before[used.SellResourceType] - used.SellResourceAmount, GameInfo.Instance.RealmStats.Resources[used.SellResourceType]);
             }
         }
+
+        [Fact]
+        public void TheStorageOfATileOpensTheMarketWithItsOffers()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<StorageState, StorageBehaviour>(server, 10, 11, (tools, t) => tools.OpenStorageDialog(t), out TileInfo tile);
+                view.OnMarketButtonClicked();
+                Until<MarketState, MarketStateBehaviour>();
+                TestApp.RunUntil(() => GameInfo.Instance.Market.Count() == 2);
+            }
+        }
     }
 }

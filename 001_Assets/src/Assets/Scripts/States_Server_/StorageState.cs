@@ -19,7 +19,7 @@ namespace Garrolor.Game
 
         public void OpenMarketDialog()
         {
-            StateManager.PushState<MarketState>(_gameCommands);
+            StateManager.PushState<MarketState>(_gameCommands, _tile);
         }
 
         protected override void OnPush(params object[] args)
