@@ -1,0 +1,157 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Garrolor.Game;
+using Garrolor.GameServer;
+using Garrolor.Tests.Server;
+using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Garrolor.Tests.Screens
+{
+    // The dialogs of the player's own buildings, opened from the map as the tile menu opens them (IGameAppTools):
+    // barracks, unit info, blacksmith, altar, realm upgrades, market, storage, garrison.
+    public class ArmyDialogTests
+    {
+        private static IAppStateManager _states;
+
+        // Starts into the map and opens the dialog of the player's tile at (x, y); returns the tile and the dialog's view.
+        private static TView Open<TState, TView>(GameServerHost server, int x, int y, Action<IGameAppTools, TileInfo> open, out TileInfo tile)
+            where TState : class, IAppState where TView : Component
+        {
+            var map = StartTests.StartUntil<GameMapState>(server);
+            _states = map.StateManager;
+            tile = GameInfo.Instance.Map.GetValue(new TileId(x, y));
+            open(map, tile);
+            return Until<TState, TView>();
+        }
+
+        private static TView Until<TState, TView>() where TState : class, IAppState where TView : Component
+        {
+            TestApp.RunUntil(() => _states.ActiveState is TState && _states.ActiveState.IsActive);
+            return ((UnityAppState)_states.ActiveState).ContentManager.GetComponent<TView>();
+        }
+
+        // A tap on a button the view wires in code: the button in the field along the path of field names.
+        private static void Tap(object view, params string[] path)
+        {
+            UnityPlayer.Run(0.1);
+            foreach (string name in path)
+            {
+                Type type = view.GetType();
+                while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null)
+                {
+                    type = type.BaseType;
+                }
+                view = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(view);
+            }
+            ((Button)view).onClick.Invoke();
+        }
+
+        private static int Units(TileId position, UnitTypeId type)
+        {
+            return GameInfo.Instance.UnitManager.Groups.Select(position).Sum(g => g.GetUnitCount(type));
+        }
+
+        [Fact]
+        public void UnitsTrainedInTheBarracksAreSentInOneBatchAndBoostedIntoTheTilesGroup()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, (tools, t) => tools.OpenTrainUnitDialog(t), out TileInfo tile);
+                view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
+                view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
+                view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
+                TestApp.RunUntil(() => tile.Building.Task is UnitSpawn task && task.IsInitialized && tile.Building.QueuedTasks.Length == 1
+                    && ((UnitSpawn)tile.Building.QueuedTasks[0]).Count == 2 && tile.Building.QueuedTasks[0].IsInitialized);
+
+                Tap(view, "_hudContainer", "_boostButton");
+                TestApp.RunUntil(() => Units(tile.Position, UnitTypeId.Warrior) == 3);
+            }
+        }
+
+        [Fact]
+        public void AUnitTypeUpgradedFromTheBlacksmithsInfoDialogIsBoostedToItsNextLevel()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(server, 8, 9, (tools, t) => tools.OpenBlacksmithDialog(t), out TileInfo tile);
+                view.OnUpgradeClicked(UnitTypeId.Warrior);
+                Tap(Until<UnitInfoDialogNewState, UnitInfoDialogNewStateBehaviour>(), "_upgradeButton");
+                TestApp.RunUntil(() => tile.Building.Task is UnitUpgrade task && task.IsInitialized && _states.ActiveState is BlacksmithDialogState);
+
+                Tap(view, "_hudContainer", "_boostButton");
+                TestApp.RunUntil(() => GameInfo.Instance.Player.Realm.GetUnitTypeLevel(UnitTypeId.Warrior) == 2);
+            }
+        }
+
+        [Fact]
+        public void AHeroHiredFromItsInfoPageAtTheAltarIsBoostedIntoTheTilesGroup()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<AltarDialog, AltarDialogBehaviour>(server, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out TileInfo tile);
+                var altar = (AltarDialog)_states.ActiveState;
+                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroStoreSubstate && altar.SubstateManager.ActiveState.IsActive);
+                Tap(altar.ContentManager.GetComponent<HeroStoreSubstateBehaviour>(), "_infoButton");
+                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroInfoSubstate && altar.SubstateManager.ActiveState.IsActive);
+                Tap(altar.ContentManager.GetComponent<HeroInfoSubstateBehaviour>(), "_hireButton");
+                TestApp.RunUntil(() => tile.Building.Task is HeroSpawn task && task.IsInitialized);
+
+                Tap(view, "_hudContainer", "_boostButton");
+                // the hero's new group stands on the altar's tile (the hero and the spawn's end reach the model after it once
+                // the map's unit views have their camera: until then they fail on the group's arrival)
+                TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Groups.SelectOne(tile.Position) != null);
+            }
+        }
+
+        [Fact]
+        public void ARealmUpgradeConfirmedInItsDetailIsStartedOnThePalaceAndBoostedToItsLevel()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<RealmUpgradesState, RealmUpgradesBehaviour>(server, 10, 10, (tools, t) => tools.OpenRealmUpgradeDialog(t), out TileInfo tile);
+                view.OnUpgradeClicked(RealmUpgradeId.Walls);
+                Until<RealmInfoDialogState, RealmInfoDialogBehaviour>().OnUpgradeButtonClicked();
+                TestApp.RunUntil(() => tile.Building.Task is RealmUpgrade task && task.IsInitialized && _states.ActiveState is RealmUpgradesState);
+
+                Tap(view, "_hudContainer", "_boostButton");
+                TestApp.RunUntil(() => GameInfo.Instance.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Walls, tile.Building) == 1);
+            }
+        }
+
+        [Fact]
+        public void AMarketOfferConfirmedFromTheOffersListTradesTheResources()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<MarketState, MarketStateBehaviour>(server, 8, 11, (tools, t) => tools.OpenMarketDialog(t), out TileInfo tile);
+                MarketDialogContentBehaviour offer = null;
+                TestApp.RunUntil(() => (offer = view.GetComponentInChildren<MarketDialogContentBehaviour>()) != null);
+                ResourceArray before = GameInfo.Instance.RealmStats.Resources;
+
+                offer.OnButtonClicked();
+                view.GetComponentInChildren<MarketConfirmDialogBehaviour>(true).OnBuyButtonClicked();
+                TestApp.RunUntil(() => GameInfo.Instance.Market.Count(o => o.IsUsed) == 1);
+                MarketOffer used = GameInfo.Instance.Market.First(o => o.IsUsed);
+                TestApp.RunUntil(() => GameInfo.Instance.RealmStats.Resources[used.PurchaseResourceType] == before[used.PurchaseResourceType] + used.PurchaseResourceAmount);
+                Assert.Equal(before[used.SellResourceType] - used.SellResourceAmount, GameInfo.Instance.RealmStats.Resources[used.SellResourceType]);
+            }
+        }
+
+        [Fact]
+        public void TheStorageOfATileOpensTheMarketWithItsOffers()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<StorageState, StorageBehaviour>(server, 10, 11, (tools, t) => tools.OpenStorageDialog(t), out TileInfo tile);
+                view.OnMarketButtonClicked();
+                Until<MarketState, MarketStateBehaviour>();
+                TestApp.RunUntil(() => GameInfo.Instance.Market.Count() == 2);
+            }
+        }
+    }
+}
