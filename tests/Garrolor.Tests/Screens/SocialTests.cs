@@ -28,7 +28,7 @@ namespace Garrolor.Tests.Screens
         {
             string file = Path.Combine(TestApp.NewDataPath(), "world.json");
             File.WriteAllText(file, File.ReadAllText(GameServerHost.DefaultWorldFile).Replace("\"buildings\": [",
-                "\"buildings\": [{\"id\": 6, \"position\": {\"x\": 9, \"y\": 11}, \"type\": \"Embassy\", \"level\": 1},"));
+                "\"buildings\": [{\"id\": 60, \"position\": {\"x\": 9, \"y\": 11}, \"type\": \"Embassy\", \"level\": 1},"));
             return TestServer.Start(file);
         }
 
