@@ -460,7 +460,14 @@ namespace UnityEngine
                     }
                     else if (depth < MaxDepth && (value == null || (value is Object o && !o)))
                     {
-                        if (ft == typeof(GameObject))
+                        // a prefab is an asset, not a child in the scene: nothing of it runs until it is copied
+                        bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+                        if (prefab && (ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)))
+                        {
+                            var asset = new GameObject(f.Name, true, null) { IsPlaceholder = true, PlaceholderDepth = depth + 1 };
+                            f.SetValue(target, ft == typeof(GameObject) ? (object)asset : asset.AddComponent(BlankType(ft)));
+                        }
+                        else if (ft == typeof(GameObject))
                         {
                             f.SetValue(target, NewChild(owner, f.Name, depth).gameObject);
                         }

@@ -30,17 +30,18 @@ namespace Garrolor.Game
         {
             return new TileBuildingId[]
             {
-                TileBuildingId.Ram,
-                TileBuildingId.Siptah,
-                TileBuildingId.Drain,
+                TileBuildingId.Farm,
+                TileBuildingId.Sawmill,
                 TileBuildingId.Mine,
-                TileBuildingId.Command,
-                TileBuildingId.StarChest,
-                TileBuildingId.PyramidVex,
-                TileBuildingId.MetalReclaimer,
-                TileBuildingId.Refinery,
-                TileBuildingId.DhCityhall,
-                TileBuildingId.DhDepartmentFinance
+                TileBuildingId.Storage,
+                TileBuildingId.Market,
+                TileBuildingId.Barracks,
+                TileBuildingId.Altar,
+                TileBuildingId.Academy,
+                TileBuildingId.Blacksmith,
+                TileBuildingId.Embassy,
+                TileBuildingId.Garrison,
+                TileBuildingId.Watchtower
             };
         }
 

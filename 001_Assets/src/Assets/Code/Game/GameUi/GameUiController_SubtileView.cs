@@ -184,7 +184,7 @@ namespace Garrolor.Game
 				if(task != null && task is TileBuildingConstruction)
 				{
 					TileBuildingConstruction buildingTask = task as TileBuildingConstruction;
-					this._root.SetActive(buildingTask.BuildingType != TileBuildingId.Nothing);
+					this._root.SetActive(buildingTask.BuildingType != TileBuildingId.None);
 				}
 				ResetMenu(tileInfo, isPlayerTile);
 			}
@@ -327,12 +327,12 @@ namespace Garrolor.Game
 			bool interactableTasks = tile.IsSuspended || building.IsSuspended || (hasBuildingTask && (!buildingTask.IsInitialized || !lastBuildingTask.IsInitialized));
 			int buildingLevel = Mathf.Max(1, (int)building.Level);
 			TileBuildingId buildingType = building.Type;
-			if(buildingType == TileBuildingId.Nothing && isBuildingConstruction)
+			if(buildingType == TileBuildingId.None && isBuildingConstruction)
 			{
 				buildingType = (buildingTask as TileBuildingConstruction).BuildingType;
 			}
 			this._buildingLevel.text = (buildingLevel).ToString();
-			this._buildingName.text = buildingType == TileBuildingId.NeutrumCamp ? MessageHelpers.GetLocalizedNeturalCampName(tile.Building.Level) : MessageHelpers.GetLocalizedBuildingName(buildingType, 0);
+			this._buildingName.text = buildingType == TileBuildingId.NeutralCamp ? MessageHelpers.GetLocalizedNeturalCampName(tile.Building.Level) : MessageHelpers.GetLocalizedBuildingName(buildingType, 0);
 			this._buildingLevelRoot.SetActive(true);
 			this._nameRoot.SetActive(true);
 			this._buttonsRoot.SetActive(isPlayerTile);
@@ -343,7 +343,7 @@ namespace Garrolor.Game
 			this._destroyButton.GameObject.SetActive(!(hasBuildingTask || tile.IsCapital || tile.BuildingType == TileBuildingId.RoyalCourt));
 			this._cancelButton.GameObject.SetActive(hasBuildingTask);
 			this._trainUnitButton.GameObject.SetActive(buildingType == TileBuildingId.Barracks);
-			this._trainHeroButton.GameObject.SetActive(buildingType == TileBuildingId.HeroSummoningCircle);
+			this._trainHeroButton.GameObject.SetActive(buildingType == TileBuildingId.Altar);
 			this._switchIncomeButtonFarm.GameObject.SetActive(buildingType == TileBuildingId.Farm);
 			this._switchIncomeButtonMine.GameObject.SetActive(buildingType == TileBuildingId.Mine);
 			this._switchIncomeButtonSawmill.GameObject.SetActive(buildingType == TileBuildingId.Sawmill);
@@ -351,8 +351,8 @@ namespace Garrolor.Game
 			this._embasyRealmUpgradeButton.GameObject.SetActive(buildingType == TileBuildingId.Embassy);
 			this._palaceRealmUpgradeButton.GameObject.SetActive(buildingType == TileBuildingId.Palace || buildingType == TileBuildingId.RoyalCourt);
 			this._marketButton.GameObject.SetActive(buildingType == TileBuildingId.Market);
-			this._storaButton.GameObject.SetActive(buildingType == TileBuildingId.Stora);
-			this._garrisonButton.GameObject.SetActive(buildingType == TileBuildingId.Fort);
+			this._storaButton.GameObject.SetActive(buildingType == TileBuildingId.Storage);
+			this._garrisonButton.GameObject.SetActive(buildingType == TileBuildingId.Garrison);
 			this._blacksmithButton.GameObject.SetActive(buildingType == TileBuildingId.Blacksmith);
 			this._embassyButton.GameObject.SetActive(buildingType == TileBuildingId.Embassy);
 			this._upgradeRoadsButton.Buttton.interactable = !hasBuildingTask;
@@ -373,7 +373,7 @@ namespace Garrolor.Game
 			this._embassyButton.Buttton.interactable = isEnabledButtons;
 			this._cancelButton.Buttton.interactable = hasBuildingTask && !interactableTasks;
 			GameInfo info = GameInfo.Instance;
-			if(!isPlayerTile && tile.Building.Type == TileBuildingId.Fort && info.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Unkn, (ITileBuilding)null) > 0 && info.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.TroopsAttr6, (ITileBuilding)null) > 0)
+			if(!isPlayerTile && tile.Building.Type == TileBuildingId.Garrison && info.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Unkn, (ITileBuilding)null) > 0 && info.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.TroopsAttr6, (ITileBuilding)null) > 0)
 			{
 				for(int i = 0; i < 6; i++)
 				{

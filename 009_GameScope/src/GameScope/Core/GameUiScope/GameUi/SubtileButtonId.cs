@@ -22,8 +22,8 @@ namespace Garrolor.Game
         Blacksmith = 14,
         PalaceRealmUpgrade = 15,
         Embassy = 16,
-        BuildMenuSwitch = 17,
-        UpgradeRoadsMenuSwitch = 18,
+        BuildMenuSwitch = Build,
+        UpgradeRoadsMenuSwitch = UpgradeRoads,
 
         // Other versions' names.
         Construct = Build,

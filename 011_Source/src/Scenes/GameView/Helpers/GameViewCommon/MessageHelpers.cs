@@ -13,33 +13,33 @@ namespace Garrolor.Game {
 			switch (buildingType) {
 			case TileBuildingId.None:
 				return string.Empty;
-			case TileBuildingId.Residence:
+			case TileBuildingId.Palace:
 				return UnityExtensions.Localized ("game.palace");
-			case TileBuildingId.Neutral_Residence:
+			case TileBuildingId.NeutralPalace:
 				return UnityExtensions.Localized ("game.neutral_palace");
 			case TileBuildingId.Market:
 				return UnityExtensions.Localized ("game.market");
 			case TileBuildingId.Barracks:
 				return UnityExtensions.Localized ("game.barracks");
-			case TileBuildingId.Rune_Magic:
+			case TileBuildingId.Academy:
 				return UnityExtensions.Localized ("game.academy");
-			case TileBuildingId.Pioneer_School:
+			case TileBuildingId.Blacksmith:
 				return UnityExtensions.Localized ("game.blacksmith");
-			case TileBuildingId.Food_Storage:
+			case TileBuildingId.Farm:
 				return UnityExtensions.Localized ("game.farm");
-			case TileBuildingId.Mana_Storage:
+			case TileBuildingId.Mine:
 				return UnityExtensions.Localized ("game.mine");
-			case TileBuildingId.Defense_Castle:
+			case TileBuildingId.Garrison:
 				return UnityExtensions.Localized ("game.garrison");
-			case TileBuildingId.Weapon_Magic:
+			case TileBuildingId.Altar:
 				return UnityExtensions.Localized ("game.altar");
-			case TileBuildingId.Stone_Storage:
+			case TileBuildingId.Sawmill:
 				return UnityExtensions.Localized ("game.sawmill");
-			case TileBuildingId.Spy_Tower:
+			case TileBuildingId.Watchtower:
 				return UnityExtensions.Localized ("game.watchtower");
 			case TileBuildingId.Embassy:
 				return UnityExtensions.Localized ("game.embassy");
-			case TileBuildingId.Warehouse:
+			case TileBuildingId.Storage:
 				return UnityExtensions.Localized ("game.storage");
 			case TileBuildingId.NeutralCamp:
 				return GetLocalizedNeturalCampName (neturalBuildingLevel);
@@ -107,33 +107,33 @@ namespace Garrolor.Game {
 			switch (buildingType) {
 			case TileBuildingId.None:
 				return string.Empty;
-			case TileBuildingId.Residence:
+			case TileBuildingId.Palace:
 				return UnityExtensions.Localized ("game.palace_desc");
-			case TileBuildingId.Neutral_Residence:
+			case TileBuildingId.NeutralPalace:
 				return UnityExtensions.Localized ("game.neutral_palace_desc");
 			case TileBuildingId.Market:
 				return UnityExtensions.Localized ("game.market_desc");
 			case TileBuildingId.Barracks:
 				return UnityExtensions.Localized ("game.barracks_desc");
-			case TileBuildingId.Rune_Magic:
+			case TileBuildingId.Academy:
 				return UnityExtensions.Localized ("game.academy_desc");
-			case TileBuildingId.Pioneer_School:
+			case TileBuildingId.Blacksmith:
 				return UnityExtensions.Localized ("game.blacksmith_desc");
-			case TileBuildingId.Food_Storage:
+			case TileBuildingId.Farm:
 				return UnityExtensions.Localized ("game.farm_desc");
-			case TileBuildingId.Mana_Storage:
+			case TileBuildingId.Mine:
 				return UnityExtensions.Localized ("game.mine_desc");
-			case TileBuildingId.Defense_Castle:
+			case TileBuildingId.Garrison:
 				return UnityExtensions.Localized ("game.garrison_desc");
-			case TileBuildingId.Weapon_Magic:
+			case TileBuildingId.Altar:
 				return UnityExtensions.Localized ("game.altar_desc");
-			case TileBuildingId.Stone_Storage:
+			case TileBuildingId.Sawmill:
 				return UnityExtensions.Localized ("game.sawmill_desc");
-			case TileBuildingId.Spy_Tower:
+			case TileBuildingId.Watchtower:
 				return UnityExtensions.Localized ("game.watchtower_desc");
 			case TileBuildingId.Embassy:
 				return UnityExtensions.Localized ("game.embassy_desc");
-			case TileBuildingId.Warehouse:
+			case TileBuildingId.Storage:
 				return UnityExtensions.Localized ("game.storage_desc");
 			default:
 				throw new ArgumentException ("buildingType");
@@ -147,7 +147,7 @@ namespace Garrolor.Game {
 				return UnityExtensions.Localized ("game.tiles.forest.name");
 			case TileTypeId.Desert:
 				return UnityExtensions.Localized ("game.tiles.desert.name");
-			case TileTypeId.Plains:
+			case TileTypeId.FarmingLand:
 				return UnityExtensions.Localized ("game.tiles.farming_land.name");
 			case TileTypeId.Hills:
 				return UnityExtensions.Localized ("game.tiles.hills.name");
@@ -173,7 +173,7 @@ namespace Garrolor.Game {
 				return UnityExtensions.Localized ("game.tiles.forest.description");
 			case TileTypeId.Desert:
 				return UnityExtensions.Localized ("game.tiles.desert.description");
-			case TileTypeId.Plains:
+			case TileTypeId.FarmingLand:
 				return UnityExtensions.Localized ("game.tiles.farming_land.description");
 			case TileTypeId.Hills:
 				return UnityExtensions.Localized ("game.tiles.hills.description");

@@ -85,7 +85,7 @@ namespace Garrolor.Game {
                     inactiveTooltipText = string.Format(UnityExtensions.Localized("upgrades.build_limit_message"), MessageHelpers.GetLocalizedBuildingName(_buildingType), initializeData.MaxBuildings);
                     if (initializeData.CanBuildMoreThanMaxBuildings)
                     {
-                        string inforaceMsg = string.Format(UnityExtensions.Localized("upgrades.upgrade_palace_message"), MessageHelpers.GetLocalizedBuildingName(TileBuildingId.MainBuilding));
+                        string inforaceMsg = string.Format(UnityExtensions.Localized("upgrades.upgrade_palace_message"), MessageHelpers.GetLocalizedBuildingName(TileBuildingId.Palace));
                         inactiveTooltipText = string.Format("{0} {1}", inactiveTooltipText, inforaceMsg);
                     }
                 }

@@ -39,7 +39,7 @@ namespace Garrolor.Game {
 
             foreach (TileBuildingId buildingType in availableBuildings) {
                 ITileBuildingCollection buildings = gameInfo.Map.Buildings; 
-                ITileBuilding mainBuilding = buildings.GetBuilding(TileBuildingId.MainBuilding, gameInfo.Player.Id);
+                ITileBuilding mainBuilding = buildings.GetBuilding(TileBuildingId.Palace, gameInfo.Player.Id);
                 int level = gameInfo.Player.Realm.GetMinBuildingConstructionLevel(buildingType);
                 int buildingCount = buildings.GetBuildingsCount(buildingType, gameInfo.Player.Id);
                 int maxBuildingForCurrentBuildingPalaceLevel = gameInfo.Rules.GetMaxBuildingNumber(buildingType, mainBuilding?.Level ?? 0);
