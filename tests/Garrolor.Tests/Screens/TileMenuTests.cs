@@ -53,7 +53,7 @@ namespace Garrolor.Tests.Screens
             return (T)_map.StateManager.ActiveState;
         }
 
-        [Fact(Skip = "passes alone; a second start into the map with a camera in one run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
+        [Fact(Skip = "a start into the map with a test camera after another start in the same run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
         public void ABuildingChosenFromTheTileMenuIsBuiltAndUnderConstruction()
         {
             using (GameServerHost server = TestServer.Start())
@@ -72,7 +72,7 @@ namespace Garrolor.Tests.Screens
             }
         }
 
-        [Fact(Skip = "passes alone; a second start into the map with a camera in one run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
+        [Fact(Skip = "a start into the map with a test camera after another start in the same run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
         public void AnUpgradeFromTheTileMenuIsUnderConstructionAndItsCancelEndsIt()
         {
             using (GameServerHost server = TestServer.Start())
@@ -92,7 +92,7 @@ namespace Garrolor.Tests.Screens
             }
         }
 
-        [Fact(Skip = "passes alone; a second start into the map with a camera in one run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
+        [Fact(Skip = "a start into the map with a test camera after another start in the same run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
         public void ABuildingDestroyedFromTheTileMenuLeavesItsTile()
         {
             using (GameServerHost server = TestServer.Start())
@@ -105,7 +105,7 @@ namespace Garrolor.Tests.Screens
             }
         }
 
-        [Fact(Skip = "passes alone; a second start into the map with a camera in one run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
+        [Fact(Skip = "a start into the map with a test camera after another start in the same run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
         public void RoadsBuiltFromTheTileMenuAreUnderConstructionAndTheirCancelEndsThem()
         {
             using (GameServerHost server = TestServer.Start())
@@ -123,7 +123,7 @@ namespace Garrolor.Tests.Screens
             }
         }
 
-        [Fact(Skip = "passes alone; a second start into the map with a camera in one run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
+        [Fact(Skip = "a start into the map with a test camera after another start in the same run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
         public void AFarmsProducedResourceIsChosenFromTheTileMenu()
         {
             using (GameServerHost server = TestServer.Start())
@@ -136,7 +136,7 @@ namespace Garrolor.Tests.Screens
             }
         }
 
-        [Fact(Skip = "passes alone; a second start into the map with a camera in one run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
+        [Fact(Skip = "a start into the map with a test camera after another start in the same run does not reach GameMapController (until the GameMap scene brings its camera, issue 8)")]
         public void BoostingWithTooFewBoostersOpensTheStore()
         {
             string world = System.IO.Path.Combine(TestApp.NewDataPath(), "world.json");
