@@ -470,7 +470,14 @@ namespace UnityEngine
                     }
                     else if (depth < MaxDepth && (value == null || (value is Object o && !o)))
                     {
-                        if (ft == typeof(GameObject))
+                        // a prefab is an asset, not a child in the scene: nothing of it runs until it is copied
+                        bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+                        if (prefab && (ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)))
+                        {
+                            var asset = new GameObject(f.Name, true, null) { IsPlaceholder = true, PlaceholderDepth = depth + 1 };
+                            f.SetValue(target, ft == typeof(GameObject) ? (object)asset : asset.AddComponent(BlankType(ft)));
+                        }
+                        else if (ft == typeof(GameObject))
                         {
                             f.SetValue(target, NewChild(owner, f.Name, depth).gameObject);
                         }
@@ -488,13 +495,7 @@ namespace UnityEngine
                         }
                         else if (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)
                         {
-                            Transform child = NewChild(owner, f.Name, depth);
-                            // a template the view copies (a "prefab" field) waits in the scene inactive
-                            if (f.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
-                            {
-                                child.gameObject.SetActive(false);
-                            }
-                            f.SetValue(target, child.gameObject.AddComponent(BlankType(ft)));
+                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(BlankType(ft)));
                         }
                         else if (!typeof(Component).IsAssignableFrom(ft))
                         {
