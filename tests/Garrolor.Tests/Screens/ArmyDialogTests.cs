@@ -153,5 +153,21 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => GameInfo.Instance.Market.Count() == 2);
             }
         }
+
+        [Fact]
+        public void UnitsMovedIntoTheGarrisonAreSetInGarrisonWhenItCloses()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<GarrisonDialogState, GarrisonDialogBehaviour>(server, 9, 9, (tools, t) => tools.OpenGarrisonDialog(t), out TileInfo tile);
+                GarrisonContentBehaviour warriors = view.GetFirstUnitInArmy();
+                view.OnConfirmTransmition(warriors.CombatUnitId, 2, true);
+                view.OnClose();
+
+                // (the dialog closes after the answer once the map's unit views have their camera: until then they fail on the
+                // group's change and stop the command)
+                TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Groups.Select(tile.Position).Any(g => g.IsInGarrison));
+            }
+        }
     }
 }
