@@ -18,11 +18,11 @@ namespace Garrolor.Tests.Screens
     {
         private static IAppStateManager _states;
 
-        // Starts into the map and opens the dialog of the player's tile at (x, y); returns the tile and the dialog's view.
+        // Starts into the map (or, without a server, stays in the map shown) and opens the dialog of the player's tile at (x, y); returns the tile and the dialog's view.
         private static TView Open<TState, TView>(GameServerHost server, int x, int y, Action<IGameAppTools, TileInfo> open, out TileInfo tile)
             where TState : class, IAppState where TView : Component
         {
-            var map = StartTests.StartUntil<GameMapState>(server);
+            var map = _states != null && _states.ActiveState is GameMapState current && server == null ? current : StartTests.StartUntil<GameMapState>(server);
             _states = map.StateManager;
             tile = GameInfo.Instance.Map.GetValue(new TileId(x, y));
             open(map, tile);
@@ -167,6 +167,49 @@ namespace Garrolor.Tests.Screens
                 // (the dialog closes after the answer once the map's unit views have their camera: until then they fail on the
                 // group's change and stop the command)
                 TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Groups.Select(tile.Position).Any(g => g.IsInGarrison));
+            }
+        }
+
+        // The task of each building dialog, started and cancelled there, one dialog after the other.
+        [Fact]
+        public void TasksStartedInTheBarracksBlacksmithPalaceAndAltarAreCancelledFromTheirDialogs()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var barracks = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, (tools, t) => tools.OpenTrainUnitDialog(t), out TileInfo tile);
+                barracks.OnCreateUnitButtonClicked(UnitTypeId.Archer);
+                TestApp.RunUntil(() => tile.Building.Task is UnitSpawn task && task.IsInitialized);
+                barracks.OnCancelTaskButtonClicked((UnitSpawn)tile.Building.Task);
+                TestApp.RunUntil(() => !tile.Building.IsTaskAssigned);
+                barracks.OnClose();
+                Until<GameMapState, GameUiBehaviour>();
+
+                var blacksmith = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(null, 8, 9, (tools, t) => tools.OpenBlacksmithDialog(t), out tile);
+                blacksmith.OnUpgradeClicked(UnitTypeId.Archer);
+                Tap(Until<UnitInfoDialogNewState, UnitInfoDialogNewStateBehaviour>(), "_upgradeButton");
+                TestApp.RunUntil(() => tile.Building.Task is UnitUpgrade task && task.IsInitialized && _states.ActiveState is BlacksmithDialogState);
+                blacksmith.OnCancelClicked();
+                TestApp.RunUntil(() => !tile.Building.IsTaskAssigned);
+                blacksmith.OnClose();
+                Until<GameMapState, GameUiBehaviour>();
+
+                var palace = Open<RealmUpgradesState, RealmUpgradesBehaviour>(null, 10, 10, (tools, t) => tools.OpenRealmUpgradeDialog(t), out tile);
+                palace.OnUpgradeClicked(RealmUpgradeId.Walls);
+                Until<RealmInfoDialogState, RealmInfoDialogBehaviour>().OnUpgradeButtonClicked();
+                TestApp.RunUntil(() => tile.Building.Task is RealmUpgrade task && task.IsInitialized && _states.ActiveState is RealmUpgradesState);
+                palace.OnCancelClicked();
+                TestApp.RunUntil(() => !tile.Building.IsTaskAssigned);
+                palace.OnClose();
+                Until<GameMapState, GameUiBehaviour>();
+
+                Open<AltarDialog, AltarDialogBehaviour>(null, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out tile);
+                var altar = (AltarDialog)_states.ActiveState;
+                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroStoreSubstate && altar.SubstateManager.ActiveState.IsActive);
+                var store = altar.ContentManager.GetComponent<HeroStoreSubstateBehaviour>();
+                Tap(store, "_hireButton");
+                TestApp.RunUntil(() => tile.Building.Task is HeroSpawn task && task.IsInitialized);
+                Tap(store, "_cancelButton");
+                TestApp.RunUntil(() => !tile.Building.IsTaskAssigned);
             }
         }
     }
