@@ -212,5 +212,21 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => !tile.Building.IsTaskAssigned);
             }
         }
+
+        // Units still queued in the barracks when it closes go out as it closes.
+        [Fact]
+        public void UnitsQueuedInTheBarracksAreSentWhenItCloses()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, (tools, t) => tools.OpenTrainUnitDialog(t), out TileInfo tile);
+                view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
+                view.OnCreateUnitButtonClicked(UnitTypeId.Archer);
+                view.OnClose();
+
+                TestApp.RunUntil(() => tile.Building.QueuedTasks.Length == 1 && tile.Building.QueuedTasks[0] is UnitSpawn queued
+                    && queued.UnitType == UnitTypeId.Archer && queued.IsInitialized && _states.ActiveState is GameMapState);
+            }
+        }
     }
 }
