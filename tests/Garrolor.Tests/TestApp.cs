@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Garrolor.Game;
 using PrineFen.Foundation.Unity;
 using UnityEngine;
@@ -16,6 +17,8 @@ namespace Garrolor.Tests
         public static IUnityAppServices Start(string dataPath = null, string serverUrl = null)
         {
             UnityPlayer.Reset();
+            // a new player's process starts without the game resources a state cached from the last start
+            typeof(GarrolorState).GetField("_gameResources", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Application.persistentDataPath = dataPath ?? NewDataPath();
             // no test reaches the game's own servers: without a server, the login goes to a closed port on this machine
             PlayerPrefs.SetString("ServerApi.ServerId", "Custom");

@@ -61,12 +61,12 @@ namespace PrineFen.Foundation.Unity
 
         #region Methods
 
-        // Leaves the state: pops it when it is the active one.
+        // Leaves the state: pops it (and what is above it, as a wait box it closes next), unless the pops asked for do.
         public void Exit()
         {
-            if (_stateManager != null && ReferenceEquals(_stateManager.ActiveState, this))
+            if (_stateManager != null)
             {
-                _stateManager.PopState();
+                _stateManager.PopStateAndAbove(this);
             }
         }
 

@@ -69,6 +69,26 @@ namespace PrineFen.Foundation.Unity
 
         #region Methods
 
+        // Pops the state and those above it, unless the pops already asked for do (a state leaves right after closing
+        // its wait box, or just before); while other operations are pending, pops it only when it is on top.
+        internal void PopStateAndAbove(UnityAppStateBase state)
+        {
+            int n = _states.Count;
+            foreach (PdaStackOperation op in _stackOperations)
+            {
+                if (op.Operation != PdaStackOperationId.Pop)
+                {
+                    n = ReferenceEquals(GetTopState(), state) ? _states.Count : 0;
+                    break;
+                }
+                n--;
+            }
+            for (int i = _states.IndexOf(state); i >= 0 && i < n; n--)
+            {
+                PopState();
+            }
+        }
+
         internal UnityAppStateBase GetTopState()
         {
             int n = _states.Count;
