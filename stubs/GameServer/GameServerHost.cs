@@ -76,6 +76,32 @@ namespace Garrolor.GameServer
             }
         }
 
+        // The feedback texts sent to this server (the ServerApi.ServerUrl setting points the feedback here).
+        public string[] Feedback
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    return _world.Feedback.ToArray();
+                }
+            }
+        }
+
+        // Finishes the world: the player's reward for its rank, the WorldFinished event and the offline notification.
+        public void FinishWorld()
+        {
+            List<KeyValuePair<string, string>> events;
+            lock (_lock)
+            {
+                _pending = null;
+                _handlers.FinishWorld();
+                events = _pending;
+                _pending = null;
+            }
+            SendEvents(events);
+        }
+
         public static string DefaultWorldFile
         {
             get { return Path.Combine(AppContext.BaseDirectory, "world.json"); }
@@ -223,7 +249,7 @@ namespace Garrolor.GameServer
         // "/api/game/realm/sync" -> "/game/realm/sync"
         private static string RequestPath(string path)
         {
-            foreach (var prefix in new[] { "/main/", "/game/" })
+            foreach (var prefix in new[] { "/main/", "/game/", "/web/" })
             {
                 int i = path.IndexOf(prefix, StringComparison.Ordinal);
                 if (i >= 0)

@@ -28,6 +28,7 @@ namespace Garrolor.GameServer
             AddTileHandlers();
             AddUnitHandlers();
             AddSocialHandlers();
+            AddDialogHandlers();
         }
 
         public bool TryGet(string path, out Handler handler)
@@ -404,6 +405,10 @@ namespace Garrolor.GameServer
                 if (item.Status == WorkerStoreItemStatusId.Sold)
                 {
                     throw new ServerError("error.product_sold");
+                }
+                if (rule != null)
+                {
+                    _w.AddResources(item.Sale ? rule.SalePrice : rule.Price, -1);
                 }
                 item.Status = WorkerStoreItemStatusId.Sold;
                 item.Timeout = rule != null ? rule.Time : 0;

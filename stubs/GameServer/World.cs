@@ -38,6 +38,8 @@ namespace Garrolor.GameServer
         public WorkerStoreInfo Workers;
         public StoreInfo Store;
         public Dictionary<int, bool> Muted = new Dictionary<int, bool>();
+        public List<string> Feedback = new List<string>();
+        public WorldFinishInfo FinishInfo;
 
         public List<UnitRouteData> Routes = new List<UnitRouteData>();
         public List<UnitMergeData> Merges = new List<UnitMergeData>();

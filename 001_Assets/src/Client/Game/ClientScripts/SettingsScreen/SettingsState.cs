@@ -186,7 +186,7 @@ namespace Garrolor.Game
 
         private void OnChangeLanguageConfirmed(object sender, PopupEventArgs args)
         {
-            if (args.Command == PopupCommandId.Close)
+            if (args.Command == PopupCommandId.Yes)
             {
                 _settingsManager.CurrentLocalization = _selectedCulture;
                 _gameCommands.Profile.SaveUserInfo(GameInfo.Instance.Player, _settingsManager.CurrentLocalization.Name );

@@ -2195,7 +2195,7 @@ namespace Garrolor.Game
 
 		public IServerRequest SendFeedback(int userId, string userName, string email, string text)
 		{
-			var url = _feedbackServerUrl;
+			var url = _userSettings.GetValue(_sandboxUrlValueName, out string userServerUrl) ? userServerUrl : _feedbackServerUrl;
 			var request = new HttpServerRequest<ServerApiData.NoData>(this, "SendFeedback", url, "/web/feedback/send", null);
 			_tmpStringBuilder.Length = 0;
 			_tmpStringBuilder.Append('{');
