@@ -29,6 +29,7 @@ namespace Garrolor.GameServer
             AddUnitHandlers();
             AddSocialHandlers();
             AddSocial2Handlers();
+            AddDialogHandlers();
         }
 
         public bool TryGet(string path, out Handler handler)
@@ -405,6 +406,10 @@ namespace Garrolor.GameServer
                 if (item.Status == WorkerStoreItemStatusId.Sold)
                 {
                     throw new ServerError("error.product_sold");
+                }
+                if (rule != null)
+                {
+                    _w.AddResources(item.Sale ? rule.SalePrice : rule.Price, -1);
                 }
                 item.Status = WorkerStoreItemStatusId.Sold;
                 item.Timeout = rule != null ? rule.Time : 0;
