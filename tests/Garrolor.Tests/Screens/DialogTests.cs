@@ -15,8 +15,6 @@ namespace Garrolor.Tests.Screens
     // Dialogs opened from the realm map (GameMapState) as the HUD, the map state and the server's events open them.
     public class DialogTests
     {
-        // Until the GameMap scene gives the map its camera (issue 8), the map state's OnLevelLoaded stops at its unit
-        // views' frames, before it subscribes to the server's events and creates its dialog queue.
 
         private static GameMapState _map;
 
