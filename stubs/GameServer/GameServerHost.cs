@@ -183,12 +183,14 @@ namespace Garrolor.GameServer
         }
 
         // The envelope for one request: {"success":true,"timestamp":..,"data":..} or {"success":false,"timestamp":0,"message":..}.
-        private string Answer(string path, string jsonData, out List<KeyValuePair<string, string>> events)
+        private string Answer(string url, string jsonData, out List<KeyValuePair<string, string>> events)
         {
             string body;
+            string path = RequestPath(url);
             lock (_lock)
             {
                 _pending = null;
+                _handlers.RequestUrl = url;
                 try
                 {
                     Handler handler;
@@ -261,7 +263,7 @@ namespace Garrolor.GameServer
                     jsonData = form["jsonData"];
                 }
                 List<KeyValuePair<string, string>> events;
-                var body = Answer(RequestPath(path), jsonData, out events);
+                var body = Answer(path, jsonData, out events);
                 await WriteAsync(context, "application/json", "{" + body + "}");
                 await context.Response.CompleteAsync();
                 SendEvents(events);
@@ -296,7 +298,7 @@ namespace Garrolor.GameServer
                     int requestId = JsonHelpers.DeserializeInt(frame["requestId"]);
                     var jsonData = frame["jsonData"];
                     List<KeyValuePair<string, string>> events;
-                    var body = Answer(RequestPath(JsonHelpers.DeserializeString(frame["url"], string.Empty)), jsonData != null ? jsonData.ToString() : null, out events);
+                    var body = Answer(JsonHelpers.DeserializeString(frame["url"], string.Empty), jsonData != null ? jsonData.ToString() : null, out events);
                     await socket.SendAsync("{\"requestId\":" + requestId + "," + body + "}");
                     SendEvents(events);
                 }

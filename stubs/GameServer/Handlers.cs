@@ -28,6 +28,7 @@ namespace Garrolor.GameServer
             AddTileHandlers();
             AddUnitHandlers();
             AddSocialHandlers();
+            AddTutorialHandlers();
         }
 
         public bool TryGet(string path, out Handler handler)
@@ -123,7 +124,7 @@ namespace Garrolor.GameServer
         private WorldInfo WorldInfo()
         {
             _w.Info.Url = _host.MainUrl;
-            return _w.Info;
+            return EnteredWorld() ?? _w.Info;
         }
 
         // The world list: the one world under each world type the client's screens tell apart (a plain row and
@@ -136,12 +137,13 @@ namespace Garrolor.GameServer
 
         private WorldInfo[] ListedWorlds()
         {
-            var json = JSON.Parse(One(sb => JsonHelpers.Serialize(sb, WorldInfo())));
+            var json = JSON.Parse(One(sb => JsonHelpers.Serialize(sb, _w.Info)));
             return ListedTypes.Select((type, i) =>
             {
                 var world = JsonHelpers.DeserializeWorldInfo(json);
                 world.Id = _w.Info.Id + i;
                 world.Type = type;
+                world.Url = ListedWorldUrl(world.Id);
                 return world;
             }).ToArray();
         }
@@ -157,13 +159,17 @@ namespace Garrolor.GameServer
             }
             var user = _w.Player;
             bool maintenance = _w.Notifications.Contains(UserNotificationId.Maintenance);
+            if (world)
+            {
+                EnterListedWorld();
+            }
             if (world && !maintenance && user.State == UserStateId.NotInWorld)
             {
                 user.State = UserStateId.Regular;
                 _w.Stamp(user);
             }
             user.RealmInfo = user.RealmInfo ?? new UserRealmInfo { UserId = user.Id };
-            user.RealmInfo.WorldUrl = user.State == UserStateId.NotInWorld ? string.Empty : _host.MainUrl;
+            user.RealmInfo.WorldUrl = user.State == UserStateId.NotInWorld ? string.Empty : WorldInfo().Url;
             var notifications = world ? (maintenance ? new[] { UserNotificationId.Maintenance } : null) : _w.Notifications.ToArray();
             var info = new LoginInfo
             {

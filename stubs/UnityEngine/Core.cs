@@ -468,6 +468,11 @@ namespace UnityEngine
                         {
                             f.SetValue(target, NewChild(owner, f.Name, depth));
                         }
+                        else if (typeof(Component).IsAssignableFrom(ft) && BlankAncestor(owner, ft) != null)
+                        {
+                            // a prefab's back reference (a panel's to the manager holding it): the one above
+                            f.SetValue(target, BlankAncestor(owner, ft));
+                        }
                         else if (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)
                         {
                             f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(BlankType(ft)));
@@ -525,6 +530,20 @@ namespace UnityEngine
                 array.SetValue(element, i);
             }
             return array;
+        }
+
+        // The component of the type on a blank object above the owner (not on the owner itself), or null.
+        private static Component BlankAncestor(Component owner, Type type)
+        {
+            for (Transform t = owner.transform.parent; (object)t != null && t.gameObject.PlaceholderDepth > 0; t = t.parent)
+            {
+                Component c = t.gameObject.FindComponent(type);
+                if (c != null)
+                {
+                    return c;
+                }
+            }
+            return null;
         }
 
         private static Transform NewChild(Component owner, string name, int depth)

@@ -16,6 +16,8 @@ namespace Garrolor.Tests
         public static IUnityAppServices Start(string dataPath = null, string serverUrl = null)
         {
             UnityPlayer.Reset();
+            // a new program: the states' resources service kept from the last one is gone
+            typeof(GarrolorState).GetField("_gameResources", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Application.persistentDataPath = dataPath ?? NewDataPath();
             // no test reaches the game's own servers: without a server, the login goes to a closed port on this machine
             PlayerPrefs.SetString("ServerApi.ServerId", "Custom");

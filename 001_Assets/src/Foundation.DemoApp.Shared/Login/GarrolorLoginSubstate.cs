@@ -290,18 +290,21 @@ namespace Garrolor.Game
             switch (worldInfo.Type)
             {
                 case WorldTypeId.Campaign:
+                case WorldTypeId.TutorialQuests:
                     {
                         AppTools.StateManager.SetState<GameMapStateWithTutorialMelsia>();
                         break;
                     }
 
                 case WorldTypeId.Collaboration:
+                case WorldTypeId.TutorialCooperation:
                     {
                         AppTools.StateManager.SetState<GameMapStateWithTutorialTribus>();
                         break;
                     }
 
                 case WorldTypeId.Gvg:
+                case WorldTypeId.TutorialPvp:
                     {
                         AppTools.StateManager.SetState<GameMapStateWithTutorialAnabia>();
                         break;
