@@ -405,7 +405,7 @@ namespace UnityEngine
             }
             // a kind the program holds live outside any prefab (a service) is that object, not a blank one
             Type live = blank;
-            return blank != null && Engine.Behaviours.Exists(b => b.GetType() == live && !b.gameObject.IsPlaceholder) ? null : blank;
+            return blank != null && Engine.LiveBehaviours.Exists(b => b.GetType() == live && !b.IsDestroyed && !b.gameObject.IsPlaceholder) ? null : blank;
         }
 
         internal static bool IsBlankable(Type type)

@@ -179,6 +179,10 @@ namespace UnityEngine
             if (c is Behaviour b)
             {
                 Engine.Behaviours.Add(b);
+                if (!IsPlaceholder)
+                {
+                    Engine.LiveBehaviours.Add(b);
+                }
             }
         }
 

@@ -61,6 +61,7 @@ namespace UnityEngine
             }
             Resources.Cache.Clear();
             Engine.Behaviours.Clear();
+            Engine.LiveBehaviours.Clear();
             Engine.Coroutines.Clear();
             Engine.PendingStarts.Clear();
             Engine.PendingDestroys.Clear();
@@ -79,6 +80,8 @@ namespace UnityEngine
     internal static class Engine
     {
         internal static readonly List<Behaviour> Behaviours = new List<Behaviour>();
+        // those attached to an object that was no placeholder then (the placeholders' blanks are most of them)
+        internal static readonly List<Behaviour> LiveBehaviours = new List<Behaviour>();
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         internal static readonly List<Behaviour> PendingStarts = new List<Behaviour>();
         internal static readonly List<KeyValuePair<Object, float>> PendingDestroys = new List<KeyValuePair<Object, float>>();
@@ -190,6 +193,7 @@ namespace UnityEngine
             }
             Coroutines.RemoveAll(c => c.Finished);
             Behaviours.RemoveAll(b => b.IsDestroyed);
+            LiveBehaviours.RemoveAll(b => b.IsDestroyed);
         }
 
         private static void CallAll(string message)
