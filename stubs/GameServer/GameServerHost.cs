@@ -63,6 +63,10 @@ namespace Garrolor.GameServer
             }
         }
 
+        // WorldEntryState: the state a world login gives a player who is in no world (Regular; New: the realm is yet to be
+        // created, as a tutorial world's first scenario has it).
+        public Garrolor.Game.UserStateId WorldEntryState { get; set; } = Garrolor.Game.UserStateId.Regular;
+
         // Notifications: the player's offline notifications (the world file's "notifications"): the main login answers
         // them until they are cleared; while they hold Maintenance, the world login answers only that and lets nobody in.
         public Garrolor.Game.UserNotificationId[] Notifications

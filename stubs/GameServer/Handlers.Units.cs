@@ -158,8 +158,8 @@ namespace Garrolor.GameServer
             });
             On("/game/capture-tile/remove", a => RemoveTasks(_w.Captures, a["ids"], "CapturesAddedOrUpdated"));
             On("/game/battle/create", a => CreateBattle(a, TaskStatusId.InProgress));
-            On("/game/tutorial/create-battle", a => CreateBattle(a, TaskStatusId.InProgress));
-            On("/game/tutorial/create-paused-battle", a => CreateBattle(a, TaskStatusId.Paused));
+            On("/game/tutorial/create-battle", a => CreateBattle(a, TaskStatusId.InProgress, true));
+            On("/game/tutorial/create-paused-battle", a => CreateBattle(a, TaskStatusId.Paused, true));
             On("/game/tutorial/resume-paused-battle", a =>
             {
                 var task = World.Find(_w.Battles, JsonHelpers.DeserializeInt(a["taskId"]), "error.task_not_found");
@@ -184,6 +184,7 @@ namespace Garrolor.GameServer
             On("/game/tutorial/finish", a =>
             {
                 _w.Player.TutorialProgress += 1;
+                _w.Player.State = UserStateId.NotInWorld;
                 _w.Stamp(_w.Player);
                 return null;
             });
@@ -287,9 +288,10 @@ namespace Garrolor.GameServer
             return tile.Type != TileTypeId.Water && tile.Type != TileTypeId.Unreachable && tile.Type != TileTypeId.Undefined;
         }
 
-        private string CreateBattle(JSONNode a, TaskStatusId status)
+        // The tutorial's battles (anyGroup) are the scenario's own: of any group, the bandits' too.
+        private string CreateBattle(JSONNode a, TaskStatusId status, bool anyGroup = false)
         {
-            var group = PlayerGroup(a["groupId"]);
+            var group = anyGroup ? _w.Group(JsonHelpers.DeserializeInt(a["groupId"])) : PlayerGroup(a["groupId"]);
             var target = JsonHelpers.DeserializeTileId(a["targetPosition"]);
             var targetGroup = _w.Groups.FirstOrDefault(g => g.Position == target && g.UserId != group.UserId);
             var targetTile = _w.Tile(target) ?? throw new ServerError("error.tile_not_found");

@@ -165,7 +165,7 @@ namespace Garrolor.GameServer
             }
             if (world && !maintenance && user.State == UserStateId.NotInWorld)
             {
-                user.State = UserStateId.Regular;
+                user.State = _host.WorldEntryState;
                 _w.Stamp(user);
             }
             user.RealmInfo = user.RealmInfo ?? new UserRealmInfo { UserId = user.Id };

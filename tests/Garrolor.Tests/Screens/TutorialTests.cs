@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Linq;
+using Garrolor.Game;
+using Garrolor.GameServer;
+using Garrolor.Tests.Server;
+using Newtonsoft.Json.Linq;
+using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Garrolor.Tests.Screens
+{
+    // The tutorial worlds: a new player enters one from the world selection; its map state plays its factory's
+    // scenarios one after another, each showing its hints and waiting for the player's step.
+    public class TutorialTests
+    {
+        private static IAppStateManager _states;
+        private static IGameHintService _hints;
+
+        // The stand-in's world with the test's changes, as a world file.
+        private static string WorldFile(Action<JObject> edit)
+        {
+            var world = JObject.Parse(File.ReadAllText(GameServerHost.DefaultWorldFile));
+            edit(world);
+            string path = Path.Combine(TestApp.NewDataPath(), "world.json");
+            File.WriteAllText(path, world.ToString());
+            return path;
+        }
+
+        // From the start page to the world list, where the row (Release, Normal, then the three tutorial missions;
+        // Arena is hidden) is picked and confirmed; runs until the tutorial map state plays a scenario of type S.
+        private static T EnterTutorialWorld<T>(GameServerHost server, int row, Type scenario) where T : GameMapState
+        {
+            var menu = StartTests.StartUntil<MainMenuState>(server);
+            _states = menu.StateManager;
+            _hints = UnityUtility.ResolveService<IGameHintService>();
+            // stands for the GameMap scene's camera (the map's tile views, not here yet): the map's frames need one
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            camera.transform.position = new Vector3(0, 10, 0);
+            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
+            UnityEngine.Object.DontDestroyOnLoad(camera);
+
+            TestApp.RunUntil(() => menu.SubstateManager.ActiveState is GarrolorStartSubstate && menu.SubstateManager.ActiveState.IsActive, 20);
+            menu.ContentManager.GetComponent<GarrolorStartBehaviour>().WorldButon.onClick.Invoke();
+            TestApp.RunUntil(() => menu.SubstateManager.ActiveState is GarrolorWorldSelectionSubstate && menu.SubstateManager.ActiveState.IsActive);
+            var selection = menu.ContentManager.GetComponent<GarrolorWorldSelectionBehaviour>();
+            TestApp.RunUntil(() => selection.GetComponentsInChildren<WorldListContentElementBehaviour>(true).Length == 5);
+            selection.GetElementAt(row).OnClicked();
+            TestApp.RunUntil(() => _states.ActiveState is MessageBoxState box && box.IsActive && box.Controller.PopupType == PopupTypeId.Confirmation);
+            ((MessageBoxState)_states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>().OnOk();
+
+            TestApp.RunUntil(() => _states.ActiveState is T && Scenario() != null && Scenario().GetType() == scenario, 20);
+            return (T)_states.ActiveState;
+        }
+
+        private static ITutorialScenario Scenario()
+        {
+            return _hints.ScenarioRoot != null ? _hints.ScenarioRoot.GetComponent<TutorialScenarioBase>() : null;
+        }
+
+        // The hint scene's object of a field (the blank scene gives the hint components their objects by field name).
+        private static GameObject Part(object hint, string field)
+        {
+            var component = (Component)hint;
+            return Enumerable.Range(0, component.transform.childCount).Select(i => component.transform.GetChild(i).gameObject).First(c => c.name == field);
+        }
+
+        // The tap waiter's full-screen button (the hint components share the scene's object: the character's "_root" is no button).
+        private static Button TapArea
+        {
+            get { return ((Component)_hints.TapWaiter).GetComponentsInChildren<Button>(true).First(b => b.name == "_root"); }
+        }
+
+        private static bool TapWaiterShown { get { return TapArea.gameObject.activeSelf; } }
+
+        private static string CharacterText { get { return Part(_hints.CharacterHint, "_text").GetComponent<Text>().text; } }
+
+        // A tap past the hint.
+        private static void TapPastHint()
+        {
+            Assert.True(TapWaiterShown);
+            TapArea.onClick.Invoke();
+            UnityPlayer.Run(0.1);
+        }
+
+        [Theory]
+        [InlineData(2, typeof(GameMapStateWithTutorialMelsia), typeof(AttackWithBanditsOnWatchtowerTutorialScenario))]
+        [InlineData(3, typeof(GameMapStateWithTutorialAnabia), typeof(UpgradePalaceTutorialScenario))]
+        [InlineData(4, typeof(GameMapStateWithTutorialTribus), typeof(CreatePalaceTutorialScenario))]
+        public void EachTutorialWorldIsEnteredFromTheWorldListAndItsFirstScenarioShowsItsHint(int row, Type mapState, Type firstScenario)
+        {
+            // the worlds as the first scenarios find them: bandits two tiles off the capital next to a building of
+            // the player's (Melsia), a palace of level 5 (Anabia), a realm yet to be created (Tribus)
+            string world = WorldFile(w =>
+            {
+                ((JArray)w["groups"]).Add(JObject.Parse("{'id': 9, 'userId': -1, 'position': {'x': 10, 'y': 12}, 'status': 'Idle', 'level': 1, 'units': {'Warrior': 5}}"));
+                w["buildings"][0]["level"] = row == 3 ? 5 : 1;
+            });
+            using (GameServerHost server = TestServer.Start(row == 2 || row == 3 ? world : null))
+            {
+                server.NewPlayer = true;
+                server.WorldEntryState = row == 4 ? UserStateId.New : UserStateId.Regular;
+                var map = EnterTutorialWorld<GameMapState>(server, row, firstScenario);
+
+                Assert.IsType(mapState, map);
+                Assert.True(TapWaiterShown);
+                if (row == 2)
+                {
+                    // the bandits attack the tower: the stand-in's battle of their group
+                    TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Battles.Any(b => b.Group.UserId == -1));
+                    return;
+                }
+                string first = CharacterText;
+                TapPastHint();
+                Assert.NotEqual(first, CharacterText);
+                Assert.Same(firstScenario, Scenario().GetType());
+            }
+        }
+    }
+}
