@@ -462,7 +462,12 @@ namespace UnityEngine
                     {
                         if (ft == typeof(GameObject))
                         {
-                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject);
+                            GameObject child = NewChild(owner, f.Name, depth).gameObject;
+                            if (IsUiPanel(owner))
+                            {
+                                child.AddComponent(typeof(RectTransform));
+                            }
+                            f.SetValue(target, child);
                         }
                         else if (ft == typeof(Transform))
                         {
@@ -530,6 +535,25 @@ namespace UnityEngine
                 array.SetValue(element, i);
             }
             return array;
+        }
+
+        private static readonly Dictionary<Type, bool> UiPanels = new Dictionary<Type, bool>();
+
+        // A behaviour of the UI (on a RectTransform, or holding UI elements): the objects it holds are UI objects too.
+        private static bool IsUiPanel(Component owner)
+        {
+            bool ui;
+            if (!UiPanels.TryGetValue(owner.GetType(), out ui))
+            {
+                ui = false;
+                for (Type t = owner.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                {
+                    ui |= Array.Exists(t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
+                        f => f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType == typeof(RectTransform));
+                }
+                UiPanels[owner.GetType()] = ui;
+            }
+            return ui || owner.transform is RectTransform;
         }
 
         // The component of the type on a blank object above the owner (not on the owner itself), or null.

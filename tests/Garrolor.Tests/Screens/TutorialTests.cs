@@ -120,5 +120,44 @@ namespace Garrolor.Tests.Screens
                 Assert.Same(firstScenario, Scenario().GetType());
             }
         }
+
+        [Fact]
+        public void MelsiasBackupScenarioGivesTheLastWhoseNameAndTapFinishTheWorldForTheWorldList()
+        {
+            // every group of the player in the garrison: the factory's backup scenario; a world with its reward
+            string world = WorldFile(w =>
+            {
+                foreach (var group in w["groups"])
+                {
+                    group["status"] = "InGarrison";
+                }
+                w["world"]["rewards"] = JArray.Parse("[{'name': 'mission', 'maxPlace': 1, 'rewards': {'resources': {'Hexanite': 10}, 'xp': 5}}]");
+                w["users"][0]["state"] = "NotInWorld";
+                w["users"][0]["tutorialProgress"] = 1;
+            });
+            using (GameServerHost server = TestServer.Start(world))
+            {
+                // the backup's group comes from the stand-in; the factory then gives the last scenario
+                EnterTutorialWorld<GameMapStateWithTutorialMelsia>(server, 2, typeof(EnterYourNameAndFinishTutorialScenario));
+                Assert.Contains(GameInfo.Instance.UnitManager.Groups, g => g.UserId == 1 && !g.IsInGarrison && g.ContainsUnit(UnitTypeId.Soldier));
+                Assert.Equal("tutorial.scenario.first.king_say_what_is_name", CharacterText);
+
+                // the name, in the tutorial's own profile dialog
+                TapPastHint();
+                TestApp.RunUntil(() => _states.ActiveState is UserProfileStateWithTutorial && _states.ActiveState.IsActive);
+                var profile = ((UserProfileStateWithTutorial)_states.ActiveState).ContentManager.GetComponent<UserProfileBehaviour>();
+                profile.UserNameField.text = "Arnulf";
+                profile.UserNameField.onEndEdit.Invoke("Arnulf");
+                profile.OnSaveClicked();
+                TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialMelsia && TapWaiterShown);
+
+                TapPastHint();
+                TestApp.RunUntil(() => _states.ActiveState is WorldFinishDialogState && _states.ActiveState.IsActive);
+                ((WorldFinishDialogState)_states.ActiveState).ContentManager.GetComponent<WorldFinishDialogBehaviour>().OnContinueClicked();
+                TestApp.RunUntil(() => _states.ActiveState is MainMenuState menu && menu.SubstateManager.ActiveState is GarrolorWorldSelectionSubstate, 20);
+                Assert.Equal(2, GameInfo.GlobalPlayer.TutorialProgress);
+                Assert.Equal("Arnulf", GameInfo.GlobalPlayer.Name);
+            }
+        }
     }
 }

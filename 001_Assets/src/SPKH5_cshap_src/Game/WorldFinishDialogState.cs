@@ -120,7 +120,7 @@ namespace Garrolor.Game
                 _behaviour.AddReward(GameResources.XpIcon, string.Format("+{0}", _pushParams.Rewards.Xp), false);
             }
 
-            if (_pushParams.UnlockedHero != HeroTypeId.Any)
+            if (_pushParams.UnlockedHero != HeroTypeId.Any && _pushParams.UnlockedHero != HeroTypeId.None)
             {
                 _behaviour.AddReward(GameResources.GetHeroIcon(_pushParams.UnlockedHero),
                     MessageHelpers.GetHeroLocalizedDescription(_pushParams.UnlockedHero).Name, true);
