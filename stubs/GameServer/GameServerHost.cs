@@ -63,6 +63,10 @@ namespace Garrolor.GameServer
             }
         }
 
+        // WorldEntryState: the state a world login gives a player who is in no world (Regular; New: the realm is yet to be
+        // created, as a tutorial world's first scenario has it).
+        public Garrolor.Game.UserStateId WorldEntryState { get; set; } = Garrolor.Game.UserStateId.Regular;
+
         // Notifications: the player's offline notifications (the world file's "notifications"): the main login answers
         // them until they are cleared; while they hold Maintenance, the world login answers only that and lets nobody in.
         public Garrolor.Game.UserNotificationId[] Notifications
@@ -209,12 +213,14 @@ namespace Garrolor.GameServer
         }
 
         // The envelope for one request: {"success":true,"timestamp":..,"data":..} or {"success":false,"timestamp":0,"message":..}.
-        private string Answer(string path, string jsonData, out List<KeyValuePair<string, string>> events)
+        private string Answer(string url, string jsonData, out List<KeyValuePair<string, string>> events)
         {
             string body;
+            string path = RequestPath(url);
             lock (_lock)
             {
                 _pending = null;
+                _handlers.RequestUrl = url;
                 try
                 {
                     Handler handler;
@@ -287,7 +293,7 @@ namespace Garrolor.GameServer
                     jsonData = form["jsonData"];
                 }
                 List<KeyValuePair<string, string>> events;
-                var body = Answer(RequestPath(path), jsonData, out events);
+                var body = Answer(path, jsonData, out events);
                 await WriteAsync(context, "application/json", "{" + body + "}");
                 await context.Response.CompleteAsync();
                 SendEvents(events);
@@ -322,7 +328,7 @@ namespace Garrolor.GameServer
                     int requestId = JsonHelpers.DeserializeInt(frame["requestId"]);
                     var jsonData = frame["jsonData"];
                     List<KeyValuePair<string, string>> events;
-                    var body = Answer(RequestPath(JsonHelpers.DeserializeString(frame["url"], string.Empty)), jsonData != null ? jsonData.ToString() : null, out events);
+                    var body = Answer(JsonHelpers.DeserializeString(frame["url"], string.Empty), jsonData != null ? jsonData.ToString() : null, out events);
                     await socket.SendAsync("{\"requestId\":" + requestId + "," + body + "}");
                     SendEvents(events);
                 }
