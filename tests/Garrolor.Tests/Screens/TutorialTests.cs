@@ -31,7 +31,7 @@ namespace Garrolor.Tests.Screens
         }
 
         // From the start page to the world list, where the row (Release, Normal, then the three tutorial missions;
-        // Arena is hidden) is picked and confirmed; runs until the tutorial map state plays a scenario of type S.
+        // Arena is hidden) is picked and confirmed; runs until the tutorial map state plays a scenario of the given type.
         private static T EnterTutorialWorld<T>(GameServerHost server, int row, Type scenario) where T : GameMapState
         {
             var menu = StartTests.StartUntil<MainMenuState>(server);
