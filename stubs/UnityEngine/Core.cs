@@ -475,7 +475,9 @@ namespace UnityEngine
                         if (prefab && (ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)))
                         {
                             var asset = new GameObject(f.Name, true, null) { IsPlaceholder = true, PlaceholderDepth = depth + 1 };
+                            asset.transform.Attach(owner.transform); // while it fills, its references back to the view find it
                             f.SetValue(target, ft == typeof(GameObject) ? (object)asset : asset.AddComponent(BlankType(ft)));
+                            asset.transform.Detach();
                         }
                         else if (ft == typeof(GameObject))
                         {

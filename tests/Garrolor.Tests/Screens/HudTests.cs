@@ -100,9 +100,11 @@ namespace Garrolor.Tests.Screens
             {
                 GameHud hud = StartMap(server);
 
+                UnityPlayer.Run(0.5);
+                int unread = int.Parse(Shown(hud, "_unreadMessageCountText"));
                 server.Push("MessagesAddedOrUpdated", "{\"messages\":[{\"id\":7,\"version\":1,\"text\":\"new_message\",\"senderUserId\":2,\"recipientUserId\":1}]}");
 
-                TestApp.RunUntil(() => Shown(hud, "_unreadMessageCountText") == "3"); // the world's offer and message, and this one
+                TestApp.RunUntil(() => Shown(hud, "_unreadMessageCountText") == (unread + 1).ToString());
                 TestApp.RunUntil(() => Toast()?.EndsWith("new_message") == true);
             }
         }

@@ -37,12 +37,6 @@ namespace Garrolor.Tests.Screens
             var menu = StartTests.StartUntil<MainMenuState>(server);
             _states = menu.StateManager;
             _hints = UnityUtility.ResolveService<IGameHintService>();
-            // stands for the GameMap scene's camera (the map's tile views, not here yet): the map's frames need one
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.AddComponent<Camera>();
-            camera.transform.position = new Vector3(0, 10, 0);
-            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
-            UnityEngine.Object.DontDestroyOnLoad(camera);
 
             TestApp.RunUntil(() => menu.SubstateManager.ActiveState is GarrolorStartSubstate && menu.SubstateManager.ActiveState.IsActive, 20);
             menu.ContentManager.GetComponent<GarrolorStartBehaviour>().WorldButon.onClick.Invoke();
