@@ -299,11 +299,22 @@ namespace Garrolor.GameServer
             {
                 UserId = group.UserId, TargetUserId = targetGroup != null ? targetGroup.UserId : targetTile.UserId,
                 OtherGroupIds = new int[0], OtherBuildingIds = new int[0],
-                State = new BattleState { Seed = targetTile.Seed | 1, ArmyState = new BattleArmyState(), TargetArmyState = new BattleArmyState() }, // JsonHelpers writes "{,..." for seed 0
+                State = new BattleState { Seed = targetTile.Seed | 1, ArmyState = ArmyState(group), TargetArmyState = ArmyState(targetGroup) }, // JsonHelpers writes "{,..." for seed 0
             };
             var task = NewTask(_w.Battles, battle, group.Position, 60);
             task.Status = status;
             return StartUnitTask("BattlesAddedOrUpdated", task, group, targetGroup, target);
+        }
+
+        // A side of a battle as it begins: the group's units by unit type (none for a tile without a group).
+        private static BattleArmyState ArmyState(UnitGroupData group)
+        {
+            var units = new int[System.Enum.GetValues(typeof(UnitTypeId)).Length];
+            foreach (UnitTypeId type in group != null ? group.Units.Types : Enumerable.Empty<UnitTypeId>())
+            {
+                units[(int)type] = group.Units[type];
+            }
+            return new BattleArmyState { Units = units, InitialUnits = (int[])units.Clone() };
         }
 
         private string StartUnitTask<T>(string eventName, T task, UnitGroupData group, UnitGroupData target, TileId? targetPosition = null) where T : UnitTaskData

@@ -12,9 +12,11 @@ namespace Garrolor.Tests.Views
     // The realm map's views as GameMapState creates them from the start: tiles for the camera, groups and routes.
     public class MapViewTests
     {
+        private static GameMapState _map;
+
         private static GameMapController StartMap(GameServerHost server)
         {
-            GameMapState map = StartTests.StartUntil<GameMapState>(server);
+            GameMapState map = _map = StartTests.StartUntil<GameMapState>(server);
             TestApp.RunUntil(() => map.SubstateManager.ActiveState is GameMapController, 10);
             UnityPlayer.Run(0.2);
             return (GameMapController)map.SubstateManager.ActiveState;
@@ -79,6 +81,47 @@ namespace Garrolor.Tests.Views
                 UnitRoute route = game.TaskManager.Routes.First(r => r.Group == group);
                 Assert.Equal(target, route.EndTile);
                 Assert.Same(route, groups.RouteView.Model);
+            }
+        }
+    
+
+        [Fact]
+        public void AnAttackOnAnEnemyGroupOpensTheAutoBattleWithBothArmiesLaidOut()
+        {
+            // the neighbour's group stands next to the player's second group
+            string file = System.IO.Path.Combine(TestApp.NewDataPath(), "world.json");
+            System.IO.File.WriteAllText(file, System.IO.File.ReadAllText(GameServerHost.DefaultWorldFile)
+                .Replace("\"id\": 3, \"userId\": 2, \"position\": {\"x\": 16, \"y\": 15}", "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 13, \"y\": 12}"));
+            using (GameServerHost server = TestServer.Start(file))
+            {
+                GameMapController controller = StartMap(server);
+                GameInfo game = GameInfo.Instance;
+                UnitGroup group = game.UnitManager.Groups.First(g => g.Id == 2);
+                UnitGroup enemy = game.UnitManager.Groups.First(g => g.Id == 3);
+                controller.FocuseOnTile(group.Position, 0.1f);
+                UnityPlayer.Run(0.3);
+                TapTile(controller, group.Position);
+
+                // the attack button on the enemy group's frame
+                var ui = (GameUiController_UnitView)_map.DependencyContainer.Resolve<IGameUi>().UnitView;
+                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = enemy.Id, Action = UnitGroupFrameActionId.Attack });
+                TestApp.RunUntil(() => _map.StateManager.ActiveState is MessageBoxState && _map.StateManager.ActiveState.IsActive);
+                ((MessageBoxState)_map.StateManager.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>().OnOk(); // the neutral's warning
+                TestApp.RunUntil(() => game.TaskManager.Battles.Any(b => b.Id > 0 && b.Group == group), 10);
+
+                UnitBattle battle = game.TaskManager.Battles.First(b => b.Group == group);
+                typeof(GameMapController).GetMethod("OnAutoBattleButtonClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(controller, new object[] { battle.Id });
+                TestApp.RunUntil(() => _map.StateManager.ActiveState is GameAutoBattleState && _map.StateManager.ActiveState.IsActive, 10);
+                var autoBattle = (GameAutoBattleState)_map.StateManager.ActiveState;
+
+                object view = autoBattle.ContentManager.Root.GetComponentsInChildren<Component>().First(c => c.GetType().Name == "AutoBattleView");
+                object fight = view.GetType().GetField("_unitAutoBattle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+                float[] Lefts(string army) => ((System.Collections.IEnumerable)fight.GetType().GetProperty(army).GetValue(fight)).Cast<object>()
+                    .Select(g => ((Rect)g.GetType().GetProperty("Position").GetValue(g)).center.x).ToArray();
+                Assert.NotEmpty(Lefts("AttackerArmy"));
+                Assert.NotEmpty(Lefts("DefenderArmy"));
+                Assert.True(Lefts("AttackerArmy").Max() < Lefts("DefenderArmy").Min(), "the player's army stands on the left");
             }
         }
     }

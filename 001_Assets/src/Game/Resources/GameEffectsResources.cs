@@ -80,6 +80,18 @@ namespace Garrolor.Game
          resourceMap.Add(gameResources.GetUnitSelctionMarkTypeId(HeroTypeId.Odud), _heroSelectionMark);
          resourceMap.Add(gameResources.GetUnitSelctionMarkTypeId(HeroTypeId.Rogar), _heroSelectionMark);
          resourceMap.Add(gameResources.GetUnitSelctionMarkTypeId(HeroTypeId.Zira), _heroSelectionMark);
+
+         // this version's unit and hero types (the units' and heroes' resources name them so)
+         foreach (var type in new[] { UnitTypeId.Warrior, UnitTypeId.Archer, UnitTypeId.Wizard, UnitTypeId.Spy, UnitTypeId.Bandit, UnitTypeId.Cavalry })
+         {
+            resourceMap.Add(gameResources.GetBattleDustTypeId(type), type == UnitTypeId.Cavalry ? _mapCavarlyDust : _mapWarriorDust);
+            resourceMap.Add(gameResources.GetUnitSelctionMarkTypeId(type), type == UnitTypeId.Cavalry ? _unitKnightSelectionMark : _unitWarriorSelectionMark);
+         }
+         foreach (var type in new[] { HeroTypeId.Alchemist, HeroTypeId.Assasin, HeroTypeId.Defender, HeroTypeId.Engineer, HeroTypeId.General, HeroTypeId.Hunter, HeroTypeId.Barbarian })
+         {
+            resourceMap.Add(gameResources.GetBattleDustTypeId(type), _mapWarriorDust);
+            resourceMap.Add(gameResources.GetUnitSelctionMarkTypeId(type), _heroSelectionMark);
+         }
       }
    }
 }
