@@ -124,5 +124,41 @@ namespace Garrolor.Tests.Views
                 Assert.True(Lefts("AttackerArmy").Max() < Lefts("DefenderArmy").Min(), "the player's army stands on the left");
             }
         }
+
+        [Fact]
+        public void RealmsHaveBordersAgainstOtherLandAndTowersOnlyWhereTheWallLevelAsks()
+        {
+            // the player's walls are at level 3, the neighbour's at none
+            string file = System.IO.Path.Combine(TestApp.NewDataPath(), "world.json");
+            System.IO.File.WriteAllText(file, System.IO.File.ReadAllText(GameServerHost.DefaultWorldFile)
+                .Replace("\"realmInfo\": {\"userId\": 1,", "\"realmInfo\": {\"upgrades\": {\"Walls\": 3}, \"userId\": 1,"));
+            using (GameServerHost server = TestServer.Start(file))
+            {
+                GameMapController controller = StartMap(server);
+                GameInfo game = GameInfo.Instance;
+                Component bordersView = _map.ContentManager.Root.GetComponentsInChildren<Component>(true).First(c => c.GetType().Name == "GarrolorMapBorders");
+                var borders = (System.Collections.IDictionary)bordersView.GetType().GetField("_borders", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bordersView);
+                (int Owner, int Neighbour, bool Tower)[] Shown()
+                {
+                    UnityPlayer.Run(0.2);
+                    return borders.Keys.Cast<object>().Select(key =>
+                    {
+                        var tile = (TileId)key.GetType().GetField("TileId").GetValue(key);
+                        var side = (int)key.GetType().GetField("SideId").GetValue(key);
+                        object info = borders[key];
+                        return (game.Map.GetValue(tile).UserId, game.Map.GetNeighbor(tile, side)?.UserId ?? -1, info.GetType().GetField("Tower").GetValue(info) != null);
+                    }).ToArray();
+                }
+
+                var around = Shown().Where(b => b.Owner == 1).ToArray();
+                Assert.NotEmpty(around);
+                Assert.All(around, b => Assert.NotEqual(1, b.Neighbour));
+                Assert.Contains(around, b => b.Tower);
+
+                controller.FocuseOnTile(game.UnitManager.Groups.First(g => g.UserId == 2).Position, 0.1f);
+                TestApp.RunUntil(() => Shown().Any(b => b.Owner == 2));
+                Assert.DoesNotContain(Shown(), b => b.Owner == 2 && b.Tower);
+            }
+        }
     }
 }
