@@ -234,7 +234,7 @@ namespace Garrolor.Game
         {
             switch (type)
             {
-                case HeroTypeId.GeneralWarrior:
+                case HeroTypeId.General:
                     return _general;
                 case HeroTypeId.Assasin:
                     return _assassin;
