@@ -81,6 +81,16 @@ namespace Garrolor.Tests.Screens
             UnityPlayer.Run(0.1);
         }
 
+        // The map's controller and group views (the tutorial states hold the same manager as their GroupViewManager).
+        private static GameMapController Controller { get { return (GameMapController)((GameMapState)_states.ActiveState).SubstateManager.ActiveState; } }
+
+        // What the controller does when a tap's ray hits the tile's view (Physics.Raycast finds nothing here).
+        private static void TapTile(TileId tile)
+        {
+            typeof(GameMapControllerBase).GetMethod("OnTileTap", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(Controller, new object[] { Controller.View.GetView(tile) });
+        }
+
         [Theory]
         [InlineData(2, typeof(GameMapStateWithTutorialMelsia), typeof(AttackWithBanditsOnWatchtowerTutorialScenario))]
         [InlineData(3, typeof(GameMapStateWithTutorialAnabia), typeof(UpgradePalaceTutorialScenario))]
@@ -151,6 +161,34 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => _states.ActiveState is MainMenuState menu && menu.SubstateManager.ActiveState is GarrolorWorldSelectionSubstate, 20);
                 Assert.Equal(2, GameInfo.GlobalPlayer.TutorialProgress);
                 Assert.Equal("Arnulf", GameInfo.GlobalPlayer.Name);
+            }
+        }
+
+        [Fact]
+        public void TribusSelectHeroGivesMoveHeroToTileOnceTheHeroIsTappedAndThatSendsItToItsTile()
+        {
+            // a realm with its farm and storage, the hero's group at the capital: the factory's SelectHero
+            using (GameServerHost server = TestServer.Start())
+            {
+                server.NewPlayer = true;
+                server.WorldEntryState = UserStateId.Finished;
+                var map = EnterTutorialWorld<GameMapStateWithTutorialTribus>(server, 4, typeof(SelectHeroTutorialScenario));
+                UnitGroup group = GameInfo.Instance.UnitManager.Groups.First(g => g.Id == 1);
+                TapPastHint();
+                TapPastHint();
+                Assert.False(TapWaiterShown);
+
+                // the hero's tile, as the hint's arrow asks: the group is selected and the next scenario sends it two tiles up
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(group.Position);
+                Assert.Equal(group.Id, map.GroupViewManager.SelectedGroupId);
+                TestApp.RunUntil(() => Scenario() is MoveHeroToTileTutorialScenario);
+                var target = ((MoveHeroToTileTutorialScenario)Scenario()).TargetMapPosition;
+                Assert.Equal(new TileId(10, 8), target);
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(target);
+                TapTile(target);
+                TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == group && r.EndTile == target), 10);
             }
         }
     }

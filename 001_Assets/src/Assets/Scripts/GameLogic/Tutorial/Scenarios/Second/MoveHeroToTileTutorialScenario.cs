@@ -9,7 +9,7 @@ namespace Garrolor.Game
     /// <summary>
     /// Отвечает за навигацию группы юнитов на определённую точку
     /// </summary>
-    internal class MoveHeroToTileTutorialScenario : TutorialScenarioBase, IGroupNavigationTutorialScenario
+    internal class MoveHeroToTileTutorialScenario : TutorialScenarioBase, IGroupNavigationTutorialScenario, ITileSelectionTutorialScenario
     {
         TileId _needCaptureTileId;
         UnitGroup _unitGroup;
