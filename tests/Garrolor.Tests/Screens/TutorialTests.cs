@@ -91,6 +91,20 @@ namespace Garrolor.Tests.Screens
                 .Invoke(Controller, new object[] { Controller.View.GetView(tile) });
         }
 
+        // A tap through the mask's hole over the tile menu's button the hint points at (the scenario shows it five
+        // frames after the tap waiter).
+        private static void TapHole()
+        {
+            TestApp.RunUntil(() => TapWaiterShown);
+            TestApp.RunUntil(() => !TapWaiterShown);
+            Part(_hints.Mask, "_clickableObject").GetComponent<Button>().onClick.Invoke();
+        }
+
+        private static Button SubtileButton(SubtileButtonId button)
+        {
+            return ((GameUiController_SubtileView)((GameMapState)_states.ActiveState).DependencyContainer.Resolve<IGameUi>().SubtileView).GetButton(button);
+        }
+
         [Theory]
         [InlineData(2, typeof(GameMapStateWithTutorialMelsia), typeof(AttackWithBanditsOnWatchtowerTutorialScenario))]
         [InlineData(3, typeof(GameMapStateWithTutorialAnabia), typeof(UpgradePalaceTutorialScenario))]
@@ -189,6 +203,41 @@ namespace Garrolor.Tests.Screens
                 TapTile(target);
                 TapTile(target);
                 TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == group && r.EndTile == target), 10);
+            }
+        }
+
+        [Fact]
+        public void AnabiasUpgradePalaceGivesSwitchFarmResourceOnceThePalaceIsUpgradedAndBoostedFromItsTileMenu()
+        {
+            // a palace of level 5 and a farm of level 6 on its first resource: UpgradePalace, then SwitchFarmResource
+            string world = WorldFile(w =>
+            {
+                w["buildings"][0]["level"] = 5;
+                w["buildings"][1]["level"] = 6;
+            });
+            using (GameServerHost server = TestServer.Start(world))
+            {
+                server.NewPlayer = true;
+                var map = EnterTutorialWorld<GameMapStateWithTutorialAnabia>(server, 3, typeof(UpgradePalaceTutorialScenario));
+                TileInfo palace = GameInfo.Instance.Map.CapitalTile;
+                TapPastHint();
+                TapPastHint();
+
+                // the palace's tile (its first tap selects the hero's group standing on it), then its menu's upgrade
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(palace.Position);
+                TapTile(palace.Position);
+                TapHole();
+                TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
+                ((BuildingInfoDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton.onClick.Invoke();
+                TestApp.RunUntil(() => _states.ActiveState == map && palace.Building.Task is TileBuildingConstruction && TapWaiterShown);
+
+                // the boost the next hint asks for (the menu's boost button) ends the upgrade: the factory's next scenario
+                TapPastHint();
+                TestApp.RunUntil(() => !TapWaiterShown);
+                SubtileButton(SubtileButtonId.Boost).onClick.Invoke();
+                TestApp.RunUntil(() => Scenario() is SwitchFarmResourceTutorialScenario, 10);
+                Assert.Equal(6, (int)palace.Building.Level);
             }
         }
     }
