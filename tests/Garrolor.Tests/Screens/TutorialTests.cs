@@ -200,7 +200,10 @@ namespace Garrolor.Tests.Screens
                 var target = ((MoveHeroToTileTutorialScenario)Scenario()).TargetMapPosition;
                 Assert.Equal(new TileId(10, 8), target);
                 TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(new TileId(11, 8)); // another tile is no step of this scenario
+                Assert.False(map.GroupViewManager.RouteView.IsPreview);
                 TapTile(target);
+                Assert.True(map.GroupViewManager.RouteView.IsPreview);
                 TapTile(target);
                 TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == group && r.EndTile == target), 10);
             }
