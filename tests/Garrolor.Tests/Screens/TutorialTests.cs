@@ -221,7 +221,7 @@ namespace Garrolor.Tests.Screens
             using (GameServerHost server = TestServer.Start(world))
             {
                 server.NewPlayer = true;
-                var map = EnterTutorialWorld<GameMapStateWithTutorialAnabia>(server, 3, typeof(UpgradePalaceTutorialScenario));
+                EnterTutorialWorld<GameMapStateWithTutorialAnabia>(server, 3, typeof(UpgradePalaceTutorialScenario));
                 TileInfo palace = GameInfo.Instance.Map.CapitalTile;
                 TapPastHint();
                 TapPastHint();
@@ -233,7 +233,7 @@ namespace Garrolor.Tests.Screens
                 TapHole();
                 TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
                 ((BuildingInfoDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton.onClick.Invoke();
-                TestApp.RunUntil(() => _states.ActiveState == map && palace.Building.Task is TileBuildingConstruction && TapWaiterShown);
+                TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && palace.Building.Task is TileBuildingConstruction && TapWaiterShown);
 
                 // the boost the next hint asks for (the menu's boost button) ends the upgrade: the factory's next scenario
                 TapPastHint();
