@@ -81,6 +81,30 @@ namespace Garrolor.Tests.Screens
             UnityPlayer.Run(0.1);
         }
 
+        // The map's controller and group views (the tutorial states hold the same manager as their GroupViewManager).
+        private static GameMapController Controller { get { return (GameMapController)((GameMapState)_states.ActiveState).SubstateManager.ActiveState; } }
+
+        // What the controller does when a tap's ray hits the tile's view (Physics.Raycast finds nothing here).
+        private static void TapTile(TileId tile)
+        {
+            typeof(GameMapControllerBase).GetMethod("OnTileTap", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(Controller, new object[] { Controller.View.GetView(tile) });
+        }
+
+        // A tap through the mask's hole over the tile menu's button the hint points at (the scenario shows it five
+        // frames after the tap waiter).
+        private static void TapHole()
+        {
+            TestApp.RunUntil(() => TapWaiterShown);
+            TestApp.RunUntil(() => !TapWaiterShown);
+            Part(_hints.Mask, "_clickableObject").GetComponent<Button>().onClick.Invoke();
+        }
+
+        private static Button SubtileButton(SubtileButtonId button)
+        {
+            return ((GameUiController_SubtileView)((GameMapState)_states.ActiveState).DependencyContainer.Resolve<IGameUi>().SubtileView).GetButton(button);
+        }
+
         [Theory]
         [InlineData(2, typeof(GameMapStateWithTutorialMelsia), typeof(AttackWithBanditsOnWatchtowerTutorialScenario))]
         [InlineData(3, typeof(GameMapStateWithTutorialAnabia), typeof(UpgradePalaceTutorialScenario))]
@@ -151,6 +175,72 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => _states.ActiveState is MainMenuState menu && menu.SubstateManager.ActiveState is GarrolorWorldSelectionSubstate, 20);
                 Assert.Equal(2, GameInfo.GlobalPlayer.TutorialProgress);
                 Assert.Equal("Arnulf", GameInfo.GlobalPlayer.Name);
+            }
+        }
+
+        [Fact]
+        public void TribusSelectHeroGivesMoveHeroToTileOnceTheHeroIsTappedAndThatSendsItToItsTile()
+        {
+            // a realm with its farm and storage, the hero's group at the capital: the factory's SelectHero
+            using (GameServerHost server = TestServer.Start())
+            {
+                server.NewPlayer = true;
+                server.WorldEntryState = UserStateId.Finished;
+                var map = EnterTutorialWorld<GameMapStateWithTutorialTribus>(server, 4, typeof(SelectHeroTutorialScenario));
+                UnitGroup group = GameInfo.Instance.UnitManager.Groups.First(g => g.Id == 1);
+                TapPastHint();
+                TapPastHint();
+                Assert.False(TapWaiterShown);
+
+                // the hero's tile, as the hint's arrow asks: the group is selected and the next scenario sends it two tiles up
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(group.Position);
+                Assert.Equal(group.Id, map.GroupViewManager.SelectedGroupId);
+                TestApp.RunUntil(() => Scenario() is MoveHeroToTileTutorialScenario);
+                var target = ((MoveHeroToTileTutorialScenario)Scenario()).TargetMapPosition;
+                Assert.Equal(new TileId(10, 8), target);
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(new TileId(11, 8)); // another tile is no step of this scenario
+                Assert.False(map.GroupViewManager.RouteView.IsPreview);
+                TapTile(target);
+                Assert.True(map.GroupViewManager.RouteView.IsPreview);
+                TapTile(target);
+                TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == group && r.EndTile == target), 10);
+            }
+        }
+
+        [Fact]
+        public void AnabiasUpgradePalaceGivesSwitchFarmResourceOnceThePalaceIsUpgradedAndBoostedFromItsTileMenu()
+        {
+            // a palace of level 5 and a farm of level 6 on its first resource: UpgradePalace, then SwitchFarmResource
+            string world = WorldFile(w =>
+            {
+                w["buildings"][0]["level"] = 5;
+                w["buildings"][1]["level"] = 6;
+            });
+            using (GameServerHost server = TestServer.Start(world))
+            {
+                server.NewPlayer = true;
+                EnterTutorialWorld<GameMapStateWithTutorialAnabia>(server, 3, typeof(UpgradePalaceTutorialScenario));
+                TileInfo palace = GameInfo.Instance.Map.CapitalTile;
+                TapPastHint();
+                TapPastHint();
+
+                // the palace's tile (its first tap selects the hero's group standing on it), then its menu's upgrade
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(palace.Position);
+                TapTile(palace.Position);
+                TapHole();
+                TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
+                ((BuildingInfoDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton.onClick.Invoke();
+                TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && palace.Building.Task is TileBuildingConstruction && TapWaiterShown);
+
+                // the boost the next hint asks for (the menu's boost button) ends the upgrade: the factory's next scenario
+                TapPastHint();
+                TestApp.RunUntil(() => !TapWaiterShown);
+                SubtileButton(SubtileButtonId.Boost).onClick.Invoke();
+                TestApp.RunUntil(() => Scenario() is SwitchFarmResourceTutorialScenario, 10);
+                Assert.Equal(6, (int)palace.Building.Level);
             }
         }
     }
