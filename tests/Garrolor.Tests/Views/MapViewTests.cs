@@ -22,6 +22,14 @@ namespace Garrolor.Tests.Views
             return (GameMapController)map.SubstateManager.ActiveState;
         }
 
+        // The stand-in with one line of the world file changed.
+        private static GameServerHost StartWorld(string line, string changed)
+        {
+            string file = System.IO.Path.Combine(TestApp.NewDataPath(), "world.json");
+            System.IO.File.WriteAllText(file, System.IO.File.ReadAllText(GameServerHost.DefaultWorldFile).Replace(line, changed));
+            return TestServer.Start(file);
+        }
+
         // What the controller does when a tap's ray hits the tile's view (Physics.Raycast finds nothing here).
         private static void TapTile(GameMapController controller, TileId tile)
         {
@@ -83,16 +91,12 @@ namespace Garrolor.Tests.Views
                 Assert.Same(route, groups.RouteView.Model);
             }
         }
-    
 
         [Fact]
         public void AnAttackOnAnEnemyGroupOpensTheAutoBattleWithBothArmiesLaidOut()
         {
             // the neighbour's group stands next to the player's second group
-            string file = System.IO.Path.Combine(TestApp.NewDataPath(), "world.json");
-            System.IO.File.WriteAllText(file, System.IO.File.ReadAllText(GameServerHost.DefaultWorldFile)
-                .Replace("\"id\": 3, \"userId\": 2, \"position\": {\"x\": 16, \"y\": 15}", "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 13, \"y\": 12}"));
-            using (GameServerHost server = TestServer.Start(file))
+            using (GameServerHost server = StartWorld("\"id\": 3, \"userId\": 2, \"position\": {\"x\": 16, \"y\": 15}", "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 13, \"y\": 12}"))
             {
                 GameMapController controller = StartMap(server);
                 GameInfo game = GameInfo.Instance;
@@ -129,10 +133,7 @@ namespace Garrolor.Tests.Views
         public void RealmsHaveBordersAgainstOtherLandAndTowersOnlyWhereTheWallLevelAsks()
         {
             // the player's walls are at level 3, the neighbour's at none
-            string file = System.IO.Path.Combine(TestApp.NewDataPath(), "world.json");
-            System.IO.File.WriteAllText(file, System.IO.File.ReadAllText(GameServerHost.DefaultWorldFile)
-                .Replace("\"realmInfo\": {\"userId\": 1,", "\"realmInfo\": {\"upgrades\": {\"Walls\": 3}, \"userId\": 1,"));
-            using (GameServerHost server = TestServer.Start(file))
+            using (GameServerHost server = StartWorld("\"realmInfo\": {\"userId\": 1,", "\"realmInfo\": {\"upgrades\": {\"Walls\": 3}, \"userId\": 1,"))
             {
                 GameMapController controller = StartMap(server);
                 GameInfo game = GameInfo.Instance;

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace Garrolor.Game
 {
-	class CreateFarmTutorialScenario : TutorialScenarioBase, ICreateBuildingTutorialScenario
+	class CreateFarmTutorialScenario : TutorialScenarioBase, ICreateBuildingTutorialScenario, ITileSelectionTutorialScenario
 	{
 		#region Fields
 

@@ -9,7 +9,7 @@ namespace Garrolor.Game
     /// <summary>
     /// Сценарий отвечающий, за создания рынка
     /// </summary>
-    internal class CreateMarketTutorialScenario : TutorialScenarioBase, ICreateBuildingTutorialScenario
+    internal class CreateMarketTutorialScenario : TutorialScenarioBase, ICreateBuildingTutorialScenario, ITileSelectionTutorialScenario
     {
         TileId _needMarketTileId;
 

@@ -9,7 +9,7 @@ namespace Garrolor.Game
     /// <summary>
     /// Сценарий отвечающий, за создания шахты
     /// </summary>
-    internal class CreateMineTutorialScenario : TutorialScenarioBase, ICreateBuildingTutorialScenario
+    internal class CreateMineTutorialScenario : TutorialScenarioBase, ICreateBuildingTutorialScenario, ITileSelectionTutorialScenario
     {
         TileId _needMarketTileId;
         public UnitGroup _unitGroup;

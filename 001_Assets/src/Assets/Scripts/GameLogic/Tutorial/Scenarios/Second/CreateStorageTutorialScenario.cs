@@ -9,7 +9,7 @@ namespace Garrolor.Game
     /// <summary>
     /// Сценарий отвечающий, за создание склада
     /// </summary>
-    internal class CreateStorageTutorialScenario : TutorialScenarioBase, ICreateBuildingTutorialScenario
+    internal class CreateStorageTutorialScenario : TutorialScenarioBase, ICreateBuildingTutorialScenario, ITileSelectionTutorialScenario
     {
         TileId _needStorageTileId;
 

@@ -9,7 +9,7 @@ namespace Garrolor.Game
     /// <summary>
     /// Сценарий отвечающий, за обучение торговли на рынке
     /// </summary>
-    internal class MarketTradeTutorialScenario : TutorialScenarioBase, IMarketTutorialScenario
+    internal class MarketTradeTutorialScenario : TutorialScenarioBase, IMarketTutorialScenario, ITileSelectionTutorialScenario
     {
         TileId _marketTileId;
 
