@@ -161,5 +161,10 @@ namespace PrineFen.Foundation.Unity
         {
             get { return _parentState.ContentManagerInternal; }
         }
+
+        // The parent's content is shown or hidden by the parent's own stack, not by the substates above this one.
+        internal override void SetEnabled(bool enabled)
+        {
+        }
     }
 }

@@ -156,7 +156,7 @@ namespace PrineFen.Foundation.Unity
             }
         }
 
-        internal void SetEnabled(bool enabled)
+        internal virtual void SetEnabled(bool enabled)
         {
             ContentManagerInternal.Enabled = enabled;
         }
