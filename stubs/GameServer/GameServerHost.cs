@@ -106,6 +106,20 @@ namespace Garrolor.GameServer
             SendEvents(events);
         }
 
+        // Changes the world's player as the world's course would (its level, its state) and pushes the changed user.
+        public void ChangePlayer(Action<Garrolor.Game.UserInfoData> change)
+        {
+            List<KeyValuePair<string, string>> events;
+            lock (_lock)
+            {
+                _pending = null;
+                _handlers.ChangePlayer(change);
+                events = _pending;
+                _pending = null;
+            }
+            SendEvents(events);
+        }
+
         public static string DefaultWorldFile
         {
             get { return Path.Combine(AppContext.BaseDirectory, "world.json"); }
