@@ -12,9 +12,9 @@ namespace Garrolor.Tests.Views
     // The realm map's views as GameMapState creates them from the start: tiles for the camera, groups and routes.
     public class MapViewTests
     {
-        private static GameMapState _map;
+        internal static GameMapState _map;
 
-        private static GameMapController StartMap(GameServerHost server)
+        internal static GameMapController StartMap(GameServerHost server)
         {
             GameMapState map = _map = StartTests.StartUntil<GameMapState>(server);
             TestApp.RunUntil(() => map.SubstateManager.ActiveState is GameMapController, 10);
@@ -22,16 +22,21 @@ namespace Garrolor.Tests.Views
             return (GameMapController)map.SubstateManager.ActiveState;
         }
 
-        // The stand-in with one line of the world file changed.
-        private static GameServerHost StartWorld(string line, string changed)
+        // The stand-in with lines of the world file changed (each line followed by its change).
+        internal static GameServerHost StartWorld(params string[] linesAndChanges)
         {
             string file = System.IO.Path.Combine(TestApp.NewDataPath(), "world.json");
-            System.IO.File.WriteAllText(file, System.IO.File.ReadAllText(GameServerHost.DefaultWorldFile).Replace(line, changed));
+            string world = System.IO.File.ReadAllText(GameServerHost.DefaultWorldFile);
+            for (int i = 0; i < linesAndChanges.Length; i += 2)
+            {
+                world = world.Replace(linesAndChanges[i], linesAndChanges[i + 1]);
+            }
+            System.IO.File.WriteAllText(file, world);
             return TestServer.Start(file);
         }
 
         // What the controller does when a tap's ray hits the tile's view (Physics.Raycast finds nothing here).
-        private static void TapTile(GameMapController controller, TileId tile)
+        internal static void TapTile(GameMapController controller, TileId tile)
         {
             IGarrolorTileView view = controller.View.GetView(tile);
             Assert.NotNull(view);

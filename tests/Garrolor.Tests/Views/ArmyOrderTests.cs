@@ -1,0 +1,103 @@
+using System.Linq;
+using Garrolor.Game;
+using Garrolor.GameServer;
+using Garrolor.Tests.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Garrolor.Tests.Views
+{
+    // The realm map's army orders from the start: the group frames' buttons, the stop and army buttons of the selected group.
+    public class ArmyOrderTests
+    {
+        // The map from the start with the player's group selected as a tap on its tile does; the unit view's buttons.
+        private static GameUiController_UnitView Select(GameServerHost server, int groupId, out UnitGroup group)
+        {
+            GameMapController controller = MapViewTests.StartMap(server);
+            group = GameInfo.Instance.UnitManager.Groups.First(g => g.Id == groupId);
+            controller.FocuseOnTile(group.Position, 0.1f);
+            UnityPlayer.Run(0.3);
+            MapViewTests.TapTile(controller, group.Position);
+            return (GameUiController_UnitView)MapViewTests._map.DependencyContainer.Resolve<IGameUi>().UnitView;
+        }
+
+        [Fact]
+        public void AGroupMergedIntoTheNeighbouringGroupGetsAMergeTask()
+        {
+            // the second group stands next to the fourth
+            using (GameServerHost server = MapViewTests.StartWorld("\"id\": 2, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 12}", "\"id\": 2, \"userId\": 1, \"position\": {\"x\": 9, \"y\": 8}"))
+            {
+                GameUiController_UnitView ui = Select(server, 2, out UnitGroup group);
+                GameInfo game = GameInfo.Instance;
+                UnitGroup other = game.UnitManager.Groups.First(g => g.Id == 4);
+                Assert.Equal(1, game.Map.CalcTileDistance(group.Position, other.Position));
+
+                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = other.Id, Action = UnitGroupFrameActionId.Merge });
+                TestApp.RunUntil(() => game.TaskManager.Merges.Any(m => m.Id > 0 && m.Group == group), 10);
+                Assert.Same(other, game.TaskManager.Merges.First(m => m.Group == group).TargetGroup);
+            }
+        }
+
+        [Fact]
+        public void AHeroGroupOnANeutralTileAtTheBorderCapturesIt()
+        {
+            // the hero's group stands on the neutral tile east of the realm; the palace at level 2 allows a larger realm
+            using (GameServerHost server = MapViewTests.StartWorld("\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 10}",
+                "\"type\": \"Palace\", \"level\": 1}", "\"type\": \"Palace\", \"level\": 2}"))
+            {
+                GameUiController_UnitView ui = Select(server, 1, out UnitGroup group);
+                GameInfo game = GameInfo.Instance;
+                Assert.Equal(0, game.Map.GetValue(group.Position).UserId);
+                Assert.NotNull(group.Hero);
+
+                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = group.Id, Action = UnitGroupFrameActionId.CaptureTile });
+                TestApp.RunUntil(() => game.TaskManager.Captures.Any(c => c.Id > 0 && c.Group == group), 10);
+                Assert.Equal(group.Position, game.TaskManager.Captures.First(c => c.Group == group).TargetPosition);
+            }
+        }
+
+        [Fact]
+        public void ACaptureBeyondThePalacesRealmSizeIsRefusedWithAMessage()
+        {
+            // the hero's group on the neutral tile east of the realm, whose 13 tiles are above the palace's 12
+            using (GameServerHost server = MapViewTests.StartWorld("\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 10}"))
+            {
+                GameUiController_UnitView ui = Select(server, 1, out UnitGroup group);
+                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = group.Id, Action = UnitGroupFrameActionId.CaptureTile });
+                TestApp.RunUntil(() => MapViewTests._map.StateManager.ActiveState is MessageBoxState && MapViewTests._map.StateManager.ActiveState.IsActive);
+                UnityPlayer.Run(0.3);
+                Assert.Empty(GameInfo.Instance.TaskManager.Captures);
+                Assert.False(group.IsTaskAssigned);
+            }
+        }
+
+        [Fact]
+        public void AMovingGroupStoppedLosesItsRoute()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                GameUiController_UnitView ui = Select(server, 2, out UnitGroup group);
+                GameInfo game = GameInfo.Instance;
+                var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
+                var target = new TileId(group.Position.X + 2, group.Position.Y + 1);
+                MapViewTests.TapTile(controller, target);
+                MapViewTests.TapTile(controller, target);
+                TestApp.RunUntil(() => game.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == group), 10);
+
+                ui.OnStopButtonClicked();
+                TestApp.RunUntil(() => !game.TaskManager.Routes.Any(r => r.Group == group) && !group.IsTaskAssigned, 10);
+            }
+        }
+
+        [Fact]
+        public void TheArmyButtonOpensTheSelectedGroupsArmyManagement()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                GameUiController_UnitView ui = Select(server, 2, out UnitGroup group);
+                ui.OnGroupManagementClicked();
+                TestApp.RunUntil(() => MapViewTests._map.StateManager.ActiveState is ArmyManagementDialogState && MapViewTests._map.StateManager.ActiveState.IsActive, 10);
+            }
+        }
+    }
+}
