@@ -99,5 +99,24 @@ namespace Garrolor.Tests.Views
                 TestApp.RunUntil(() => MapViewTests._map.StateManager.ActiveState is ArmyManagementDialogState && MapViewTests._map.StateManager.ActiveState.IsActive, 10);
             }
         }
+
+        [Fact]
+        public void AHeroGroupOfAPlayerChoosingARealmLocationFoundsTheRealmWhereItStands()
+        {
+            // the player without a realm yet chooses its place; the hero's group stands on open land
+            using (GameServerHost server = MapViewTests.StartWorld("\"state\": \"Regular\",\n      \"rating\": 10", "\"state\": \"WorldInitRealmLocation\",\n      \"rating\": 10",
+                "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 4, \"y\": 15}"))
+            {
+                GameMapController controller = MapViewTests.StartMap(server);
+                GameInfo game = GameInfo.Instance;
+                Assert.Equal(UserStateId.WorldInitRealmLocation, game.Player.State);
+                UnitGroup hero = game.UnitManager.Groups.First(g => g.Id == 1);
+                var ui = (GameUiController_UnitView)MapViewTests._map.DependencyContainer.Resolve<IGameUi>().UnitView;
+
+                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = hero.Id, Action = UnitGroupFrameActionId.ChoosingRealmLocation });
+                TestApp.RunUntil(() => game.Map.GetValue(hero.Position).UserId == game.Player.Id, 10);
+                Assert.Equal(hero.Position, game.Player.Realm.CapitalPosition);
+            }
+        }
     }
 }

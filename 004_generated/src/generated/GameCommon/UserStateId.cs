@@ -21,10 +21,12 @@ namespace Garrolor.Game
 		NotInWorld,
 		NotSet,
 		Protected,
-		RealmSelection,
 		Regular,
-		SelectRealmPosition,
 		Shadow,
 		Starter,
+
+		// Other versions' names.
+		RealmSelection = WorldInitRealmLocation,
+		SelectRealmPosition = WorldInitRealmLocation,
 	}
 }
