@@ -2,6 +2,8 @@ using System.Linq;
 using Garrolor.Game;
 using Garrolor.GameServer;
 using Garrolor.Tests.Server;
+using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -117,6 +119,41 @@ namespace Garrolor.Tests.Views
                 TestApp.RunUntil(() => game.Map.GetValue(hero.Position).UserId == game.Player.Id, 10);
                 Assert.Equal(hero.Position, game.Player.Realm.CapitalPosition);
             }
+        }
+
+        [Fact]
+        public void AnUpgradeOfTheBuildingWhoseTileABattleStartsFromIsRefusedWithAToast()
+        {
+            // the player's second group stands on the farm's tile, the neighbour's group next to it
+            using (GameServerHost server = MapViewTests.StartWorld("\"id\": 2, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 12}", "\"id\": 2, \"userId\": 1, \"position\": {\"x\": 11, \"y\": 10}",
+                "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 16, \"y\": 15}", "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 12, \"y\": 10}"))
+            {
+                GameUiController_UnitView ui = Select(server, 2, out UnitGroup group);
+                GameInfo game = GameInfo.Instance;
+                IAppStateManager states = MapViewTests._map.StateManager;
+                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = 3, Action = UnitGroupFrameActionId.Attack });
+                TestApp.RunUntil(() => states.ActiveState is MessageBoxState && states.ActiveState.IsActive);
+                ((MessageBoxState)states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>().OnOk();
+                TestApp.RunUntil(() => game.TaskManager.Battles.Any(b => b.Id > 0 && b.Group == group), 10);
+                TestApp.RunUntil(() => states.ActiveState is GameMapState && states.ActiveState.IsActive);
+
+                var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
+                controller.SelectTile(game.Map.GetValue(group.Position));
+                UnityPlayer.Run(0.1);
+                var subtile = (GameUiController_SubtileView)MapViewTests._map.DependencyContainer.Resolve<IGameUi>().SubtileView;
+                subtile.GetButton(SubtileButtonId.Upgrade).onClick.Invoke();
+                TestApp.RunUntil(() => Toast() == "battles.battle_on_tile".Localized());
+                UnityPlayer.Run(0.3);
+                Assert.IsType<GameMapState>(states.ActiveState);
+            }
+        }
+
+        // The toast shown by the notifications' middle place.
+        private static string Toast()
+        {
+            GameObject root = UnityEngine.SceneManagement.SceneManager.GetSceneByName("GameNotifications").GetRootGameObjects()[0];
+            return root.GetComponentsInChildren<UnityEngine.UI.Text>(true)
+                .FirstOrDefault(t => t.name == "_notificationText" && t.transform.parent.parent.name == "_middleRightNotificationManager")?.text;
         }
     }
 }

@@ -81,7 +81,7 @@ namespace Garrolor.Game
 			}
 		}
 
-		public INotificationService Notifications { get { return _notifications; } }
+		public INotificationService Notifications { get { return _notifications ?? (_notifications = ResolveDependency<INotificationService>() as GameNotificationService); } }
 
 		public IUiTooltip Tooltip { get {  return _tooltip; } }
 
