@@ -120,6 +120,20 @@ namespace Garrolor.GameServer
             SendEvents(events);
         }
 
+        // The recipients of the player's pending diplomacy offers answer them (accepted or rejected) and the changes are pushed.
+        public void AnswerOffers(bool accepted)
+        {
+            List<KeyValuePair<string, string>> events;
+            lock (_lock)
+            {
+                _pending = null;
+                _handlers.AnswerOffers(accepted);
+                events = _pending;
+                _pending = null;
+            }
+            SendEvents(events);
+        }
+
         public static string DefaultWorldFile
         {
             get { return Path.Combine(AppContext.BaseDirectory, "world.json"); }

@@ -23,13 +23,22 @@ namespace Garrolor.Tests.Screens
             return _map = StartTests.StartUntil<GameMapState>(server);
         }
 
-        // The stand-in with the world file's buildings plus an embassy in the player's realm.
-        private static GameServerHost ServerWithEmbassy()
+        // The stand-in with the world file's buildings plus an embassy in the player's realm, the neighbour in the relation given.
+        private static GameServerHost ServerWithEmbassy(string neighbourRelation = "Neutral")
         {
             string file = Path.Combine(TestApp.NewDataPath(), "world.json");
             File.WriteAllText(file, File.ReadAllText(GameServerHost.DefaultWorldFile).Replace("\"buildings\": [",
-                "\"buildings\": [{\"id\": 60, \"position\": {\"x\": 9, \"y\": 11}, \"type\": \"Embassy\", \"level\": 1},"));
+                "\"buildings\": [{\"id\": 60, \"position\": {\"x\": 9, \"y\": 11}, \"type\": \"Embassy\", \"level\": 1},")
+                .Replace("\"relation\": \"Neutral\"", "\"relation\": \"" + neighbourRelation + "\""));
             return TestServer.Start(file);
+        }
+
+        // The embassy's row of the neighbour, from the start.
+        private static DiplomacyContentBehaviour NeighbourInEmbassy(GameServerHost server)
+        {
+            StartMap(server);
+            _map.OpenDiplomacyDialog(GameInfo.Instance.Map.GetValue(new TileId(9, 11)));
+            return Rows<DiplomacyContentBehaviour>(View<DiplomacyState, DiplomacyBehaviour>()).Single(v => v.Model.Id == 2);
         }
 
         private static T Until<T>() where T : UnityAppStateBase
@@ -79,15 +88,47 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = ServerWithEmbassy())
             {
-                StartMap(server);
-                _map.OpenDiplomacyDialog(GameInfo.Instance.Map.GetValue(new TileId(9, 11)));
-                var diplomacy = View<DiplomacyState, DiplomacyBehaviour>();
-                var neighbour = Rows<DiplomacyContentBehaviour>(diplomacy).Single(v => v.Model.Id == 2);
-                Tap(neighbour, "_offerAllianceButton");
+                Tap(NeighbourInEmbassy(server), "_offerAllianceButton");
 
                 var offer = Rows<DiplomacyOfferBehaviour>(View<MailboxState, MailboxBehaviour>()).Single();
                 Tap(offer, "_confirmButton");
                 TestApp.RunUntil(() => Neighbour.Relation == UserRelationTypeId.Ally, 5);
+            }
+        }
+
+        [Fact]
+        public void APeaceOfferedToAnEnemyInTheEmbassyIsAcceptedByIt()
+        {
+            using (GameServerHost server = ServerWithEmbassy("Enemy"))
+            {
+                Tap(NeighbourInEmbassy(server), "_offerPeaceButton");
+                TestApp.RunUntil(() => GameHelpers.FindOfferToUser(2) != null, 5);
+
+                server.AnswerOffers(true);
+                TestApp.RunUntil(() => Neighbour.Relation == UserRelationTypeId.Neutral, 5);
+            }
+        }
+
+        [Fact]
+        public void AnAllianceDissolvedInTheEmbassyEndsWhenTheAllyAnswers()
+        {
+            using (GameServerHost server = ServerWithEmbassy("Ally"))
+            {
+                Tap(NeighbourInEmbassy(server), "_dissolveAllianceButton");
+                TestApp.RunUntil(() => GameHelpers.FindOfferToUser(2) != null, 5);
+
+                server.AnswerOffers(true);
+                TestApp.RunUntil(() => GameHelpers.FindOfferToUser(2) == null && Neighbour.Relation == UserRelationTypeId.Neutral, 5);
+            }
+        }
+
+        [Fact]
+        public void HelpAskedOfAnAllyInTheEmbassyIsSentAsAMessage()
+        {
+            using (GameServerHost server = ServerWithEmbassy("Ally"))
+            {
+                Tap(NeighbourInEmbassy(server), "_helpRequestButton");
+                TestApp.RunUntil(() => GameInfo.Instance.NotificationManager.Messages.Any(m => m.RecipientUserId == 2 && m.Text == "help_request"), 5);
             }
         }
 
@@ -189,9 +230,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = ServerWithEmbassy())
             {
-                StartMap(server);
-                _map.OpenDiplomacyDialog(GameInfo.Instance.Map.GetValue(new TileId(9, 11)));
-                var neighbour = Rows<DiplomacyContentBehaviour>(View<DiplomacyState, DiplomacyBehaviour>()).Single(v => v.Model.Id == 2);
+                var neighbour = NeighbourInEmbassy(server);
                 Tap(neighbour, "_declareWarButton");
                 Assert.Equal(UserRelationTypeId.Enemy, Neighbour.Relation);
                 TestApp.RunUntil(() => GameHelpers.FindOfferToUser(2) != null && Child(neighbour, "_cancelOfferButton").gameObject.activeSelf, 5);
