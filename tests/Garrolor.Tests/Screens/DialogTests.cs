@@ -117,6 +117,17 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
+        public void TheSettingsHomeButtonGoesToTheMainMenu()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartInMap(server).OnExitClicked();
+                Until<SettingsState, SettingsBehaviour>(out _).OnHomeButtonClicked();
+                TestApp.RunUntil(() => _map.StateManager.ActiveState is MainMenuState && _map.StateManager.ActiveState.IsActive, 10);
+            }
+        }
+
+        [Fact]
         public void FeedbackIsSentFromTheSettings()
         {
             using (GameServerHost server = TestServer.Start())
