@@ -491,9 +491,9 @@ namespace UnityEngine
                         {
                             f.SetValue(target, SceneCamera(owner));
                         }
-                        else if (typeof(Component).IsAssignableFrom(ft) && Ancestor(owner, ft) != null)
+                        else if (typeof(Component).IsAssignableFrom(ft) && Ancestor(owner, ft) is Component above)
                         {
-                            f.SetValue(target, Ancestor(owner, ft));
+                            f.SetValue(target, above);
                         }
                         else if (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)
                         {
