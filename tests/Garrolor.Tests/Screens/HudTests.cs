@@ -1,4 +1,4 @@
-using System.IO;
+using System;
 using Garrolor.Game;
 using Garrolor.GameServer;
 using Garrolor.Tests.Server;
@@ -73,11 +73,7 @@ namespace Garrolor.Tests.Screens
         [Fact]
         public void CollectAllOnTheHudEmptiesTheStoragesIntoTheRealmAndTheHudFollows()
         {
-            JSONNode world = JSON.Parse(File.ReadAllText(GameServerHost.DefaultWorldFile));
-            world["statistics"]["storage"] = JSON.Parse("[{\"position\":{\"x\":11,\"y\":10},\"resources\":{\"Wood\":300}}]");
-            string file = Path.Combine(TestApp.NewDataPath(), "world.json");
-            File.WriteAllText(file, world.ToString());
-            using (GameServerHost server = TestServer.Start(file))
+            using (GameServerHost server = StartWorld(world => world["statistics"]["storage"] = JSON.Parse("[{\"position\":{\"x\":11,\"y\":10},\"resources\":{\"Wood\":300}}]")))
             {
                 GameHud hud = StartMap(server);
                 RealmStatistics stats = GameInfo.Instance.RealmStats;
@@ -130,11 +126,18 @@ namespace Garrolor.Tests.Screens
         // A world larger than the realm map's view, so the world map has tiles to fetch.
         private static GameServerHost StartLargeWorld()
         {
-            JSONNode world = JSON.Parse(File.ReadAllText(GameServerHost.DefaultWorldFile));
-            world["world"]["size"]["rightBottomCorner"] = JSON.Parse("{\"x\":60,\"y\":60}");
-            string file = Path.Combine(TestApp.NewDataPath(), "world.json");
-            File.WriteAllText(file, world.ToString());
-            return TestServer.Start(file);
+            return StartWorld(world => world["world"]["size"]["rightBottomCorner"] = JSON.Parse("{\"x\":60,\"y\":60}"));
+        }
+
+        // The stand-in with its world file changed as JSON.
+        private static GameServerHost StartWorld(Action<JSONNode> change)
+        {
+            return TestServer.Start(TestServer.WorldFile(text =>
+            {
+                JSONNode world = JSON.Parse(text);
+                change(world);
+                return world.ToString();
+            }));
         }
 
         // From the HUD into the world map (it fetches the tiles it shows); its search finds a far tile (fetched and

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Garrolor.Game;
 using Garrolor.GameServer;
@@ -26,11 +25,9 @@ namespace Garrolor.Tests.Screens
         // The stand-in with the world file's buildings plus an embassy in the player's realm, the neighbour in the relation given.
         private static GameServerHost ServerWithEmbassy(string neighbourRelation = "Neutral")
         {
-            string file = Path.Combine(TestApp.NewDataPath(), "world.json");
-            File.WriteAllText(file, File.ReadAllText(GameServerHost.DefaultWorldFile).Replace("\"buildings\": [",
+            return TestServer.Start(TestServer.WorldFile(world => world.Replace("\"buildings\": [",
                 "\"buildings\": [{\"id\": 60, \"position\": {\"x\": 9, \"y\": 11}, \"type\": \"Embassy\", \"level\": 1},")
-                .Replace("\"relation\": \"Neutral\"", "\"relation\": \"" + neighbourRelation + "\""));
-            return TestServer.Start(file);
+                .Replace("\"relation\": \"Neutral\"", "\"relation\": \"" + neighbourRelation + "\"")));
         }
 
         // The embassy's row of the neighbour, from the start.

@@ -135,9 +135,7 @@ namespace Garrolor.Tests.Screens
         [Fact]
         public void BoostingWithTooFewBoostersOpensTheStore()
         {
-            string world = System.IO.Path.Combine(TestApp.NewDataPath(), "world.json");
-            System.IO.File.WriteAllText(world, System.IO.File.ReadAllText(GameServerHost.DefaultWorldFile).Replace("\"Hexanite\": 500", "\"Hexanite\": 0"));
-            using (GameServerHost server = TestServer.Start(world))
+            using (GameServerHost server = TestServer.Start(TestServer.WorldFile(world => world.Replace("\"Hexanite\": 500", "\"Hexanite\": 0"))))
             {
                 TileInfo tile = StartAndSelect(server, 11, 10);
                 Tap(SubtileButtonId.Upgrade);

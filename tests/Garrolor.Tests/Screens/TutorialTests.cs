@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Garrolor.Game;
 using Garrolor.GameServer;
@@ -23,11 +22,12 @@ namespace Garrolor.Tests.Screens
         // The stand-in's world with the test's changes, as a world file.
         private static string WorldFile(Action<JObject> edit)
         {
-            var world = JObject.Parse(File.ReadAllText(GameServerHost.DefaultWorldFile));
-            edit(world);
-            string path = Path.Combine(TestApp.NewDataPath(), "world.json");
-            File.WriteAllText(path, world.ToString());
-            return path;
+            return TestServer.WorldFile(text =>
+            {
+                var world = JObject.Parse(text);
+                edit(world);
+                return world.ToString();
+            });
         }
 
         // From the start page to the world list, where the row (Release, Normal, then the three tutorial missions;

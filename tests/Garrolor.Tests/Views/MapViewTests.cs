@@ -25,14 +25,14 @@ namespace Garrolor.Tests.Views
         // The stand-in with lines of the world file changed (each line followed by its change).
         internal static GameServerHost StartWorld(params string[] linesAndChanges)
         {
-            string file = System.IO.Path.Combine(TestApp.NewDataPath(), "world.json");
-            string world = System.IO.File.ReadAllText(GameServerHost.DefaultWorldFile);
-            for (int i = 0; i < linesAndChanges.Length; i += 2)
+            return TestServer.Start(TestServer.WorldFile(world =>
             {
-                world = world.Replace(linesAndChanges[i], linesAndChanges[i + 1]);
-            }
-            System.IO.File.WriteAllText(file, world);
-            return TestServer.Start(file);
+                for (int i = 0; i < linesAndChanges.Length; i += 2)
+                {
+                    world = world.Replace(linesAndChanges[i], linesAndChanges[i + 1]);
+                }
+                return world;
+            }));
         }
 
         // What the controller does when a tap's ray hits the tile's view (Physics.Raycast finds nothing here).
