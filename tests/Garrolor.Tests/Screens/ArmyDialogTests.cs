@@ -142,6 +142,28 @@ namespace Garrolor.Tests.Screens
             }
         }
 
+        // The market's exchange tab: wood chosen to give and stone to get, one step of the slider (3 wood : 1 stone) traded.
+        [Fact]
+        public void AnExchangeChosenInTheMarketsExchangeTabTradesAtTheRulesRate()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                var view = Open<MarketState, MarketStateBehaviour>(server, 8, 11, (tools, t) => tools.OpenMarketDialog(t), out TileInfo tile);
+                MarketDialogExchangeBehaviour exchange = view.GetMarketDialogExchangeBehaviour();
+                TestApp.RunUntil(() => exchange.GetResourceButtonPrefab(ResourceTypeId.Stone) != null);
+                MarketDialogResourceClickableBehaviour stone = exchange.GetResourceButtonPrefab(ResourceTypeId.Stone);
+                exchange.GetComponentsInChildren<MarketDialogResourceClickableBehaviour>().First(b => b.ResourceType == ResourceTypeId.Wood && b != exchange.GetResourceButtonPrefab(ResourceTypeId.Wood)).OnClicked();
+                stone.OnClicked();
+                UnityPlayer.Run(0.1);
+                ResourceArray before = GameInfo.Instance.RealmStats.Resources;
+
+                exchange.OnPlusButtonClicked();
+                exchange.OnTradeClicked();
+                TestApp.RunUntil(() => GameInfo.Instance.RealmStats.Resources[ResourceTypeId.Stone] == before[ResourceTypeId.Stone] + 1);
+                Assert.Equal(before[ResourceTypeId.Wood] - 3, GameInfo.Instance.RealmStats.Resources[ResourceTypeId.Wood]);
+            }
+        }
+
         [Fact]
         public void TheStorageOfATileOpensTheMarketWithItsOffers()
         {

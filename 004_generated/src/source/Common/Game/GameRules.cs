@@ -818,9 +818,9 @@ namespace Garrolor.Game
 		public MarketResourceExchangeRate GetTradeData( ResourceTypeId myResource, ResourceTypeId targetResource ) {
 			MarketResourceExchangeRate[] tradeValues;
 			if(this._marketEstimations != null && this._marketEstimations.Resources != null && this._marketEstimations.Resources.Length > 0) {
-				tradeValues = this._marketEstimations.Resources[(int)myResource].TradeValues;
+				tradeValues = this._marketEstimations.Resources[(int)myResource]?.TradeValues;
 				if(tradeValues != null && tradeValues.Length > 0) {
-					return tradeValues[(int)targetResource];
+					return tradeValues[(int)targetResource] ?? this._defaultTradeDataExchangeRate;
 				}
 			}
 			return this._defaultTradeDataExchangeRate;
