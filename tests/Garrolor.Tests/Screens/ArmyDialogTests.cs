@@ -129,6 +129,7 @@ namespace Garrolor.Tests.Screens
             using (GameServerHost server = TestServer.Start())
             {
                 var view = Open<MarketState, MarketStateBehaviour>(server, 8, 11, (tools, t) => tools.OpenMarketDialog(t), out TileInfo tile);
+                view.OnClickChangeMenu((int)MarketStateBehaviour.MarketTab.Offers);
                 MarketDialogContentBehaviour offer = null;
                 TestApp.RunUntil(() => (offer = view.GetComponentInChildren<MarketDialogContentBehaviour>()) != null);
                 ResourceArray before = GameInfo.Instance.RealmStats.Resources;

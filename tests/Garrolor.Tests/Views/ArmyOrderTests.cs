@@ -103,9 +103,9 @@ namespace Garrolor.Tests.Views
         }
 
         [Fact]
-        public void AHeroGroupOfAPlayerChoosingARealmLocationFoundsTheRealmWhereItStands()
+        public void AHeroGroupOfAPlayerChoosingARealmLocationMovesInstantlyAndFoundsTheRealmWhereItStands()
         {
-            // the player without a realm yet chooses its place; the hero's group stands on open land
+            // the player without a realm yet chooses its place; the hero's group stands on open land and is moved at once to the tile tapped
             using (GameServerHost server = MapViewTests.StartWorld("\"state\": \"Regular\",\n      \"rating\": 10", "\"state\": \"WorldInitRealmLocation\",\n      \"rating\": 10",
                 "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 4, \"y\": 15}"))
             {
@@ -114,6 +114,10 @@ namespace Garrolor.Tests.Views
                 Assert.Equal(UserStateId.WorldInitRealmLocation, game.Player.State);
                 UnitGroup hero = game.UnitManager.Groups.First(g => g.Id == 1);
                 var ui = (GameUiController_UnitView)MapViewTests._map.DependencyContainer.Resolve<IGameUi>().UnitView;
+                controller.FocuseOnTile(hero.Position, 0.1f);
+                UnityPlayer.Run(0.3);
+                MapViewTests.TapTile(controller, new TileId(5, 15));
+                TestApp.RunUntil(() => hero.Position == new TileId(5, 15), 10);
 
                 ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = hero.Id, Action = UnitGroupFrameActionId.ChoosingRealmLocation });
                 TestApp.RunUntil(() => game.Map.GetValue(hero.Position).UserId == game.Player.Id, 10);
