@@ -92,6 +92,47 @@ namespace Garrolor.Tests.Views
         }
 
         [Fact]
+        public void ARouteTheServerStopsBeforeABusyDestinationShowsTheStopReasonOnTheMap()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                Select(server, 2, out UnitGroup group);
+                GameInfo game = GameInfo.Instance;
+                var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
+                MapViewTests.TapTile(controller, new TileId(14, 13));
+                MapViewTests.TapTile(controller, new TileId(14, 13));
+                UnitRoute route = null;
+                TestApp.RunUntil(() => (route = game.TaskManager.Routes.FirstOrDefault(r => r.Id > 0 && r.Group == group)) != null, 10);
+
+                string waypoints = string.Join(",", route.Path.Select(p => "{\"position\":{\"x\":" + p.X + ",\"y\":" + p.Y + "}}"));
+                server.Push("RoutesAddedOrUpdated", "{\"tasks\":[{\"id\":" + route.Id + ",\"version\":" + (route.Version + 1) + ",\"removed\":true,\"position\":{\"x\":12,\"y\":12}," +
+                    "\"status\":\"Finished\",\"groupId\":2,\"stopReason\":\"DestinationIsBusy\",\"route\":[" + waypoints + "]}],\"groups\":[]}");
+                TestApp.RunUntil(() => Toast() == MessageHelpers.GetLocalizedUnitRouteStopReason(UnitRouteStopReasonId.DestinationIsBusy), 10);
+                Assert.Equal(route.NextTile, game.NotificationManager.StoppedRoutes.Single().ObstaclePosition);
+            }
+        }
+
+        [Fact]
+        public void ARouteTheServerRefusesShowsTheBusyTileToastOnTheMap()
+        {
+            // the target is water at the server, and land in the map that a pushed update gave the client
+            using (GameServerHost server = MapViewTests.StartWorld("{\"position\": {\"x\": 4, \"y\": 15}, \"type\": \"Hills\"}", "{\"position\": {\"x\": 4, \"y\": 15}, \"type\": \"Hills\"},\n    {\"position\": {\"x\": 14, \"y\": 13}, \"type\": \"Water\"}"))
+            {
+                GameUiController_UnitView ui = Select(server, 2, out UnitGroup group);
+                GameInfo game = GameInfo.Instance;
+                var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
+                var target = new TileId(14, 13);
+                server.Push("TilesUpdated", "{\"tiles\":[{\"id\":" + game.Map.GetValue(target).Id + ",\"version\":" + DateTimeHelpers.UnixNow +
+                    ",\"position\":{\"x\":14,\"y\":13},\"type\":\"FarmingLand\"}]}");
+                TestApp.RunUntil(() => game.Map.GetValue(target).IsPassable);
+                MapViewTests.TapTile(controller, target);
+                MapViewTests.TapTile(controller, target);
+
+                TestApp.RunUntil(() => Toast() == "game.busy_tile".Localized(), 10);
+            }
+        }
+
+        [Fact]
         public void TheArmyButtonOpensTheSelectedGroupsArmyManagement()
         {
             using (GameServerHost server = TestServer.Start())

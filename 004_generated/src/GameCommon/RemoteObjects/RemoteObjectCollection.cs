@@ -93,7 +93,8 @@ namespace Garrolor.Game
 			{
 				if (data.Removed)
 				{
-					if (RemoteObject.GetVersion(data, timestamp) >= obj.Version)
+					// the removal carries the object's last state (a task's end status), which the removal's listeners read
+					if (obj.Sync(data, timestamp))
 					{
 						RemoveObject(obj);
 					}
