@@ -193,6 +193,24 @@ namespace Garrolor.Tests.Views
             }
         }
 
+        [Fact]
+        public void ABattleAgainstThePlayerAndItsResultReachTheMapAsToasts()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                MapViewTests.StartMap(server);
+                long now = DateTimeHelpers.UnixNow;
+                server.Push("BattlesAddedOrUpdated", "{\"tasks\":[{\"id\":900,\"version\":" + now + ",\"position\":{\"x\":12,\"y\":13},\"status\":\"InProgress\",\"totalTime\":60,\"timeLeft\":60," +
+                    "\"targetPosition\":{\"x\":12,\"y\":12},\"groupId\":3,\"targetGroupId\":2,\"userId\":2,\"targetUserId\":1}],\"groups\":[]}");
+                TestApp.RunUntil(() => Toast() == "notifications.player_attacked".Localized());
+
+                // the player defended: the neighbour's attack lost
+                server.Push("BattleResultsAddedOrUpdated", "{\"battles\":[{\"id\":901,\"version\":" + now + ",\"createTime\":" + now + ",\"senderUserId\":2,\"recipientUserId\":1," +
+                    "\"position\":{\"x\":12,\"y\":12},\"attackerUserId\":2,\"attackerUserName\":\"Neighbour\",\"defenderUserId\":1,\"result\":{\"status\":\"DefenderWon\",\"rewards\":{\"xp\":10}}}]}");
+                TestApp.RunUntil(() => Toast() == string.Format("notifications_state.victory_message_format".Localized(), "Neighbour"), 15);
+            }
+        }
+
         // The toast shown by the notifications' middle place.
         private static string Toast()
         {

@@ -3,10 +3,11 @@ namespace Garrolor.Game
 	public enum BattleResultStatusId
 	{
 		Unknown,
-		AttackerWins,
 		AttackerWon,
-		DefenderWins,
 		DefenderWon,
-		VictoryAttacker,
+		// other versions' names of the same results
+		AttackerWins = AttackerWon,
+		VictoryAttacker = AttackerWon,
+		DefenderWins = DefenderWon,
 	}
 }

@@ -522,8 +522,8 @@ namespace Garrolor.Game {
 			bool isPlayerAttacker = playerUserId == attackerUserId;
 			int enemyUserId = isPlayerAttacker ? battleResultInfo.DefenderUserId : battleResultInfo.AttackerUserId;
 			BattleResult battleResult = battleResultInfo.Result;
-			bool isPlayerWin = battleResult.Status == BattleResultStatusId.DefenderWins && isPlayerAttacker ||
-				battleResult.Status == BattleResultStatusId.AttackerWins && !isPlayerAttacker;
+			bool isPlayerWin = battleResult.Status == BattleResultStatusId.AttackerWins && isPlayerAttacker ||
+				battleResult.Status == BattleResultStatusId.DefenderWins && !isPlayerAttacker;
 
 
 			string enemyName = battleResultInfo.AttackerUserName;
