@@ -5,8 +5,9 @@ namespace Garrolor.Game
 		Idle,
 		InGarrison,
 		Free,
-		Garrisoned,
 		ReadyToMove,
 		Stopped,
+		// other versions' names of the same states
+		Garrisoned = InGarrison,
 	}
 }
