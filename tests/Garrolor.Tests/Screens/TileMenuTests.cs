@@ -102,6 +102,19 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
+        public void AGarrisonWithUnitsInsideIsNotDestroyedButExplainedInAMessageBox()
+        {
+            using (GameServerHost server = Views.MapViewTests.StartWorld("\"position\": {\"x\": 9, \"y\": 9}, \"status\": \"Idle\"", "\"position\": {\"x\": 9, \"y\": 9}, \"status\": \"InGarrison\""))
+            {
+                TileInfo tile = StartAndSelect(server, 9, 9);
+
+                Tap(SubtileButtonId.Destroy);
+                Until<MessageBoxState>();
+                Assert.True(tile.HasBuilding);
+            }
+        }
+
+        [Fact]
         public void RoadsBuiltFromTheTileMenuAreUnderConstructionAndTheirCancelEndsThem()
         {
             using (GameServerHost server = TestServer.Start())

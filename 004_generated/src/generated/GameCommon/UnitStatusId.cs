@@ -6,8 +6,8 @@ namespace Garrolor.Game
 		InGarrison,
 		Free,
 		ReadyToMove,
-		Stopped,
 		// other versions' names of the same states
 		Garrisoned = InGarrison,
+		Stopped = InGarrison,
 	}
 }
