@@ -133,15 +133,20 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void AFarmsProducedResourceIsChosenFromTheTileMenu()
+        public void AFarmsProducedResourceIsChosenAndItsStoredResourceCollectedFromTheTileMenu()
         {
-            using (GameServerHost server = TestServer.Start())
+            using (GameServerHost server = TestServer.Start(TestServer.WorldFile(world => world.Replace("\"storage\": []", "\"storage\": [{\"position\": {\"x\": 11, \"y\": 10}, \"resources\": {\"Wood\": 300}}]"))))
             {
                 TileInfo tile = StartAndSelect(server, 11, 10);
 
                 Tap(SubtileButtonId.SwitchIncome);
-                Until<ChooseResourceState>().ContentManager.GetComponent<ChooseResourceDialogBehaviour>().OnChooseButtonClicked(1);
+                var dialog = Until<ChooseResourceState>().ContentManager.GetComponent<ChooseResourceDialogBehaviour>();
+                dialog.OnChooseButtonClicked(1);
                 TestApp.RunUntil(() => tile.Building.IncomeSchemaIndex == 1);
+
+                dialog.OnCollectButtonClicked(ResourceTypeId.Wood);
+                TestApp.RunUntil(() => Game.RealmStats.Resources[ResourceTypeId.Wood] == 5300);
+                Assert.True(Game.RealmStats.GetStorage(tile.Position).IsEmpty);
             }
         }
 
