@@ -36,20 +36,6 @@ namespace Garrolor.Tests.Screens
             return null;
         }
 
-        // The toast shown by the notifications' middle (default) place.
-        private static string Toast()
-        {
-            GameObject root = UnityEngine.SceneManagement.SceneManager.GetSceneByName("GameNotifications").GetRootGameObjects()[0];
-            foreach (Text text in root.GetComponentsInChildren<Text>(true))
-            {
-                if (text.name == "_notificationText" && text.transform.parent.parent.name == "_middleRightNotificationManager")
-                {
-                    return text.text;
-                }
-            }
-            return null;
-        }
-
         private static void RunUntilActive<T>() where T : class, IAppState
         {
             TestApp.RunUntil(() => _map.StateManager.ActiveState is T && _map.StateManager.ActiveState.IsActive, 10);
@@ -101,7 +87,7 @@ namespace Garrolor.Tests.Screens
                 server.Push("MessagesAddedOrUpdated", "{\"messages\":[{\"id\":7,\"version\":1,\"text\":\"new_message\",\"senderUserId\":2,\"recipientUserId\":1}]}");
 
                 TestApp.RunUntil(() => Shown(hud, "_unreadMessageCountText") == (unread + 1).ToString());
-                TestApp.RunUntil(() => Toast()?.EndsWith("new_message") == true);
+                TestApp.RunUntil(() => Views.ArmyOrderTests.Toast()?.EndsWith("new_message") == true);
             }
         }
     

@@ -211,8 +211,8 @@ namespace Garrolor.Tests.Views
             }
         }
 
-        // The toast shown by the notifications' middle place.
-        private static string Toast()
+        // The toast shown by the notifications' middle (default) place.
+        internal static string Toast()
         {
             GameObject root = UnityEngine.SceneManagement.SceneManager.GetSceneByName("GameNotifications").GetRootGameObjects()[0];
             return root.GetComponentsInChildren<UnityEngine.UI.Text>(true)
