@@ -115,9 +115,9 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void RoadsBuiltFromTheTileMenuAreUnderConstructionAndTheirCancelEndsThem()
+        public void RoadsUpgradedFromTheTileMenuAreUnderConstructionTheirCancelEndsThemAndTheyAreDestroyed()
         {
-            using (GameServerHost server = TestServer.Start())
+            using (GameServerHost server = TestServer.Start(TestServer.WorldFile(world => world.Replace("{\"position\": {\"x\": 11, \"y\": 9}, \"userId\": 1}", "{\"position\": {\"x\": 11, \"y\": 9}, \"userId\": 1, \"roadLevel\": 1}"))))
             {
                 TileInfo tile = StartAndSelect(server, 11, 9);
 
@@ -128,7 +128,14 @@ namespace Garrolor.Tests.Screens
                 Until<GameMapState>();
                 Tap(SubtileButtonId.Cancel);
                 Tap(Until<CancelOrDestroyRoadDialog>(), "_confirmButton");
-                TestApp.RunUntil(() => !tile.IsTaskAssigned);
+                TestApp.RunUntil(() => !tile.IsTaskAssigned && !Game.TaskManager.TileRoadTasks.Any());
+
+                Until<GameMapState>();
+                Tap(SubtileButtonId.UpgradeRoadsMenuSwitch);
+                Until<UpgradeRoadsDialogState>().ContentManager.GetComponent<UpgradeRoadDialogBehaviour>().OnDestroyButtonClick();
+                Tap(Until<CancelOrDestroyRoadDialog>(), "_confirmButton");
+                TestApp.RunUntil(() => tile.RoadsLevel == 0);
+                Until<GameMapState>();
             }
         }
 
