@@ -109,6 +109,25 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
+        public void ADeadHeroHiredAgainAtTheAltarIsRespawned()
+        {
+            // the altar's hunter is the player's hero 2, dead, whom the server brings back as the general he was
+            using (GameServerHost server = TestServer.Start(TestServer.WorldFile(world => world
+                .Replace("\"heroId\": 0, \"enabled\": true, \"status\": \"Unknown\"", "\"heroId\": 2, \"enabled\": true, \"status\": \"Dead\"")
+                .Replace("\"heroes\": [{", "\"heroes\": [{\"id\": 2, \"groupId\": 0, \"catalogId\": 1, \"type\": \"General\"}, {"))))
+            {
+                Open<AltarDialog, AltarDialogBehaviour>(server, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out TileInfo tile);
+                var altar = (AltarDialog)_states.ActiveState;
+                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroStoreSubstate && altar.SubstateManager.ActiveState.IsActive);
+                Tap(altar.ContentManager.GetComponent<HeroStoreSubstateBehaviour>(), "_infoButton");
+                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroInfoSubstate && altar.SubstateManager.ActiveState.IsActive);
+                Tap(altar.ContentManager.GetComponent<HeroInfoSubstateBehaviour>(), "_hireButton");
+                TestApp.RunUntil(() => tile.Building.Task is HeroSpawn task && task.IsInitialized);
+                Assert.Equal(HeroTypeId.General, ((HeroSpawn)tile.Building.Task).HeroType);
+            }
+        }
+
+        [Fact]
         public void ARealmUpgradeConfirmedInItsDetailIsStartedOnThePalaceAndBoostedToItsLevel()
         {
             using (GameServerHost server = TestServer.Start())
