@@ -143,7 +143,7 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void AMarketOfferConfirmedFromTheOffersListTradesTheResources()
+        public void AMarketOfferConfirmedFromTheOffersListTradesTheResourcesUntilTheOffersAreReset()
         {
             using (GameServerHost server = TestServer.Start())
             {
@@ -159,6 +159,10 @@ namespace Garrolor.Tests.Screens
                 MarketOffer used = GameInfo.Instance.Market.First(o => o.IsUsed);
                 TestApp.RunUntil(() => GameInfo.Instance.RealmStats.Resources[used.PurchaseResourceType] == before[used.PurchaseResourceType] + used.PurchaseResourceAmount);
                 Assert.Equal(before[used.SellResourceType] - used.SellResourceAmount, GameInfo.Instance.RealmStats.Resources[used.SellResourceType]);
+
+                // the offers reset for boosters: the used one is offered again
+                Tap(view, "_hudContainer", "_boostButton");
+                TestApp.RunUntil(() => !GameInfo.Instance.Market.Any(o => o.IsUsed));
             }
         }
 
