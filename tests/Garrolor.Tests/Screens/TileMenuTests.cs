@@ -128,7 +128,9 @@ namespace Garrolor.Tests.Screens
                 Until<GameMapState>();
                 Tap(SubtileButtonId.Cancel);
                 Tap(Until<CancelOrDestroyRoadDialog>(), "_confirmButton");
-                TestApp.RunUntil(() => !tile.IsTaskAssigned && !Game.TaskManager.TileRoadTasks.Any());
+                TestApp.RunUntil(() => !tile.IsTaskAssigned);
+                // (the stand-in pushes the upgrade's and the cancel's events a little later: they pass before the next dialog)
+                UnityPlayer.Run(2 * GameServerHost.EventDelay.TotalSeconds + 0.2);
 
                 Until<GameMapState>();
                 Tap(SubtileButtonId.UpgradeRoadsMenuSwitch);
