@@ -98,7 +98,7 @@ namespace Garrolor.Tests.Views
         }
 
         [Fact]
-        public void AnAttackOnAnEnemyGroupOpensTheAutoBattleWithBothArmiesLaidOut()
+        public void AnAttackOnAnEnemyGroupOpensTheAutoBattleWithBothArmiesLaidOutAndItsResult()
         {
             // the neighbour's group stands next to the player's second group
             using (GameServerHost server = StartWorld("\"id\": 3, \"userId\": 2, \"position\": {\"x\": 16, \"y\": 15}", "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 13, \"y\": 12}"))
@@ -131,6 +131,19 @@ namespace Garrolor.Tests.Views
                 Assert.NotEmpty(Lefts("AttackerArmy"));
                 Assert.NotEmpty(Lefts("DefenderArmy"));
                 Assert.True(Lefts("AttackerArmy").Max() < Lefts("DefenderArmy").Min(), "the player's army stands on the left");
+
+                // the battle's result reaches the view: the player's attack won
+                var json = new System.Text.StringBuilder("{\"tasks\":[{\"id\":" + battle.Id + ",\"version\":" + (battle.Version + 1) + ",\"status\":\"InProgress\",\"totalTime\":60,\"timeLeft\":30");
+                Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "position", true, battle.Position);
+                Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "initialPosition", true, battle.InitialPosition);
+                Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "targetPosition", true, battle.TargetPosition);
+                Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "state", true, battle.State);
+                server.Push("BattlesAddedOrUpdated", json.Append(",\"groupId\":" + group.Id + ",\"targetGroupId\":" + enemy.Id + ",\"userId\":1,\"targetUserId\":2," +
+                    "\"result\":{\"status\":\"AttackerWon\"}}],\"groups\":[]}").ToString());
+                var shown = (GameAutoBattleResultBehaviour)typeof(GameAutoBattleBehaviour).GetField("_battleResult", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(autoBattle.ContentManager.GetComponent<GameAutoBattleBehaviour>());
+                TestApp.RunUntil(() => shown.isActiveAndEnabled, 10);
+                Assert.True(((GameObject)typeof(GameAutoBattleResultBehaviour).GetField("_victoryRoot", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(shown)).activeSelf);
             }
         }
 

@@ -77,10 +77,6 @@ namespace Garrolor.Game {
 
         Melee2EffectRight,
 
-        LeftSideUnitGroupRootView,
-
-        RightSideUnitGroupRootView,
-
         BackgroundHighlightSide,
 
         BackgroundHighlightSideDamaged,
@@ -131,6 +127,10 @@ namespace Garrolor.Game {
         BattleGroupFriendly = AutoBattleFriendlyGroup,
 
         BattleGroupEnemy = AutoBattleEnemyGroup,
+
+        LeftSideUnitGroupRootView = AutoBattleFriendlyGroup,
+
+        RightSideUnitGroupRootView = AutoBattleEnemyGroup,
 
         MapUnitWaypointSmall = UnitRouteSegment,
 
