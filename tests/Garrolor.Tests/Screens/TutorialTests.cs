@@ -157,7 +157,7 @@ namespace Garrolor.Tests.Screens
             {
                 // the backup's group comes from the stand-in; the factory then gives the last scenario
                 EnterTutorialWorld<GameMapStateWithTutorialMelsia>(server, 2, typeof(EnterYourNameAndFinishTutorialScenario));
-                Assert.Contains(GameInfo.Instance.UnitManager.Groups, g => g.UserId == 1 && !g.IsInGarrison && g.ContainsUnit(UnitTypeId.Soldier));
+                Assert.Contains(GameInfo.Instance.UnitManager.Groups, g => g.UserId == 1 && !g.IsInGarrison && g.ContainsUnit(UnitTypeId.Warrior));
                 Assert.Equal("tutorial.scenario.first.king_say_what_is_name", CharacterText);
 
                 // the name, in the tutorial's own profile dialog

@@ -68,7 +68,7 @@ namespace Garrolor.Game
 			
 			if (targetGroup == null)
 			{
-				UnitArray units = new UnitArray(new[] { new UnitTypeCountPair(UnitTypeId.Soldier, 70) });
+				UnitArray units = new UnitArray(new[] { new UnitTypeCountPair(UnitTypeId.Warrior, 70) });
 				TileId position = _gameInfo.Player.Realm.CapitalPosition;
 				int userId = _gameInfo.Player.Id;
 
