@@ -67,8 +67,6 @@ namespace Garrolor.Game {
 
         WorldHexRelationSign,
 
-        ForwardRushTeleport,
-
         ConstView22x13,
 
         LargeExplosionRight,
@@ -76,10 +74,6 @@ namespace Garrolor.Game {
         Melee2EffectLeft,
 
         Melee2EffectRight,
-
-        BackgroundHighlightSide,
-
-        BackgroundHighlightSideDamaged,
 
         DamageForeground,
 
@@ -128,6 +122,8 @@ namespace Garrolor.Game {
 
         BattleGroupEnemy = AutoBattleEnemyGroup,
 
+        ForwardRushTeleport = MoveInstantlyPoint,
+
         LeftSideUnitGroupRootView = AutoBattleFriendlyGroup,
 
         RightSideUnitGroupRootView = AutoBattleEnemyGroup,
@@ -145,6 +141,10 @@ namespace Garrolor.Game {
         RealmDamageRangeIntermediateSelection = DamageRangeIntermediateSelection,
 
         RealmDamageRangeFinalSelection = DamageRangeFinalSelection,
+
+        BackgroundHighlightSide = DamageRangeIntermediateSelection,
+
+        BackgroundHighlightSideDamaged = DamageRangeFinalSelection,
 
         BattleEffectWallDamageTypeId = WallExplosionEffect,
 
