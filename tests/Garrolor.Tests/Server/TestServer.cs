@@ -11,7 +11,8 @@ namespace Garrolor.Tests.Server
     {
         public static GameServerHost Start(string worldFile = null)
         {
-            return GameServerHost.Start(FreePort(), worldFile, FreePort());
+            int[] ports = FreePorts(2);
+            return GameServerHost.Start(ports[0], worldFile, ports[1]);
         }
 
         // A copy of the stand-in's world file as the test changes it; returns its path.
@@ -22,13 +23,22 @@ namespace Garrolor.Tests.Server
             return file;
         }
 
-        public static int FreePort()
+        // Ports free at once (each held while the next is found, so no two are the same).
+        public static int[] FreePorts(int count)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            var listeners = new TcpListener[count];
+            var ports = new int[count];
+            for (int i = 0; i < count; i++)
+            {
+                listeners[i] = new TcpListener(IPAddress.Loopback, 0);
+                listeners[i].Start();
+                ports[i] = ((IPEndPoint)listeners[i].LocalEndpoint).Port;
+            }
+            foreach (TcpListener listener in listeners)
+            {
+                listener.Stop();
+            }
+            return ports;
         }
     }
 }
