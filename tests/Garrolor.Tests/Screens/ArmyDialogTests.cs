@@ -88,18 +88,26 @@ namespace Garrolor.Tests.Screens
             }
         }
 
+        // The altar's first hero hired from its info page (the hero list's info button, then hire): the spawn is on the altar.
+        private static AltarDialogBehaviour HireAtTheAltar(GameServerHost server, out TileInfo tile)
+        {
+            var view = Open<AltarDialog, AltarDialogBehaviour>(server, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out tile);
+            var altar = (AltarDialog)_states.ActiveState;
+            TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroStoreSubstate && altar.SubstateManager.ActiveState.IsActive);
+            Tap(altar.ContentManager.GetComponent<HeroStoreSubstateBehaviour>(), "_infoButton");
+            TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroInfoSubstate && altar.SubstateManager.ActiveState.IsActive);
+            Tap(altar.ContentManager.GetComponent<HeroInfoSubstateBehaviour>(), "_hireButton");
+            ITileBuilding altarBuilding = tile.Building;
+            TestApp.RunUntil(() => altarBuilding.Task is HeroSpawn task && task.IsInitialized);
+            return view;
+        }
+
         [Fact]
         public void AHeroHiredFromItsInfoPageAtTheAltarIsBoostedIntoTheTilesGroup()
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<AltarDialog, AltarDialogBehaviour>(server, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out TileInfo tile);
-                var altar = (AltarDialog)_states.ActiveState;
-                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroStoreSubstate && altar.SubstateManager.ActiveState.IsActive);
-                Tap(altar.ContentManager.GetComponent<HeroStoreSubstateBehaviour>(), "_infoButton");
-                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroInfoSubstate && altar.SubstateManager.ActiveState.IsActive);
-                Tap(altar.ContentManager.GetComponent<HeroInfoSubstateBehaviour>(), "_hireButton");
-                TestApp.RunUntil(() => tile.Building.Task is HeroSpawn task && task.IsInitialized);
+                var view = HireAtTheAltar(server, out TileInfo tile);
 
                 Tap(view, "_hudContainer", "_boostButton");
                 // the hero's new group stands on the altar's tile (the hero and the spawn's end reach the model after it once
@@ -116,13 +124,7 @@ namespace Garrolor.Tests.Screens
                 .Replace("\"heroId\": 0, \"enabled\": true, \"status\": \"Unknown\"", "\"heroId\": 2, \"enabled\": true, \"status\": \"Dead\"")
                 .Replace("\"heroes\": [{", "\"heroes\": [{\"id\": 2, \"groupId\": 0, \"catalogId\": 1, \"type\": \"General\"}, {"))))
             {
-                Open<AltarDialog, AltarDialogBehaviour>(server, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out TileInfo tile);
-                var altar = (AltarDialog)_states.ActiveState;
-                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroStoreSubstate && altar.SubstateManager.ActiveState.IsActive);
-                Tap(altar.ContentManager.GetComponent<HeroStoreSubstateBehaviour>(), "_infoButton");
-                TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroInfoSubstate && altar.SubstateManager.ActiveState.IsActive);
-                Tap(altar.ContentManager.GetComponent<HeroInfoSubstateBehaviour>(), "_hireButton");
-                TestApp.RunUntil(() => tile.Building.Task is HeroSpawn task && task.IsInitialized);
+                HireAtTheAltar(server, out TileInfo tile);
                 Assert.Equal(HeroTypeId.General, ((HeroSpawn)tile.Building.Task).HeroType);
             }
         }
