@@ -95,43 +95,19 @@ namespace Garrolor.GameServer
         // Finishes the world: the player's reward for its rank, the WorldFinished event and the offline notification.
         public void FinishWorld()
         {
-            List<KeyValuePair<string, string>> events;
-            lock (_lock)
-            {
-                _pending = null;
-                _handlers.FinishWorld();
-                events = _pending;
-                _pending = null;
-            }
-            SendEvents(events);
+            ChangeWorld(_handlers.FinishWorld);
         }
 
         // Changes the world's player as the world's course would (its level, its state) and pushes the changed user.
         public void ChangePlayer(Action<Garrolor.Game.UserInfoData> change)
         {
-            List<KeyValuePair<string, string>> events;
-            lock (_lock)
-            {
-                _pending = null;
-                _handlers.ChangePlayer(change);
-                events = _pending;
-                _pending = null;
-            }
-            SendEvents(events);
+            ChangeWorld(() => _handlers.ChangePlayer(change));
         }
 
         // The recipients of the player's pending diplomacy offers answer them (accepted or rejected) and the changes are pushed.
         public void AnswerOffers(bool accepted)
         {
-            List<KeyValuePair<string, string>> events;
-            lock (_lock)
-            {
-                _pending = null;
-                _handlers.AnswerOffers(accepted);
-                events = _pending;
-                _pending = null;
-            }
-            SendEvents(events);
+            ChangeWorld(() => _handlers.AnswerOffers(accepted));
         }
 
         public static string DefaultWorldFile
@@ -270,6 +246,20 @@ namespace Garrolor.GameServer
                 _pending = null;
             }
             return body;
+        }
+
+        // A change of the world made as its course would make it (no request), whose events go out as a request's do.
+        private void ChangeWorld(Action change)
+        {
+            List<KeyValuePair<string, string>> events;
+            lock (_lock)
+            {
+                _pending = null;
+                change();
+                events = _pending;
+                _pending = null;
+            }
+            SendEvents(events);
         }
 
         private void SendEvents(List<KeyValuePair<string, string>> events)
