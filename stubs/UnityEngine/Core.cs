@@ -393,16 +393,7 @@ namespace UnityEngine
                         {
                             continue;
                         }
-                        Type[] types;
-                        try
-                        {
-                            types = assembly.GetTypes();
-                        }
-                        catch (ReflectionTypeLoadException e)
-                        {
-                            types = Array.FindAll(e.Types, t => t != null);
-                        }
-                        implementers.AddRange(Array.FindAll(types, t => IsBlankable(t) && type.IsAssignableFrom(t)));
+                        implementers.AddRange(Array.FindAll(SafeTypes(assembly), t => IsBlankable(t) && type.IsAssignableFrom(t)));
                     }
                 }
                 List<Type> roots = implementers.FindAll(t => !implementers.Exists(other => other != t && other.IsAssignableFrom(t)));
