@@ -309,7 +309,7 @@ namespace Garrolor.GameServer
         // A side of a battle as it begins: the group's units by unit type (none for a tile without a group).
         private static BattleArmyState ArmyState(UnitGroupData group)
         {
-            var units = new int[System.Enum.GetValues(typeof(UnitTypeId)).Length];
+            var units = new int[PrineFen.Foundation.Utility.GetEnumLength(typeof(UnitTypeId))];
             foreach (UnitTypeId type in group != null ? group.Units.Types : Enumerable.Empty<UnitTypeId>())
             {
                 units[(int)type] = group.Units[type];
