@@ -16,10 +16,6 @@ namespace Garrolor.GameServer
         // The URL path of the request being answered (set by the host).
         public string RequestUrl { get; set; }
 
-        private void AddTutorialHandlers()
-        {
-        }
-
         private string ListedWorldUrl(int worldId)
         {
             return _host.MainUrl + ListedWorldPath + worldId;

@@ -30,7 +30,6 @@ namespace Garrolor.GameServer
             AddSocialHandlers();
             AddSocial2Handlers();
             AddDialogHandlers();
-            AddTutorialHandlers();
         }
 
         public bool TryGet(string path, out Handler handler)
