@@ -138,6 +138,15 @@ namespace PrineFen.Foundation.Unity
             }
         }
 
+        // The counterpart of DeactivateSubstates: the state activated again activates its top substate.
+        internal override void ActivateSubstates()
+        {
+            if (_substateManager != null)
+            {
+                _substateManager.ActivateTopState();
+            }
+        }
+
         internal override IEnumerator PopAllSubstates()
         {
             return _substateManager != null ? _substateManager.PopAllEx() : null;

@@ -136,6 +136,7 @@ namespace PrineFen.Foundation.Unity
                 }
                 OnActivate(!_activated);
                 _activated = true;
+                ActivateSubstates();
                 if (ActivateEvent != null)
                 {
                     ActivateEvent(this, EventArgs.Empty);
@@ -177,6 +178,10 @@ namespace PrineFen.Foundation.Unity
         }
 
         internal virtual void DeactivateSubstates()
+        {
+        }
+
+        internal virtual void ActivateSubstates()
         {
         }
 

@@ -121,6 +121,14 @@ namespace PrineFen.Foundation.Unity
             }
         }
 
+        internal void ActivateTopState()
+        {
+            if (_stackOperations.Count == 0 && _states.Count > 0)
+            {
+                _states[_states.Count - 1].Activate();
+            }
+        }
+
         #endregion
 
         #region IAppStateManager Members
