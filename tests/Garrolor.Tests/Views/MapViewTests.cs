@@ -69,6 +69,51 @@ namespace Garrolor.Tests.Views
             }
         }
 
+        // A one-finger drag as the pan recognizer reports it to its delegate (the stand-in's Input has no touches).
+        private sealed class Drag : PrineFen.Foundation.IGestureRecognizer, PrineFen.Foundation.IGestureInfo
+        {
+            public PrineFen.Foundation.GestureTouchPosition CenterPoint { get; set; }
+            public PrineFen.Foundation.GesturePhaseId Phase { get; set; }
+            public PrineFen.Foundation.GestureInputSourceId InputSource => PrineFen.Foundation.GestureInputSourceId.Touches;
+            public float TimeSinceStarted => 0;
+            public bool IsContinuous => true;
+            public int TouchCount => 1;
+            public PrineFen.Foundation.GestureTouchPosition GetTouch(int touchId) => CenterPoint;
+            public System.Collections.Generic.IEnumerator<PrineFen.Foundation.GestureTouchPosition> GetEnumerator() { yield return CenterPoint; }
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+            public bool Enabled { get; set; } = true;
+            public PrineFen.Foundation.GestureRecognizerStateId State => PrineFen.Foundation.GestureRecognizerStateId.Began;
+            public PrineFen.Foundation.IGestureInfo TouchInfo => this;
+            public System.Action<PrineFen.Foundation.IGestureRecognizer> Delegate { get; set; }
+            public void RequireGestureRecognizerToFail(PrineFen.Foundation.IGestureRecognizer other) { }
+            public void Reset() { }
+        }
+
+        [Fact]
+        public void ADragOfTheMapPastTheLoginsTilesBringsInTheTilesItShows()
+        {
+            // a world larger than the login's 20x20 tiles around the capital (10,10)
+            using (GameServerHost server = StartWorld("\"rightBottomCorner\": {\"x\": 20, \"y\": 20}", "\"rightBottomCorner\": {\"x\": 36, \"y\": 32}"))
+            {
+                GameMapController controller = StartMap(server);
+                IGarrolorMapView map = controller.View;
+                TileMap tiles = GameInfo.Instance.Map;
+                var pan = (PrineFen.Foundation.IGestureRecognizer)typeof(GameMapControllerBase)
+                    .GetField("_panRecognizer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+                var drag = new Drag { Phase = PrineFen.Foundation.GesturePhaseId.Began, CenterPoint = new PrineFen.Foundation.GestureTouchPosition { X = 1600, Y = 900 } };
+                for (int step = 0; step <= 10; step++, UnityPlayer.Run(0.05))
+                {
+                    drag.CenterPoint = new PrineFen.Foundation.GestureTouchPosition { X = 1600 - step * 120, Y = 900 - step * 80 };
+                    pan.Delegate(drag);
+                    drag.Phase = PrineFen.Foundation.GesturePhaseId.Changed;
+                }
+                Assert.Contains(map, v => v.Model.Position.X >= 20 || v.Model.Position.Y >= 20);
+
+                TestApp.RunUntil(() => map.Where(v => tiles.MaxRect.Contains(v.Model.Position))
+                    .All(v => tiles.Contains(v.Model.Position) && v.Model == tiles[v.Model.Position] && v.Model.Type != TileTypeId.Undefined), 10);
+            }
+        }
+
         [Fact]
         public void ASelectedGroupSentToATappedTileGetsItsRouteOnTheMap()
         {

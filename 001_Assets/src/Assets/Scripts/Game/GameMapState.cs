@@ -150,6 +150,7 @@ namespace Garrolor.Game {
 
 		protected override void SubscribeForEvents() {
 			_gameInfo.Map.CollectionSynced += OnMapCollectionSynced;
+			_mapView.Changed += OnMapViewChanged;
 
 			_gameInfo.Users.ObjectChanged += UsersAddedOrChanged;
 			_gameInfo.Users.ObjectAdded += UsersAddedOrChanged;
@@ -186,6 +187,7 @@ namespace Garrolor.Game {
 
 		protected override void UnsubscribeForEvents() {
 			_gameInfo.Map.CollectionSynced -= OnMapCollectionSynced;
+			_mapView.Changed -= OnMapViewChanged;
 
 			_gameInfo.Users.ObjectChanged -= UsersAddedOrChanged;
 			_gameInfo.Users.ObjectAdded -= UsersAddedOrChanged;
@@ -456,6 +458,10 @@ namespace Garrolor.Game {
 		#region EventListeners
 		private void OnMapCollectionSynced(object sender, EventArgs e) {
 			UpdateCollectAllButton();
+		}
+
+		private void OnMapViewChanged(object sender, EventArgs e) {
+			_gameCommands.SetViewRect(_mapView.VisibleTileRect);
 		}
 
 		private void OnRealmStatsSynced(object sender, EventArgs e) {
