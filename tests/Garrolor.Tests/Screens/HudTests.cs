@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Garrolor.Game;
 using Garrolor.GameServer;
 using Garrolor.Tests.Server;
@@ -138,19 +139,37 @@ namespace Garrolor.Tests.Screens
             TestApp.RunUntil(() => tiles.Count > loaded);
             Assert.False(tiles.Contains(far));
 
-            world.ContentManager.GetComponent<WorldUiBehaviour>().OpenSearchTileWindow();
-            TestApp.RunUntil(() => world.SubstateManager.ActiveState is SearchTileWindowSubstate && world.SubstateManager.ActiveState.IsActive);
+            Search(world, far.X.ToString(), far.Y.ToString());
+            RunUntilFound(world, far);
+            Assert.True(tiles.Contains(far));
+            return world;
+        }
+
+        // The world map's search window (opened from its button unless open) with the coordinates typed (each field's
+        // change checks its text, as typing calls it) and its search button tapped; returns the window.
+        private static SearchTileWindowBehaviour Search(WorldMapState world, string x, string y)
+        {
+            if (!(world.SubstateManager.ActiveState is SearchTileWindowSubstate))
+            {
+                world.ContentManager.GetComponent<WorldUiBehaviour>().OpenSearchTileWindow();
+                TestApp.RunUntil(() => world.SubstateManager.ActiveState is SearchTileWindowSubstate && world.SubstateManager.ActiveState.IsActive);
+            }
             var search = world.ContentManager.GetComponent<SearchTileWindowBehaviour>();
             foreach (InputField input in search.GetComponentsInChildren<InputField>(true))
             {
-                input.text = input.name == "_xInput" ? far.X.ToString() : far.Y.ToString();
+                input.text = input.name == "_xInput" ? x : y;
             }
+            search.OnXTextChanged();
+            search.OnYTextChanged();
             search.Search();
+            return search;
+        }
 
+        // The searched tile selected and the world map's view centred on it.
+        private static void RunUntilFound(WorldMapState world, TileId tile)
+        {
             var view = world.DependencyContainer.Resolve<IGarrolorWorldMapView>();
-            TestApp.RunUntil(() => view.SelectedTileId == far && At(view.Offset, Centred(view.Model, far)));
-            Assert.True(tiles.Contains(far));
-            return world;
+            TestApp.RunUntil(() => view.SelectedTileId == tile && At(view.Offset, Centred(view.Model, tile)));
         }
 
         private static bool At(Vector2 offset, Vector2 expected)
@@ -174,6 +193,12 @@ namespace Garrolor.Tests.Screens
                 WorldMapState world = SearchTheWorldMap(new TileId(50, 50));
                 var view = world.DependencyContainer.Resolve<IGarrolorWorldMapView>();
                 WorldUiBehaviour buttons = world.ContentManager.GetComponent<WorldUiBehaviour>();
+
+                Text error = Search(world, "", "12").GetComponentsInChildren<Text>(true).First(t => t.name == "_errorText");
+                Assert.True(error.gameObject.activeSelf);
+                Assert.Equal("world_map.search_coordinates_window.error_text".Localized(), error.text);
+                Search(world, "95", "12"); // past the 60 tiles wide world's edge: its last column
+                RunUntilFound(world, new TileId(59, 12));
 
                 buttons.SetHomeCapetal();
                 TestApp.RunUntil(() => At(view.Offset, Centred(view.Model, GameInfo.Instance.Player.Realm.CapitalPosition)));

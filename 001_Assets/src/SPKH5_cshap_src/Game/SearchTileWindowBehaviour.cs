@@ -42,12 +42,12 @@ namespace Garrolor.Game
 
         public void OnXTextChanged()
         {
-            CheckValue(_xInput, GameInfo.Instance.Map.MaxRect.Min.X, GameInfo.Instance.Map.MaxRect.Max.X);
+            CheckValue(_xInput, GameInfo.Instance.Map.MaxRect.Min.X, GameInfo.Instance.Map.MaxRect.Max.X - 1);
         }
 
         public void OnYTextChanged()
         {
-            CheckValue(_yInput, GameInfo.Instance.Map.MaxRect.Min.Y, GameInfo.Instance.Map.MaxRect.Max.Y);
+            CheckValue(_yInput, GameInfo.Instance.Map.MaxRect.Min.Y, GameInfo.Instance.Map.MaxRect.Max.Y - 1);
         }
 
         public void Search()
