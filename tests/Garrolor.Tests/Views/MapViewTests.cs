@@ -4,6 +4,7 @@ using Garrolor.Game;
 using Garrolor.GameServer;
 using Garrolor.Tests.Screens;
 using Garrolor.Tests.Server;
+using PrineFen.Foundation;
 using UnityEngine;
 using Xunit;
 
@@ -70,22 +71,22 @@ namespace Garrolor.Tests.Views
         }
 
         // A one-finger drag as the pan recognizer reports it to its delegate (the stand-in's Input has no touches).
-        private sealed class Drag : PrineFen.Foundation.IGestureRecognizer, PrineFen.Foundation.IGestureInfo
+        private sealed class Drag : IGestureRecognizer, IGestureInfo
         {
-            public PrineFen.Foundation.GestureTouchPosition CenterPoint { get; set; }
-            public PrineFen.Foundation.GesturePhaseId Phase { get; set; }
-            public PrineFen.Foundation.GestureInputSourceId InputSource => PrineFen.Foundation.GestureInputSourceId.Touches;
+            public GestureTouchPosition CenterPoint { get; set; }
+            public GesturePhaseId Phase { get; set; }
+            public GestureInputSourceId InputSource => GestureInputSourceId.Touches;
             public float TimeSinceStarted => 0;
             public bool IsContinuous => true;
             public int TouchCount => 1;
-            public PrineFen.Foundation.GestureTouchPosition GetTouch(int touchId) => CenterPoint;
-            public System.Collections.Generic.IEnumerator<PrineFen.Foundation.GestureTouchPosition> GetEnumerator() { yield return CenterPoint; }
+            public GestureTouchPosition GetTouch(int touchId) => CenterPoint;
+            public System.Collections.Generic.IEnumerator<GestureTouchPosition> GetEnumerator() { yield return CenterPoint; }
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
             public bool Enabled { get; set; } = true;
-            public PrineFen.Foundation.GestureRecognizerStateId State => PrineFen.Foundation.GestureRecognizerStateId.Began;
-            public PrineFen.Foundation.IGestureInfo TouchInfo => this;
-            public System.Action<PrineFen.Foundation.IGestureRecognizer> Delegate { get; set; }
-            public void RequireGestureRecognizerToFail(PrineFen.Foundation.IGestureRecognizer other) { }
+            public GestureRecognizerStateId State => GestureRecognizerStateId.Began;
+            public IGestureInfo TouchInfo => this;
+            public System.Action<IGestureRecognizer> Delegate { get; set; }
+            public void RequireGestureRecognizerToFail(IGestureRecognizer other) { }
             public void Reset() { }
         }
 
@@ -98,14 +99,14 @@ namespace Garrolor.Tests.Views
                 GameMapController controller = StartMap(server);
                 IGarrolorMapView map = controller.View;
                 TileMap tiles = GameInfo.Instance.Map;
-                var pan = (PrineFen.Foundation.IGestureRecognizer)typeof(GameMapControllerBase)
+                var pan = (IGestureRecognizer)typeof(GameMapControllerBase)
                     .GetField("_panRecognizer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
-                var drag = new Drag { Phase = PrineFen.Foundation.GesturePhaseId.Began, CenterPoint = new PrineFen.Foundation.GestureTouchPosition { X = 1600, Y = 900 } };
+                var drag = new Drag { Phase = GesturePhaseId.Began, CenterPoint = new GestureTouchPosition { X = 1600, Y = 900 } };
                 for (int step = 0; step <= 10; step++, UnityPlayer.Run(0.05))
                 {
-                    drag.CenterPoint = new PrineFen.Foundation.GestureTouchPosition { X = 1600 - step * 120, Y = 900 - step * 80 };
+                    drag.CenterPoint = new GestureTouchPosition { X = 1600 - step * 120, Y = 900 - step * 80 };
                     pan.Delegate(drag);
-                    drag.Phase = PrineFen.Foundation.GesturePhaseId.Changed;
+                    drag.Phase = GesturePhaseId.Changed;
                 }
                 Assert.Contains(map, v => v.Model.Position.X >= 20 || v.Model.Position.Y >= 20);
 
