@@ -57,15 +57,15 @@ namespace Garrolor.GameServer
             {
                 lock (_lock)
                 {
-                    _world.Player.State = value ? Garrolor.Game.UserStateId.NotInWorld : Garrolor.Game.UserStateId.Regular;
+                    _world.Player.State = value ? Garrolor.Game.UserStateId.NotInWorld : Garrolor.Game.UserStateId.Normal;
                     _world.Player.TutorialProgress = value ? 0 : 10;
                 }
             }
         }
 
-        // WorldEntryState: the state a world login gives a player who is in no world (Regular; New: the realm is yet to be
+        // WorldEntryState: the state a world login gives a player who is in no world (Normal; New: the realm is yet to be
         // created, as a tutorial world's first scenario has it).
-        public Garrolor.Game.UserStateId WorldEntryState { get; set; } = Garrolor.Game.UserStateId.Regular;
+        public Garrolor.Game.UserStateId WorldEntryState { get; set; } = Garrolor.Game.UserStateId.Normal;
 
         // Notifications: the player's offline notifications (the world file's "notifications"): the main login answers
         // them until they are cleared; while they hold Maintenance, the world login answers only that and lets nobody in.

@@ -131,6 +131,7 @@ namespace Garrolor.GameServer
                 }
                 var player = _w.Player;
                 player.RealmInfo.Capital = tile.Position;
+                player.State = UserStateId.Normal;
                 _w.Stamp(player);
                 tile.UserId = _w.PlayerId;
                 tile.IsCapital = true;

@@ -85,15 +85,12 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void TheDailyBonusIsCollectedFromTheHud()
+        public void AnAvailableDailyBonusIsCollectedByItsDialogAtTheMapsFirstActivation()
         {
-            using (GameServerHost server = TestServer.Start())
+            using (GameServerHost server = TestServer.Start(TestServer.WorldFile(w => w.Replace("\"dailyBonusAvailable\": false", "\"dailyBonusAvailable\": true"))))
             {
-                var hud = StartInMap(server);
-                int wood = Resource(ResourceTypeId.Wood);
-                Assert.True(GameInfo.Instance.Player.DailyBonus.IsAvaliable);
-
-                hud.OnOpenDailyBonusClicked();
+                StartInMap(server);
+                int wood = 5000; // the world's, before the bonus (nothing else collects it)
 
                 TestApp.RunUntil(() => !GameInfo.Instance.Player.DailyBonus.IsAvaliable && Resource(ResourceTypeId.Wood) == wood + 50);
                 TestApp.RunUntil(() => _map.StateManager.ActiveState == (IAppState)_map);

@@ -210,6 +210,34 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
+        public void TribusCreatePalaceFoundsTheRealmFromTheHerosFrameAndGivesTheNextScenario()
+        {
+            // the player chooses the realm's location: the hero goes to the hinted tile, the frame's found-realm button through the mask's hole
+            using (GameServerHost server = TestServer.Start())
+            {
+                server.NewPlayer = true;
+                server.WorldEntryState = UserStateId.New;
+                EnterTutorialWorld<GameMapStateWithTutorialTribus>(server, 4, typeof(CreatePalaceTutorialScenario));
+                var target = ((CreatePalaceTutorialScenario)Scenario()).TargetMapPosition;
+                UnitGroup hero = GameInfo.Instance.UnitManager.Groups.First(g => g.Id == 1);
+                TapPastHint();
+                TapPastHint();
+                TestApp.RunUntil(() => CharacterText == "tutorial.scenario.second.molly_say_build_kingdom");
+                TapPastHint();
+
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(target);
+                TestApp.RunUntil(() => hero.Position == target && !hero.IsTaskAssigned, 10);
+                TapHole();
+                TestApp.RunUntil(() => GameInfo.Instance.Map.GetValue(target).Building?.Type == TileBuildingId.Palace && TapWaiterShown, 10);
+                Assert.Equal(target, GameInfo.Instance.Player.Realm.CapitalPosition);
+
+                TapPastHint();
+                TestApp.RunUntil(() => Scenario() != null && !(Scenario() is CreatePalaceTutorialScenario));
+            }
+        }
+
+        [Fact]
         public void AnabiasUpgradePalaceGivesSwitchFarmResourceOnceThePalaceIsUpgradedAndBoostedFromItsTileMenu()
         {
             // a palace of level 5 and a farm of level 6 on its first resource: UpgradePalace, then SwitchFarmResource

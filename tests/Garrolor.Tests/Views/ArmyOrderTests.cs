@@ -1,10 +1,12 @@
 using System.Linq;
+using System.Reflection;
 using Garrolor.Game;
 using Garrolor.GameServer;
 using Garrolor.Tests.Server;
 using PrineFen.Foundation;
 using PrineFen.Foundation.Unity;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Garrolor.Tests.Views
@@ -21,6 +23,19 @@ namespace Garrolor.Tests.Views
             UnityPlayer.Run(0.3);
             MapViewTests.TapTile(controller, group.Position);
             return (GameUiController_UnitView)MapViewTests._map.DependencyContainer.Resolve<IGameUi>().UnitView;
+        }
+
+        // The selected group's frame on the map, in the mode its view gave it; returns the button that mode shows.
+        private static Button FrameButton(UnitGroup group, UnitGroupFrameModeId mode)
+        {
+            var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
+            var groups = (IUnitMapViewManager)typeof(GameController).GetField("_unitGroupManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            UnityPlayer.Run(0.2);
+            var frame = (GameUiController_UnitView.GameUnitGroupFrame)groups.GetView(group.Id).UiFrame;
+            Assert.Equal(mode, frame.Mode);
+            Button button = frame.GetButton(mode);
+            Assert.True(button.gameObject.activeInHierarchy && button.interactable);
+            return button;
         }
 
         [Fact]
@@ -52,7 +67,12 @@ namespace Garrolor.Tests.Views
                 Assert.Equal(0, game.Map.GetValue(group.Position).UserId);
                 Assert.NotNull(group.Hero);
 
-                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = group.Id, Action = UnitGroupFrameActionId.CaptureTile });
+                // in normal play the HUD is full (what needs a realm shown) and the frame offers the capture
+                var hud = (GameObject[])typeof(BaseUiController).GetField("_hideIfRealNotCreated", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(MapViewTests._map.DependencyContainer.Resolve<IGameUi>());
+                Assert.NotEmpty(hud);
+                Assert.All(hud, element => Assert.True(element.activeSelf));
+                FrameButton(group, UnitGroupFrameModeId.CaptureTile).onClick.Invoke();
                 TestApp.RunUntil(() => game.TaskManager.Captures.Any(c => c.Id > 0 && c.Group == group), 10);
                 Assert.Equal(group.Position, game.TaskManager.Captures.First(c => c.Group == group).TargetPosition);
             }
@@ -147,7 +167,7 @@ namespace Garrolor.Tests.Views
         public void AHeroGroupOfAPlayerChoosingARealmLocationMovesInstantlyAndFoundsTheRealmWhereItStands()
         {
             // the player without a realm yet chooses its place; the hero's group stands on open land and is moved at once to the tile tapped
-            using (GameServerHost server = MapViewTests.StartWorld("\"state\": \"Regular\",\n      \"rating\": 10", "\"state\": \"WorldInitRealmLocation\",\n      \"rating\": 10",
+            using (GameServerHost server = MapViewTests.StartWorld("\"state\": \"Normal\",\n      \"rating\": 10", "\"state\": \"WorldInitRealmLocation\",\n      \"rating\": 10",
                 "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 4, \"y\": 15}"))
             {
                 GameMapController controller = MapViewTests.StartMap(server);
@@ -160,7 +180,7 @@ namespace Garrolor.Tests.Views
                 MapViewTests.TapTile(controller, new TileId(5, 15));
                 TestApp.RunUntil(() => hero.Position == new TileId(5, 15), 10);
 
-                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = hero.Id, Action = UnitGroupFrameActionId.ChoosingRealmLocation });
+                FrameButton(hero, UnitGroupFrameModeId.PlaceHero).onClick.Invoke();
                 TestApp.RunUntil(() => game.Map.GetValue(hero.Position).UserId == game.Player.Id, 10);
                 Assert.Equal(hero.Position, game.Player.Realm.CapitalPosition);
             }

@@ -163,7 +163,7 @@ namespace Garrolor.Game
 
             while (capitalTileBuilding == null ||
                 capitalTileBuilding.Model == null ||
-                capitalTileBuilding.Model.Type != TileBuildingId.Capital)
+                capitalTileBuilding.Model.Type != TileBuildingId.Palace)
             {
                 yield return null;
             }
