@@ -4,6 +4,7 @@ using System.Reflection;
 using Garrolor.Game;
 using Garrolor.GameServer;
 using Garrolor.Tests.Server;
+using Newtonsoft.Json.Linq;
 using PrineFen.Foundation;
 using PrineFen.Foundation.Unity;
 using UnityEngine;
@@ -35,10 +36,9 @@ namespace Garrolor.Tests.Screens
             return ((UnityAppState)_states.ActiveState).ContentManager.GetComponent<TView>();
         }
 
-        // A tap on a button the view wires in code: the button in the field along the path of field names.
-        private static void Tap(object view, params string[] path)
+        // The field the view's scene wires along the path of field names (private, maybe in a base class).
+        private static T Field<T>(object view, params string[] path)
         {
-            UnityPlayer.Run(0.1);
             foreach (string name in path)
             {
                 Type type = view.GetType();
@@ -48,7 +48,14 @@ namespace Garrolor.Tests.Screens
                 }
                 view = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(view);
             }
-            ((Button)view).onClick.Invoke();
+            return (T)view;
+        }
+
+        // A tap on a button the view wires in code: the button in the field along the path of field names.
+        private static void Tap(object view, params string[] path)
+        {
+            UnityPlayer.Run(0.1);
+            Field<Button>(view, path).onClick.Invoke();
         }
 
         private static int Units(TileId position, UnitTypeId type)
@@ -113,6 +120,70 @@ namespace Garrolor.Tests.Screens
                 // the hero's new group stands on the altar's tile (the hero and the spawn's end reach the model after it once
                 // the map's unit views have their camera: until then they fail on the group's arrival)
                 TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Groups.SelectOne(tile.Position) != null);
+            }
+        }
+
+        [Fact]
+        public void BarbarianAssassinAndGeneralHeroesAndTheWizardShowTheirNamesAndArt()
+        {
+            // a new player's bank and the altar hold one hero of each type, as the art names them; the Wizard trains in the barracks
+            string[] types = { "Barbarian", "Assasin", "General" }, texts = { "heros.barbarian", "heros.assassin", "heros.general" };
+            string world = TestServer.WorldFile(text =>
+            {
+                var w = JObject.Parse(text);
+                w["bank"]["heroes"] = new JArray(types.Select((t, i) => JObject.Parse("{'id': " + (11 + i) + ", 'level': {'level': 1}, 'type': '" + t + "'}")));
+                w["altarHeroes"] = new JArray(types.Select((t, i) => JObject.Parse("{'id': " + (11 + i) + ", 'enabled': true, 'level': {'level': 1}, 'type': '" + t + "', 'price': {'Imperials': 100}}")));
+                var heroRules = (JObject)w.SelectToken("rules.heroEstimations.typeEstimations");
+                heroRules["Barbarian"] = heroRules["Assasin"] = heroRules["General"];
+                w.SelectToken("rules.unitEstimations.typeEstimations.Wizard")["enabledForPlayer"] = true;
+                return w.ToString();
+            });
+            using (GameServerHost server = TestServer.Start(world))
+            {
+                // the world info's hero list, each hero's info dialog
+                server.NewPlayer = true;
+                MainMenuTests.StartUntilPage<GarrolorStartSubstate, GarrolorStartBehaviour>(server).WorldButon.onClick.Invoke();
+                var selection = MainMenuTests.UntilPage<GarrolorWorldSelectionSubstate, GarrolorWorldSelectionBehaviour>();
+                TestApp.RunUntil(() => selection.GetComponentsInChildren<WorldListContentElementBehaviour>(true).Length == 5);
+                selection.GetElementAt(0).OnClicked();
+                _states = MainMenuTests._menu.StateManager;
+                var worldInfo = Until<WorldInfoDialogState, WorldInfoSubstateBehaviour>();
+                var rows = worldInfo.GetComponentsInChildren<WorldInfoHeroSelectionBehaviour>(true).Where(r => r.Id != 0).ToArray();
+                Assert.Equal(3, rows.Length);
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.NotNull(Field<Image>(rows[i], "_heroImage").sprite);
+                    rows[i].OnInfoClicked();
+                    var info = Until<HeroInfoDialogState, HeroInfoDialogStateBehaviour>();
+                    Assert.Equal((texts[i] + ".name").Localized(), Field<Text>(info, "_unitNameText").text);
+                    Assert.Equal((texts[i] + ".description").Localized(), Field<Text>(info, "_unitgDescriptionText").text);
+                    Tap(info, "_closeButton");
+                    Until<WorldInfoDialogState, WorldInfoSubstateBehaviour>();
+                }
+
+                // the altar's list, hero by hero
+                Tap(worldInfo, "_playButton");
+                TestApp.RunUntil(() => _states.ActiveState is GameMapState && _states.ActiveState.IsActive, 20);
+                Open<AltarDialog, AltarDialogBehaviour>(null, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out TileInfo altar);
+                var altarDialog = (AltarDialog)_states.ActiveState;
+                TestApp.RunUntil(() => altarDialog.SubstateManager.ActiveState is HeroStoreSubstate && altarDialog.SubstateManager.ActiveState.IsActive);
+                var store = altarDialog.ContentManager.GetComponent<HeroStoreSubstateBehaviour>();
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.Equal((texts[i] + ".name").Localized(), Field<Text>(store, "_heroName").text);
+                    Assert.NotNull(Field<Image>(store, "_previewImage").sprite);
+                    if (i < 2)
+                        Tap(store, "_nextButton");
+                }
+                Tap(store, "_backButton");
+                TestApp.RunUntil(() => _states.ActiveState is GameMapState && _states.ActiveState.IsActive);
+
+                // the Wizard's row in the barracks' train dialog and its unit info
+                var barracks = Open<CreateUnitState, CreateUnitBehaviour>(null, 9, 10, (tools, t) => tools.OpenTrainUnitDialog(t), out TileInfo tile);
+                var wizard = barracks.GetComponentsInChildren<CreateUnitContentElementBehaviour>(true).Single(e => Field<UnitTypeId>(e, "_unitType") == UnitTypeId.Wizard);
+                Assert.Equal("units.wizard.name".Localized(), Field<Text>(wizard, "_name").text);
+                wizard.OnInfoClicked();
+                Assert.Equal("units.wizard.name".Localized(), Field<Text>(Until<UnitInfoDialogNewState, UnitInfoDialogNewStateBehaviour>(), "_unitNameText").text);
             }
         }
 

@@ -13,16 +13,16 @@ namespace Garrolor.Tests.Screens
     // The main menu's pages from the start: start page, world selection, world info, maintenance, pause.
     public class MainMenuTests
     {
-        private static MainMenuState _menu;
+        internal static MainMenuState _menu;
 
         // Starts the program and runs it until the main menu shows the page T; returns the page's view.
-        private static TView StartUntilPage<TPage, TView>(GameServerHost server) where TPage : class, IAppState where TView : Component
+        internal static TView StartUntilPage<TPage, TView>(GameServerHost server) where TPage : class, IAppState where TView : Component
         {
             _menu = StartTests.StartUntil<MainMenuState>(server);
             return UntilPage<TPage, TView>();
         }
 
-        private static TView UntilPage<TPage, TView>() where TPage : class, IAppState where TView : Component
+        internal static TView UntilPage<TPage, TView>() where TPage : class, IAppState where TView : Component
         {
             TestApp.RunUntil(() => _menu.SubstateManager.ActiveState is TPage && _menu.SubstateManager.ActiveState.IsActive, 20);
             return _menu.ContentManager.GetComponent<TView>();

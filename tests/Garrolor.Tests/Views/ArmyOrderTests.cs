@@ -62,7 +62,7 @@ namespace Garrolor.Tests.Views
             using (GameServerHost server = MapViewTests.StartWorld("\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 10}",
                 "\"type\": \"Palace\", \"level\": 1}", "\"type\": \"Palace\", \"level\": 2}"))
             {
-                GameUiController_UnitView ui = Select(server, 1, out UnitGroup group);
+                Select(server, 1, out UnitGroup group);
                 GameInfo game = GameInfo.Instance;
                 Assert.Equal(0, game.Map.GetValue(group.Position).UserId);
                 Assert.NotNull(group.Hero);
@@ -174,7 +174,6 @@ namespace Garrolor.Tests.Views
                 GameInfo game = GameInfo.Instance;
                 Assert.Equal(UserStateId.WorldInitRealmLocation, game.Player.State);
                 UnitGroup hero = game.UnitManager.Groups.First(g => g.Id == 1);
-                var ui = (GameUiController_UnitView)MapViewTests._map.DependencyContainer.Resolve<IGameUi>().UnitView;
                 controller.FocuseOnTile(hero.Position, 0.1f);
                 UnityPlayer.Run(0.3);
                 MapViewTests.TapTile(controller, new TileId(5, 15));

@@ -12,7 +12,7 @@ namespace Garrolor.Game
             if (unitGroupType.IsHeroType) {
                 return unitGroupType.HeroType == HeroTypeId.Mage;
             } else {
-                return unitGroupType.UnitType == UnitTypeId.Mage;
+                return unitGroupType.UnitType == UnitTypeId.Wizard;
             }
         }
     }   

@@ -391,7 +391,7 @@ namespace Garrolor.Game {
 					Name = UnityExtensions.Localized ("units.archer.name"),
 					Description = UnityExtensions.Localized ("units.archer.description")
 				};
-			case UnitTypeId.Mage:
+			case UnitTypeId.Wizard:
 				return new UnitlocalizedDescription {
 					Name = UnityExtensions.Localized ("units.wizard.name"),
 					Description = UnityExtensions.Localized ("units.wizard.description")
@@ -424,7 +424,7 @@ namespace Garrolor.Game {
 		public static UnitlocalizedDescription GetHeroLocalizedDescription (HeroTypeId heroType)
 		{
 			switch (heroType) {
-			case HeroTypeId.Bandit:
+			case HeroTypeId.Barbarian:
 				return new UnitlocalizedDescription {
 					Name = UnityExtensions.Localized ("heros.barbarian.name"),
 					Description = UnityExtensions.Localized ("heros.barbarian.description")
@@ -434,7 +434,7 @@ namespace Garrolor.Game {
 					Name = UnityExtensions.Localized ("heros.general.name"),
 					Description = UnityExtensions.Localized ("heros.general.description")
 				};
-			case HeroTypeId.Assassin:
+			case HeroTypeId.Assasin:
 				return new UnitlocalizedDescription {
 					Name = UnityExtensions.Localized ("heros.assassin.name"),
 					Description = UnityExtensions.Localized ("heros.assassin.description")
