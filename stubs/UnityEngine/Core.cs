@@ -1,5 +1,6 @@
 // Part of the plain stand-in for the Unity engine (not Unity's code).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -416,7 +417,7 @@ namespace UnityEngine
         }
 
         // A blank asset as Unity's serializer would load it: no serialized field is null. Arrays and lists are
-        // empty, strings empty, serializable classes and structs blank instances, objects blank children and other
+        // empty (those of art hold blank elements), strings empty, serializable classes and structs blank instances, objects blank children and other
         // assets (materials, sprites, ...) blank ones (a few levels deep).
         internal static void Fill(Component component, int depth)
         {
@@ -441,7 +442,12 @@ namespace UnityEngine
                     }
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && value == null)
                     {
-                        f.SetValue(target, Activator.CreateInstance(ft));
+                        var list = (IList)Activator.CreateInstance(ft);
+                        foreach (object element in BlankArray(ft.GetGenericArguments()[0], owner, f.Name, depth))
+                        {
+                            list.Add(element); // a list of art as an array of it
+                        }
+                        f.SetValue(target, list);
                     }
                     else if (ft == typeof(string) && value == null)
                     {

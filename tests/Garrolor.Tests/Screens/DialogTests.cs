@@ -110,6 +110,15 @@ namespace Garrolor.Tests.Screens
 
                 TestApp.Start(Application.persistentDataPath, server.MainUrl);
                 Assert.Equal(0.7f, UnityUtility.ResolveService<IGameSettings>().SoundVolume);
+
+                // the settings page shows it again
+                var states = UnityUtility.ResolveService<IUnityAppServices>().StateManager;
+                TestApp.RunUntil(() => states.ActiveState is GameMapState && states.ActiveState.IsActive, 20);
+                _map = (GameMapState)states.ActiveState;
+                _map.ContentManager.GetComponent<GameUiBehaviour>().OnExitClicked();
+                view = Until<SettingsState, SettingsBehaviour>(out _);
+                UnityPlayer.Run(0.1);
+                Assert.Equal(0.7f, Field<Slider>(view, "_soundVolumeSlider").value);
             }
         }
 
