@@ -363,7 +363,7 @@ namespace UnityEngine
             return null;
         }
 
-        private static readonly Dictionary<KeyValuePair<Type, string>, Type> BlankTypes = new Dictionary<KeyValuePair<Type, string>, Type>();
+        private static readonly Dictionary<Type, List<Type>> Implementers = new Dictionary<Type, List<Type>>();
 
         // The component a placeholder gives when asked for the type: the type itself when it is a concrete component;
         // for an interface or an abstract component, the one concrete component implementing it from which every
@@ -381,8 +381,29 @@ namespace UnityEngine
             {
                 return IsBlankable(type) ? type : null;
             }
-            Type blank;
-            if (!BlankTypes.TryGetValue(new KeyValuePair<Type, string>(type, prefix), out blank))
+            List<Type> roots = ImplementerRoots(type);
+            if (prefix != null)
+            {
+                roots = roots.FindAll(t => t.Name.StartsWith(prefix, StringComparison.Ordinal));
+            }
+            Type blank = roots.Count == 1 ? roots[0] : null;
+            // a kind the program holds live outside any prefab (a service) is that object, not a blank one
+            return blank != null && Engine.LiveBehaviours.Exists(b => b.GetType() == blank && !b.IsDestroyed && !b.gameObject.IsPlaceholder) ? null : blank;
+        }
+
+        // The component a blank serialized field of the type holds: as a placeholder gives it; for an abstract component
+        // that several components implement (a view's animation), the first of them by name, as a scene holds some one there.
+        private static Type FieldType(Type type)
+        {
+            List<Type> roots = type.IsAbstract && !type.IsInterface && typeof(Component).IsAssignableFrom(type) ? ImplementerRoots(type) : null;
+            return roots != null && roots.Count > 1 ? roots[0] : BlankType(type);
+        }
+
+        // The concrete components implementing an interface or abstract component from which no other of them derives, by name.
+        private static List<Type> ImplementerRoots(Type type)
+        {
+            List<Type> roots;
+            if (!Implementers.TryGetValue(type, out roots))
             {
                 var implementers = new List<Type>();
                 if (type.IsInterface || (type.IsAbstract && typeof(Component).IsAssignableFrom(type)))
@@ -397,17 +418,11 @@ namespace UnityEngine
                         implementers.AddRange(Array.FindAll(SafeTypes(assembly), t => IsBlankable(t) && type.IsAssignableFrom(t)));
                     }
                 }
-                List<Type> roots = implementers.FindAll(t => !implementers.Exists(other => other != t && other.IsAssignableFrom(t)));
-                if (prefix != null)
-                {
-                    roots = roots.FindAll(t => t.Name.StartsWith(prefix, StringComparison.Ordinal));
-                }
-                blank = roots.Count == 1 ? roots[0] : null;
-                BlankTypes[new KeyValuePair<Type, string>(type, prefix)] = blank;
+                roots = implementers.FindAll(t => !implementers.Exists(other => other != t && other.IsAssignableFrom(t)));
+                roots.Sort((a, b) => string.CompareOrdinal(a.Name, b.Name));
+                Implementers[type] = roots;
             }
-            // a kind the program holds live outside any prefab (a service) is that object, not a blank one
-            Type live = blank;
-            return blank != null && Engine.LiveBehaviours.Exists(b => b.GetType() == live && !b.IsDestroyed && !b.gameObject.IsPlaceholder) ? null : blank;
+            return roots;
         }
 
         internal static bool IsBlankable(Type type)
@@ -469,11 +484,11 @@ namespace UnityEngine
                     {
                         // a prefab is an asset, not a child in the scene: nothing of it runs until it is copied
                         bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
-                        if (prefab && (ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)))
+                        if (prefab && (ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && FieldType(ft) != null)))
                         {
                             var asset = new GameObject(f.Name, true, null) { IsPlaceholder = true, PlaceholderDepth = depth + 1 };
                             asset.transform.Attach(owner.transform); // while it fills, its references back to the view find it
-                            f.SetValue(target, ft == typeof(GameObject) ? (object)asset : asset.AddComponent(BlankType(ft)));
+                            f.SetValue(target, ft == typeof(GameObject) ? (object)asset : asset.AddComponent(FieldType(ft)));
                             asset.transform.Detach();
                         }
                         else if (ft == typeof(GameObject))
@@ -492,9 +507,9 @@ namespace UnityEngine
                         {
                             f.SetValue(target, above);
                         }
-                        else if (typeof(Component).IsAssignableFrom(ft) && BlankType(ft) != null)
+                        else if (typeof(Component).IsAssignableFrom(ft) && FieldType(ft) != null)
                         {
-                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(BlankType(ft)));
+                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(FieldType(ft)));
                         }
                         else if (!typeof(Component).IsAssignableFrom(ft))
                         {

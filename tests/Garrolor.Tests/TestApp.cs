@@ -36,7 +36,7 @@ namespace Garrolor.Tests
         {
             _server = _server ?? Server.TestServer.Start();
             IUnityAppServices services = Start(serverUrl: _server.MainUrl);
-            RunUntil(() => services.StateManager.ActiveState is GameMapState, 20);
+            RunUntil(() => services.StateManager.ActiveState is GameMapState && services.StateManager.ActiveState.IsActive, 20);
             services.StateManager.PopAll();
             RunUntil(() => services.StateManager.ActiveState == null);
             return services;

@@ -218,7 +218,7 @@ namespace Garrolor.Tests.Screens
 
                 Tap(mailbox, "_deleteAllButton");
                 TestApp.RunUntil(() => GameInfo.Instance.NotificationManager.BattleResults.Count == 0, 5);
-                Assert.Empty(Rows<BattleResultNotificationBehaviour>(mailbox));
+                TestApp.RunUntil(() => Rows<BattleResultNotificationBehaviour>(mailbox).Length == 0); // after its remove animation
                 Assert.NotEmpty(Rows<MessageNotificationBehaviour>(mailbox));
             }
         }

@@ -21,7 +21,7 @@ namespace Garrolor.Tests.Screens
         private static TileInfo StartAndSelect(GameServerHost server, int x, int y)
         {
             IAppStateManager states = TestApp.Start(serverUrl: server.MainUrl).StateManager;
-            TestApp.RunUntil(() => states.ActiveState is GameMapState && ((GameMapState)states.ActiveState).SubstateManager.ActiveState is GameMapController, 20);
+            TestApp.RunUntil(() => states.ActiveState is GameMapState && ((GameMapState)states.ActiveState).SubstateManager.ActiveState is GameMapController && states.ActiveState.IsActive, 20);
             _map = (GameMapState)states.ActiveState;
             _ui = _map.DependencyContainer.Resolve<IGameUi>();
             TileInfo tile = Game.Map.GetValue(new TileId(x, y));
