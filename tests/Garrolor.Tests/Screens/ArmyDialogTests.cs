@@ -37,7 +37,7 @@ namespace Garrolor.Tests.Screens
         }
 
         // The field the view's scene wires along the path of field names (private, maybe in a base class).
-        private static T Field<T>(object view, params string[] path)
+        internal static T Field<T>(object view, params string[] path)
         {
             foreach (string name in path)
             {

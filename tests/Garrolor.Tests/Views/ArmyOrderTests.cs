@@ -157,9 +157,24 @@ namespace Garrolor.Tests.Views
         {
             using (GameServerHost server = TestServer.Start())
             {
-                GameUiController_UnitView ui = Select(server, 2, out UnitGroup group);
+                GameUiController_UnitView ui = Select(server, 1, out UnitGroup group);
                 ui.OnGroupManagementClicked();
-                TestApp.RunUntil(() => MapViewTests._map.StateManager.ActiveState is ArmyManagementDialogState && MapViewTests._map.StateManager.ActiveState.IsActive, 10);
+                var states = MapViewTests._map.StateManager;
+                TestApp.RunUntil(() => states.ActiveState is ArmyManagementDialogState && states.ActiveState.IsActive, 10);
+                UnityPlayer.Run(0.1);
+
+                // its units, type and count; its close button returns to the map, whose taps preview the group's route
+                var view = ((ArmyManagementDialogState)states.ActiveState).ContentManager.GetComponent<ArmyManagementDialogBehaviour>();
+                string units = ArmyDialogTests.Field<UnityEngine.UI.Text>(view, "_unitsText").text;
+                Assert.Contains(MessageHelpers.GetUnitLocalizedDescription(UnitTypeId.Warrior).Name + ": 10", units);
+                Assert.Contains(MessageHelpers.GetUnitLocalizedDescription(UnitTypeId.Archer).Name + ": 5", units);
+                var close = ArmyDialogTests.Field<UnityEngine.UI.Button>(view, "_closeButton");
+                Assert.True(close.gameObject.activeInHierarchy && close.interactable);
+                close.onClick.Invoke();
+                TestApp.RunUntil(() => states.ActiveState == (IAppState)MapViewTests._map && MapViewTests._map.SubstateManager.ActiveState.IsActive, 10);
+                var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
+                MapViewTests.TapTile(controller, new TileId(group.Position.X + 2, group.Position.Y + 1));
+                Assert.True(ArmyDialogTests.Field<IUnitMapViewManager>(controller, "_unitGroupManager").RouteView.IsPreview);
             }
         }
 

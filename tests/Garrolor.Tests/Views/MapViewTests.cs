@@ -143,6 +143,18 @@ namespace Garrolor.Tests.Views
             }
         }
 
+        // The battle's end as the server pushes it: its task with its result.
+        internal static void PushBattleEnd(GameServerHost server, UnitBattle battle, string resultStatus)
+        {
+            var json = new System.Text.StringBuilder("{\"tasks\":[{\"id\":" + battle.Id + ",\"version\":" + (battle.Version + 1) + ",\"status\":\"InProgress\",\"totalTime\":60,\"timeLeft\":30");
+            Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "position", true, battle.Position);
+            Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "initialPosition", true, battle.InitialPosition);
+            Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "targetPosition", true, battle.TargetPosition);
+            Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "state", true, battle.State);
+            server.Push("BattlesAddedOrUpdated", json.Append(",\"groupId\":" + battle.Group.Id + ",\"targetGroupId\":" + (battle.TargetGroup != null ? battle.TargetGroup.Id : 0) +
+                ",\"userId\":" + battle.UserId + ",\"targetUserId\":" + battle.TargetUserId + ",\"result\":{\"status\":\"" + resultStatus + "\"}}],\"groups\":[]}").ToString());
+        }
+
         [Fact]
         public void AnAttackOnAnEnemyGroupOpensTheAutoBattleWithBothArmiesLaidOutAndItsResult()
         {
@@ -179,13 +191,7 @@ namespace Garrolor.Tests.Views
                 Assert.True(Lefts("AttackerArmy").Max() < Lefts("DefenderArmy").Min(), "the player's army stands on the left");
 
                 // the battle's result reaches the view: the player's attack won
-                var json = new System.Text.StringBuilder("{\"tasks\":[{\"id\":" + battle.Id + ",\"version\":" + (battle.Version + 1) + ",\"status\":\"InProgress\",\"totalTime\":60,\"timeLeft\":30");
-                Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "position", true, battle.Position);
-                Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "initialPosition", true, battle.InitialPosition);
-                Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "targetPosition", true, battle.TargetPosition);
-                Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "state", true, battle.State);
-                server.Push("BattlesAddedOrUpdated", json.Append(",\"groupId\":" + group.Id + ",\"targetGroupId\":" + enemy.Id + ",\"userId\":1,\"targetUserId\":2," +
-                    "\"result\":{\"status\":\"AttackerWon\"}}],\"groups\":[]}").ToString());
+                PushBattleEnd(server, battle, "AttackerWon");
                 var shown = (GameAutoBattleResultBehaviour)typeof(GameAutoBattleBehaviour).GetField("_battleResult", BindingFlags.Instance | BindingFlags.NonPublic)
                     .GetValue(autoBattle.ContentManager.GetComponent<GameAutoBattleBehaviour>());
                 TestApp.RunUntil(() => shown.isActiveAndEnabled, 10);

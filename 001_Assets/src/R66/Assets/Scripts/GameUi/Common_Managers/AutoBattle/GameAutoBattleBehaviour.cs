@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using PrineFen.Foundation.Unity;
@@ -161,7 +162,17 @@ namespace Garrolor.Game
 
             _battleResult.gameObject.SetActive(true);
             _battleResult.Initialize(_gameInfo, _gameResources, battle.Result, hasPlayerWon, isPlayerAttacker, false);
-            StartCoroutine(_battleResult.PlayResultAnimation(hasPlayerWon, false));
+            StartCoroutine(PlayResultAndClose(hasPlayerWon));
+        }
+
+        // A view without its close button (the tutorial's) closes once its result has been shown.
+        private IEnumerator PlayResultAndClose(bool hasPlayerWon)
+        {
+            yield return _battleResult.PlayResultAnimation(hasPlayerWon, false);
+            if (!_closeButton.gameObject.activeSelf)
+            {
+                OnClose();
+            }
         }
 
         #endregion IAutoBattleSceneObjectManager
