@@ -236,6 +236,11 @@ namespace UnityEngine
             if (blank != null)
             {
                 c = AddComponent(blank);
+                // a scene's view was there from the scene's load: it has started by the time its state asks for it
+                if (OwnerScene != null && (object)_transform.parent == null && c is Behaviour view)
+                {
+                    Engine.Start(view);
+                }
             }
             return c;
         }

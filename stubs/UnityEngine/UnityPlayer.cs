@@ -133,6 +133,18 @@ namespace UnityEngine
             return found;
         }
 
+        internal static void Start(Behaviour b)
+        {
+            if (!b.Started && b.EnabledState && !b.IsDestroyed)
+            {
+                b.Started = true;
+                if (Send(b, "Start") is IEnumerator routine && b is MonoBehaviour mb)
+                {
+                    mb.StartCoroutine(routine);
+                }
+            }
+        }
+
         internal static void Frame(float realDelta)
         {
             Time.Advance(realDelta);
@@ -153,14 +165,7 @@ namespace UnityEngine
             PendingStarts.Clear();
             foreach (Behaviour b in starts)
             {
-                if (!b.Started && b.EnabledState && !b.IsDestroyed)
-                {
-                    b.Started = true;
-                    if (Send(b, "Start") is IEnumerator routine && b is MonoBehaviour mb)
-                    {
-                        mb.StartCoroutine(routine);
-                    }
-                }
+                Start(b);
             }
             CallAll("FixedUpdate"); // one fixed step a frame
             CallAll("Update");

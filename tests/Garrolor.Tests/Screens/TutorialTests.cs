@@ -179,6 +179,34 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
+        public void MelsiasBattleOnTheCapitalClosesItsAutoBattleAfterItsResultAndTheLevelUpsContinueGivesTheNextScenario()
+        {
+            // bandits next to the capital, wizards in its garrison: AttackWithBanditsOnCapital
+            string world = WorldFile(w =>
+            {
+                ((JArray)w["groups"]).Add(JObject.Parse("{'id': 9, 'userId': -1, 'position': {'x': 10, 'y': 11}, 'status': 'Idle', 'level': 1, 'units': {'Warrior': 5}}"));
+                ((JArray)w["groups"]).Add(JObject.Parse("{'id': 8, 'userId': 1, 'position': {'x': 10, 'y': 10}, 'status': 'InGarrison', 'level': 1, 'units': {'Wizard': 5}}"));
+            });
+            using (GameServerHost server = TestServer.Start(world))
+            {
+                server.NewPlayer = true;
+                EnterTutorialWorld<GameMapStateWithTutorialMelsia>(server, 2, typeof(AttackWithBanditsOnCapitalTutorialScenario));
+                TestApp.RunUntil(() => _states.ActiveState is GameAutoBattleStateWithTutorial && _states.ActiveState.IsActive, 10);
+
+                // the battle's end (the bandits gone) and the player's new level, as the server pushes them: the result, then the view closes
+                server.ChangePlayer(p => p.Level = new LevelInfo { Level = 4, Xp = 10, LevelXp = 400 });
+                UnitBattle battle = GameInfo.Instance.TaskManager.Battles.First(b => b.Group.UserId == -1);
+                Views.MapViewTests.PushBattleEnd(server, battle, "DefenderWon", battle.Group);
+                TestApp.RunUntil(() => _states.ActiveState is UserLevelUpDialogWithTutorial && _states.ActiveState.IsActive, 10);
+                var levelUp = ((UserLevelUpDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<UserLevelUpBehaviour>();
+                var next = typeof(UserLevelUpBehaviour).GetField("_continueButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                TestApp.RunUntil(() => ((Button)next.GetValue(levelUp)).gameObject.activeInHierarchy);
+                ((Button)next.GetValue(levelUp)).onClick.Invoke();
+                TestApp.RunUntil(() => Scenario() != null && !(Scenario() is AttackWithBanditsOnCapitalTutorialScenario), 10);
+            }
+        }
+
+        [Fact]
         public void TribusSelectHeroGivesMoveHeroToTileOnceTheHeroIsTappedAndThatSendsItToItsTile()
         {
             // a realm with its farm and storage, the hero's group at the capital: the factory's SelectHero

@@ -143,8 +143,8 @@ namespace Garrolor.Tests.Views
             }
         }
 
-        // The battle's end as the server pushes it: its task with its result.
-        internal static void PushBattleEnd(GameServerHost server, UnitBattle battle, string resultStatus)
+        // The battle's end as the server pushes it: its task with its result (and the group it removes).
+        internal static void PushBattleEnd(GameServerHost server, UnitBattle battle, string resultStatus, UnitGroup removed = null)
         {
             var json = new System.Text.StringBuilder("{\"tasks\":[{\"id\":" + battle.Id + ",\"version\":" + (battle.Version + 1) + ",\"status\":\"InProgress\",\"totalTime\":60,\"timeLeft\":30");
             Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "position", true, battle.Position);
@@ -152,7 +152,8 @@ namespace Garrolor.Tests.Views
             Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "targetPosition", true, battle.TargetPosition);
             Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "state", true, battle.State);
             server.Push("BattlesAddedOrUpdated", json.Append(",\"groupId\":" + battle.Group.Id + ",\"targetGroupId\":" + (battle.TargetGroup != null ? battle.TargetGroup.Id : 0) +
-                ",\"userId\":" + battle.UserId + ",\"targetUserId\":" + battle.TargetUserId + ",\"result\":{\"status\":\"" + resultStatus + "\"}}],\"groups\":[]}").ToString());
+                ",\"userId\":" + battle.UserId + ",\"targetUserId\":" + battle.TargetUserId + ",\"result\":{\"status\":\"" + resultStatus + "\"}}],\"groups\":[" +
+                (removed != null ? "{\"id\":" + removed.Id + ",\"version\":" + (removed.Version + 1) + ",\"removed\":true}" : "") + "]}").ToString());
         }
 
         [Fact]
