@@ -197,6 +197,15 @@ namespace Garrolor.Tests.Views
                     .GetValue(autoBattle.ContentManager.GetComponent<GameAutoBattleBehaviour>());
                 TestApp.RunUntil(() => shown.isActiveAndEnabled, 10);
                 Assert.True(((GameObject)typeof(GameAutoBattleResultBehaviour).GetField("_victoryRoot", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(shown)).activeSelf);
+
+                // the view stays with its result until its close button leaves it
+                UnityPlayer.Run(1);
+                Assert.Same(autoBattle, _map.StateManager.ActiveState);
+                var close = (UnityEngine.UI.Button)typeof(GameAutoBattleBehaviour).GetField("_closeButton", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(autoBattle.ContentManager.GetComponent<GameAutoBattleBehaviour>());
+                Assert.True(close.gameObject.activeInHierarchy && close.interactable);
+                close.onClick.Invoke();
+                TestApp.RunUntil(() => _map.StateManager.ActiveState == (PrineFen.Foundation.IAppState)_map && _map.IsActive, 10);
             }
         }
 
