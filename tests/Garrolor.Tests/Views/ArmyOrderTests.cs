@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using Garrolor.Game;
 using Garrolor.GameServer;
+using Garrolor.Tests.Screens;
 using Garrolor.Tests.Server;
 using PrineFen.Foundation;
 using PrineFen.Foundation.Unity;
