@@ -132,11 +132,12 @@ namespace Garrolor.Tests.Screens
         private static WorldMapState SearchTheWorldMap(TileId far)
         {
             TileMap tiles = GameInfo.Instance.Map;
-            int loaded = tiles.Count;
             _map.ContentManager.GetComponent<GameUiBehaviour>().OnOpenWorldMapClick();
             RunUntilActive<WorldMapState>();
             var world = (WorldMapState)_map.StateManager.ActiveState;
-            TestApp.RunUntil(() => tiles.Count > loaded);
+            TileIdRect shown = ArmyDialogTests.Field<ITileMapView>(world, "_worldMapView").VisibleTileRect;
+            TestApp.RunUntil(() => Enumerable.Range(shown.Min.X, shown.Max.X - shown.Min.X)
+                .All(x => Enumerable.Range(shown.Min.Y, shown.Max.Y - shown.Min.Y).All(y => tiles.Contains(new TileId(x, y)))));
             Assert.False(tiles.Contains(far));
 
             Search(world, far.X.ToString(), far.Y.ToString());
