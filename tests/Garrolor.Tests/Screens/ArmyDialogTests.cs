@@ -19,14 +19,16 @@ namespace Garrolor.Tests.Screens
     {
         private static IAppStateManager _states;
 
-        // Starts into the map (or, without a server, stays in the map shown) and opens the dialog of the player's tile at (x, y); returns the tile and the dialog's view.
-        private static TView Open<TState, TView>(GameServerHost server, int x, int y, Action<IGameAppTools, TileInfo> open, out TileInfo tile)
+        // Starts into the map (or, without a server, stays in the map shown), taps the player's tile at (x, y) and the tile menu's button; returns the tile and the dialog's view.
+        private static TView Open<TState, TView>(GameServerHost server, int x, int y, SubtileButtonId button, out TileInfo tile)
             where TState : class, IAppState where TView : Component
         {
             var map = _states != null && _states.ActiveState is GameMapState current && server == null ? current : StartTests.StartUntil<GameMapState>(server);
             _states = map.StateManager;
             tile = GameInfo.Instance.Map.GetValue(new TileId(x, y));
-            open(map, tile);
+            TestApp.RunUntil(() => map.SubstateManager.ActiveState is GameMapController, 10);
+            Views.MapViewTests.TapTileForItsMenu(map, tile.Position);
+            TileMenuTests.Tap(map, button);
             return Until<TState, TView>();
         }
 
@@ -54,8 +56,7 @@ namespace Garrolor.Tests.Screens
         // A tap on a button the view wires in code: the button in the field along the path of field names.
         private static void Tap(object view, params string[] path)
         {
-            UnityPlayer.Run(0.1);
-            Field<Button>(view, path).onClick.Invoke();
+            TileMenuTests.Tap(Field<Button>(view, path));
         }
 
         private static int Units(TileId position, UnitTypeId type)
@@ -68,7 +69,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, (tools, t) => tools.OpenTrainUnitDialog(t), out TileInfo tile);
+                var view = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, SubtileButtonId.TrainUnit, out TileInfo tile);
                 view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
                 view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
                 view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
@@ -85,7 +86,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(server, 8, 9, (tools, t) => tools.OpenBlacksmithDialog(t), out TileInfo tile);
+                var view = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(server, 8, 9, SubtileButtonId.Blacksmith, out TileInfo tile);
                 view.OnUpgradeClicked(UnitTypeId.Warrior);
                 Tap(Until<UnitInfoDialogNewState, UnitInfoDialogNewStateBehaviour>(), "_upgradeButton");
                 TestApp.RunUntil(() => tile.Building.Task is UnitUpgrade task && task.IsInitialized && _states.ActiveState is BlacksmithDialogState);
@@ -98,7 +99,7 @@ namespace Garrolor.Tests.Screens
         // The altar's first hero hired from its info page (the hero list's info button, then hire): the spawn is on the altar.
         private static AltarDialogBehaviour HireAtTheAltar(GameServerHost server, out TileInfo tile)
         {
-            var view = Open<AltarDialog, AltarDialogBehaviour>(server, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out tile);
+            var view = Open<AltarDialog, AltarDialogBehaviour>(server, 8, 10, SubtileButtonId.TrainHero, out tile);
             var altar = (AltarDialog)_states.ActiveState;
             TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroStoreSubstate && altar.SubstateManager.ActiveState.IsActive);
             Tap(altar.ContentManager.GetComponent<HeroStoreSubstateBehaviour>(), "_infoButton");
@@ -205,7 +206,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<RealmUpgradesState, RealmUpgradesBehaviour>(server, 10, 10, (tools, t) => tools.OpenRealmUpgradeDialog(t), out TileInfo tile);
+                var view = Open<RealmUpgradesState, RealmUpgradesBehaviour>(server, 10, 10, SubtileButtonId.PalaceRealmUpgrade, out TileInfo tile);
                 view.OnUpgradeClicked(RealmUpgradeId.Walls);
                 Until<RealmInfoDialogState, RealmInfoDialogBehaviour>().OnUpgradeButtonClicked();
                 TestApp.RunUntil(() => tile.Building.Task is RealmUpgrade task && task.IsInitialized && _states.ActiveState is RealmUpgradesState);
@@ -220,7 +221,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<MarketState, MarketStateBehaviour>(server, 8, 11, (tools, t) => tools.OpenMarketDialog(t), out TileInfo tile);
+                var view = Open<MarketState, MarketStateBehaviour>(server, 8, 11, SubtileButtonId.Market, out TileInfo tile);
                 view.OnClickChangeMenu((int)MarketStateBehaviour.MarketTab.Offers);
                 MarketDialogContentBehaviour offer = null;
                 TestApp.RunUntil(() => (offer = view.GetComponentInChildren<MarketDialogContentBehaviour>()) != null);
@@ -245,7 +246,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<MarketState, MarketStateBehaviour>(server, 8, 11, (tools, t) => tools.OpenMarketDialog(t), out TileInfo tile);
+                var view = Open<MarketState, MarketStateBehaviour>(server, 8, 11, SubtileButtonId.Market, out TileInfo tile);
                 MarketDialogExchangeBehaviour exchange = view.GetMarketDialogExchangeBehaviour();
                 TestApp.RunUntil(() => exchange.GetResourceButtonPrefab(ResourceTypeId.Stone) != null);
                 MarketDialogResourceClickableBehaviour stone = exchange.GetResourceButtonPrefab(ResourceTypeId.Stone);
@@ -266,7 +267,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<StorageState, StorageBehaviour>(server, 10, 11, (tools, t) => tools.OpenStorageDialog(t), out TileInfo tile);
+                var view = Open<StorageState, StorageBehaviour>(server, 10, 11, SubtileButtonId.Stora, out TileInfo tile);
                 view.OnMarketButtonClicked();
                 Until<MarketState, MarketStateBehaviour>();
                 TestApp.RunUntil(() => GameInfo.Instance.Market.Count() == 2);
@@ -274,19 +275,34 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void UnitsMovedIntoTheGarrisonAreSetInGarrisonWhenItCloses()
+        public void UnitsMovedIntoTheGarrisonAreSetInGarrisonWhenItClosesAndMovedOutAgain()
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<GarrisonDialogState, GarrisonDialogBehaviour>(server, 9, 9, (tools, t) => tools.OpenGarrisonDialog(t), out TileInfo tile);
-                GarrisonContentBehaviour warriors = view.GetFirstUnitInArmy();
-                view.OnConfirmTransmition(warriors.CombatUnitId, 2, true);
+                var view = Open<GarrisonDialogState, GarrisonDialogBehaviour>(server, 9, 9, SubtileButtonId.Garrison, out TileInfo tile);
+                MoveAll(view, view.GetFirstUnitInArmy());
                 view.OnClose();
 
                 // (the dialog closes after the answer once the map's unit views have their camera: until then they fail on the
                 // group's change and stop the command)
                 TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Groups.Select(tile.Position).Any(g => g.IsInGarrison));
+
+                // the tile's menu again: out of the garrison
+                Until<GameMapState, GameUiBehaviour>();
+                TileMenuTests.Tap((GameMapState)_states.ActiveState, SubtileButtonId.Garrison);
+                view = Until<GarrisonDialogState, GarrisonDialogBehaviour>();
+                MoveAll(view, MoreDialogTests.Field<Transform>(view, "_garrisonContentRoot").GetChild(0).GetComponent<GarrisonContentBehaviour>());
+                view.OnClose();
+                TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Groups.Select(tile.Position).All(g => !g.IsInGarrison));
             }
+        }
+
+        // A cell's units tapped, all of them (the slider at its maximum) confirmed to the other side.
+        private static void MoveAll(GarrisonDialogBehaviour view, GarrisonContentBehaviour cell)
+        {
+            TileMenuTests.Tap(MoreDialogTests.Field<Button>(cell, "_button"), cell.OnClicked);
+            TestApp.RunUntil(() => MoreDialogTests.Field<GameObject>(view, "_sliderContentGo").activeInHierarchy);
+            MoreDialogTests.Field<SlideFrameControlBehaviour>(view, "_sliderBh").OnConfirmClicked();
         }
 
         // The task of each building dialog, started and cancelled there, one dialog after the other.
@@ -295,7 +311,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var barracks = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, (tools, t) => tools.OpenTrainUnitDialog(t), out TileInfo tile);
+                var barracks = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, SubtileButtonId.TrainUnit, out TileInfo tile);
                 barracks.OnCreateUnitButtonClicked(UnitTypeId.Archer);
                 TestApp.RunUntil(() => tile.Building.Task is UnitSpawn task && task.IsInitialized);
                 barracks.OnCancelTaskButtonClicked((UnitSpawn)tile.Building.Task);
@@ -303,7 +319,7 @@ namespace Garrolor.Tests.Screens
                 barracks.OnClose();
                 Until<GameMapState, GameUiBehaviour>();
 
-                var blacksmith = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(null, 8, 9, (tools, t) => tools.OpenBlacksmithDialog(t), out tile);
+                var blacksmith = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(null, 8, 9, SubtileButtonId.Blacksmith, out tile);
                 blacksmith.OnUpgradeClicked(UnitTypeId.Archer);
                 Tap(Until<UnitInfoDialogNewState, UnitInfoDialogNewStateBehaviour>(), "_upgradeButton");
                 TestApp.RunUntil(() => tile.Building.Task is UnitUpgrade task && task.IsInitialized && _states.ActiveState is BlacksmithDialogState);
@@ -312,7 +328,7 @@ namespace Garrolor.Tests.Screens
                 blacksmith.OnClose();
                 Until<GameMapState, GameUiBehaviour>();
 
-                var palace = Open<RealmUpgradesState, RealmUpgradesBehaviour>(null, 10, 10, (tools, t) => tools.OpenRealmUpgradeDialog(t), out tile);
+                var palace = Open<RealmUpgradesState, RealmUpgradesBehaviour>(null, 10, 10, SubtileButtonId.PalaceRealmUpgrade, out tile);
                 palace.OnUpgradeClicked(RealmUpgradeId.Walls);
                 Until<RealmInfoDialogState, RealmInfoDialogBehaviour>().OnUpgradeButtonClicked();
                 TestApp.RunUntil(() => tile.Building.Task is RealmUpgrade task && task.IsInitialized && _states.ActiveState is RealmUpgradesState);
@@ -321,7 +337,7 @@ namespace Garrolor.Tests.Screens
                 palace.OnClose();
                 Until<GameMapState, GameUiBehaviour>();
 
-                Open<AltarDialog, AltarDialogBehaviour>(null, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out tile);
+                Open<AltarDialog, AltarDialogBehaviour>(null, 8, 10, SubtileButtonId.TrainHero, out tile);
                 var altar = (AltarDialog)_states.ActiveState;
                 TestApp.RunUntil(() => altar.SubstateManager.ActiveState is HeroStoreSubstate && altar.SubstateManager.ActiveState.IsActive);
                 var store = altar.ContentManager.GetComponent<HeroStoreSubstateBehaviour>();
@@ -338,7 +354,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                var view = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, (tools, t) => tools.OpenTrainUnitDialog(t), out TileInfo tile);
+                var view = Open<CreateUnitState, CreateUnitBehaviour>(server, 9, 10, SubtileButtonId.TrainUnit, out TileInfo tile);
                 view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
                 view.OnCreateUnitButtonClicked(UnitTypeId.Archer);
                 view.OnClose();

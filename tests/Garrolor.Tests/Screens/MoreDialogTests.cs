@@ -30,10 +30,9 @@ namespace Garrolor.Tests.Screens
 
         private static TileInfo Select(int x, int y)
         {
-            TileInfo tile = Game.Map.GetValue(new TileId(x, y));
-            _controller.SelectTile(tile);
+            Views.MapViewTests.TapTile(_controller, new TileId(x, y));
             UnityPlayer.Run(0.1);
-            return tile;
+            return Game.Map.GetValue(new TileId(x, y));
         }
 
         // Runs until the active state is T; returns its view V.
@@ -45,14 +44,14 @@ namespace Garrolor.Tests.Screens
         }
 
         // A field the scene wires (private in the view).
-        private static T Field<T>(object view, string name)
+        internal static T Field<T>(object view, string name)
         {
             return (T)view.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
         }
 
         private static void Tap(object view, string button)
         {
-            Field<Button>(view, button).onClick.Invoke();
+            TileMenuTests.Tap(Field<Button>(view, button));
         }
 
         [Fact]
@@ -103,7 +102,7 @@ namespace Garrolor.Tests.Screens
 
                 var view = Until<UserLevelUpDialog, UserLevelUpBehaviour>();
                 Assert.Equal("3", Field<Text>(view, "_levelText").text);
-                Tap(view, "_continueButton");
+                view.OnClose(); // (its continue button is the tutorial's only)
                 TestApp.RunUntil(() => _map.StateManager.ActiveState == (IAppState)_map);
             }
         }
@@ -150,10 +149,10 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => !tile.HasBuilding);
 
                 Select(11, 10);
-                ((GameUiController_SubtileView)_map.DependencyContainer.Resolve<IGameUi>().SubtileView).GetButton(SubtileButtonId.BuildMenuSwitch).onClick.Invoke();
-                Until<CreateBuildingDialogState, CreateBuildingDialogBehaviour>().GetClickAreaForBuilding(TileBuildingId.Sawmill)
-                    .GetComponentInParent<CreateBuildingContentElementBehaviour>().OnButtonClicked();
-                Until<BuildingInfoDialog, BuildingInfoDialogBehaviour>().ConfirmButton.onClick.Invoke();
+                TileMenuTests.Tap(_map, SubtileButtonId.BuildMenuSwitch);
+                Button farm = Until<CreateBuildingDialogState, CreateBuildingDialogBehaviour>().GetClickAreaForBuilding(TileBuildingId.Farm);
+                TileMenuTests.Tap(farm, farm.GetComponentInParent<CreateBuildingContentElementBehaviour>().OnButtonClicked);
+                TileMenuTests.Tap(Until<BuildingInfoDialog, BuildingInfoDialogBehaviour>().ConfirmButton);
 
                 Assert.True(tile.HasBuilding);
                 TestApp.RunUntil(() => !tile.HasBuilding && !tile.IsTaskAssigned);

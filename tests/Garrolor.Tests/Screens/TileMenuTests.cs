@@ -13,33 +13,43 @@ namespace Garrolor.Tests.Screens
     public class TileMenuTests
     {
         private static GameMapState _map;
-        private static IGameUi _ui;
 
         private static GameInfo Game => GameInfo.Instance;
 
-        // Starts into the map and selects the tile at (x, y) as a tap on it would.
+        // Starts into the map and taps the tile at (x, y).
         private static TileInfo StartAndSelect(GameServerHost server, int x, int y)
         {
-            IAppStateManager states = TestApp.Start(serverUrl: server.MainUrl).StateManager;
-            TestApp.RunUntil(() => states.ActiveState is GameMapState && ((GameMapState)states.ActiveState).SubstateManager.ActiveState is GameMapController && states.ActiveState.IsActive, 20);
-            _map = (GameMapState)states.ActiveState;
-            _ui = _map.DependencyContainer.Resolve<IGameUi>();
-            TileInfo tile = Game.Map.GetValue(new TileId(x, y));
-            ((GameMapController)_map.SubstateManager.ActiveState).SelectTile(tile);
-            UnityPlayer.Run(0.1);
-            return tile;
+            GameMapController controller = Views.MapViewTests.StartMap(server);
+            _map = Views.MapViewTests._map;
+            Views.MapViewTests.TapTile(controller, new TileId(x, y));
+            return Game.Map.GetValue(new TileId(x, y));
         }
 
         private static void Tap(SubtileButtonId button)
         {
-            ((GameUiController_SubtileView)_ui.SubtileView).GetButton(button).onClick.Invoke();
+            Tap(_map, button);
+        }
+
+        // A tap on the tile menu's button, once the menu is shown (while the map's controller takes taps).
+        internal static void Tap(GameMapState map, SubtileButtonId button)
+        {
+            var menu = (GameUiController_SubtileView)map.DependencyContainer.Resolve<IGameUi>().SubtileView;
+            TestApp.RunUntil(() => menu.Visible, 10);
+            Tap(menu.GetButton(button));
+        }
+
+        // A user's tap on a button, once it is shown and interactable: its onClick, or the view's method the scene wires to it.
+        internal static void Tap(UnityEngine.UI.Button button, System.Action wired = null)
+        {
+            TestApp.RunUntil(() => button.gameObject.activeInHierarchy && button.interactable, 10);
+            (wired ?? (() => button.onClick.Invoke()))();
         }
 
         // A tap on a button of a dialog's view: the button is the view's child named after its field.
         private static void Tap(IAppState dialog, string buttonField)
         {
-            ((UnityAppStateBase)dialog).ContentManager.Content.SelectMany(go => go.GetComponentsInChildren<Transform>(true))
-                .First(t => t.name == buttonField).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Tap(((UnityAppStateBase)dialog).ContentManager.Content.SelectMany(go => go.GetComponentsInChildren<Transform>(true))
+                .First(t => t.name == buttonField).GetComponent<UnityEngine.UI.Button>());
         }
 
         private static T Until<T>() where T : class, IAppState
@@ -58,13 +68,12 @@ namespace Garrolor.Tests.Screens
 
                 Tap(SubtileButtonId.BuildMenuSwitch);
                 var create = Until<CreateBuildingDialogState>();
-                create.ContentManager.GetComponent<CreateBuildingDialogBehaviour>().GetClickAreaForBuilding(TileBuildingId.Sawmill)
-                    .GetComponentInParent<CreateBuildingContentElementBehaviour>().OnButtonClicked();
-                var info = Until<BuildingInfoDialog>();
-                info.ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton.onClick.Invoke();
+                UnityEngine.UI.Button farm = create.ContentManager.GetComponent<CreateBuildingDialogBehaviour>().GetClickAreaForBuilding(TileBuildingId.Farm);
+                Tap(farm, farm.GetComponentInParent<CreateBuildingContentElementBehaviour>().OnButtonClicked);
+                Tap(Until<BuildingInfoDialog>().ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton);
 
                 TestApp.RunUntil(() => tile.HasBuilding && tile.Building.Task is TileBuildingConstruction);
-                Assert.Equal(TileBuildingId.Sawmill, ((TileBuildingConstruction)tile.Building.Task).BuildingType);
+                Assert.Equal(TileBuildingId.Farm, ((TileBuildingConstruction)tile.Building.Task).BuildingType);
             }
         }
 
@@ -73,18 +82,37 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                TileInfo tile = StartAndSelect(server, 11, 10);
+                TileInfo tile = StartAndSelect(server, 9, 10);
 
                 Tap(SubtileButtonId.Upgrade);
-                Until<BuildingInfoDialog>().ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton.onClick.Invoke();
+                Tap(Until<BuildingInfoDialog>().ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton);
                 TestApp.RunUntil(() => tile.Building.Task is TileBuildingConstruction);
-                Assert.Equal(TileBuildingId.Farm, tile.Building.Type);
+                Assert.Equal(TileBuildingId.Barracks, tile.Building.Type);
 
                 Until<GameMapState>();
                 Tap(SubtileButtonId.Cancel);
                 Tap(Until<CancelOrDestroyBuildingDialog>(), "_confirmButton");
                 TestApp.RunUntil(() => !tile.Building.IsTaskAssigned);
                 Assert.Equal(1, (int)tile.Building.Level);
+            }
+        }
+
+        [Fact]
+        public void TheMapTakesTileTapsAgainAfterADialogOverItCloses()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                StartAndSelect(server, 9, 10);
+                Tap(SubtileButtonId.Info);
+                Until<BuildingInfoDialog>().ContentManager.GetComponent<BuildingInfoDialogBehaviour>().OnClose();
+
+                Until<GameMapState>();
+                Views.MapViewTests.TapTile((GameMapController)_map.SubstateManager.ActiveState, new TileId(11, 10));
+                Tap(SubtileButtonId.Info);
+                Until<BuildingInfoDialog>().ContentManager.GetComponent<BuildingInfoDialogBehaviour>().OnClose();
+                Until<GameMapState>();
+                Tap(SubtileButtonId.Upgrade);
+                Assert.True(Until<BuildingInfoDialog>().ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton.gameObject.activeInHierarchy, "the upgrade dialog, not the info");
             }
         }
 
@@ -122,7 +150,8 @@ namespace Garrolor.Tests.Screens
                 TileInfo tile = StartAndSelect(server, 11, 9);
 
                 Tap(SubtileButtonId.UpgradeRoadsMenuSwitch);
-                Until<UpgradeRoadsDialogState>().ContentManager.GetComponent<UpgradeRoadDialogBehaviour>().OnUpgradeButtonClicked();
+                var roads = Until<UpgradeRoadsDialogState>().ContentManager.GetComponent<UpgradeRoadDialogBehaviour>();
+                Tap(MoreDialogTests.Field<UnityEngine.UI.Button>(roads, "_upgradeButton"), roads.OnUpgradeButtonClicked);
                 TestApp.RunUntil(() => tile.Task is TileRoadsConstruction);
 
                 Until<GameMapState>();
@@ -134,7 +163,8 @@ namespace Garrolor.Tests.Screens
 
                 Until<GameMapState>();
                 Tap(SubtileButtonId.UpgradeRoadsMenuSwitch);
-                Until<UpgradeRoadsDialogState>().ContentManager.GetComponent<UpgradeRoadDialogBehaviour>().OnDestroyButtonClick();
+                roads = Until<UpgradeRoadsDialogState>().ContentManager.GetComponent<UpgradeRoadDialogBehaviour>();
+                Tap(MoreDialogTests.Field<UnityEngine.UI.Button>(roads, "_destroyButton"), roads.OnDestroyButtonClick);
                 Tap(Until<CancelOrDestroyRoadDialog>(), "_confirmButton");
                 TestApp.RunUntil(() => tile.RoadsLevel == 0);
                 Until<GameMapState>();
@@ -144,17 +174,18 @@ namespace Garrolor.Tests.Screens
         [Fact]
         public void AFarmsProducedResourceIsChosenAndItsStoredResourceCollectedFromTheTileMenu()
         {
-            using (GameServerHost server = TestServer.Start(TestServer.WorldFile(world => world.Replace("\"storage\": []", "\"storage\": [{\"position\": {\"x\": 11, \"y\": 10}, \"resources\": {\"Wood\": 300}}]"))))
+            using (GameServerHost server = TestServer.Start(TestServer.WorldFile(world => world.Replace("\"storage\": []", "\"storage\": [{\"position\": {\"x\": 11, \"y\": 10}, \"resources\": {\"Bread\": 300}}]"))))
             {
                 TileInfo tile = StartAndSelect(server, 11, 10);
 
                 Tap(SubtileButtonId.SwitchIncome);
-                var dialog = Until<ChooseResourceState>().ContentManager.GetComponent<ChooseResourceDialogBehaviour>();
-                dialog.OnChooseButtonClicked(1);
+                // the tile's deposits: bread (the farm's schema 0, stored) and meat (schema 1)
+                var contents = MoreDialogTests.Field<ChooseResourceContentBehaviour[]>(Until<ChooseResourceState>().ContentManager.GetComponent<ChooseResourceDialogBehaviour>(), "_resourcesToChoose");
+                Tap(contents[1].ChooseButton, contents[1].OnChooseButtonClicked);
                 TestApp.RunUntil(() => tile.Building.IncomeSchemaIndex == 1);
 
-                dialog.OnCollectButtonClicked(ResourceTypeId.Wood);
-                TestApp.RunUntil(() => Game.RealmStats.Resources[ResourceTypeId.Wood] == 5300);
+                Tap(MoreDialogTests.Field<UnityEngine.UI.Button>(contents[0], "_collectButton"), contents[0].OnCollectButtonClicked);
+                TestApp.RunUntil(() => Game.RealmStats.Resources[ResourceTypeId.Bread] == 5300);
                 Assert.True(Game.RealmStats.GetStorage(tile.Position).IsEmpty);
             }
         }
@@ -166,7 +197,7 @@ namespace Garrolor.Tests.Screens
             {
                 TileInfo tile = StartAndSelect(server, 11, 10);
                 Tap(SubtileButtonId.Upgrade);
-                Until<BuildingInfoDialog>().ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton.onClick.Invoke();
+                Tap(Until<BuildingInfoDialog>().ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton);
                 TestApp.RunUntil(() => tile.Building.Task is TileBuildingConstruction && tile.Building.Task.IsInitialized);
 
                 Until<GameMapState>();

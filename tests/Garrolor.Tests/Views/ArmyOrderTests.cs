@@ -60,8 +60,7 @@ namespace Garrolor.Tests.Views
         public void AHeroGroupOnANeutralTileAtTheBorderCapturesIt()
         {
             // the hero's group stands on the neutral tile east of the realm; the palace at level 2 allows a larger realm
-            using (GameServerHost server = MapViewTests.StartWorld("\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 10}",
-                "\"type\": \"Palace\", \"level\": 1}", "\"type\": \"Palace\", \"level\": 2}"))
+            using (GameServerHost server = MapViewTests.StartWorld("\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 10}"))
             {
                 Select(server, 1, out UnitGroup group);
                 GameInfo game = GameInfo.Instance;
@@ -82,8 +81,9 @@ namespace Garrolor.Tests.Views
         [Fact]
         public void ACaptureBeyondThePalacesRealmSizeIsRefusedWithAMessage()
         {
-            // the hero's group on the neutral tile east of the realm, whose 13 tiles are above the palace's 12
-            using (GameServerHost server = MapViewTests.StartWorld("\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 10}"))
+            // the hero's group on the neutral tile east of the realm, whose 13 tiles are above the level-1 palace's 12
+            using (GameServerHost server = MapViewTests.StartWorld("\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 10}",
+                "\"type\": \"Palace\", \"level\": 2}", "\"type\": \"Palace\", \"level\": 1}"))
             {
                 GameUiController_UnitView ui = Select(server, 1, out UnitGroup group);
                 ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = group.Id, Action = UnitGroupFrameActionId.CaptureTile });
@@ -217,11 +217,8 @@ namespace Garrolor.Tests.Views
                 TestApp.RunUntil(() => game.TaskManager.Battles.Any(b => b.Id > 0 && b.Group == group), 10);
                 TestApp.RunUntil(() => states.ActiveState is GameMapState && states.ActiveState.IsActive);
 
-                var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
-                controller.SelectTile(game.Map.GetValue(group.Position));
-                UnityPlayer.Run(0.1);
-                var subtile = (GameUiController_SubtileView)MapViewTests._map.DependencyContainer.Resolve<IGameUi>().SubtileView;
-                subtile.GetButton(SubtileButtonId.Upgrade).onClick.Invoke();
+                MapViewTests.TapTileForItsMenu(MapViewTests._map, group.Position);
+                Screens.TileMenuTests.Tap(MapViewTests._map, SubtileButtonId.Upgrade);
                 TestApp.RunUntil(() => Toast() == "battles.battle_on_tile".Localized());
                 UnityPlayer.Run(0.3);
                 Assert.IsType<GameMapState>(states.ActiveState);

@@ -5,6 +5,7 @@ using Garrolor.GameServer;
 using Garrolor.Tests.Screens;
 using Garrolor.Tests.Server;
 using PrineFen.Foundation;
+using PrineFen.Foundation.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -36,13 +37,27 @@ namespace Garrolor.Tests.Views
             }));
         }
 
-        // What the controller does when a tap's ray hits the tile's view (Physics.Raycast finds nothing here).
+        // What the controller does when a tap's ray hits the tile's view (Physics.Raycast finds nothing here), once it takes taps.
         internal static void TapTile(GameMapController controller, TileId tile)
         {
+            TestApp.RunUntil(() => controller.IsActive, 10);
             IGarrolorTileView view = controller.View.GetView(tile);
             Assert.NotNull(view);
             typeof(GameMapControllerBase).GetMethod("OnTileTap", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(controller, new object[] { view });
+        }
+
+        // Taps the tile until its menu shows: a group on the tile takes the first tap, its tile the second.
+        internal static void TapTileForItsMenu(GameMapState map, TileId tile)
+        {
+            var controller = (GameMapController)map.SubstateManager.ActiveState;
+            TapTile(controller, tile);
+            UnityPlayer.Run(0.1);
+            if (!map.DependencyContainer.Resolve<IGameUi>().SubtileView.Visible)
+            {
+                TapTile(controller, tile);
+                UnityPlayer.Run(0.1);
+            }
         }
 
         [Fact]
@@ -178,8 +193,11 @@ namespace Garrolor.Tests.Views
                 TestApp.RunUntil(() => game.TaskManager.Battles.Any(b => b.Id > 0 && b.Group == group), 10);
 
                 UnitBattle battle = game.TaskManager.Battles.First(b => b.Group == group);
-                typeof(GameMapController).GetMethod("OnAutoBattleButtonClicked", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(controller, new object[] { battle.Id });
+                // the battle frame's button, once the map takes taps again after the warning box
+                var frames = (System.Collections.Generic.List<IUnityUiFrame>)typeof(UnityUiController).GetField("_frames", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(_map.DependencyContainer.Resolve<IGameUi>());
+                TestApp.RunUntil(() => controller.IsActive && frames.OfType<GameAutoBattleFrame>().Any(), 10);
+                frames.OfType<GameAutoBattleFrame>().First().OnAutoBattleButtonClicked();
                 TestApp.RunUntil(() => _map.StateManager.ActiveState is GameAutoBattleState && _map.StateManager.ActiveState.IsActive, 10);
                 var autoBattle = (GameAutoBattleState)_map.StateManager.ActiveState;
 
