@@ -48,7 +48,7 @@ namespace Garrolor.Tests.Screens
         private static void Tap(object view, string buttonPath)
         {
             UnityPlayer.Run(0.1);
-            Field<Button>(view, buttonPath).onClick.Invoke();
+            TileMenuTests.Tap(Field<Button>(view, buttonPath));
         }
 
         // The view of the middle-right toasts (the default position).

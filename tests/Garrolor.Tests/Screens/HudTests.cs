@@ -66,7 +66,7 @@ namespace Garrolor.Tests.Screens
                 RealmStatistics stats = GameInfo.Instance.RealmStats;
                 TestApp.RunUntil(() => Shown(hud, "_storage") == "21500/50000");
 
-                hud.GetCollectAllResourcesButton().onClick.Invoke();
+                TileMenuTests.Tap(hud.GetCollectAllResourcesButton());
 
                 TestApp.RunUntil(() => Shown(hud, "_storage") == "21800/50000");
                 UnityPlayer.Run(1);

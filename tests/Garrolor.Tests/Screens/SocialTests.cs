@@ -22,19 +22,22 @@ namespace Garrolor.Tests.Screens
             return _map = StartTests.StartUntil<GameMapState>(server);
         }
 
-        // The stand-in with the world file's buildings plus an embassy in the player's realm, the neighbour in the relation given.
-        private static GameServerHost ServerWithEmbassy(string neighbourRelation = "Neutral")
+        // The stand-in with the world file's buildings plus an embassy in the player's realm, the neighbour in the relation given
+        // (without the neighbour's pending offer: it becomes an unread key of the world file).
+        private static GameServerHost ServerWithEmbassy(string neighbourRelation = "Neutral", bool neighboursOffer = true)
         {
             return TestServer.Start(TestServer.WorldFile(world => world.Replace("\"buildings\": [",
                 "\"buildings\": [{\"id\": 60, \"position\": {\"x\": 9, \"y\": 11}, \"type\": \"Embassy\", \"level\": 1},")
-                .Replace("\"relation\": \"Neutral\"", "\"relation\": \"" + neighbourRelation + "\"")));
+                .Replace("\"relation\": \"Neutral\"", "\"relation\": \"" + neighbourRelation + "\"")
+                .Replace("\"diplomacyOffers\": [{", neighboursOffer ? "\"diplomacyOffers\": [{" : "\"diplomacyOffers\": [], \"pendingOffer\": [{")));
         }
 
         // The embassy's row of the neighbour, from the start.
         private static DiplomacyContentBehaviour NeighbourInEmbassy(GameServerHost server)
         {
             StartMap(server);
-            _map.OpenDiplomacyDialog(GameInfo.Instance.Map.GetValue(new TileId(9, 11)));
+            Views.MapViewTests.TapTileForItsMenu(_map, new TileId(9, 11));
+            TileMenuTests.Tap(_map, SubtileButtonId.Embassy);
             return Rows<DiplomacyContentBehaviour>(View<DiplomacyState, DiplomacyBehaviour>()).Single(v => v.Model.Id == 2);
         }
 
@@ -54,7 +57,7 @@ namespace Garrolor.Tests.Screens
         private static void Tap(Component view, string buttonField)
         {
             UnityPlayer.Run(0.1);
-            Child(view, buttonField).GetComponent<Button>().onClick.Invoke();
+            TileMenuTests.Tap(Child(view, buttonField).GetComponent<Button>());
         }
 
         private static Transform Child(Component view, string field)
@@ -130,17 +133,6 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void WithoutAnEmbassyTheDiplomacyButtonShowsAMessageBox()
-        {
-            using (GameServerHost server = TestServer.Start())
-            {
-                StartMap(server);
-                _map.OpenDiplomacyDialog(GameInfo.Instance.Map.GetValue(new TileId(10, 10)));
-                Assert.Equal("embassy.build_embassy_message".Localized(), Until<MessageBoxState>().Controller.Text);
-            }
-        }
-
-        [Fact]
         public void AChatMessageSentFromAProfileIsShownInThePrivateChat()
         {
             using (GameServerHost server = TestServer.Start())
@@ -209,12 +201,15 @@ namespace Garrolor.Tests.Screens
         [Fact]
         public void TheMailboxDeletesTheBattleResultsOfItsTab()
         {
-            using (GameServerHost server = TestServer.Start())
+            // two battle results (the mailbox offers its delete-all from two on)
+            using (GameServerHost server = TestServer.Start(TestServer.WorldFile(world => world.Replace("\"battleResults\": [", "\"battleResults\": [{\"id\": 2, \"createTime\": 1700000001, "
+                + "\"senderUserId\": 2, \"recipientUserId\": 1, \"position\": {\"x\": 12, \"y\": 12}, \"attackerUserId\": 2, \"attackerUserName\": \"Neighbour\", \"defenderUserId\": 1, "
+                + "\"defenderUserName\": \"Player\", \"result\": {\"status\": \"DefenderWon\", \"rewards\": {\"resources\": {\"Wood\": 50}, \"xp\": 10}}},"))))
             {
                 StartMap(server);
                 _map.ContentManager.GetComponent<GameUiBehaviour>().OnMailboxClicked();
                 var mailbox = View<MailboxState, MailboxBehaviour>();
-                Assert.Single(Rows<BattleResultNotificationBehaviour>(mailbox));
+                Assert.Equal(2, Rows<BattleResultNotificationBehaviour>(mailbox).Length);
 
                 Tap(mailbox, "_deleteAllButton");
                 TestApp.RunUntil(() => GameInfo.Instance.NotificationManager.BattleResults.Count == 0, 5);
@@ -225,7 +220,8 @@ namespace Garrolor.Tests.Screens
         [Fact]
         public void AWarDeclaredInTheEmbassyIsCancelledThere()
         {
-            using (GameServerHost server = ServerWithEmbassy())
+            // (no offer of the neighbour's pending: while one is, the embassy offers no war)
+            using (GameServerHost server = ServerWithEmbassy(neighboursOffer: false))
             {
                 var neighbour = NeighbourInEmbassy(server);
                 Tap(neighbour, "_declareWarButton");

@@ -84,11 +84,9 @@ namespace Garrolor.Tests.Screens
         // The map's controller and group views (the tutorial states hold the same manager as their GroupViewManager).
         private static GameMapController Controller { get { return (GameMapController)((GameMapState)_states.ActiveState).SubstateManager.ActiveState; } }
 
-        // What the controller does when a tap's ray hits the tile's view (Physics.Raycast finds nothing here).
         private static void TapTile(TileId tile)
         {
-            typeof(GameMapControllerBase).GetMethod("OnTileTap", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(Controller, new object[] { Controller.View.GetView(tile) });
+            Views.MapViewTests.TapTile(Controller, tile);
         }
 
         // A tap through the mask's hole over the tile menu's button the hint points at (the scenario shows it five
@@ -100,10 +98,6 @@ namespace Garrolor.Tests.Screens
             Part(_hints.Mask, "_clickableObject").GetComponent<Button>().onClick.Invoke();
         }
 
-        private static Button SubtileButton(SubtileButtonId button)
-        {
-            return ((GameUiController_SubtileView)((GameMapState)_states.ActiveState).DependencyContainer.Resolve<IGameUi>().SubtileView).GetButton(button);
-        }
 
         [Theory]
         [InlineData(2, typeof(GameMapStateWithTutorialMelsia), typeof(AttackWithBanditsOnWatchtowerTutorialScenario))]
@@ -294,7 +288,7 @@ namespace Garrolor.Tests.Screens
                 // the boost the next hint asks for (the menu's boost button) ends the upgrade: the factory's next scenario
                 TapPastHint();
                 TestApp.RunUntil(() => !TapWaiterShown);
-                SubtileButton(SubtileButtonId.Boost).onClick.Invoke();
+                TileMenuTests.Tap((GameMapState)_states.ActiveState, SubtileButtonId.Boost);
                 TestApp.RunUntil(() => Scenario() is SwitchFarmResourceTutorialScenario, 10);
                 Assert.Equal(6, (int)palace.Building.Level);
             }
