@@ -165,7 +165,7 @@ namespace Garrolor.Tests.Screens
                 // the altar's list, hero by hero
                 Tap(worldInfo, "_playButton");
                 TestApp.RunUntil(() => _states.ActiveState is GameMapState && _states.ActiveState.IsActive, 20);
-                Open<AltarDialog, AltarDialogBehaviour>(null, 8, 10, (tools, t) => tools.OpenHeroRespawnDialog(t), out TileInfo altar);
+                Open<AltarDialog, AltarDialogBehaviour>(null, 8, 10, SubtileButtonId.TrainHero, out TileInfo altar);
                 var altarDialog = (AltarDialog)_states.ActiveState;
                 TestApp.RunUntil(() => altarDialog.SubstateManager.ActiveState is HeroStoreSubstate && altarDialog.SubstateManager.ActiveState.IsActive);
                 var store = altarDialog.ContentManager.GetComponent<HeroStoreSubstateBehaviour>();
@@ -180,7 +180,7 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => _states.ActiveState is GameMapState && _states.ActiveState.IsActive);
 
                 // the Wizard's row in the barracks' train dialog and its unit info
-                var barracks = Open<CreateUnitState, CreateUnitBehaviour>(null, 9, 10, (tools, t) => tools.OpenTrainUnitDialog(t), out TileInfo tile);
+                var barracks = Open<CreateUnitState, CreateUnitBehaviour>(null, 9, 10, SubtileButtonId.TrainUnit, out TileInfo tile);
                 var wizard = barracks.GetComponentsInChildren<CreateUnitContentElementBehaviour>(true).Single(e => Field<UnitTypeId>(e, "_unitType") == UnitTypeId.Wizard);
                 Assert.Equal("units.wizard.name".Localized(), Field<Text>(wizard, "_name").text);
                 wizard.OnInfoClicked();
