@@ -282,7 +282,7 @@ namespace Garrolor.Tests.Screens
                 TapTile(palace.Position);
                 TapHole();
                 TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
-                ((BuildingInfoDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton.onClick.Invoke();
+                TileMenuTests.Tap(((BuildingInfoDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton);
                 TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && palace.Building.Task is TileBuildingConstruction && TapWaiterShown);
 
                 // the boost the next hint asks for (the menu's boost button) ends the upgrade: the factory's next scenario

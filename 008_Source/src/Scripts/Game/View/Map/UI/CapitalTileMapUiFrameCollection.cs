@@ -72,7 +72,7 @@ namespace Garrolor.Game
                 }
                 
                 // update capital
-                if (info.BuildingType == TileBuildingId.Capital || info.BuildingType == TileBuildingId.Castle)
+                if (info.BuildingType == TileBuildingId.Palace || info.BuildingType == TileBuildingId.Castle)
                 {
                     if (!Contains(building.Position) && building.UserId != -3 && info.UserId != GameInfo.Player.Id && 
                         tileView.RootTransform != null)

@@ -152,7 +152,7 @@ namespace Garrolor.Game
             bool isEnoughBuilder = _gameInfo.RealmStats.AvailableBuilders > 0;
             string confirmButtonDescription = hasBuilding ? "buttons.upgrade" : "buttons.build";
             byte capitalLevel = _gameInfo.Map.CapitalTile.Building.Level;
-            bool isLevelLimitNoReached = _pushParams.BuildingType == TileBuildingId.Capital || _pushParams.BuildingType == TileBuildingId.Wall;
+            bool isLevelLimitNoReached = _pushParams.BuildingType == TileBuildingId.Palace || _pushParams.BuildingType == TileBuildingId.Wall;
             bool isEnoughCapitalLevel = level < capitalLevel || isLevelLimitNoReached || !hasBuilding;
             bool showWarningMessage = !isEnoughBuilder || !isEnoughCapitalLevel;
             bool upgradeEnabled = isEnoughResources && !showWarningMessage;
@@ -364,12 +364,12 @@ namespace Garrolor.Game
             int level = _pushParams.Level;
             int resultLevel = Mathf.Clamp(level + 1, 1, 10);
 
-            if (_pushParams.BuildingType == TileBuildingId.Capital)
+            if (_pushParams.BuildingType == TileBuildingId.Palace)
             {
                 TileBuildingId[] buildings = EnumHelper.GetValues<TileBuildingId>();
                 foreach (TileBuildingId buildingType in buildings)
                 {
-                    if (buildingType != TileBuildingId.Capital && buildingType != TileBuildingId.None && 
+                    if (buildingType != TileBuildingId.Palace && buildingType != TileBuildingId.None && 
                         buildingType != TileBuildingId.Ruins && buildingType != TileBuildingId.LabStore)
                     {
                         int maxCount = _gameInfo.Rules.GetMaxBuildingNumber(buildingType, level);
