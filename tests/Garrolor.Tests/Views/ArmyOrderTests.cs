@@ -26,13 +26,19 @@ namespace Garrolor.Tests.Views
             return (GameUiController_UnitView)MapViewTests._map.DependencyContainer.Resolve<IGameUi>().UnitView;
         }
 
-        // The selected group's frame on the map, in the mode its view gave it; returns the button that mode shows.
-        private static Button FrameButton(UnitGroup group, UnitGroupFrameModeId mode)
+        // A group's frame on the map (the selected group's, or another's as the selection shows it), in the mode its view gave it.
+        private static GameUiController_UnitView.GameUnitGroupFrame Frame(UnitGroup group)
         {
             var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
             var groups = (IUnitMapViewManager)typeof(GameController).GetField("_unitGroupManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
             UnityPlayer.Run(0.2);
-            var frame = (GameUiController_UnitView.GameUnitGroupFrame)groups.GetView(group.Id).UiFrame;
+            return (GameUiController_UnitView.GameUnitGroupFrame)groups.GetView(group.Id).UiFrame;
+        }
+
+        // The group's frame in the given mode; returns the button that mode shows.
+        internal static Button FrameButton(UnitGroup group, UnitGroupFrameModeId mode)
+        {
+            var frame = Frame(group);
             Assert.Equal(mode, frame.Mode);
             Button button = frame.GetButton(mode);
             Assert.True(button.gameObject.activeInHierarchy && button.interactable);
@@ -45,12 +51,13 @@ namespace Garrolor.Tests.Views
             // the second group stands next to the fourth
             using (GameServerHost server = MapViewTests.StartWorld("\"id\": 2, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 12}", "\"id\": 2, \"userId\": 1, \"position\": {\"x\": 9, \"y\": 8}"))
             {
-                GameUiController_UnitView ui = Select(server, 2, out UnitGroup group);
+                Select(server, 2, out UnitGroup group);
                 GameInfo game = GameInfo.Instance;
                 UnitGroup other = game.UnitManager.Groups.First(g => g.Id == 4);
                 Assert.Equal(1, game.Map.CalcTileDistance(group.Position, other.Position));
 
-                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = other.Id, Action = UnitGroupFrameActionId.Merge });
+                // the merge button on the neighbouring group's frame
+                FrameButton(other, UnitGroupFrameModeId.Merge).onClick.Invoke();
                 TestApp.RunUntil(() => game.TaskManager.Merges.Any(m => m.Id > 0 && m.Group == group), 10);
                 Assert.Same(other, game.TaskManager.Merges.First(m => m.Group == group).TargetGroup);
             }
@@ -85,10 +92,11 @@ namespace Garrolor.Tests.Views
             using (GameServerHost server = MapViewTests.StartWorld("\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 10}",
                 "\"type\": \"Palace\", \"level\": 2}", "\"type\": \"Palace\", \"level\": 1}"))
             {
-                GameUiController_UnitView ui = Select(server, 1, out UnitGroup group);
-                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = group.Id, Action = UnitGroupFrameActionId.CaptureTile });
-                TestApp.RunUntil(() => MapViewTests._map.StateManager.ActiveState is MessageBoxState && MapViewTests._map.StateManager.ActiveState.IsActive);
-                UnityPlayer.Run(0.3);
+                Select(server, 1, out UnitGroup group);
+                // the frame offers no capture (the map's handler would refuse it with a message box that no tap reaches)
+                var frame = Frame(group);
+                Assert.Equal(UnitGroupFrameModeId.None, frame.Mode);
+                Assert.False(frame.GetButton(UnitGroupFrameModeId.CaptureTile).gameObject.activeInHierarchy);
                 Assert.Empty(GameInfo.Instance.TaskManager.Captures);
                 Assert.False(group.IsTaskAssigned);
             }
@@ -208,10 +216,10 @@ namespace Garrolor.Tests.Views
             using (GameServerHost server = MapViewTests.StartWorld("\"id\": 2, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 12}", "\"id\": 2, \"userId\": 1, \"position\": {\"x\": 11, \"y\": 10}",
                 "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 16, \"y\": 15}", "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 12, \"y\": 10}"))
             {
-                GameUiController_UnitView ui = Select(server, 2, out UnitGroup group);
+                Select(server, 2, out UnitGroup group);
                 GameInfo game = GameInfo.Instance;
                 IAppStateManager states = MapViewTests._map.StateManager;
-                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = 3, Action = UnitGroupFrameActionId.Attack });
+                FrameButton(game.UnitManager.Groups.First(g => g.Id == 3), UnitGroupFrameModeId.Attack).onClick.Invoke();
                 TestApp.RunUntil(() => states.ActiveState is MessageBoxState && states.ActiveState.IsActive);
                 ((MessageBoxState)states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>().OnOk();
                 TestApp.RunUntil(() => game.TaskManager.Battles.Any(b => b.Id > 0 && b.Group == group), 10);

@@ -186,8 +186,7 @@ namespace Garrolor.Tests.Views
                 TapTile(controller, group.Position);
 
                 // the attack button on the enemy group's frame
-                var ui = (GameUiController_UnitView)_map.DependencyContainer.Resolve<IGameUi>().UnitView;
-                ui.OnGroupFrameAction(this, new GroupFrameEventArgs { GroupId = enemy.Id, Action = UnitGroupFrameActionId.Attack });
+                ArmyOrderTests.FrameButton(enemy, UnitGroupFrameModeId.Attack).onClick.Invoke();
                 TestApp.RunUntil(() => _map.StateManager.ActiveState is MessageBoxState && _map.StateManager.ActiveState.IsActive);
                 ((MessageBoxState)_map.StateManager.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>().OnOk(); // the neutral's warning
                 TestApp.RunUntil(() => game.TaskManager.Battles.Any(b => b.Id > 0 && b.Group == group), 10);
