@@ -86,7 +86,7 @@ namespace Garrolor.Tests.Views
         }
 
         [Fact]
-        public void ACaptureBeyondThePalacesRealmSizeIsRefusedWithAMessage()
+        public void ACaptureBeyondThePalacesRealmSizeIsNotOfferedOnTheGroupsFrame()
         {
             // the hero's group on the neutral tile east of the realm, whose 13 tiles are above the level-1 palace's 12
             using (GameServerHost server = MapViewTests.StartWorld("\"id\": 1, \"userId\": 1, \"position\": {\"x\": 10, \"y\": 10}", "\"id\": 1, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 10}",
