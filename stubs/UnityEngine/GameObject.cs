@@ -233,6 +233,12 @@ namespace UnityEngine
             {
                 blank = Placeholders.BlankType(type, name);
             }
+            // a scene's blank root: a scene's view (GameUiBehaviour, named after its scene) that a loaded scene of another name holds is given once
+            if (blank != null && OwnerScene != null && (object)_transform.parent == null && blank.Name.EndsWith("Behaviour", StringComparison.Ordinal)
+                && Placeholders.SceneView(blank.Name.Substring(0, blank.Name.Length - "Behaviour".Length)) == blank && SceneManager.HeldElsewhere(blank, OwnerScene))
+            {
+                blank = null;
+            }
             if (blank != null)
             {
                 c = AddComponent(blank);

@@ -99,6 +99,12 @@ namespace UnityEngine.SceneManagement
             return all;
         }
 
+        // A loaded scene of another name holds the component on its root.
+        internal static bool HeldElsewhere(Type type, SceneData scene)
+        {
+            return _scenes.Exists(s => s.IsLoaded && s.Name != scene.Name && s.Roots.Exists(r => r.FindComponent(type) != null));
+        }
+
         internal static SceneData Find(int handle)
         {
             if (_dontDestroy != null && _dontDestroy.Handle == handle)
@@ -189,7 +195,8 @@ namespace UnityEngine.SceneManagement
             root.AddComponent(typeof(RectTransform));
             AddRoot(root, data);
             Type view = Placeholders.SceneView(data.Name);
-            if (view != null)
+            // a blank one given before the scene was loaded (asked of another scene's root, no other scene of this name loaded) stands for it
+            if (view != null && !(HeldElsewhere(view, data) && !_scenes.Exists(s => s != data && s.IsLoaded && s.Name == data.Name)))
             {
                 root.AddComponent(view);
             }

@@ -154,8 +154,7 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                StartInMap(server);
-                ((IGameAppTools)_map).OpenStore();
+                Tap(StartInMap(server), "_hudContainer._buyHexanitesButton");
                 var items = Field<StoreItemBehaviour[]>(Until<StoreState, StoreBehaviour>(out _), "_realStoreItems");
                 int hexanite = Resource(ResourceTypeId.Hexanite);
 
@@ -174,12 +173,16 @@ namespace Garrolor.Tests.Screens
         {
             using (GameServerHost server = TestServer.Start())
             {
-                StartInMap(server);
+                var hud = StartInMap(server);
                 int builders = GameInfo.Instance.RealmStats.Limits.BuilderLimits.MaxValue;
                 int hexanite = Resource(ResourceTypeId.Hexanite);
 
-                _map.OpenAdditionalWorkerBuyDialog();
-                Tap(Until<AdditionalWorkerState, AdditionalWorkerBehavior>(out _), "_buyButton");
+                // the HUD's buy-builders button opens the internal store (the worker's own dialog follows only the pause menu's reset; nothing opens that menu)
+                Tap(hud, "_hudContainer._buyBuildersButton");
+                var store = Until<StoreState, StoreBehaviour>(out _);
+                Tap(Field<InternalStoreItemBehaviour[]>(store, "_internalStoreItems")[0], "_purchaseButtonSmall");
+                TestApp.RunUntil(() => GameInfo.Instance.RealmStats.Limits.BuilderLimits.MaxValue == builders + 1);
+                store.OnClose();
 
                 TestApp.RunUntil(() => GameInfo.Instance.RealmStats.Limits.BuilderLimits.MaxValue == builders + 1 && _map.IsActive);
                 Assert.Equal(hexanite - 50, Resource(ResourceTypeId.Hexanite));

@@ -138,9 +138,15 @@ namespace Garrolor.Tests.Screens
             using (GameServerHost server = TestServer.Start())
             {
                 StartMap(server);
-                _map.OpenUserInfoDialog(Neighbour);
-                View<UserProfileState, UserProfileBehaviour>().OnChatClicked();
+                // the neighbour's profile from the chat: the neighbour's message, its menu's profile button
                 var chat = (ChatManager)_map.ContentManager.GetComponent<SharedUiBehaviour>().Chat;
+                Tap(chat, "_openCloseButton");
+                server.Push("ChatMessageReceived", "{\"senderUserId\":2,\"recipientUserId\":1,\"createTime\":1700000000,\"text\":\"Hi\"}");
+                ChatElement row = null;
+                TestApp.RunUntil(() => (row = Rows<ChatElement>(chat).FirstOrDefault(e => e.Data != null && e.Data.Sender == Neighbour)) != null, 5);
+                TileMenuTests.Tap(row.GetComponent<Button>());
+                Tap(Child(chat, "_subMenu").GetComponent<ChatSubMenu>(), "_profileButton");
+                View<UserProfileState, UserProfileBehaviour>().OnChatClicked();
                 Until<GameMapState>();
 
                 Child(chat, "_messageInput").GetComponent<InputField>().text = "Hello there";
