@@ -228,13 +228,14 @@ namespace UnityEngine
         {
             Component c = FindComponent(type);
             Type blank = c == null && IsPlaceholder ? Placeholders.BlankType(type) : null;
+            bool sceneRoot = OwnerScene != null && (object)_transform.parent == null;
             // a scene's blank root: the scene's view is the implementing component named after the scene
-            if (c == null && IsPlaceholder && blank == null && OwnerScene != null && (object)_transform.parent == null)
+            if (c == null && IsPlaceholder && blank == null && sceneRoot)
             {
                 blank = Placeholders.BlankType(type, name);
             }
             // a scene's blank root: a scene's view (GameUiBehaviour, named after its scene) that a loaded scene of another name holds is given once
-            if (blank != null && OwnerScene != null && (object)_transform.parent == null && blank.Name.EndsWith("Behaviour", StringComparison.Ordinal)
+            if (blank != null && sceneRoot && blank.Name.EndsWith("Behaviour", StringComparison.Ordinal)
                 && Placeholders.SceneView(blank.Name.Substring(0, blank.Name.Length - "Behaviour".Length)) == blank && SceneManager.HeldElsewhere(blank, OwnerScene))
             {
                 blank = null;
@@ -243,7 +244,7 @@ namespace UnityEngine
             {
                 c = AddComponent(blank);
                 // a scene's view was there from the scene's load: it has started by the time its state asks for it
-                if (OwnerScene != null && (object)_transform.parent == null && c is Behaviour view)
+                if (sceneRoot && c is Behaviour view)
                 {
                     Engine.Start(view);
                 }

@@ -291,7 +291,7 @@ namespace Garrolor.Tests.Screens
                 Until<GameMapState, GameUiBehaviour>();
                 TileMenuTests.Tap((GameMapState)_states.ActiveState, SubtileButtonId.Garrison);
                 view = Until<GarrisonDialogState, GarrisonDialogBehaviour>();
-                MoveAll(view, MoreDialogTests.Field<Transform>(view, "_garrisonContentRoot").GetChild(0).GetComponent<GarrisonContentBehaviour>());
+                MoveAll(view, Field<Transform>(view, "_garrisonContentRoot").GetChild(0).GetComponent<GarrisonContentBehaviour>());
                 view.OnClose();
                 TestApp.RunUntil(() => GameInfo.Instance.UnitManager.Groups.Select(tile.Position).All(g => !g.IsInGarrison));
             }
@@ -300,9 +300,9 @@ namespace Garrolor.Tests.Screens
         // A cell's units tapped, all of them (the slider at its maximum) confirmed to the other side.
         private static void MoveAll(GarrisonDialogBehaviour view, GarrisonContentBehaviour cell)
         {
-            TileMenuTests.Tap(MoreDialogTests.Field<Button>(cell, "_button"), cell.OnClicked);
-            TestApp.RunUntil(() => MoreDialogTests.Field<GameObject>(view, "_sliderContentGo").activeInHierarchy);
-            MoreDialogTests.Field<SlideFrameControlBehaviour>(view, "_sliderBh").OnConfirmClicked();
+            TileMenuTests.Tap(Field<Button>(cell, "_button"), cell.OnClicked);
+            TestApp.RunUntil(() => Field<GameObject>(view, "_sliderContentGo").activeInHierarchy);
+            Field<SlideFrameControlBehaviour>(view, "_sliderBh").OnConfirmClicked();
         }
 
         // The task of each building dialog, started and cancelled there, one dialog after the other.

@@ -44,7 +44,7 @@ namespace Garrolor.Tests.Screens
         }
 
         // A field the scene wires (private in the view).
-        internal static T Field<T>(object view, string name)
+        private static T Field<T>(object view, string name)
         {
             return (T)view.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
         }

@@ -151,7 +151,7 @@ namespace Garrolor.Tests.Screens
 
                 Tap(SubtileButtonId.UpgradeRoadsMenuSwitch);
                 var roads = Until<UpgradeRoadsDialogState>().ContentManager.GetComponent<UpgradeRoadDialogBehaviour>();
-                Tap(MoreDialogTests.Field<UnityEngine.UI.Button>(roads, "_upgradeButton"), roads.OnUpgradeButtonClicked);
+                Tap(ArmyDialogTests.Field<UnityEngine.UI.Button>(roads, "_upgradeButton"), roads.OnUpgradeButtonClicked);
                 TestApp.RunUntil(() => tile.Task is TileRoadsConstruction);
 
                 Until<GameMapState>();
@@ -164,7 +164,7 @@ namespace Garrolor.Tests.Screens
                 Until<GameMapState>();
                 Tap(SubtileButtonId.UpgradeRoadsMenuSwitch);
                 roads = Until<UpgradeRoadsDialogState>().ContentManager.GetComponent<UpgradeRoadDialogBehaviour>();
-                Tap(MoreDialogTests.Field<UnityEngine.UI.Button>(roads, "_destroyButton"), roads.OnDestroyButtonClick);
+                Tap(ArmyDialogTests.Field<UnityEngine.UI.Button>(roads, "_destroyButton"), roads.OnDestroyButtonClick);
                 Tap(Until<CancelOrDestroyRoadDialog>(), "_confirmButton");
                 TestApp.RunUntil(() => tile.RoadsLevel == 0);
                 Until<GameMapState>();
@@ -180,11 +180,11 @@ namespace Garrolor.Tests.Screens
 
                 Tap(SubtileButtonId.SwitchIncome);
                 // the tile's deposits: bread (the farm's schema 0, stored) and meat (schema 1)
-                var contents = MoreDialogTests.Field<ChooseResourceContentBehaviour[]>(Until<ChooseResourceState>().ContentManager.GetComponent<ChooseResourceDialogBehaviour>(), "_resourcesToChoose");
+                var contents = ArmyDialogTests.Field<ChooseResourceContentBehaviour[]>(Until<ChooseResourceState>().ContentManager.GetComponent<ChooseResourceDialogBehaviour>(), "_resourcesToChoose");
                 Tap(contents[1].ChooseButton, contents[1].OnChooseButtonClicked);
                 TestApp.RunUntil(() => tile.Building.IncomeSchemaIndex == 1);
 
-                Tap(MoreDialogTests.Field<UnityEngine.UI.Button>(contents[0], "_collectButton"), contents[0].OnCollectButtonClicked);
+                Tap(ArmyDialogTests.Field<UnityEngine.UI.Button>(contents[0], "_collectButton"), contents[0].OnCollectButtonClicked);
                 TestApp.RunUntil(() => Game.RealmStats.Resources[ResourceTypeId.Bread] == 5300);
                 Assert.True(Game.RealmStats.GetStorage(tile.Position).IsEmpty);
             }

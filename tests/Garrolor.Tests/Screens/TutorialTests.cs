@@ -193,9 +193,7 @@ namespace Garrolor.Tests.Screens
                 Views.MapViewTests.PushBattleEnd(server, battle, "DefenderWon", battle.Group);
                 TestApp.RunUntil(() => _states.ActiveState is UserLevelUpDialogWithTutorial && _states.ActiveState.IsActive, 10);
                 var levelUp = ((UserLevelUpDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<UserLevelUpBehaviour>();
-                var next = typeof(UserLevelUpBehaviour).GetField("_continueButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                TestApp.RunUntil(() => ((Button)next.GetValue(levelUp)).gameObject.activeInHierarchy);
-                ((Button)next.GetValue(levelUp)).onClick.Invoke();
+                TileMenuTests.Tap(ArmyDialogTests.Field<Button>(levelUp, "_continueButton"));
                 TestApp.RunUntil(() => Scenario() != null && !(Scenario() is AttackWithBanditsOnCapitalTutorialScenario), 10);
             }
         }

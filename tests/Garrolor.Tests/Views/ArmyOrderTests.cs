@@ -30,7 +30,7 @@ namespace Garrolor.Tests.Views
         private static GameUiController_UnitView.GameUnitGroupFrame Frame(UnitGroup group)
         {
             var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
-            var groups = (IUnitMapViewManager)typeof(GameController).GetField("_unitGroupManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            var groups = ArmyDialogTests.Field<IUnitMapViewManager>(controller, "_unitGroupManager");
             UnityPlayer.Run(0.2);
             return (GameUiController_UnitView.GameUnitGroupFrame)groups.GetView(group.Id).UiFrame;
         }
@@ -75,8 +75,7 @@ namespace Garrolor.Tests.Views
                 Assert.NotNull(group.Hero);
 
                 // in normal play the HUD is full (what needs a realm shown) and the frame offers the capture
-                var hud = (GameObject[])typeof(BaseUiController).GetField("_hideIfRealNotCreated", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .GetValue(MapViewTests._map.DependencyContainer.Resolve<IGameUi>());
+                var hud = ArmyDialogTests.Field<GameObject[]>(MapViewTests._map.DependencyContainer.Resolve<IGameUi>(), "_hideIfRealNotCreated");
                 Assert.NotEmpty(hud);
                 Assert.All(hud, element => Assert.True(element.activeSelf));
                 FrameButton(group, UnitGroupFrameModeId.CaptureTile).onClick.Invoke();

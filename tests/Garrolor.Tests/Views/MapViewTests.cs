@@ -114,8 +114,7 @@ namespace Garrolor.Tests.Views
                 GameMapController controller = StartMap(server);
                 IGarrolorMapView map = controller.View;
                 TileMap tiles = GameInfo.Instance.Map;
-                var pan = (IGestureRecognizer)typeof(GameMapControllerBase)
-                    .GetField("_panRecognizer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+                var pan = ArmyDialogTests.Field<IGestureRecognizer>(controller, "_panRecognizer");
                 var drag = new Drag { Phase = GesturePhaseId.Began, CenterPoint = new GestureTouchPosition { X = 1600, Y = 900 } };
                 for (int step = 0; step <= 10; step++, UnityPlayer.Run(0.05))
                 {
@@ -193,8 +192,7 @@ namespace Garrolor.Tests.Views
 
                 UnitBattle battle = game.TaskManager.Battles.First(b => b.Group == group);
                 // the battle frame's button, once the map takes taps again after the warning box
-                var frames = (System.Collections.Generic.List<IUnityUiFrame>)typeof(UnityUiController).GetField("_frames", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .GetValue(_map.DependencyContainer.Resolve<IGameUi>());
+                var frames = ArmyDialogTests.Field<System.Collections.Generic.List<IUnityUiFrame>>(_map.DependencyContainer.Resolve<IGameUi>(), "_frames");
                 TestApp.RunUntil(() => controller.IsActive && frames.OfType<GameAutoBattleFrame>().Any(), 10);
                 frames.OfType<GameAutoBattleFrame>().First().OnAutoBattleButtonClicked();
                 TestApp.RunUntil(() => _map.StateManager.ActiveState is GameAutoBattleState && _map.StateManager.ActiveState.IsActive, 10);
@@ -218,8 +216,7 @@ namespace Garrolor.Tests.Views
                 // the view stays with its result until its close button leaves it
                 UnityPlayer.Run(1);
                 Assert.Same(autoBattle, _map.StateManager.ActiveState);
-                var close = (UnityEngine.UI.Button)typeof(GameAutoBattleBehaviour).GetField("_closeButton", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .GetValue(autoBattle.ContentManager.GetComponent<GameAutoBattleBehaviour>());
+                var close = ArmyDialogTests.Field<UnityEngine.UI.Button>(autoBattle.ContentManager.GetComponent<GameAutoBattleBehaviour>(), "_closeButton");
                 Assert.True(close.gameObject.activeInHierarchy && close.interactable);
                 close.onClick.Invoke();
                 TestApp.RunUntil(() => _map.StateManager.ActiveState == (PrineFen.Foundation.IAppState)_map && _map.IsActive, 10);
