@@ -83,10 +83,12 @@ namespace Garrolor.Tests.Screens
                     .Invoke(_controller, new object[] { _controller.View.GetView(position) });
                 TestApp.RunUntil(() => _map.SubstateManager.ActiveState is GameTileController);
 
-                TileView.OnMapSignsClicked();
+                // the map-sign button, once the camera has flown to the tile (its menu shows)
+                TestApp.RunUntil(() => _map.DependencyContainer.Resolve<IGameUi>().SubtileView.Visible);
+                TileMenuTests.Tap(Field<GameObject>(TileView, "_mapSignsButton").GetComponent<Button>(), TileView.OnMapSignsClicked);
                 var view = Until<MapSignsDialogState, MapSignsDialogBehaviour>();
                 Field<InputField>(view, "_textInput").text = "Here be dragons";
-                view.OnPostClicked();
+                TileMenuTests.Tap(Field<Button>(view, "_sendButton"), view.OnPostClicked);
 
                 TestApp.RunUntil(() => Game.Map.MapSigns.SelectOne(position)?.Text == "Here be dragons");
             }

@@ -91,7 +91,7 @@ namespace Garrolor.Game
 			}
 			set
 			{
-				_mapSignsButton.SetActive(false);
+				_mapSignsButton.SetActive(value);
 			}
 		}
 	}
