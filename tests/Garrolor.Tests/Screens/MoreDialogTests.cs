@@ -104,8 +104,11 @@ namespace Garrolor.Tests.Screens
 
                 var view = Until<UserLevelUpDialog, UserLevelUpBehaviour>();
                 Assert.Equal("3", Field<Text>(view, "_levelText").text);
-                view.OnClose(); // (its continue button is the tutorial's only)
+                // its continue, shown once the new level's animation has played, returns to a map that takes taps
+                Tap(view, "_continueButton");
                 TestApp.RunUntil(() => _map.StateManager.ActiveState == (IAppState)_map);
+                Views.MapViewTests.TapTileForItsMenu(_map, new TileId(8, 9));
+                Assert.True(_map.DependencyContainer.Resolve<IGameUi>().SubtileView.Visible);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using PrineFen.Foundation;
 using UnityEngine;
 using UnityEngine.UI;
@@ -51,6 +52,13 @@ namespace Garrolor.Game
         public void PlayAnimation()
         {
             _newLevelAnimation.Play();
+            StartCoroutine(EnableContinueButtonAfterAnimation());
+        }
+
+        private IEnumerator EnableContinueButtonAfterAnimation()
+        {
+            yield return new WaitUntil(() => _newLevelAnimation.IsFinished);
+            EnableContinueButton(true);
         }
 
         [Tutorial]
