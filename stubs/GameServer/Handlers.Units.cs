@@ -167,7 +167,17 @@ namespace Garrolor.GameServer
                 _w.Stamp(task);
                 return StartUnitTask("BattlesAddedOrUpdated", task, _w.Group(task.GroupId), null);
             });
-            On("/game/battle/remove", a => RemoveTasks(_w.Battles, a["ids"], "BattlesAddedOrUpdated"));
+            On("/game/battle/remove", a =>
+            {
+                // the attacker calls a battle off during its preparation only (its version is when it began)
+                long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                var battles = (JsonHelpers.DeserializeIntArray(a["ids"]) ?? new int[0]).Select(id => World.Find(_w.Battles, id, "error.task_not_found"));
+                if (battles.Any(b => b.UserId != _w.PlayerId || now - b.Version >= b.PreparationTime))
+                {
+                    throw new ServerError("error.battle_started");
+                }
+                return RemoveTasks(_w.Battles, a["ids"], "BattlesAddedOrUpdated");
+            });
             On("/game/tutorial/create-units", a =>
             {
                 var tile = _w.Tile(JsonHelpers.DeserializeTileId(a["tileId"])) ?? throw new ServerError("error.tile_not_found");
@@ -288,7 +298,8 @@ namespace Garrolor.GameServer
             return tile.Type != TileTypeId.Water && tile.Type != TileTypeId.Unreachable && tile.Type != TileTypeId.Undefined;
         }
 
-        // The tutorial's battles (anyGroup) are the scenario's own: of any group, the bandits' too.
+        // The tutorial's battles (anyGroup) are the scenario's own: of any group, the bandits' too, and begin at once
+        // (its paused battle waits for its preparation's end before it is resumed); the others' first 5 of 60 s are their preparation.
         private string CreateBattle(JSONNode a, TaskStatusId status, bool anyGroup = false)
         {
             var group = anyGroup ? _w.Group(JsonHelpers.DeserializeInt(a["groupId"])) : PlayerGroup(a["groupId"]);
@@ -298,7 +309,7 @@ namespace Garrolor.GameServer
             var battle = new UnitBattleData
             {
                 UserId = group.UserId, TargetUserId = targetGroup != null ? targetGroup.UserId : targetTile.UserId,
-                OtherGroupIds = new int[0], OtherBuildingIds = new int[0],
+                OtherGroupIds = new int[0], OtherBuildingIds = new int[0], PreparationTime = anyGroup ? 0 : 5,
                 State = new BattleState { Seed = targetTile.Seed | 1, ArmyState = ArmyState(group), TargetArmyState = ArmyState(targetGroup) }, // JsonHelpers writes "{,..." for seed 0
             };
             var task = NewTask(_w.Battles, battle, group.Position, 60);

@@ -102,20 +102,34 @@ namespace Garrolor.Tests.Views
         }
 
         [Fact]
-        public void AMovingGroupStoppedLosesItsRoute()
+        public void AnAttackIsCalledOffByTheStopDuringItsPreparationAndAMovingGroupsStopIsShownDisabled()
         {
-            using (GameServerHost server = TestServer.Start())
+            // the player's second group stands next to the neighbour's group
+            using (GameServerHost server = MapViewTests.StartWorld("\"id\": 2, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 12}", "\"id\": 2, \"userId\": 1, \"position\": {\"x\": 11, \"y\": 10}",
+                "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 16, \"y\": 15}", "\"id\": 3, \"userId\": 2, \"position\": {\"x\": 12, \"y\": 10}"))
             {
                 GameUiController_UnitView ui = Select(server, 2, out UnitGroup group);
                 GameInfo game = GameInfo.Instance;
+                IAppStateManager states = MapViewTests._map.StateManager;
+                FrameButton(game.UnitManager.Groups.First(g => g.Id == 3), UnitGroupFrameModeId.Attack).onClick.Invoke();
+                TestApp.RunUntil(() => states.ActiveState is MessageBoxState && states.ActiveState.IsActive);
+                ((MessageBoxState)states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>().OnOk();
+                TestApp.RunUntil(() => game.TaskManager.Battles.Any(b => b.Id > 0 && b.Group == group), 10);
+                UnityPlayer.Run(0.5); // the battle's event, 0.3 s after the server's answer
+
+                // during the battle's preparation the stop is shown and enabled; it calls the attack off
+                TileMenuTests.Tap(ui.StopButton, ui.OnStopButtonClicked);
+                TestApp.RunUntil(() => !game.TaskManager.Battles.Any() && !group.IsTaskAssigned, 10);
+
+                // a moving group's stop is shown disabled
                 var controller = (GameMapController)MapViewTests._map.SubstateManager.ActiveState;
-                var target = new TileId(group.Position.X + 2, group.Position.Y + 1);
+                var target = new TileId(group.Position.X - 2, group.Position.Y + 1);
                 MapViewTests.TapTile(controller, target);
                 MapViewTests.TapTile(controller, target);
                 TestApp.RunUntil(() => game.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == group), 10);
-
-                ui.OnStopButtonClicked();
-                TestApp.RunUntil(() => !game.TaskManager.Routes.Any(r => r.Group == group) && !group.IsTaskAssigned, 10);
+                UnityPlayer.Run(0.2);
+                Assert.True(ui.StopButton.gameObject.activeInHierarchy);
+                Assert.False(ui.StopButton.interactable);
             }
         }
 
