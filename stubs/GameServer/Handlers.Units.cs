@@ -140,7 +140,7 @@ namespace Garrolor.GameServer
             });
 
             On("/game/route/create", a => CreateRoute(a));
-            On("/game/tutorial/create-route", a => CreateRoute(a));
+            On("/game/tutorial/create-route", a => CreateRoute(a, true));
             On("/game/route/remove", a => RemoveTasks(_w.Routes, a["ids"], "RoutesAddedOrUpdated"));
             On("/game/merge/create", a =>
             {
@@ -263,9 +263,10 @@ namespace Garrolor.GameServer
         }
 
         // A route along the given tiles, each step taking the group's time on that tile (1 when the rules have none).
-        private string CreateRoute(JSONNode a)
+        // The tutorial's routes (anyGroup), like its battles, are the scenario's own: of any group.
+        private string CreateRoute(JSONNode a, bool anyGroup = false)
         {
-            var group = PlayerGroup(a["groupId"]);
+            var group = anyGroup ? _w.Group(JsonHelpers.DeserializeInt(a["groupId"])) : PlayerGroup(a["groupId"]);
             var path = JsonHelpers.DeserializeTileIdArray(a["route"]) ?? new TileId[0];
             if (path.Length == 0 || path.Any(p => _w.Tile(p) == null || !Passable(_w.Tile(p))))
             {
