@@ -258,18 +258,23 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void AnabiasUpgradePalaceGivesSwitchFarmResourceOnceThePalaceIsUpgradedAndBoostedFromItsTileMenu()
+        public void AnabiaIsPlayedFromItsStartThroughTheFarmsResourceAndTheEnemysBackupSentTowardsTheRealmToUpgradeWatchtower()
         {
-            // a palace of level 5 and a farm of level 6 on its first resource: UpgradePalace, then SwitchFarmResource
+            // a palace of level 5, a farm of level 6 on its first resource, the player's watchtower of level 5 by the
+            // enemy's watchtower: UpgradePalace, SwitchFarmResource, CreateBackup, WeAreNotAlone, then UpgradeWatchtower
+            // (as far as it goes here: the tower's new level throws in its blank basement art, see README's "Not yet")
             string world = WorldFile(w =>
             {
                 w["buildings"][0]["level"] = 5;
                 w["buildings"][1]["level"] = 6;
+                ((JArray)w["buildings"]).Add(JObject.Parse("{'id': 10, 'position': {'x': 12, 'y': 12}, 'type': 'Watchtower', 'level': 5}"));
+                ((JArray)w["buildings"]).Add(JObject.Parse("{'id': 11, 'position': {'x': 15, 'y': 15}, 'type': 'Watchtower', 'level': 1}"));
+                w["groups"][1].Remove(); // the player's group off the watchtower's tile, where the enemy's route leads
             });
             using (GameServerHost server = TestServer.Start(world))
             {
                 server.NewPlayer = true;
-                EnterTutorialWorld<GameMapStateWithTutorialAnabia>(server, 3, typeof(UpgradePalaceTutorialScenario));
+                var map = EnterTutorialWorld<GameMapStateWithTutorialAnabia>(server, 3, typeof(UpgradePalaceTutorialScenario));
                 TileInfo palace = GameInfo.Instance.Map.CapitalTile;
                 TapPastHint();
                 TapPastHint();
@@ -289,6 +294,27 @@ namespace Garrolor.Tests.Screens
                 TileMenuTests.Tap((GameMapState)_states.ActiveState, SubtileButtonId.Boost);
                 TestApp.RunUntil(() => Scenario() is SwitchFarmResourceTutorialScenario, 10);
                 Assert.Equal(6, (int)palace.Building.Level);
+
+                // the farm's tile, its menu's income through the hole, the dialog's other resource through the hole
+                ITileBuilding farm = GameInfo.Instance.Map.GetValue(new TileId(11, 10)).Building;
+                TapPastHint();
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(farm.Position);
+                TapHole();
+                TestApp.RunUntil(() => _states.ActiveState is ChooseResourceStateWithTutorial && _states.ActiveState.IsActive);
+                var resource = ArmyDialogTests.Field<ChooseResourceContentBehaviour[]>(((ChooseResourceStateWithTutorial)_states.ActiveState).ContentManager.GetComponent<ChooseResourceDialogBehaviour>(), "_resourcesToChoose")[1];
+                resource.ChooseButton.onClick.AddListener(resource.OnChooseButtonClicked); // the scene's wiring
+                TileMenuTests.Tap(Part(_hints.Mask, "_clickableObject").GetComponent<Button>());
+
+                // the enemy's backup next to its watchtower, sent towards the player's land and shown on the map where
+                // the camera follows it
+                TestApp.RunUntil(() => Scenario() is WeAreNotAloneTutorialScenario && TapWaiterShown, 10);
+                Assert.Equal(1, farm.IncomeSchemaIndex);
+                UnitGroup enemy = GameInfo.Instance.UnitManager.Groups.Single(g => g.UserId == 2 && g.Position != new TileId(16, 15));
+                TapPastHint();
+                TestApp.RunUntil(() => Scenario() is UpgradeWatchtowerTutorialScenario && TapWaiterShown, 20);
+                Assert.Contains(GameInfo.Instance.TaskManager.Routes, r => r.Id > 0 && r.Group == enemy);
+                Assert.NotNull(map.GroupViewManager.GetView(enemy.Id));
             }
         }
     }

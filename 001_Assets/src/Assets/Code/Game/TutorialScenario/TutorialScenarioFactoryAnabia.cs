@@ -62,7 +62,7 @@ namespace Garrolor.Game {
 			
 			enemy = SelectGroup(closestTile.UserId, group => !group.IsInGarrison && group.Position != enemyCapital.Position);
 			if(enemy == null) {
-				var rukArray = new UnitArray(new[] { new UnitTypeCountPair(UnitTypeId.Spearman, 10), new UnitTypeCountPair(UnitTypeId.Crossbowman, 20) });
+				var rukArray = new UnitArray(new[] { new UnitTypeCountPair(UnitTypeId.Warrior, 10), new UnitTypeCountPair(UnitTypeId.Archer, 20) });
 				var helpScenario = _scenarioRoot.AddComponent<CreateBackupTutorialScenario>();
 				var targetTile = GetClosestToTileNeighbor(closestTile, _gameInfo.Map.CapitalTileId);
 				var targetTilePos = targetTile.Position;
@@ -70,7 +70,7 @@ namespace Garrolor.Game {
 				return helpScenario;
 			}
 			
-			var forum = SelectBuilding(closestTile.UserId, b => b.Type == TileBuildingId.Forum);
+			var forum = SelectBuilding(closestTile.UserId, b => b.Type == TileBuildingId.Palace);
 			var closestTowerToPlayer = GetClosestToEnemyBuilding(closestTile.Position, TileBuildingId.Watchtower);
 			var closestTileToEnemy = GetClosestToEnemyBuilding(closestTile.Position, default(TileBuildingId));
 			var distance = TileHelpers.GetTileDistance(enemy.Position, closestTileToEnemy.Position);
