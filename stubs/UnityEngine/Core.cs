@@ -509,7 +509,9 @@ namespace UnityEngine
                         }
                         else if (typeof(Component).IsAssignableFrom(ft) && FieldType(ft) != null)
                         {
-                            f.SetValue(target, NewChild(owner, f.Name, depth).gameObject.AddComponent(FieldType(ft)));
+                            // in a group of its own, as a scene's labelled part: hiding the part's parent hides the group, not the view
+                            Transform group = NewChild(owner, f.Name + "Group", depth);
+                            f.SetValue(target, NewChild(group, f.Name, depth).gameObject.AddComponent(FieldType(ft)));
                         }
                         else if (!typeof(Component).IsAssignableFrom(ft))
                         {

@@ -24,12 +24,12 @@ namespace Garrolor.Tests.Screens
             return (GameHud)_map.DependencyContainer.Resolve<IGameUi>().Hud;
         }
 
-        // The text of the HUD's value shown under the child named after its field.
+        // The text of the HUD's value shown under the part named after its field (the text in a group of its own).
         private static string Shown(Component hud, string field)
         {
             foreach (Text text in hud.GetComponentsInChildren<Text>(true))
             {
-                if (text.transform.parent.name == field || text.name == field)
+                if (text.transform.parent.parent.name == field || text.name == field)
                 {
                     return text.text;
                 }

@@ -28,20 +28,11 @@ namespace Garrolor.Tests.Screens
             return _menu.ContentManager.GetComponent<TView>();
         }
 
-        // A tap on a button the view wires in its Start: the button is the view's child named after its field.
+        // A tap on a button the view wires in its Start: the button in the view's field.
         private static void Tap(Component view, string buttonField)
         {
             UnityPlayer.Run(0.1);
-            for (int i = 0; i < view.transform.childCount; i++)
-            {
-                Transform child = view.transform.GetChild(i);
-                if (child.name == buttonField)
-                {
-                    child.GetComponent<Button>().onClick.Invoke();
-                    return;
-                }
-            }
-            throw new InvalidOperationException(buttonField + " not found");
+            ArmyDialogTests.Field<Button>(view, buttonField).onClick.Invoke();
         }
 
         [Fact]

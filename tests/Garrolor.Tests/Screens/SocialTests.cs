@@ -62,20 +62,13 @@ namespace Garrolor.Tests.Screens
 
         private static Transform Child(Component view, string field)
         {
-            for (int i = 0; i < view.transform.childCount; i++)
-            {
-                if (view.transform.GetChild(i).name == field)
-                {
-                    return view.transform.GetChild(i);
-                }
-            }
-            throw new InvalidOperationException(field + " not found");
+            return ArmyDialogTests.Field<Component>(view, field).transform;
         }
 
-        // The rows a view made from its prefabs (the blank prefabs themselves are the view's own children).
+        // The rows a view made from its prefabs, their copies (not the view's own blank parts of the row's kind).
         private static T[] Rows<T>(Component view) where T : Component
         {
-            return view.GetComponentsInChildren<T>().Where(row => row.transform.parent != view.transform).ToArray();
+            return view.GetComponentsInChildren<T>().Where(row => row.name.EndsWith("(Clone)")).ToArray();
         }
 
         private static IUserInfo Neighbour

@@ -56,11 +56,10 @@ namespace Garrolor.Tests.Screens
             return _hints.ScenarioRoot != null ? _hints.ScenarioRoot.GetComponent<TutorialScenarioBase>() : null;
         }
 
-        // The hint scene's object of a field (the blank scene gives the hint components their objects by field name).
+        // The hint scene's object of a field.
         private static GameObject Part(object hint, string field)
         {
-            var component = (Component)hint;
-            return Enumerable.Range(0, component.transform.childCount).Select(i => component.transform.GetChild(i).gameObject).First(c => c.name == field);
+            return ArmyDialogTests.Field<Component>(hint, field).gameObject;
         }
 
         // The tap waiter's full-screen button (the hint components share the scene's object: the character's "_root" is no button).

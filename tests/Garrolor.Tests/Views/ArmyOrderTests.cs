@@ -268,8 +268,8 @@ namespace Garrolor.Tests.Views
         internal static string Toast()
         {
             GameObject root = UnityEngine.SceneManagement.SceneManager.GetSceneByName("GameNotifications").GetRootGameObjects()[0];
-            return root.GetComponentsInChildren<UnityEngine.UI.Text>(true)
-                .FirstOrDefault(t => t.name == "_notificationText" && t.transform.parent.parent.name == "_middleRightNotificationManager")?.text;
+            return ArmyDialogTests.Field<UnityEngine.UI.Text>(root.GetComponentInChildren<GameNotificationManagersHolder>(true),
+                "_middleRightNotificationManager", "_view", "_notificationText").text;
         }
     }
 }
