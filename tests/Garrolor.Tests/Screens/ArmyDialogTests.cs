@@ -75,6 +75,10 @@ namespace Garrolor.Tests.Screens
                 view.OnCreateUnitButtonClicked(UnitTypeId.Warrior);
                 TestApp.RunUntil(() => tile.Building.Task is UnitSpawn task && task.IsInitialized && tile.Building.QueuedTasks.Length == 1
                     && ((UnitSpawn)tile.Building.QueuedTasks[0]).Count == 2 && tile.Building.QueuedTasks[0].IsInitialized);
+                // the queue's element of the one unit in training is shown, its count hidden
+                var training = Field<CreateUnitQueueElement>(view, "_queueHolder", "_activeElement");
+                Assert.True(training.gameObject.activeInHierarchy);
+                Assert.False(Field<Text>(training, "_countText").gameObject.activeInHierarchy);
 
                 Tap(view, "_hudContainer", "_boostButton");
                 TestApp.RunUntil(() => Units(tile.Position, UnitTypeId.Warrior) == 3);

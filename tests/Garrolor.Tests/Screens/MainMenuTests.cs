@@ -47,7 +47,8 @@ namespace Garrolor.Tests.Screens
                 var selection = UntilPage<GarrolorWorldSelectionSubstate, GarrolorWorldSelectionBehaviour>();
                 TestApp.RunUntil(() => selection.GetComponentsInChildren<WorldListContentElementBehaviour>(true).Length == 5);
 
-                selection.GetElementAt(0).OnClicked();
+                var element = selection.GetElementAt(0);
+                TileMenuTests.Tap(element.ClickArea, element.OnClicked); // the row's button, as its scene wires it
                 var states = _menu.StateManager;
                 TestApp.RunUntil(() => states.ActiveState is WorldInfoDialogState && states.ActiveState.IsActive);
                 Tap(((WorldInfoDialogState)states.ActiveState).ContentManager.GetComponent<WorldInfoSubstateBehaviour>(), "_playButton");

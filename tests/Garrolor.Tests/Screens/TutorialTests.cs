@@ -31,7 +31,7 @@ namespace Garrolor.Tests.Screens
         }
 
         // From the start page to the world list, where the row (Release, Normal, then the three tutorial missions;
-        // Arena is hidden) is picked and confirmed; runs until the tutorial map state plays a scenario of the given type.
+        // Arena is hidden) is tapped once shown and confirmed; runs until the tutorial map state plays a scenario of the given type.
         private static T EnterTutorialWorld<T>(GameServerHost server, int row, Type scenario) where T : GameMapState
         {
             var menu = StartTests.StartUntil<MainMenuState>(server);
@@ -43,9 +43,11 @@ namespace Garrolor.Tests.Screens
             TestApp.RunUntil(() => menu.SubstateManager.ActiveState is GarrolorWorldSelectionSubstate && menu.SubstateManager.ActiveState.IsActive);
             var selection = menu.ContentManager.GetComponent<GarrolorWorldSelectionBehaviour>();
             TestApp.RunUntil(() => selection.GetComponentsInChildren<WorldListContentElementBehaviour>(true).Length == 5);
-            selection.GetElementAt(row).OnClicked();
+            var element = selection.GetElementAt(row);
+            TileMenuTests.Tap(element.ClickArea, element.OnClicked); // the row's button, as its scene wires it
             TestApp.RunUntil(() => _states.ActiveState is MessageBoxState box && box.IsActive && box.Controller.PopupType == PopupTypeId.Confirmation);
-            ((MessageBoxState)_states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>().OnOk();
+            var confirmation = ((MessageBoxState)_states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>();
+            TileMenuTests.Tap(ArmyDialogTests.Field<Button>(confirmation, "_okRightButton"), confirmation.OnOk);
 
             TestApp.RunUntil(() => _states.ActiveState is T && Scenario() != null && Scenario().GetType() == scenario, 20);
             return (T)_states.ActiveState;
