@@ -105,6 +105,41 @@ namespace Garrolor.Tests.Views
             public void Reset() { }
         }
 
+        // The finger moved up and left over the map, step by step.
+        private static void DragTheMap(GameMapController controller)
+        {
+            var pan = ArmyDialogTests.Field<IGestureRecognizer>(controller, "_panRecognizer");
+            var drag = new Drag { Phase = GesturePhaseId.Began, CenterPoint = new GestureTouchPosition { X = 1600, Y = 900 } };
+            for (int step = 0; step <= 10; step++, UnityPlayer.Run(0.05))
+            {
+                drag.CenterPoint = new GestureTouchPosition { X = 1600 - step * 120, Y = 900 - step * 80 };
+                pan.Delegate(drag);
+                drag.Phase = GesturePhaseId.Changed;
+            }
+        }
+
+        [Fact]
+        public void TheRealmMapDraggedToTheWorldsEdgeTakesATapAfterADialogOverItCloses()
+        {
+            using (GameServerHost server = TestServer.Start())
+            {
+                GameMapController controller = StartMap(server);
+                DragTheMap(controller);
+                Assert.Contains(controller.View, v => !GameInfo.Instance.Map.MaxRect.Contains(v.Model.Position));
+
+                // a neutral tile's info from its tile view, closed: the map, with tiles beyond the edge in view, takes the next tap
+                TapTile(controller, new TileId(10, 3));
+                var tileView = (GameUiController_TileView)_map.DependencyContainer.Resolve<IGameUi>().TileView;
+                TestApp.RunUntil(() => controller.View.GetView(new TileId(10, 3)).IsSelected);
+                tileView.OnTileInfoClicked();
+                TestApp.RunUntil(() => _map.StateManager.ActiveState is TileInfoDialogState && _map.StateManager.ActiveState.IsActive, 10);
+                ((TileInfoDialogState)_map.StateManager.ActiveState).ContentManager.GetComponent<TileInfoDialogBehaviour>().OnClose();
+                TestApp.RunUntil(() => _map.StateManager.ActiveState == (IAppState)_map, 10);
+                TapTile(controller, new TileId(11, 3));
+                TestApp.RunUntil(() => controller.View.GetView(new TileId(11, 3)).IsSelected);
+            }
+        }
+
         [Fact]
         public void ADragOfTheMapPastTheLoginsTilesBringsInTheTilesItShows()
         {
@@ -114,14 +149,7 @@ namespace Garrolor.Tests.Views
                 GameMapController controller = StartMap(server);
                 IGarrolorMapView map = controller.View;
                 TileMap tiles = GameInfo.Instance.Map;
-                var pan = ArmyDialogTests.Field<IGestureRecognizer>(controller, "_panRecognizer");
-                var drag = new Drag { Phase = GesturePhaseId.Began, CenterPoint = new GestureTouchPosition { X = 1600, Y = 900 } };
-                for (int step = 0; step <= 10; step++, UnityPlayer.Run(0.05))
-                {
-                    drag.CenterPoint = new GestureTouchPosition { X = 1600 - step * 120, Y = 900 - step * 80 };
-                    pan.Delegate(drag);
-                    drag.Phase = GesturePhaseId.Changed;
-                }
+                DragTheMap(controller);
                 Assert.Contains(map, v => v.Model.Position.X >= 20 || v.Model.Position.Y >= 20);
 
                 TestApp.RunUntil(() => map.Where(v => tiles.MaxRect.Contains(v.Model.Position))

@@ -124,7 +124,7 @@ namespace Garrolor.Game
                 result = _undefined.Length;
             else if ((tileType == TileTypeId.SubCoast) || (tileType == TileTypeId.Water))
                 result = _water.Length;
-            else if (tileType == TileTypeId.Boundary)
+            else if (tileType == TileTypeId.Unreachable)
                 return defaultValue;
             else
                 result = GetTileData(tileType).Models.Length;
@@ -204,7 +204,7 @@ namespace Garrolor.Game
             for (int i = 0; i < _ruins.Length; i++)
                 resourceMap.Add(gameResources.GetTileDecorationTypeId(TileTypeId.Undefined, TileDecorationTypeId.Ruins, i), _ruins[i]);
 
-            resourceMap.Add(gameResources.GetTileTypeId(TileTypeId.Boundary, 0), _ridgeBasement);
+            resourceMap.Add(gameResources.GetTileTypeId(TileTypeId.Unreachable, 0), _ridgeBasement);
 
             for (int i = 0; i < _roads.Length - 1; i++)
                 for (int j = 0; j < 10; j++)
