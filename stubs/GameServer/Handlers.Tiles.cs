@@ -135,7 +135,14 @@ namespace Garrolor.GameServer
                 _w.Stamp(player);
                 tile.UserId = _w.PlayerId;
                 tile.IsCapital = true;
-                _w.Stamp(tile);
+                // the realm's land: the palace's tile and its free neighbours in the world
+                var land = new[] { tile }.Concat(Enumerable.Range(0, 6).Select(side => _w.Tile(tile.Position.GetNeighborId(side)))
+                    .Where(neighbour => neighbour != null && (neighbour.UserId == 0 || neighbour.UserId == _w.PlayerId))).ToArray();
+                foreach (var landTile in land)
+                {
+                    landTile.UserId = _w.PlayerId;
+                    _w.Stamp(landTile);
+                }
                 var palace = _w.BuildingAt(tile.Position);
                 if (palace == null)
                 {
@@ -143,7 +150,7 @@ namespace Garrolor.GameServer
                     _w.Buildings.Add(palace);
                 }
                 _w.Stamp(palace);
-                var state = new RealmStateInfo { User = player, Tiles = new[] { tile }, Buildings = new[] { palace } };
+                var state = new RealmStateInfo { User = player, Tiles = land, Buildings = new[] { palace } };
                 _push("TilesUpdated", Obj(sb => JsonHelpers.Serialize(sb, "tiles", false, state.Tiles)));
                 PushBuildings(null, palace);
                 return WithoutEmptyNotifications(One(sb => JsonHelpers.Serialize(sb, state)));

@@ -219,6 +219,8 @@ namespace Garrolor.Tests.Views
                 FrameButton(hero, UnitGroupFrameModeId.PlaceHero).onClick.Invoke();
                 TestApp.RunUntil(() => game.Map.GetValue(hero.Position).UserId == game.Player.Id, 10);
                 Assert.Equal(hero.Position, game.Player.Realm.CapitalPosition);
+                // the realm's land: the palace's tile and its six neighbours
+                TestApp.RunUntil(() => Enumerable.Range(0, 6).All(side => game.Map.GetValue(hero.Position.GetNeighborId(side)).UserId == game.Player.Id), 10);
             }
         }
 
