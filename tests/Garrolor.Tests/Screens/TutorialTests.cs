@@ -200,41 +200,19 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void TribusSelectHeroGivesMoveHeroToTileOnceTheHeroIsTappedAndThatSendsItToItsTile()
+        public void TribusFoundsTheRealmFromTheHerosFrameBuildsItsFarmAndStorageAndSendsTheHeroToTheLandToCapture()
         {
-            // a realm with its farm and storage, the hero's group at the capital: the factory's SelectHero
-            using (GameServerHost server = TestServer.Start())
+            // the player chooses the realm's location: the hero goes to the hinted tile, the frame's found-realm button through the mask's hole;
+            // a new player's world: none of the player's land and buildings yet
+            string world = WorldFile(w =>
             {
-                server.NewPlayer = true;
-                server.WorldEntryState = UserStateId.Finished;
-                var map = EnterTutorialWorld<GameMapStateWithTutorialTribus>(server, 4, typeof(SelectHeroTutorialScenario));
-                UnitGroup group = GameInfo.Instance.UnitManager.Groups.First(g => g.Id == 1);
-                TapPastHint();
-                TapPastHint();
-                Assert.False(TapWaiterShown);
-
-                // the hero's tile, as the hint's arrow asks: the group is selected and the next scenario sends it two tiles up
-                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
-                TapTile(group.Position);
-                Assert.Equal(group.Id, map.GroupViewManager.SelectedGroupId);
-                TestApp.RunUntil(() => Scenario() is MoveHeroToTileTutorialScenario);
-                var target = ((MoveHeroToTileTutorialScenario)Scenario()).TargetMapPosition;
-                Assert.Equal(new TileId(10, 8), target);
-                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
-                TapTile(new TileId(11, 8)); // another tile is no step of this scenario
-                Assert.False(map.GroupViewManager.RouteView.IsPreview);
-                TapTile(target);
-                Assert.True(map.GroupViewManager.RouteView.IsPreview);
-                TapTile(target);
-                TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == group && r.EndTile == target), 10);
-            }
-        }
-
-        [Fact]
-        public void TribusCreatePalaceFoundsTheRealmFromTheHerosFrameAndGivesTheNextScenario()
-        {
-            // the player chooses the realm's location: the hero goes to the hinted tile, the frame's found-realm button through the mask's hole
-            using (GameServerHost server = TestServer.Start())
+                foreach (var tile in w["tiles"].Where(t => (int?)t["userId"] == 1).ToList())
+                {
+                    w["buildings"].Where(b => JToken.DeepEquals(b["position"], tile["position"])).ToList().ForEach(b => b.Remove());
+                    tile.Remove();
+                }
+            });
+            using (GameServerHost server = TestServer.Start(world))
             {
                 server.NewPlayer = true;
                 server.WorldEntryState = UserStateId.New;
@@ -254,8 +232,64 @@ namespace Garrolor.Tests.Screens
                 Assert.Equal(target, GameInfo.Instance.Player.Realm.CapitalPosition);
 
                 TapPastHint();
-                TestApp.RunUntil(() => Scenario() != null && !(Scenario() is CreatePalaceTutorialScenario));
+                // the realm's land: the palace's tile and its six neighbours
+                TestApp.RunUntil(() => Scenario() is CreateFarmTutorialScenario && TapWaiterShown);
+                Assert.All(Enumerable.Range(0, 6), side => Assert.Equal(1, GameInfo.Instance.Map.GetValue(target.GetNeighborId(side)).UserId));
+
+                // the farm and the storage on the palace's neighbours: the tile, its menu's button, the building's row and the confirm
+                TapPastHint();
+                BuildThroughTheHints(server, new TileId(target.X - 1, target.Y));
+                TestApp.RunUntil(() => Scenario() is CreateStorageTutorialScenario && TapWaiterShown, 10);
+                TapPastHint();
+                BuildThroughTheHints(server, new TileId(target.X + 1, target.Y));
+
+                // the hero on the palace tapped: MoveHeroToTile, whose tile two up takes the route (another tile is no step of it);
+                // the scenario then waits for the hero's view to begin its capture (BeginAction) on arrival, which nothing starts
+                TestApp.RunUntil(() => Scenario() is SelectHeroTutorialScenario && TapWaiterShown, 10);
+                TapPastHint();
+                TapPastHint();
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(target);
+                TestApp.RunUntil(() => Scenario() is MoveHeroToTileTutorialScenario && _hints.Arrow.IsVisible);
+                var land = new TileId(target.X, target.Y - 2);
+                TapTile(new TileId(target.X + 1, target.Y - 2));
+                TapTile(land);
+                Assert.True(((GameMapStateWithTutorialTribus)_states.ActiveState).GroupViewManager.RouteView.IsPreview);
+                TapTile(land);
+                TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == hero && r.EndTile == land), 10);
             }
+        }
+
+        // The mask's hole over the control the hint points at, once it is shown.
+        private static Button Hole
+        {
+            get { return Part(_hints.Mask, "_clickableObject").GetComponent<Button>(); }
+        }
+
+        // The building the scenario asks for: its tile tapped, then through the mask's hole the tile menu's button, the
+        // building's row and the confirm; its construction's end pushed as the server would.
+        private static void BuildThroughTheHints(GameServerHost server, TileId position)
+        {
+            TestApp.RunUntil(() => _hints.Arrow.IsVisible && !TapWaiterShown);
+            TapTile(position);
+            TapHole();
+            TestApp.RunUntil(() => _states.ActiveState is CreateBuildingDialogStateWithTutorial && _states.ActiveState.IsActive);
+            var dialog = ((CreateBuildingDialogStateWithTutorial)_states.ActiveState).ContentManager.GetComponent<CreateBuildingDialogBehaviour>();
+            Button row = dialog.GetClickAreaForBuilding(((ICreateBuildingTutorialScenario)Scenario()).TargetBuilding);
+            row.onClick.AddListener(row.GetComponentInParent<CreateBuildingContentElementBehaviour>().OnButtonClicked); // as the scene wires it
+            TileMenuTests.Tap(Hole);
+            TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
+            TileMenuTests.Tap(Hole);
+            TileInfo tile = GameInfo.Instance.Map.GetValue(position);
+            TestApp.RunUntil(() => tile.HasBuilding && tile.Building.Task is TileBuildingConstruction && tile.Building.Task.Id > 0, 10);
+
+            var task = (TileBuildingConstruction)tile.Building.Task;
+            var json = new System.Text.StringBuilder("{");
+            Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "tasks", false, new[] { new TileBuildingConstructionData { Id = task.Id, Version = task.Version + 1,
+                Removed = true, Position = position, Status = TaskStatusId.Complete, BuildingId = tile.Building.Id, Level = task.Level, Type = task.BuildingType } });
+            Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "buildings", true, new[] { new TileBuildingInfoData { Id = tile.Building.Id,
+                Version = tile.Building.Version + 1, TileId = tile.Id, Type = task.BuildingType, Level = task.Level } });
+            server.Push("TileBuildingsAddedOrUpdated", json.Append("}").ToString());
         }
 
         [Fact]

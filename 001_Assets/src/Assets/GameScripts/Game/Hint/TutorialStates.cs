@@ -407,10 +407,10 @@ namespace Garrolor.Game
         {
             return new[]
             {
-                TileBuildingId.CampMelsia,
                 TileBuildingId.Farm,
-                TileBuildingId.Sawmill,
-                TileBuildingId.GoldMine
+                TileBuildingId.Storage,
+                TileBuildingId.Mine,
+                TileBuildingId.Market
             };
         }
 
