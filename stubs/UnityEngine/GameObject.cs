@@ -13,6 +13,7 @@ namespace UnityEngine
         internal bool IsPlaceholder;
         internal int PlaceholderDepth;
         internal bool IsAsset;
+        internal bool CopiedForOneKind;
         internal bool BeingDestroyed;
         private bool _activeSelf = true;
         private Transform _transform;
@@ -227,6 +228,11 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             Component c = FindComponent(type);
+            // a prefab's copy made for one component kind holds that kind and the engine's parts: no other game component, as in Unity
+            if (c == null && CopiedForOneKind && type.Assembly != typeof(Object).Assembly)
+            {
+                return null;
+            }
             Type blank = c == null && IsPlaceholder ? Placeholders.BlankType(type) : null;
             bool sceneRoot = OwnerScene != null && (object)_transform.parent == null;
             // a scene's blank root: the scene's view is the implementing component named after the scene

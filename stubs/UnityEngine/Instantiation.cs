@@ -25,7 +25,7 @@ namespace UnityEngine
             if (original is Component c)
             {
                 var map = new Dictionary<Object, Object>();
-                CloneHierarchy(c.gameObject, map);
+                CloneHierarchy(c.gameObject, map).CopiedForOneKind = true;
                 return map[c];
             }
             Object copy = original.CopyRaw();
