@@ -78,7 +78,7 @@ namespace Garrolor.Game
 			}	
 
 			targetGroup = _gameInfo.UnitManager.Groups.SelectOne(_gameInfo.Map.CapitalTileId);
-			ITileBuilding neutralCamp = _gameInfo.Map.Buildings.GetBuilding(TileBuildingId.CampCentral, -1);
+			ITileBuilding neutralCamp = _gameInfo.Map.Buildings.GetBuilding(TileBuildingId.NeutralCamp, -1);
 			if (neutralCamp != null && targetGroup != null && !targetGroup.IsTaskAssigned)
 			{
 				GoAndDefeatNeutralCampTutorialScenario scenario = _scenarioRoot.AddComponent<GoAndDefeatNeutralCampTutorialScenario>();
