@@ -77,6 +77,7 @@ namespace Garrolor.Game
             {
                 yield return new WaitForSeconds(2f);
             }
+            _helpTools.GameUi.MapView.Enabled = true;
             _helpTools.GameUi.MapFrames.Enabled = true;
             _hints.TapWaiter.Show();
             if (battle.Status == TaskStatusId.Executed)
