@@ -135,9 +135,9 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void MelsiasBackupScenarioGivesTheLastWhoseNameAndTapFinishTheWorldForTheWorldList()
+        public void MelsiasBackupDefeatsTheNeutralCampThroughTheBattleFrameThenTheLastWhoseNameAndTapFinishTheWorldForTheWorldList()
         {
-            // every group of the player in the garrison: the factory's backup scenario; a world with its reward
+            // every group of the player in the garrison: the factory's backup scenario; a neutral camp three tiles off the capital; a world with its reward
             string world = WorldFile(w =>
             {
                 foreach (var group in w["groups"])
@@ -147,12 +147,42 @@ namespace Garrolor.Tests.Screens
                 w["world"]["rewards"] = JArray.Parse("[{'name': 'mission', 'maxPlace': 1, 'rewards': {'resources': {'Hexanite': 10}, 'xp': 5}}]");
                 w["users"][0]["state"] = "NotInWorld";
                 w["users"][0]["tutorialProgress"] = 1;
+                ((JArray)w["tiles"]).Add(JObject.Parse("{'position': {'x': 10, 'y': 13}, 'userId': -1}"));
+                ((JArray)w["buildings"]).Add(JObject.Parse("{'id': 10, 'position': {'x': 10, 'y': 13}, 'type': 'NeutralCamp', 'level': 1}"));
             });
             using (GameServerHost server = TestServer.Start(world))
             {
-                // the backup's group comes from the stand-in; the factory then gives the last scenario
-                EnterTutorialWorld<GameMapStateWithTutorialMelsia>(server, 2, typeof(EnterYourNameAndFinishTutorialScenario));
-                Assert.Contains(GameInfo.Instance.UnitManager.Groups, g => g.UserId == 1 && !g.IsInGarrison && g.ContainsUnit(UnitTypeId.Warrior));
+                // the backup's group comes from the stand-in; the factory then sends it to the neutral camp
+                EnterTutorialWorld<GameMapStateWithTutorialMelsia>(server, 2, typeof(GoAndDefeatNeutralCampTutorialScenario));
+                UnitGroup backup = GameInfo.Instance.UnitManager.Groups.First(g => g.UserId == 1 && !g.IsInGarrison && g.ContainsUnit(UnitTypeId.Warrior));
+                ITileBuilding camp = GameInfo.Instance.Map.Buildings.GetBuilding(new TileId(10, 13));
+                TapPastHint();
+                TapPastHint();
+                TestApp.RunUntil(() => CharacterText == "tutorial.scenario.first.king_say_take_army_and_go_defeat_bandits", 10);
+                TapPastHint();
+
+                // the group, then the camp the arrow moves to (its route's preview, then the route)
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(backup.Position);
+                TestApp.RunUntil(() => !_hints.Arrow.IsVisible);
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(camp.Position);
+                TapTile(camp.Position);
+                UnitRoute route = null;
+                TestApp.RunUntil(() => Scenario() is BattleWithNeutralCampTutorialScenario && (route = backup.Task as UnitRoute) != null && route.Id > 0, 10);
+
+                // the group's arrival, then the end of the paused battle the scenario begins with the camp (the camp gone), as the server pushes them
+                server.Push("RoutesAddedOrUpdated", "{\"tasks\":[{\"id\":" + route.Id + ",\"version\":" + (route.Version + 1) + ",\"removed\":true,\"status\":\"Finished\",\"groupId\":" + backup.Id + "}],\"groups\":[]}");
+                TestApp.RunUntil(() => backup.Task is UnitBattle battle && battle.Id > 0, 10);
+                Views.MapViewTests.PushBattleEnd(server, (UnitBattle)backup.Task, "AttackerWon", null, "Complete", camp);
+
+                // the battle frame's button (the scene wires it to the frame's click) through the mask's hole: the battle's view, then the last scenario
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible, 10);
+                var battleFrame = ArmyDialogTests.Field<System.Collections.Generic.List<IUnityUiFrame>>(((GameMapState)_states.ActiveState).DependencyContainer.Resolve<IGameUi>(), "_frames").OfType<GameAutoBattleFrame>().First();
+                battleFrame.GetComponentInChildren<Button>().onClick.AddListener(battleFrame.OnAutoBattleButtonClicked);
+                TileMenuTests.Tap(Part(_hints.Mask, "_clickableObject").GetComponent<Button>());
+                TestApp.RunUntil(() => _states.ActiveState is GameAutoBattleStateWithTutorial, 10);
+                TestApp.RunUntil(() => Scenario() is EnterYourNameAndFinishTutorialScenario, 10);
                 Assert.Equal("tutorial.scenario.first.king_say_what_is_name", CharacterText);
 
                 // the name, in the tutorial's own profile dialog

@@ -185,17 +185,19 @@ namespace Garrolor.Tests.Views
             }
         }
 
-        // The battle's end as the server pushes it: its task with its result (and the group it removes).
-        internal static void PushBattleEnd(GameServerHost server, UnitBattle battle, string resultStatus, UnitGroup removed = null)
+        // The battle's end as the server pushes it: its task with its result (and the group and the building it removes);
+        // a battle the server fought at once (the tutorial's paused one) ends Complete.
+        internal static void PushBattleEnd(GameServerHost server, UnitBattle battle, string resultStatus, UnitGroup removed = null, string status = "InProgress", ITileBuilding destroyed = null)
         {
-            var json = new System.Text.StringBuilder("{\"tasks\":[{\"id\":" + battle.Id + ",\"version\":" + (battle.Version + 1) + ",\"status\":\"InProgress\",\"totalTime\":60,\"timeLeft\":30");
+            var json = new System.Text.StringBuilder("{\"tasks\":[{\"id\":" + battle.Id + ",\"version\":" + (battle.Version + 1) + ",\"status\":\"" + status + "\",\"totalTime\":60,\"timeLeft\":30");
             Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "position", true, battle.Position);
             Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "initialPosition", true, battle.InitialPosition);
             Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "targetPosition", true, battle.TargetPosition);
             Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "state", true, battle.State);
             server.Push("BattlesAddedOrUpdated", json.Append(",\"groupId\":" + battle.Group.Id + ",\"targetGroupId\":" + (battle.TargetGroup != null ? battle.TargetGroup.Id : 0) +
                 ",\"userId\":" + battle.UserId + ",\"targetUserId\":" + battle.TargetUserId + ",\"result\":{\"status\":\"" + resultStatus + "\"}}],\"groups\":[" +
-                (removed != null ? "{\"id\":" + removed.Id + ",\"version\":" + (removed.Version + 1) + ",\"removed\":true}" : "") + "]}").ToString());
+                (removed != null ? "{\"id\":" + removed.Id + ",\"version\":" + (removed.Version + 1) + ",\"removed\":true}" : "") + "]" + (destroyed != null ? ",\"buildings\":[{\"id\":" + destroyed.Id +
+                ",\"version\":" + (destroyed.Version + 1) + ",\"removed\":true,\"tileId\":" + destroyed.Tile.Id + ",\"type\":\"" + destroyed.Type + "\"}]" : "") + "}").ToString());
         }
 
         [Fact]
