@@ -323,11 +323,11 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void AnabiaIsPlayedFromItsStartThroughTheFarmsResourceAndTheEnemysBackupSentTowardsTheRealmToUpgradeWatchtower()
+        public void AnabiaIsPlayedFromItsStartThroughTheFarmsResourceTheEnemysBackupAndTheWatchtowerToTheEnemysAttack()
         {
             // a palace of level 5, a farm of level 6 on its first resource, the player's watchtower of level 5 by the
-            // enemy's watchtower: UpgradePalace, SwitchFarmResource, CreateBackup, WeAreNotAlone, then UpgradeWatchtower
-            // (as far as it goes here: the tower's new level throws in its blank basement art, see README's "Not yet")
+            // enemy's watchtower: UpgradePalace, SwitchFarmResource, CreateBackup, WeAreNotAlone, UpgradeWatchtower, then
+            // AttackWithEnemyOnTile
             string world = WorldFile(w =>
             {
                 w["buildings"][0]["level"] = 5;
@@ -380,6 +380,30 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => Scenario() is UpgradeWatchtowerTutorialScenario && TapWaiterShown, 20);
                 Assert.Contains(GameInfo.Instance.TaskManager.Routes, r => r.Id > 0 && r.Group == enemy);
                 Assert.NotNull(map.GroupViewManager.GetView(enemy.Id));
+
+                // the watchtower's tile, its menu's upgrade through the hole, the dialog's confirm, then the boost the
+                // arrow points at: its new level ends the scenario (the factory reads the walls' level as another
+                // version's PalaceDefence, so it offers no UpgradeWalls and goes on to the enemy's attack)
+                ITileBuilding tower = GameInfo.Instance.Map.GetValue(new TileId(12, 12)).Building;
+                TapPastHint();
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(tower.Position);
+                TapHole();
+                TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
+                TileMenuTests.Tap(((BuildingInfoDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton);
+                TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && tower.Task is TileBuildingConstruction && _hints.Arrow.IsVisible);
+                TileMenuTests.Tap((GameMapState)_states.ActiveState, SubtileButtonId.Boost);
+                TestApp.RunUntil(() => Scenario() is AttackWithEnemyOnTileTutorialScenario, 10);
+                Assert.Equal(6, (int)tower.Level);
+
+                // the enemy's arrival, then its battle against the realm's tile, its end and its removal, pushed as the
+                // server would: the scenario ends with it
+                server.Push("RoutesAddedOrUpdated", "{\"tasks\":[{\"id\":" + enemy.Task.Id + ",\"version\":" + (enemy.Task.Version + 1) + ",\"removed\":true,\"status\":\"Finished\",\"groupId\":" + enemy.Id + "}],\"groups\":[]}");
+                TestApp.RunUntil(() => enemy.Task is UnitBattle battle && battle.Id > 0, 10);
+                UnitBattle attack = (UnitBattle)enemy.Task;
+                Views.MapViewTests.PushBattleEnd(server, attack, "DefenderWon", enemy, "Complete");
+                server.Push("BattlesAddedOrUpdated", "{\"tasks\":[{\"id\":" + attack.Id + ",\"version\":" + (attack.Version + 1) + ",\"removed\":true,\"status\":\"Complete\",\"groupId\":" + enemy.Id + "}],\"groups\":[]}");
+                TestApp.RunUntil(() => Scenario() != null && !(Scenario() is AttackWithEnemyOnTileTutorialScenario), 10);
             }
         }
     }
