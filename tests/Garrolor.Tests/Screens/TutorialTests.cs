@@ -96,7 +96,13 @@ namespace Garrolor.Tests.Screens
         {
             TestApp.RunUntil(() => TapWaiterShown);
             TestApp.RunUntil(() => !TapWaiterShown);
-            Part(_hints.Mask, "_clickableObject").GetComponent<Button>().onClick.Invoke();
+            TileMenuTests.Tap(Hole);
+        }
+
+        // The mask's hole over the control the hint points at.
+        private static Button Hole
+        {
+            get { return Part(_hints.Mask, "_clickableObject").GetComponent<Button>(); }
         }
 
 
@@ -172,7 +178,7 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => Scenario() is BattleWithNeutralCampTutorialScenario && (route = backup.Task as UnitRoute) != null && route.Id > 0, 10);
 
                 // the group's arrival, then the end of the paused battle the scenario begins with the camp (the camp gone), as the server pushes them
-                server.Push("RoutesAddedOrUpdated", "{\"tasks\":[{\"id\":" + route.Id + ",\"version\":" + (route.Version + 1) + ",\"removed\":true,\"status\":\"Finished\",\"groupId\":" + backup.Id + "}],\"groups\":[]}");
+                Views.MapViewTests.PushTaskRemoved(server, "RoutesAddedOrUpdated", route, backup, "Finished");
                 TestApp.RunUntil(() => backup.Task is UnitBattle battle && battle.Id > 0, 10);
                 Views.MapViewTests.PushBattleEnd(server, (UnitBattle)backup.Task, "AttackerWon", null, "Complete", camp);
 
@@ -180,7 +186,7 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => _hints.Arrow.IsVisible, 10);
                 var battleFrame = ArmyDialogTests.Field<System.Collections.Generic.List<IUnityUiFrame>>(((GameMapState)_states.ActiveState).DependencyContainer.Resolve<IGameUi>(), "_frames").OfType<GameAutoBattleFrame>().First();
                 battleFrame.GetComponentInChildren<Button>().onClick.AddListener(battleFrame.OnAutoBattleButtonClicked);
-                TileMenuTests.Tap(Part(_hints.Mask, "_clickableObject").GetComponent<Button>());
+                TileMenuTests.Tap(Hole);
                 TestApp.RunUntil(() => _states.ActiveState is GameAutoBattleStateWithTutorial, 10);
                 TestApp.RunUntil(() => Scenario() is EnterYourNameAndFinishTutorialScenario, 10);
                 Assert.Equal("tutorial.scenario.first.king_say_what_is_name", CharacterText);
@@ -290,12 +296,6 @@ namespace Garrolor.Tests.Screens
             }
         }
 
-        // The mask's hole over the control the hint points at, once it is shown.
-        private static Button Hole
-        {
-            get { return Part(_hints.Mask, "_clickableObject").GetComponent<Button>(); }
-        }
-
         // The building the scenario asks for: its tile tapped, then through the mask's hole the tile menu's button, the
         // building's row and the confirm; its construction's end pushed as the server would.
         private static void BuildThroughTheHints(GameServerHost server, TileId position)
@@ -369,7 +369,7 @@ namespace Garrolor.Tests.Screens
                 TestApp.RunUntil(() => _states.ActiveState is ChooseResourceStateWithTutorial && _states.ActiveState.IsActive);
                 var resource = ArmyDialogTests.Field<ChooseResourceContentBehaviour[]>(((ChooseResourceStateWithTutorial)_states.ActiveState).ContentManager.GetComponent<ChooseResourceDialogBehaviour>(), "_resourcesToChoose")[1];
                 resource.ChooseButton.onClick.AddListener(resource.OnChooseButtonClicked); // the scene's wiring
-                TileMenuTests.Tap(Part(_hints.Mask, "_clickableObject").GetComponent<Button>());
+                TileMenuTests.Tap(Hole);
 
                 // the enemy's backup next to its watchtower, sent towards the player's land and shown on the map where
                 // the camera follows it
@@ -398,11 +398,11 @@ namespace Garrolor.Tests.Screens
 
                 // the enemy's arrival, then its battle against the realm's tile, its end and its removal, pushed as the
                 // server would: the scenario ends with it
-                server.Push("RoutesAddedOrUpdated", "{\"tasks\":[{\"id\":" + enemy.Task.Id + ",\"version\":" + (enemy.Task.Version + 1) + ",\"removed\":true,\"status\":\"Finished\",\"groupId\":" + enemy.Id + "}],\"groups\":[]}");
+                Views.MapViewTests.PushTaskRemoved(server, "RoutesAddedOrUpdated", enemy.Task, enemy, "Finished");
                 TestApp.RunUntil(() => enemy.Task is UnitBattle battle && battle.Id > 0, 10);
                 UnitBattle attack = (UnitBattle)enemy.Task;
                 Views.MapViewTests.PushBattleEnd(server, attack, "DefenderWon", enemy, "Complete");
-                server.Push("BattlesAddedOrUpdated", "{\"tasks\":[{\"id\":" + attack.Id + ",\"version\":" + (attack.Version + 1) + ",\"removed\":true,\"status\":\"Complete\",\"groupId\":" + enemy.Id + "}],\"groups\":[]}");
+                Views.MapViewTests.PushTaskRemoved(server, "BattlesAddedOrUpdated", attack, enemy, "Complete");
                 TestApp.RunUntil(() => Scenario() != null && !(Scenario() is AttackWithEnemyOnTileTutorialScenario), 10);
             }
         }

@@ -185,6 +185,12 @@ namespace Garrolor.Tests.Views
             }
         }
 
+        // A group's route or battle at its end, removed as the server pushes it.
+        internal static void PushTaskRemoved(GameServerHost server, string eventName, UnitTask task, UnitGroup group, string status)
+        {
+            server.Push(eventName, "{\"tasks\":[{\"id\":" + task.Id + ",\"version\":" + (task.Version + 1) + ",\"removed\":true,\"status\":\"" + status + "\",\"groupId\":" + group.Id + "}],\"groups\":[]}");
+        }
+
         // The battle's end as the server pushes it: its task with its result (and the group and the building it removes);
         // a battle the server fought at once (the tutorial's paused one) ends Complete.
         internal static void PushBattleEnd(GameServerHost server, UnitBattle battle, string resultStatus, UnitGroup removed = null, string status = "InProgress", ITileBuilding destroyed = null)
