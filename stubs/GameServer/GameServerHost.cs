@@ -110,6 +110,13 @@ namespace Garrolor.GameServer
             ChangeWorld(() => _handlers.AnswerOffers(accepted));
         }
 
+        // The group's route or capture ends as its time would end it (the stand-in has no timers): the group on the route's
+        // last tile, the captured tile the group owner's; the changes are pushed.
+        public void EndGroupTask(int groupId)
+        {
+            ChangeWorld(() => _handlers.EndGroupTask(groupId));
+        }
+
         public static string DefaultWorldFile
         {
             get { return Path.Combine(AppContext.BaseDirectory, "world.json"); }

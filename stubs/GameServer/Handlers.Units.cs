@@ -294,6 +294,28 @@ namespace Garrolor.GameServer
             return StartUnitTask("RoutesAddedOrUpdated", task, group, null, path[path.Length - 1]);
         }
 
+        // The group's route or capture ends as its time would end it: a route leaves the group on its last tile, a capture
+        // makes its tile the group's owner's; pushed with the group and the task's tile.
+        public void EndGroupTask(int groupId)
+        {
+            var group = _w.Group(groupId);
+            var route = _w.Routes.FirstOrDefault(r => r.GroupId == groupId);
+            if (route != null)
+            {
+                EndTask(_w.Routes, route, TaskStatusId.Complete);
+                group.Position = route.TargetPosition;
+                _w.Stamp(group);
+                PushUnitTasks("RoutesAddedOrUpdated", new[] { route }, new[] { group });
+                return;
+            }
+            var capture = _w.Captures.FirstOrDefault(c => c.GroupId == groupId) ?? throw new ServerError("error.task_not_found");
+            EndTask(_w.Captures, capture, TaskStatusId.Complete);
+            var tile = _w.Tile(capture.TargetPosition);
+            tile.UserId = group.UserId;
+            _w.Stamp(tile);
+            PushUnitTasks("CapturesAddedOrUpdated", new[] { capture }, new[] { group });
+        }
+
         private static bool Passable(TileInfoData tile)
         {
             return tile.Type != TileTypeId.Water && tile.Type != TileTypeId.Unreachable && tile.Type != TileTypeId.Undefined;
