@@ -12,8 +12,8 @@ namespace Garrolor.Game
     Rear,
     Marge,
 
-    // Other versions' names: the capture is the action a group begins on arrival.
-    BeginAction = Capture,
+    // Other versions' names: BeginAction is an arriving group's walk into its place on the tile (nothing captures on arrival), Jump the capture.
+    BeginAction = Walk,
     Jump = Capture
   }
 }

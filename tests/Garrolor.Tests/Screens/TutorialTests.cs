@@ -236,7 +236,7 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void TribusFoundsTheRealmFromTheHerosFrameBuildsItsFarmAndStorageAndSendsTheHeroToTheLandToCapture()
+        public void TribusFoundsTheRealmBuildsItsFarmAndStorageCapturesLandWithTheHeroBuildsTheMineAndMarketAndOpensTheMarketToTrade()
         {
             // the player chooses the realm's location: the hero goes to the hinted tile, the frame's found-realm button through the mask's hole;
             // a new player's world: none of the player's land and buildings yet
@@ -279,8 +279,7 @@ namespace Garrolor.Tests.Screens
                 TapPastHint();
                 BuildThroughTheHints(server, new TileId(target.X + 1, target.Y));
 
-                // the hero on the palace tapped: MoveHeroToTile, whose tile two up takes the route (another tile is no step of it);
-                // the scenario then waits for the hero's view to begin its capture (BeginAction) on arrival, which nothing starts
+                // the hero on the palace tapped: MoveHeroToTile, whose tile two up takes the route (another tile is no step of it)
                 TestApp.RunUntil(() => Scenario() is SelectHeroTutorialScenario && TapWaiterShown, 10);
                 TapPastHint();
                 TapPastHint();
@@ -293,6 +292,34 @@ namespace Garrolor.Tests.Screens
                 Assert.True(((GameMapStateWithTutorialTribus)_states.ActiveState).GroupViewManager.RouteView.IsPreview);
                 TapTile(land);
                 TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == hero && r.EndTile == land), 10);
+
+                // the hero's arrival (its route's end, the hero on the land), as the server pushes it: the scenario ends once the
+                // hero's view has walked into its place there (BeginAction) and stands
+                server.EndGroupTask(hero.Id);
+                TestApp.RunUntil(() => Scenario() is CaptureTileTutorialScenario, 20);
+
+                // the frame's capture button through the mask's hole, then the capture's end (the land the player's), as the server pushes it
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TileMenuTests.Tap(Hole);
+                TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Captures.Any(c => c.Id > 0 && c.Group == hero), 10);
+                server.EndGroupTask(hero.Id);
+                TestApp.RunUntil(() => Scenario() is CreateMineTutorialScenario && TapWaiterShown, 20);
+
+                // the mine on the captured land, the market between it and the palace
+                TapPastHint();
+                BuildThroughTheHints(server, land);
+                TestApp.RunUntil(() => Scenario() is CreateMarketTutorialScenario && TapWaiterShown, 10);
+                TapPastHint();
+                TapPastHint();
+                BuildThroughTheHints(server, new TileId(target.X, target.Y - 1));
+
+                // MarketTrade: the market's tile, its menu's market through the hole. It goes no further: it and the factory
+                // read other versions' resources (it ends once the realm holds Food, the factory offers it while it holds no
+                // Diamond), which this version's data never holds (outside issues 25-28)
+                TestApp.RunUntil(() => Scenario() is MarketTradeTutorialScenario && _hints.Arrow.IsVisible, 10);
+                TapTile(new TileId(target.X, target.Y - 1));
+                TapHole();
+                TestApp.RunUntil(() => _states.ActiveState is MarketStateWithTutorial && _states.ActiveState.IsActive, 10);
             }
         }
 
