@@ -200,10 +200,11 @@ namespace Garrolor.GameServer
             });
         }
 
-        private UnitGroupData PlayerGroup(JSONNode id)
+        // The player's group; any group for the tutorial's own tasks (anyGroup).
+        private UnitGroupData PlayerGroup(JSONNode id, bool anyGroup = false)
         {
             var group = _w.Group(JsonHelpers.DeserializeInt(id));
-            if (group.UserId != _w.PlayerId)
+            if (!anyGroup && group.UserId != _w.PlayerId)
             {
                 throw new ServerError("error.group_not_owned");
             }
@@ -266,7 +267,7 @@ namespace Garrolor.GameServer
         // The tutorial's routes (anyGroup), like its battles, are the scenario's own: of any group.
         private string CreateRoute(JSONNode a, bool anyGroup = false)
         {
-            var group = anyGroup ? _w.Group(JsonHelpers.DeserializeInt(a["groupId"])) : PlayerGroup(a["groupId"]);
+            var group = PlayerGroup(a["groupId"], anyGroup);
             var path = JsonHelpers.DeserializeTileIdArray(a["route"]) ?? new TileId[0];
             if (path.Length == 0 || path.Any(p => _w.Tile(p) == null || !Passable(_w.Tile(p))))
             {
@@ -325,7 +326,7 @@ namespace Garrolor.GameServer
         // (its paused battle waits for its preparation's end before it is resumed); the others' first 5 of 60 s are their preparation.
         private string CreateBattle(JSONNode a, TaskStatusId status, bool anyGroup = false)
         {
-            var group = anyGroup ? _w.Group(JsonHelpers.DeserializeInt(a["groupId"])) : PlayerGroup(a["groupId"]);
+            var group = PlayerGroup(a["groupId"], anyGroup);
             var target = JsonHelpers.DeserializeTileId(a["targetPosition"]);
             var targetGroup = _w.Groups.FirstOrDefault(g => g.Position == target && g.UserId != group.UserId);
             var targetTile = _w.Tile(target) ?? throw new ServerError("error.tile_not_found");
