@@ -236,12 +236,13 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void TribusFoundsTheRealmBuildsItsFarmAndStorageCapturesLandWithTheHeroBuildsTheMineAndMarketAndOpensTheMarketToTrade()
+        public void TribusFoundsTheRealmBuildsCapturesLandTradesForBreadInTheMarketAndCollectsAllResourcesToTheWorldsFinish()
         {
             // the player chooses the realm's location: the hero goes to the hinted tile, the frame's found-realm button through the mask's hole;
-            // a new player's world: none of the player's land and buildings yet
+            // a new player's world: none of the player's land and buildings yet, no Bread (the factory's MarketTrade buys it)
             string world = WorldFile(w =>
             {
+                w["statistics"]["resources"]["Bread"] = 0;
                 foreach (var tile in w["tiles"].Where(t => (int?)t["userId"] == 1).ToList())
                 {
                     w["buildings"].Where(b => JToken.DeepEquals(b["position"], tile["position"])).ToList().ForEach(b => b.Remove());
@@ -293,8 +294,10 @@ namespace Garrolor.Tests.Screens
                 TapTile(land);
                 TestApp.RunUntil(() => GameInfo.Instance.TaskManager.Routes.Any(r => r.Id > 0 && r.Group == hero && r.EndTile == land), 10);
 
-                // the hero's arrival (its route's end, the hero on the land), as the server pushes it: the scenario ends once the
-                // hero's view has walked into its place there (BeginAction) and stands
+                // the hero's arrival (its route's end, the hero on the land), as the server pushes it after the route's time: the
+                // scenario ends once the hero's view has walked into its place there (BeginAction) and stands
+                UnitRoute route = (UnitRoute)hero.Task;
+                TestApp.RunUntil(() => route.TimeLeft <= 0, 60);
                 server.EndGroupTask(hero.Id);
                 TestApp.RunUntil(() => Scenario() is CaptureTileTutorialScenario, 20);
 
@@ -313,13 +316,35 @@ namespace Garrolor.Tests.Screens
                 TapPastHint();
                 BuildThroughTheHints(server, new TileId(target.X, target.Y - 1));
 
-                // MarketTrade: the market's tile, its menu's market through the hole. It goes no further: it and the factory
-                // read other versions' resources (it ends once the realm holds Food, the factory offers it while it holds no
-                // Diamond), which this version's data never holds (outside issues 25-28)
+                // MarketTrade: the market's tile, its menu's market through the hole; in the market Bread through the hole, the
+                // slider the mask then leaves to a drag to its max, the trade and the back button through the hole
                 TestApp.RunUntil(() => Scenario() is MarketTradeTutorialScenario && _hints.Arrow.IsVisible, 10);
                 TapTile(new TileId(target.X, target.Y - 1));
                 TapHole();
                 TestApp.RunUntil(() => _states.ActiveState is MarketStateWithTutorial && _states.ActiveState.IsActive, 10);
+                var market = ((MarketStateWithTutorial)_states.ActiveState).ContentManager.GetComponent<MarketStateBehaviour>();
+                MarketDialogExchangeBehaviour exchange = market.GetMarketDialogExchangeBehaviour();
+                MarketDialogResourceClickableBehaviour bread = exchange.GetResourceButtonPrefab(ResourceTypeId.Bread);
+                Slider slider = exchange.GetTradeValueSlider();
+                bread.ResourceButton.onClick.AddListener(bread.OnClicked); // the scene's wiring
+                slider.onValueChanged.AddListener(value => exchange.UpdateSliderView());
+                exchange.GetTradeButton().onClick.AddListener(exchange.OnTradeClicked);
+                market.BackButton.onClick.AddListener(market.OnClose);
+                TileMenuTests.Tap(Hole);
+                TestApp.RunUntil(() => _hints.Arrow.IsSliderAnimationActive && slider.interactable && slider.maxValue > 0);
+                slider.value = slider.maxValue;
+                TileMenuTests.Tap(Hole);
+                TestApp.RunUntil(() => GameInfo.Instance.RealmStats.Resources[ResourceTypeId.Bread] > 0, 10);
+                TileMenuTests.Tap(Hole);
+
+                // CollectAllResources: the HUD's collect-all through the hole, then the King's last words finish the world
+                TestApp.RunUntil(() => Scenario() is CollectAllResourcesTutorialScenario && TapWaiterShown, 10);
+                TapPastHint();
+                TileMenuTests.Tap(Hole);
+                TestApp.RunUntil(() => CharacterText == "tutorial.scenario.second.king_say_keep_your_reward", 10);
+                // a new player (no tutorial finished before) goes from the finish to the main menu, where the login reads the progress
+                TapPastHint();
+                TestApp.RunUntil(() => _states.ActiveState is MainMenuState && GameInfo.GlobalPlayer.TutorialProgress == 1, 20);
             }
         }
 

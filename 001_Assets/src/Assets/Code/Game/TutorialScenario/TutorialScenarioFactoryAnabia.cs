@@ -26,7 +26,7 @@ namespace Garrolor.Game {
 			
 			var closestTile = GetEnemyClosestTile();
 			var enemy = default(UnitGroup);
-			if(_gameInfo.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.PalaceDefence) == 2) {
+			if(_gameInfo.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Walls) == 2) {
 				if(closestTile.UserId != _gameInfo.Player.Id) {
 					enemy = SelectGroup(closestTile.UserId, group => !group.IsInGarrison && group.Position != enemyCapital.Position);
 				}
@@ -86,7 +86,7 @@ namespace Garrolor.Game {
 				return upgradeWatchtower;
 			}
 			
-			if(_gameInfo.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.PalaceDefence) == 1) {
+			if(_gameInfo.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Walls) == 1) {
 				var upgradeWallsTutorialScenario = _scenarioRoot.AddComponent<UpgradeWallsTutorialScenario>();
 				upgradeWallsTutorialScenario.Initialize(helpTools, palace, 2, _gameInfo);
 				return upgradeWallsTutorialScenario;

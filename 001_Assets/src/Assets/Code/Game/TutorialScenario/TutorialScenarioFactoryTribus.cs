@@ -92,7 +92,7 @@ namespace Garrolor.Game {
 							return buildMarketScenario;
 						}
 						
-						if(_gameInfo.RealmStats.Resources[ResourceTypeId.Diamond] == 0) {
+						if(_gameInfo.RealmStats.Resources[ResourceTypeId.Bread] == 0) {
 							var marketPos = _gameInfo.Map.Buildings.GetBuilding(TileBuildingId.Market, _gameInfo.Player.Id).Position;
 							var tradeInMarketSceanario = _scenarioRoot.AddComponent<MarketTradeTutorialScenario>();
 							tradeInMarketSceanario.Initialize(helpTools, marketPos);

@@ -56,7 +56,7 @@ namespace Garrolor.Game
 
       _hints.TapWaiter.Hide();
       _hints.CharacterHint.HideAsync();
-      StartCoroutine(ShowArrowOnButton(SubtileButtonId.Upgrade, "Tutorial_world_2_palace_6"));
+      StartCoroutine(ShowArrowOnButton(SubtileButtonId.Boost, "Tutorial_world_2_palace_6"));
     }
   }
 }

@@ -8,7 +8,7 @@ namespace Garrolor.Game
     protected override void OnUpgradeDialogClosed()
     {
       _analyticsGameEvents.LogTutorialScreenToGoogleAnalytics("Tutorial_world_2_wall_5");
-      StartCoroutine(ShowArrowOnButton(SubtileButtonId.Upgrade, "Tutorial_world_2_wall_6"));
+      StartCoroutine(ShowArrowOnButton(SubtileButtonId.Boost, "Tutorial_world_2_wall_6"));
     }
 
     protected override void OnFirstTimeLaunched()

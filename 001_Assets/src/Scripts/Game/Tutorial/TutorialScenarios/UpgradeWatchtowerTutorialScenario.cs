@@ -7,7 +7,7 @@ namespace Garrolor.Game
     protected override void OnUpgradeDialogClosed()
     {
       _analyticsGameEvents.LogTutorialScreenToGoogleAnalytics("Tutorial_world_2_tower_3");
-      StartCoroutine(ShowArrowOnButton(SubtileButtonId.Upgrade, "Tutorial_world_2_tower_4"));
+      StartCoroutine(ShowArrowOnButton(SubtileButtonId.Boost, "Tutorial_world_2_tower_4"));
     }
 
     protected override void OnFirstTimeLaunched()

@@ -38,6 +38,6 @@ namespace Garrolor.Game
         Diplomacy = Embassy,
         Stora = Storage,
         ClaimResource = Upgrade,
-        AddResource = Upgrade,
+        AddResource = PalaceRealmUpgrade,
     }
 }

@@ -267,7 +267,7 @@ namespace Garrolor.Game
             for (var i = 0; i < resources.Count; i++)
             {
                 var resourceValue = resources[i];
-                if (resourceValue.Type != ResourceTypeId.Faith && resourceValue.Value != 0)
+                if (resourceValue.Type != ResourceTypeId.Hexanite && resourceValue.Value != 0)
                 {
                     _myResourceSelected = resourceValue.Type;
                     break;

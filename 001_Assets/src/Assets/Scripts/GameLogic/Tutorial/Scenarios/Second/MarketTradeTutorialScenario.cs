@@ -21,7 +21,7 @@ namespace Garrolor.Game
         /// <summary>
         /// Цель обмена
         /// </summary>
-        public ResourceTypeId TargetResource { get { return ResourceTypeId.Food; } }
+        public ResourceTypeId TargetResource { get { return ResourceTypeId.Bread; } }
 
         /// <summary>
         /// Параметры аналитики действия
@@ -108,7 +108,7 @@ namespace Garrolor.Game
             _hints.Mask.Show(buildBuildingButton, 100f);
             _hints.Mask.HoleAreaClicked += OnMaskHoleAreaClicked;
 
-            while (GameInfo.Instance.RealmStats.Resources[ResourceTypeId.Food] == 0
+            while (GameInfo.Instance.RealmStats.Resources[TargetResource] == 0
                 || !(AppTools.StateManager.ActiveState is GameMapState))
             {
                 yield return null;

@@ -140,7 +140,7 @@ namespace Garrolor.Game
 
         private System.Collections.IEnumerator ShowArrowAboveBackButton()
         {
-            while (GameInfo.Instance.RealmStats.Resources[ResourceTypeId.Gold] == 0 || _waitPopup != null)
+            while (GameInfo.Instance.RealmStats.Resources[_targetResource] == 0 || _waitPopup != null)
             {
                 yield return null;
             }

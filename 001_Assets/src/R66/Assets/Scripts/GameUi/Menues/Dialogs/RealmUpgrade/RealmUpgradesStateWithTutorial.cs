@@ -67,7 +67,7 @@ namespace Garrolor.Game
                 yield return endOfFrame;
             }
 
-            var clickArea = _behaviour.GetClickAreaForUpgrade(RealmUpgradeId.AddWallToOldGarrolor);
+            var clickArea = _behaviour.GetClickAreaForUpgrade(RealmUpgradeId.Walls);
 
             if (clickArea != null)
             {
