@@ -185,8 +185,20 @@ namespace Garrolor.GameServer
 
         private void Enqueue(string eventName, string dataJson, TimeSpan delay)
         {
-            var text = "{\"event\":\"" + eventName + "\",\"timestamp\":" + Now + ",\"data\":" + dataJson + "}";
-            _outbox.Writer.TryWrite(new KeyValuePair<DateTime, string>(DateTime.UtcNow + delay, text));
+            _outbox.Writer.TryWrite(new KeyValuePair<DateTime, string>(DateTime.UtcNow + delay, Envelope(eventName, dataJson)));
+        }
+
+        private static string Envelope(string eventName, string dataJson)
+        {
+            return "{\"event\":\"" + eventName + "\",\"timestamp\":" + Now + ",\"data\":" + dataJson + "}";
+        }
+
+        private Socket[] MainSockets()
+        {
+            lock (_sockets)
+            {
+                return _sockets.Where(s => s.IsMain).ToArray();
+            }
         }
 
         private async Task SendLoopAsync()
@@ -198,12 +210,7 @@ namespace Garrolor.GameServer
                 {
                     await Task.Delay(wait);
                 }
-                Socket[] sockets;
-                lock (_sockets)
-                {
-                    sockets = _sockets.Where(s => s.IsMain).ToArray();
-                }
-                foreach (var socket in sockets)
+                foreach (var socket in MainSockets())
                 {
                     await socket.SendAsync(item.Value);
                 }
@@ -223,14 +230,35 @@ namespace Garrolor.GameServer
             (_pending ?? (_pending = new List<KeyValuePair<string, string>>())).Add(new KeyValuePair<string, string>(eventName, dataJson));
         }
 
+        // Events raised while answering a request that are sent before its answer is written (the client has their
+        // change when the answer comes).
+        private List<KeyValuePair<string, string>> _leading;
+
+        internal void QueueBeforeAnswer(string eventName, string dataJson)
+        {
+            (_leading ?? (_leading = new List<KeyValuePair<string, string>>())).Add(new KeyValuePair<string, string>(eventName, dataJson));
+        }
+
+        private async Task SendBeforeAnswerAsync(List<KeyValuePair<string, string>> events)
+        {
+            foreach (var e in events ?? new List<KeyValuePair<string, string>>())
+            {
+                foreach (var socket in MainSockets())
+                {
+                    await socket.SendAsync(Envelope(e.Key, e.Value));
+                }
+            }
+        }
+
         // The envelope for one request: {"success":true,"timestamp":..,"data":..} or {"success":false,"timestamp":0,"message":..}.
-        private string Answer(string url, string jsonData, out List<KeyValuePair<string, string>> events)
+        private string Answer(string url, string jsonData, out List<KeyValuePair<string, string>> events, out List<KeyValuePair<string, string>> leading)
         {
             string body;
             string path = RequestPath(url);
             lock (_lock)
             {
                 _pending = null;
+                _leading = null;
                 _handlers.RequestUrl = url;
                 try
                 {
@@ -248,9 +276,12 @@ namespace Garrolor.GameServer
                     var message = e is ServerError ? e.Message : "error.server: " + e.Message;
                     body = "\"success\":false,\"timestamp\":0,\"message\":\"" + JsonHelpers.ToJsonString(message) + "\"";
                     _pending = null;
+                    _leading = null;
                 }
                 events = _pending;
+                leading = _leading;
                 _pending = null;
+                _leading = null;
             }
             return body;
         }
@@ -317,8 +348,9 @@ namespace Garrolor.GameServer
                     var form = await request.ReadFormAsync();
                     jsonData = form["jsonData"];
                 }
-                List<KeyValuePair<string, string>> events;
-                var body = Answer(path, jsonData, out events);
+                List<KeyValuePair<string, string>> events, leading;
+                var body = Answer(path, jsonData, out events, out leading);
+                await SendBeforeAnswerAsync(leading);
                 await WriteAsync(context, "application/json", "{" + body + "}");
                 await context.Response.CompleteAsync();
                 SendEvents(events);
@@ -352,8 +384,9 @@ namespace Garrolor.GameServer
                     var frame = JSON.Parse(text);
                     int requestId = JsonHelpers.DeserializeInt(frame["requestId"]);
                     var jsonData = frame["jsonData"];
-                    List<KeyValuePair<string, string>> events;
-                    var body = Answer(JsonHelpers.DeserializeString(frame["url"], string.Empty), jsonData != null ? jsonData.ToString() : null, out events);
+                    List<KeyValuePair<string, string>> events, leading;
+                    var body = Answer(JsonHelpers.DeserializeString(frame["url"], string.Empty), jsonData != null ? jsonData.ToString() : null, out events, out leading);
+                    await SendBeforeAnswerAsync(leading);
                     await socket.SendAsync("{\"requestId\":" + requestId + "," + body + "}");
                     SendEvents(events);
                 }

@@ -177,7 +177,7 @@ namespace Garrolor.GameServer
                 EndTask(_w.RealmUpgrades, task, TaskStatusId.Complete);
                 var realm = _w.Player.RealmInfo;
                 realm.Upgrades = SetLevel(realm.Upgrades, typeof(RealmUpgradeId), (int)task.Type, task.Level);
-                PushRealm();
+                PushRealm(true); // the new level before the answer, which ends the upgrade's task
                 return One(sb => JsonHelpers.Serialize(sb, task));
             });
         }
@@ -255,10 +255,12 @@ namespace Garrolor.GameServer
             }));
         }
 
-        private void PushRealm()
+        // beforeAnswer: sent before the request's answer, not after it.
+        private void PushRealm(bool beforeAnswer = false)
         {
             _w.Stamp(_w.Player);
-            _push("UsersRealmUpdated", Obj(sb => JsonHelpers.Serialize(sb, "users", false, new[] { _w.Player.RealmInfo })));
+            System.Action<string, string> push = beforeAnswer ? _host.QueueBeforeAnswer : _push;
+            push("UsersRealmUpdated", Obj(sb => JsonHelpers.Serialize(sb, "users", false, new[] { _w.Player.RealmInfo })));
         }
 
         // Tasks: a new one is InProgress with its whole time left; an ended one goes out once more and leaves the world.

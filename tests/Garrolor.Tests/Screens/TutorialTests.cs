@@ -375,11 +375,11 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void AnabiaIsPlayedFromItsStartThroughTheFarmsResourceTheEnemysBackupAndTheWatchtowerToTheEnemysAttack()
+        public void AnabiaIsPlayedFromItsStartThroughItsBoostedUpgradesAndTheEnemysAttackToItsKingdomsFallAndTheWorldFinish()
         {
-            // a palace of level 5, a farm of level 6 on its first resource, the player's watchtower of level 5 by the
-            // enemy's watchtower: UpgradePalace, SwitchFarmResource, CreateBackup, WeAreNotAlone, UpgradeWatchtower, then
-            // AttackWithEnemyOnTile
+            // a palace of level 5, walls of level 1, a farm of level 6 on its first resource, the player's watchtower of level 5
+            // by the enemy's watchtower, a player who has finished the first tutorial: UpgradePalace, SwitchFarmResource,
+            // CreateBackup, WeAreNotAlone, UpgradeWatchtower, UpgradeWalls, AttackWithEnemyOnTile, DefeatEnemyKingdom
             string world = WorldFile(w =>
             {
                 w["buildings"][0]["level"] = 5;
@@ -387,28 +387,31 @@ namespace Garrolor.Tests.Screens
                 ((JArray)w["buildings"]).Add(JObject.Parse("{'id': 10, 'position': {'x': 12, 'y': 12}, 'type': 'Watchtower', 'level': 5}"));
                 ((JArray)w["buildings"]).Add(JObject.Parse("{'id': 11, 'position': {'x': 15, 'y': 15}, 'type': 'Watchtower', 'level': 1}"));
                 w["groups"][1].Remove(); // the player's group off the watchtower's tile, where the enemy's route leads
+                w["users"][0]["state"] = "NotInWorld";
+                w["users"][0]["tutorialProgress"] = 1;
+                w["users"][0]["realmInfo"]["upgrades"] = JObject.Parse("{'Walls': 1}");
             });
             using (GameServerHost server = TestServer.Start(world))
             {
-                server.NewPlayer = true;
                 var map = EnterTutorialWorld<GameMapStateWithTutorialAnabia>(server, 3, typeof(UpgradePalaceTutorialScenario));
                 TileInfo palace = GameInfo.Instance.Map.CapitalTile;
                 TapPastHint();
                 TapPastHint();
 
-                // the palace's tile (its first tap selects the hero's group standing on it), then its menu's upgrade
+                // the palace's tile (its first tap selects the hero's group standing on it), then its menu's upgrade and the
+                // dialog's confirm through the hole
                 TestApp.RunUntil(() => _hints.Arrow.IsVisible);
                 TapTile(palace.Position);
                 TapTile(palace.Position);
                 TapHole();
                 TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
-                TileMenuTests.Tap(((BuildingInfoDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton);
+                TileMenuTests.Tap(Hole);
                 TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && palace.Building.Task is TileBuildingConstruction && TapWaiterShown);
 
-                // the boost the next hint asks for (the menu's boost button) ends the upgrade: the factory's next scenario
+                // the boost the next hint asks for (the menu's boost button through the hole) ends the upgrade: the factory's next scenario
                 TapPastHint();
-                TestApp.RunUntil(() => !TapWaiterShown);
-                TileMenuTests.Tap((GameMapState)_states.ActiveState, SubtileButtonId.Boost);
+                TestApp.RunUntil(() => !TapWaiterShown && _hints.Arrow.IsVisible);
+                TileMenuTests.Tap(Hole);
                 TestApp.RunUntil(() => Scenario() is SwitchFarmResourceTutorialScenario, 10);
                 Assert.Equal(6, (int)palace.Building.Level);
 
@@ -433,20 +436,39 @@ namespace Garrolor.Tests.Screens
                 Assert.Contains(GameInfo.Instance.TaskManager.Routes, r => r.Id > 0 && r.Group == enemy);
                 Assert.NotNull(map.GroupViewManager.GetView(enemy.Id));
 
-                // the watchtower's tile, its menu's upgrade through the hole, the dialog's confirm, then the boost the
-                // arrow points at: its new level ends the scenario (the factory reads the walls' level as another
-                // version's PalaceDefence, so it offers no UpgradeWalls and goes on to the enemy's attack)
+                // the watchtower's tile, its menu's upgrade and the dialog's confirm through the hole, then the boost the
+                // arrow points at through the hole: its new level ends the scenario
                 ITileBuilding tower = GameInfo.Instance.Map.GetValue(new TileId(12, 12)).Building;
                 TapPastHint();
                 TestApp.RunUntil(() => _hints.Arrow.IsVisible);
                 TapTile(tower.Position);
                 TapHole();
                 TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
-                TileMenuTests.Tap(((BuildingInfoDialogWithTutorial)_states.ActiveState).ContentManager.GetComponent<BuildingInfoDialogBehaviour>().ConfirmButton);
+                TileMenuTests.Tap(Hole);
                 TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && tower.Task is TileBuildingConstruction && _hints.Arrow.IsVisible);
-                TileMenuTests.Tap((GameMapState)_states.ActiveState, SubtileButtonId.Boost);
-                TestApp.RunUntil(() => Scenario() is AttackWithEnemyOnTileTutorialScenario, 10);
+                TileMenuTests.Tap(Hole);
+                TestApp.RunUntil(() => Scenario() is UpgradeWallsTutorialScenario && TapWaiterShown, 10);
                 Assert.Equal(6, (int)tower.Level);
+
+                // the palace's tile (the hero's group first), its menu's realm upgrades, the walls' row and the detail's confirm
+                // through the hole, then the boost through the hole: the walls' new level gives the enemy's attack
+                TapPastHint();
+                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+                TapTile(palace.Position);
+                TapTile(palace.Position);
+                TapHole();
+                TestApp.RunUntil(() => _states.ActiveState is RealmUpgradesStateWithTutorial && _states.ActiveState.IsActive);
+                var walls = ((RealmUpgradesStateWithTutorial)_states.ActiveState).ContentManager.GetComponent<RealmUpgradesBehaviour>().GetClickAreaForUpgrade(RealmUpgradeId.Walls);
+                walls.onClick.AddListener(walls.GetComponentInParent<RealmUpgradeContentElementBehaviour>().OnClicked); // the scene's wiring
+                TileMenuTests.Tap(Hole);
+                TestApp.RunUntil(() => _states.ActiveState is RealmInfoDialogStateWithTutorial && _states.ActiveState.IsActive);
+                var detail = ((RealmInfoDialogStateWithTutorial)_states.ActiveState).ContentManager.GetComponent<RealmInfoDialogBehaviour>();
+                detail.ConfirmButton.onClick.AddListener(detail.OnUpgradeButtonClicked);
+                TileMenuTests.Tap(Hole);
+                TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && palace.Building.Task is RealmUpgrade && _hints.Arrow.IsVisible, 10);
+                TileMenuTests.Tap(Hole);
+                TestApp.RunUntil(() => Scenario() is AttackWithEnemyOnTileTutorialScenario, 10);
+                Assert.Equal(2, GameInfo.Instance.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Walls));
 
                 // the enemy's arrival, then its battle against the realm's tile, its end and its removal, pushed as the
                 // server would: the scenario ends with it
@@ -455,7 +477,24 @@ namespace Garrolor.Tests.Screens
                 UnitBattle attack = (UnitBattle)enemy.Task;
                 Views.MapViewTests.PushBattleEnd(server, attack, "DefenderWon", enemy, "Complete");
                 Views.MapViewTests.PushTaskRemoved(server, "BattlesAddedOrUpdated", attack, enemy, "Complete");
-                TestApp.RunUntil(() => Scenario() != null && !(Scenario() is AttackWithEnemyOnTileTutorialScenario), 10);
+
+                // DefeatEnemyKingdom: the King's order; the enemy's palace removed, then its tile nobody's in an event of its own,
+                // as the server sends them; the King's last words finish the world: its dialog, then the world list
+                TestApp.RunUntil(() => Scenario() is DefeatEnemyKingdomTutorialScenario && TapWaiterShown, 10);
+                TapPastHint();
+                TileInfo enemyCapital = GameInfo.Instance.Map.GetValue(new TileId(16, 15));
+                server.Push("TileBuildingsRemoved", "{\"buildings\":[" + enemyCapital.Building.Id + "]}");
+                TestApp.RunUntil(() => enemyCapital.Building == null);
+                var json = new System.Text.StringBuilder("{");
+                Garrolor.Game.Serialization.JsonHelpers.Serialize(json, "tiles", false, new[] { new TileInfoData { Id = enemyCapital.Id, Version = enemyCapital.Version + 1,
+                    Position = enemyCapital.Position, Type = enemyCapital.Type } });
+                server.Push("TilesUpdated", json.Append("}").ToString());
+                TestApp.RunUntil(() => TapWaiterShown && CharacterText == "tutorial.scenario.third.king_say_goodbye", 10);
+                TapPastHint();
+                TestApp.RunUntil(() => _states.ActiveState is WorldFinishDialogState && _states.ActiveState.IsActive, 10);
+                ((WorldFinishDialogState)_states.ActiveState).ContentManager.GetComponent<WorldFinishDialogBehaviour>().OnContinueClicked();
+                TestApp.RunUntil(() => _states.ActiveState is MainMenuState menu && menu.SubstateManager.ActiveState is GarrolorWorldSelectionSubstate, 20);
+                Assert.Equal(2, GameInfo.GlobalPlayer.TutorialProgress);
             }
         }
     }
