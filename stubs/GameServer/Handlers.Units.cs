@@ -170,9 +170,8 @@ namespace Garrolor.GameServer
             On("/game/battle/remove", a =>
             {
                 // the attacker calls a battle off during its preparation only (its version is when it began)
-                long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 var battles = (JsonHelpers.DeserializeIntArray(a["ids"]) ?? new int[0]).Select(id => World.Find(_w.Battles, id, "error.task_not_found"));
-                if (battles.Any(b => b.UserId != _w.PlayerId || now - b.Version >= b.PreparationTime))
+                if (battles.Any(b => b.UserId != _w.PlayerId || Now - b.Version >= b.PreparationTime))
                 {
                     throw new ServerError("error.battle_started");
                 }
