@@ -374,6 +374,21 @@ namespace Garrolor.Tests.Screens
             server.Push("TileBuildingsAddedOrUpdated", json.Append("}").ToString());
         }
 
+        // The building the scenario asks to upgrade: its tile tapped (a group standing on it takes the first of the taps),
+        // then through the mask's hole the tile menu's upgrade and the dialog's confirm; back on the map with its upgrade under way.
+        private static void UpgradeThroughTheHints(ITileBuilding building, int taps)
+        {
+            TestApp.RunUntil(() => _hints.Arrow.IsVisible);
+            for (int tap = 0; tap < taps; tap++)
+            {
+                TapTile(building.Position);
+            }
+            TapHole();
+            TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
+            TileMenuTests.Tap(Hole);
+            TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && building.Task is TileBuildingConstruction);
+        }
+
         [Fact]
         public void AnabiaIsPlayedFromItsStartThroughItsBoostedUpgradesAndTheEnemysAttackToItsKingdomsFallAndTheWorldFinish()
         {
@@ -398,15 +413,9 @@ namespace Garrolor.Tests.Screens
                 TapPastHint();
                 TapPastHint();
 
-                // the palace's tile (its first tap selects the hero's group standing on it), then its menu's upgrade and the
-                // dialog's confirm through the hole
-                TestApp.RunUntil(() => _hints.Arrow.IsVisible);
-                TapTile(palace.Position);
-                TapTile(palace.Position);
-                TapHole();
-                TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
-                TileMenuTests.Tap(Hole);
-                TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && palace.Building.Task is TileBuildingConstruction && TapWaiterShown);
+                // the palace's upgrade (its tile's first tap selects the hero's group standing on it)
+                UpgradeThroughTheHints(palace.Building, 2);
+                TestApp.RunUntil(() => TapWaiterShown);
 
                 // the boost the next hint asks for (the menu's boost button through the hole) ends the upgrade: the factory's next scenario
                 TapPastHint();
@@ -440,12 +449,8 @@ namespace Garrolor.Tests.Screens
                 // arrow points at through the hole: its new level ends the scenario
                 ITileBuilding tower = GameInfo.Instance.Map.GetValue(new TileId(12, 12)).Building;
                 TapPastHint();
+                UpgradeThroughTheHints(tower, 1);
                 TestApp.RunUntil(() => _hints.Arrow.IsVisible);
-                TapTile(tower.Position);
-                TapHole();
-                TestApp.RunUntil(() => _states.ActiveState is BuildingInfoDialogWithTutorial && _states.ActiveState.IsActive);
-                TileMenuTests.Tap(Hole);
-                TestApp.RunUntil(() => _states.ActiveState is GameMapStateWithTutorialAnabia && tower.Task is TileBuildingConstruction && _hints.Arrow.IsVisible);
                 TileMenuTests.Tap(Hole);
                 TestApp.RunUntil(() => Scenario() is UpgradeWallsTutorialScenario && TapWaiterShown, 10);
                 Assert.Equal(6, (int)tower.Level);
