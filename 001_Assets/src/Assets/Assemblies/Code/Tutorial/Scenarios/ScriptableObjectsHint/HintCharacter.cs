@@ -101,7 +101,7 @@ namespace Garrolor.Game
         {
             SetupImage(characterId);
             SetupText(text);
-            if(_currentState == ContainerStateId.Closed)
+            if(_currentState == ContainerStateId.Closed || _currentState == ContainerStateId.Closing)
                 yield return PlayShowAnimation(withBackground); 
         }
         private void SetupImage(HintCharacterId characterId)
