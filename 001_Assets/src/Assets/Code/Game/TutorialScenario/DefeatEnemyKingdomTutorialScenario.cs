@@ -64,7 +64,7 @@ namespace Garrolor.Game {
 		}
 
 		void OnTileChanged(object sender, RemoteObjectEventArgs<TileInfo> e) {
-			if(e.Object.Id == _enemyCapitalTile.Id && e.Object.Building == null) {
+			if(_enemyCapitalTile != null && e.Object.Id == _enemyCapitalTile.Id && e.Object.Building == null) {
 				_analyticsGameEvents.LogTutorialScreenToGoogleAnalytics("Tutorial_world_2_free_2");
 				_gameInfo.Map.ObjectChanged -= OnTileChanged;
 				StartCoroutine(WaitForMapStateActiveAndFinish());
