@@ -60,6 +60,10 @@ namespace Garrolor.Game {
 				return switchResource;
 			}
 			
+			if(closestTile.UserId == _gameInfo.Player.Id) {
+				return null;
+			}
+			
 			enemy = SelectGroup(closestTile.UserId, group => !group.IsInGarrison && group.Position != enemyCapital.Position);
 			if(enemy == null) {
 				var rukArray = new UnitArray(new[] { new UnitTypeCountPair(UnitTypeId.Warrior, 10), new UnitTypeCountPair(UnitTypeId.Archer, 20) });
