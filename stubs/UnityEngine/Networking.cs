@@ -42,6 +42,7 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; private set; }
         public string error { get; private set; }
         public bool isError => error != null;
+        public long responseCode { get; private set; }
         public bool isDone { get { return _task != null && _task.IsCompleted; } }
         public float downloadProgress { get { return isDone ? 1f : 0f; } }
         public ulong downloadedBytes { get { return (ulong)(downloadHandler.data != null ? downloadHandler.data.Length : 0); } }
@@ -60,6 +61,7 @@ namespace UnityEngine.Networking
                 {
                     byte[] data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                     downloadHandler.data = data;
+                    responseCode = (long)response.StatusCode;
                     if ((int)response.StatusCode >= 400)
                     {
                         error = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;

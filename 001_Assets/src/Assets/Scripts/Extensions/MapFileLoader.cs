@@ -108,8 +108,11 @@ namespace Garrolor.Game
             else if (!IsInCache(_hash))
             {
                 yield return DownloadFile();
-                RemoveOldFiles();
-                SaveToCache();
+                if (!_loader.isError && _loader.responseCode < 400)
+                {
+                    RemoveOldFiles();
+                    SaveToCache();
+                }
                 yield return DeserializeFromMemory(gameInfo);
             }
             else
