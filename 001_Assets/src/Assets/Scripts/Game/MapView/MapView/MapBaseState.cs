@@ -332,6 +332,7 @@ namespace Garrolor.Game
                         MessageCommands = _gameCommands.Messages
                     });
 
+                    sharedUiBehaviour.ButtonClickEvent -= OnButtonClick;
                     sharedUiBehaviour.ButtonClickEvent += OnButtonClick;
                 }
 
