@@ -406,7 +406,10 @@ namespace Garrolor.Game
 
 		private void OnUserInfoAddedOrUpdated(object sender, RemoteObjectEventArgs<IUserInfo> e)
 		{
-			UpdateUserView(e.Object);
+			if (e.Object.Id == _pushParams.UserInfo.Id)
+			{
+				UpdateUserView(e.Object);
+			}
 		}
 
 		private void OnDiplomacyOffersObjectRemoved(object sender, RemoteObjectEventArgs<IDiplomacyOffer> e)
