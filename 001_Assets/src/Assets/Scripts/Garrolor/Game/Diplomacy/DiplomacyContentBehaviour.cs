@@ -211,6 +211,7 @@ namespace Garrolor.Game
             SetOnClickListenerToButton(_cancelOfferButton, OnCancelOfferClicked);
             SetOnClickListenerToButton(_visitCapitalButton, OnVisitCapitalClicked);
             SetOnClickListenerToButton(_openChatButton, OnOpenChatClicked);
+            SetOnClickListenerToButton(_infoButton, OnInfoClicked);
         }
 
         void OnDestroy()
