@@ -89,7 +89,7 @@ namespace Garrolor.Game
 			BattleStatId[] unitStats = gameRules.GetRealmUpgradeBattleStats(realmId);
 			int iterationCount = Mathf.Max(_characteristics.Length, unitStats.Length);
 
-			for (int i = 0, j = 0; i < iterationCount && j < _characteristics.Length; i++)
+			for (int i = 0, j = 0; i < iterationCount && i < _characteristics.Length; i++)
 			{
 				CharacteristicView charView = _characteristics[i];
 
