@@ -18,6 +18,7 @@ namespace Garrolor.Game
         private float _progress = 0f;
         private StateQueueManager _stateQueueManager;
         private IAsyncOperation _worldLoginOp;
+        private bool _loadFailed;
 
         public GarrolorLoginSubstate()
             : base()
@@ -108,6 +109,7 @@ namespace Garrolor.Game
         private IEnumerator Load()
         {
             _worldLoginOp = null;
+            _loadFailed = false;
             _progress = 0.1f;
 
             if (_pushParams != null && !string.IsNullOrEmpty(_pushParams.ServerUrl))
@@ -123,9 +125,18 @@ namespace Garrolor.Game
             if (request.IsCompletedSuccessfully)
             {
                 yield return LoadGameResources(0.1f, 0.5f, request.Result);
+                if (_loadFailed)
+                {
+                    yield break;
+                }
 
                 var loadResourcesOp = _gameResources.LoadAndInitSharedResources();
                 yield return loadResourcesOp.WaitHandle;
+                if (!loadResourcesOp.IsCompletedSuccessfully)
+                {
+                    ReportError(loadResourcesOp, RetryLoginMain);
+                    yield break;
+                }
 
 
                 yield return ProcessMainLogin(request.Result);
@@ -202,6 +213,10 @@ namespace Garrolor.Game
                 {
                     _worldLoginOp = _gameCommands.LoadGameData(LoadGameData(0.5f, 0.75f, request.Result));
                     yield return _worldLoginOp.WaitHandle;
+                    if (_loadFailed)
+                    {
+                        yield break;
+                    }
 
                     if (_worldLoginOp.IsCompletedSuccessfully)
                     {
@@ -349,6 +364,7 @@ namespace Garrolor.Game
             yield return manifestRequest.WaitHandle;
             if (!manifestRequest.IsCompletedSuccessfully || manifestRequest.Result.Objects.Length == 0)
             {
+                _loadFailed = true;
                 ReportError(manifestRequest, RetryLoginMain);
                 yield break;
             }
@@ -383,6 +399,7 @@ namespace Garrolor.Game
 
             if (!loadOp.IsCompletedSuccessfully)
             {
+                _loadFailed = true;
                 ReportError(loadOp.FailedItem.Operation, RetryLoginMain);
             }
             if (!isInCache)
@@ -401,6 +418,10 @@ namespace Garrolor.Game
             float mapStart = resourcesEnd;
 
             yield return LoadGameResources(progressStartValue, resourcesEnd);
+            if (_loadFailed)
+            {
+                yield break;
+            }
             yield return LoadTileMap(mapStart, progressEndValue, loginInfo);
             yield return LoadHints();
             yield return LoadStoreData();
@@ -508,6 +529,13 @@ namespace Garrolor.Game
                 {
                     _progress = Mathf.Lerp(progressStartValue, progressEndValue, loadOp.Progress);
                     yield return null;
+                }
+
+                if (!loadOp.IsCompletedSuccessfully)
+                {
+                    _loadFailed = true;
+                    ReportError(loadOp, RetryLoginMain);
+                    yield break;
                 }
 
                 _progress = progressEndValue;
