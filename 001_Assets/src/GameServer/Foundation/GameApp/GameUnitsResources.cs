@@ -89,6 +89,10 @@ namespace Garrolor.Game
         private GameUnitResourceData GetGameUnitResourceData(UnitTypeId type, int level)
         {
             var data = GetGameUnitResourceDataArray(type);
+            if (type == UnitTypeId.Bandit || type == UnitTypeId.Spy)
+            {
+                return data[0];
+            }
             return data[level - 1];
         }
         private GameUnitResourceData[] GetGameUnitResourceDataArray(UnitTypeId type)
