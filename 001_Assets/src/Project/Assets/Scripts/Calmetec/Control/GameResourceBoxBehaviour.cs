@@ -52,8 +52,8 @@ namespace Garrolor.Game
 
         private void Reset()
         {
-            _intractableBox = FindGameObjectByName("IntractableBox");
-            _notIntractableBox = FindGameObjectByName("NotIntractableBox");
+            _intractableBox = FindGameObjectByName("intractablebox");
+            _notIntractableBox = FindGameObjectByName("notintractablebox");
             _animator = GetComponentInChildren<Animator>();
             _collider = GetComponentInChildren<Collider>();
         }
