@@ -53,13 +53,13 @@ namespace Garrolor.Game
         public void Search()
         {
             bool needSearch = !string.IsNullOrEmpty(_xInput.text) && !string.IsNullOrEmpty(_yInput.text);
-            bool correctValue = !_xInput.text.Contains(".") && !_yInput.text.Contains(".");
+            int x = 0;
+            int y = 0;
+            bool correctValue = !_xInput.text.Contains(".") && !_yInput.text.Contains(".")
+                && (!needSearch || (int.TryParse(_xInput.text, out x) && int.TryParse(_yInput.text, out y)));
 
             if (needSearch && correctValue)
             {
-                int x = Convert.ToInt32(_xInput.text);
-                int y = Convert.ToInt32(_yInput.text);
-
                 if (_searchEvent != null)
                 {
                     SearchTileId = new TileId(x, y);
