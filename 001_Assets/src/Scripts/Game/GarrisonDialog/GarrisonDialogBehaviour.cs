@@ -303,6 +303,12 @@ namespace Garrolor.Game
 			var count = (typeId.IsHero) ? 1 : fromUnits[typeId];
 			
 			if (count <= 1) {
+				if (typeId.IsHero && toUnits.ContainsKey(typeId)) {
+					var heroId = toUnits[typeId];
+					toUnits[typeId] = fromUnits[typeId];
+					fromUnits[typeId] = heroId;
+					return;
+				}
 				if (typeId.IsHero && toUnits.Count > 0) {
 					var firstToUnit = toUnits.First();
 					if (firstToUnit.Key.IsHero)
