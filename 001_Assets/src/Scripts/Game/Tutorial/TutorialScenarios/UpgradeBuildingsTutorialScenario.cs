@@ -20,6 +20,7 @@ namespace Garrolor.Game
     private int _targetLevel;
 
     private string _currentAnalyticClickButtonScreen;
+    private SubtileButtonId _currentButtonId;
 
     public TileId TargetTilePosition {
       get {
@@ -102,7 +103,7 @@ namespace Garrolor.Game
 
     private void OnHoleAreaClicked(object sender, System.EventArgs e)
     {
-      var upgradeButton = _helpTools.GameUi.SubtileView.GetButton(SubtileButtonId.Upgrade);
+      var upgradeButton = _helpTools.GameUi.SubtileView.GetButton(_currentButtonId);
       if (upgradeButton.interactable) {
         _hints.Mask.HoleAreaClicked -= OnHoleAreaClicked;
 
@@ -153,6 +154,7 @@ namespace Garrolor.Game
     protected IEnumerator ShowArrowOnButton(SubtileButtonId buttonId, string analyticClickButtonScreen = "")
     {
       _currentAnalyticClickButtonScreen = analyticClickButtonScreen;
+      _currentButtonId = buttonId;
       _hints.TapWaiter.Show();
 
       for (var i = 0; i < 5; i++) {
