@@ -124,7 +124,8 @@ namespace Garrolor.Game
 
         private void OnRealmStatsSynced(object sender, EventArgs e)
         {
-            UpdateDialog();
+            if (_stateBehaviour != null)
+                UpdateDialog();
         }
 
         private void UpdateDialog()
