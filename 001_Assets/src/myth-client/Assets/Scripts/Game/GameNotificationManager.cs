@@ -26,6 +26,7 @@ namespace Garrolor.Game
     private bool _isInitialized;
     private bool _isCurrentNotificationDependsOnState;
     private bool _isSystemMessage;
+    private bool _isClosing;
     private float _closeNotificationStartTime;
     private float _closeNotificationAfterNTime;
 
@@ -312,6 +313,10 @@ namespace Garrolor.Game
 
     private void DequeueNotification()
     {
+      if (_isClosing)
+      {
+        return;
+      }
       if (!_needCloseNotificationAfterNTime && _systemNotifications.Count > 0)
       {
         _isSystemMessage = true;
@@ -327,6 +332,7 @@ namespace Garrolor.Game
     private void CloseNotification()
     {
       _needCloseNotificationAfterNTime = false;
+      _isClosing = true;
       StartCoroutine(CloseNotificationAnimation());
     }
 
@@ -338,6 +344,7 @@ namespace Garrolor.Game
     private IEnumerator CloseNotificationAnimation()
     {
       yield return _view.HideAnimation();
+      _isClosing = false;
       _lastNotificationArgs = null;
       DequeueNotification();
     }
