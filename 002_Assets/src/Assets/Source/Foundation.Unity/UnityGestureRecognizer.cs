@@ -371,7 +371,8 @@ namespace PrineFen.Foundation.Unity
         
         private void Resume()
         {
-            OnUpdate(true);
+            if (_state == GestureRecognizerStateId.PossibleToBegin)
+                OnUpdate(true);
         }
     }
 }
