@@ -135,7 +135,7 @@ namespace PrineFen.Foundation.Unity
             }
             foreach (IUnityScene scene in _scenes)
             {
-                if (System.Array.IndexOf(scene.Content, go) >= 0)
+                if (scene.Content != null && System.Array.IndexOf(scene.Content, go) >= 0)
                 {
                     view.Owner = scene.Owner;
                 }
