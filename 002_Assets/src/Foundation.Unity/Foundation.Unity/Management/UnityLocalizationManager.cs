@@ -10,7 +10,7 @@ namespace PrineFen.Foundation.Unity
     internal class UnityLocalizationManager : UnityServiceManager, ILocalizationManager, ITextProvider
     {
         private CultureInfo _culture = CultureInfo.InvariantCulture;
-        private Dictionary<string, string> _textData = new Dictionary<string, string>(256);
+        private Dictionary<string, string> _textData = new Dictionary<string, string>(256, StringComparer.OrdinalIgnoreCase);
         private StringBuilder _tmpString = new StringBuilder(256);
         private IConsole _console;
         private string _assetsFolderPath;
