@@ -27,12 +27,13 @@ namespace PrineFen.Foundation.Unity
             {
                 lock (_actions)
                 {
-                    foreach (var action in _actions)
+                    var pending = _actions.ToArray();
+                    _actions.Clear();
+
+                    foreach (var action in pending)
                     {
                         ExecuteAction(action);
                     }
-
-                    _actions.Clear();
                 }
             }
             else
