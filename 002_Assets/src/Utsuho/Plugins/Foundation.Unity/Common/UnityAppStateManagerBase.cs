@@ -53,7 +53,7 @@ namespace PrineFen.Foundation.Unity
 
         private void OnDisable()
         {
-            if (isActiveAndEnabled)
+            if (_states.Count > 0)
             {
                 DeactivateTopState();
             }
@@ -228,7 +228,6 @@ namespace PrineFen.Foundation.Unity
                         else
                         {
                             op.Operation = PdaStackOperationId.Push;
-                            _stackOperations.Clear();
                             _stackOperations.Add(op);
                         }
                     }
