@@ -629,8 +629,8 @@ namespace Garrolor.Game {
         }
 
         void UpdateTileBuilding(BattleArmyState state) {
-            var id = state.TileBuildingId;
-            var health = state.TileBuildingHealth;
+            var id = state?.TileBuildingId ?? 0;
+            var health = state?.TileBuildingHealth ?? 0;
             var gridMapRect = _unitAutoBattle.Battlefield.GridRect;
             var width = 3f;
             var height = 4f;
