@@ -177,8 +177,8 @@ namespace Garrolor.Game {
             var rules = _gameInfo.Rules;
             var state = _unitAutoBattle.State;
             var army = _army.IsAttacker ? state.ArmyState : state.TargetArmyState;
-            var initialHeroes = army.InitialHeroes;
-            var initialUnits = army.InitialUnits;
+            var initialHeroes = army?.InitialHeroes;
+            var initialUnits = army?.InitialUnits;
             var position = new Rect();
 
             if (_heroes != null) {
