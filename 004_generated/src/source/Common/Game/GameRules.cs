@@ -249,7 +249,7 @@ namespace Garrolor.Game
 			buildingLevel = -1;
 			incomeSchema = -1;
 
-			for (int i = 1; i != GameConstants.GetMaxBuildingLevel(buildingType); i++) {
+			for (int i = 1; i <= GameConstants.GetMaxBuildingLevel(buildingType); i++) {
 				var buildingEstimations = this.GetBuildingEstimations(buildingType, i);
 				var income = buildingEstimations.Income;
 				for (int j = 0; j < income.Length; j++) {
@@ -519,7 +519,7 @@ namespace Garrolor.Game
 
 		public UpgradeCosts GetUnitUpgradeCosts( UnitTypeId unitType, int level = 0 ) {
 			var typeEstimation = this._unitEstimations.TypeEstimations[(int)unitType];
-			return typeEstimation != null && typeEstimation.UpgradeEstimations != null ? typeEstimation.UpgradeEstimations[level - 1] : this._defaultCosts;
+			return typeEstimation != null && typeEstimation.UpgradeEstimations != null ? typeEstimation.UpgradeEstimations[Math.Max(0, level - 1)] : this._defaultCosts;
 		}
 
 		public bool IsUnitEnabledForPlayer( UnitTypeId unitType ) {
@@ -764,7 +764,7 @@ namespace Garrolor.Game
 				return new BuildingStat[0];
 			}
 
-			var stats		= this._buildingLevelStats[(int)buildingId].GetBuildingStatsForLevel(level);
+			var stats		= (BuildingStat[])this._buildingLevelStats[(int)buildingId].GetBuildingStatsForLevel(level).Clone();
 			var multiplier	= this.GetBuildingIncomeMultiplayer(realmInfo, buildingId);
 
 			for (var i = 0; i < stats.Length; ++i) {
