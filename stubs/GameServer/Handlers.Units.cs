@@ -333,7 +333,7 @@ namespace Garrolor.GameServer
             {
                 UserId = group.UserId, TargetUserId = targetGroup != null ? targetGroup.UserId : targetTile.UserId,
                 OtherGroupIds = new int[0], OtherBuildingIds = new int[0], PreparationTime = anyGroup ? 0 : 5,
-                State = new BattleState { Seed = targetTile.Seed | 1, ArmyState = ArmyState(group), TargetArmyState = ArmyState(targetGroup) }, // JsonHelpers writes "{,..." for seed 0
+                State = new BattleState { Seed = targetTile.Seed, ArmyState = ArmyState(group), TargetArmyState = ArmyState(targetGroup) },
             };
             var task = NewTask(_w.Battles, battle, group.Position, 60);
             task.Status = status;

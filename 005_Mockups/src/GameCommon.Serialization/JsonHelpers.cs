@@ -1072,7 +1072,7 @@ namespace Garrolor.Game.Serialization
 		public static void Serialize(System.Text.StringBuilder text, BattleState data)
 		{
 			text.Append('{');
-			Serialize(text, "seed", false, data.Seed, 0);
+			Serialize(text, "seed", false, data.Seed);
 			Serialize(text, "armyState", true, data.ArmyState);
 			Serialize(text, "targetArmyState", true, data.TargetArmyState);
 			Serialize(text, "wallState", true, data.WallState);
