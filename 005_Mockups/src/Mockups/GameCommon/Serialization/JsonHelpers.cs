@@ -379,7 +379,7 @@ namespace Garrolor.Game.Serialization
         public static float DeserializeFloat(JSONNode node, float defaultValue = 0.0f)
         {
             float value;
-            return IsValidNode(node) && float.TryParse(node.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out value)
+            return IsValidNode(node) && float.TryParse(node.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value)
                 ? value
                 : defaultValue;
         }
