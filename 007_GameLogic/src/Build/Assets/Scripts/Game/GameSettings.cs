@@ -297,6 +297,7 @@ namespace Garrolor.Game
 
             // extra options
             _userSettings.GetValue(_notTheFirstAppLaunchValueName, out _isNotTheFirstAppLaunch);
+            _userSettings.GetValue(_cameraRotationValueName, out _cameraRotationEnabled);
         }
 
         #region Helpers
