@@ -13,6 +13,7 @@ namespace Garrolor.Game
 		private EventHandler<WorldFinishedEventArgs> _worldFinishedReceived;
 		private EventHandler<DisconnectFromServerEventArgs> _disconectReceived;
 		private EventHandler<BonusChestCollectedEventArgs> _bonusChestCollected;
+		private int _nextSystemMessageId = -1;
 
 		public void Initialize(GameInfo gameInfo)
 		{
@@ -97,6 +98,10 @@ namespace Garrolor.Game
 
 		public void TileRoadsAddedOrUpdated(TileRoadsConstructionData[] roads, TileInfoData[] tiles, long timestamp)
 		{
+			if (tiles != null)
+			{
+				_gameInfo.Map.AddOrUpdate(tiles, timestamp);
+			}
 			if (roads != null)
 			{
 				_gameInfo.TaskManager.TileRoadTasks.AddOrUpdate(roads, timestamp);
@@ -123,7 +128,7 @@ namespace Garrolor.Game
 		{
 			if (messages != null)
 			{
-				int id = -1;
+				int id = _nextSystemMessageId;
 				foreach (MessageInfoData data in messages)
 				{
 					if (data.SenderUserId == 0 && data.Id == 0)
@@ -132,6 +137,7 @@ namespace Garrolor.Game
 						data.Version = 1;
 					}
 				}
+				_nextSystemMessageId = id;
 				_gameInfo.NotificationManager.Messages.AddOrUpdate(messages, timestamp);
 			}
 		}
