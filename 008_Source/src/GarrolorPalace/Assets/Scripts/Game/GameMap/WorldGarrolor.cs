@@ -36,6 +36,11 @@ namespace Garrolor.Game
         protected override void Dispose(bool disposing)
         {
             ReleaseBasement();
+            if (_capitalFrame != null)
+            {
+                _capitalFrame.Dispose();
+                _capitalFrame = null;
+            }
             base.Dispose(disposing);
         }
 
