@@ -194,6 +194,12 @@ namespace Garrolor.Game
 				_ridge = null;
 			}
 
+			if( _roads != null )
+			{
+				_roads.Dispose();
+				_roads = null;
+			}
+
 			base.Dispose( disposing );
 		}
 
@@ -621,7 +627,7 @@ namespace Garrolor.Game
 				var n = ( level - 7 ) * 2;
 				for( int i = 0; i < n; i++ )
 				{
-					map[random.Next( 6 )] = 2;
+					map[random.Next( 6 )] = 3;
 				}
 			}
 			else
