@@ -230,6 +230,10 @@ namespace Garrolor.Game
 
         private void ResetTextFrame(int time)
         {
+            if (_estimatedTimeFrame == null || _bigWaypoints.Count == 0)
+            {
+                return;
+            }
             _estimatedTimeFrame.Anchor = _bigWaypoints[_bigWaypoints.Count - 1].ResourceObject.RootTransform;
             _estimatedTimeFrame.Visible = _isPreview;
             _estimatedTimeFrame?.SetText(MessageHelpers.GetLocalizedTimeSpan(TimeSpan.FromSeconds(time)));
@@ -360,7 +364,7 @@ namespace Garrolor.Game
             {
                 if (_unitRoute.PathLeft.Length > 1)
                 {
-                    while (_bigWaypoints.Count != _unitRoute.PathLeft.Length)
+                    while (_bigWaypoints.Count > _unitRoute.PathLeft.Length)
                     {
                         //Releasing small waypoints between two big points
                         if (_bigWaypoints.Count > 1)
@@ -429,6 +433,10 @@ namespace Garrolor.Game
                                                       _bigWaypoints[bigWaypointIndex + 1]) - 1;
                         for (var i = smallWaypintIndex; i < smallWaypintIndex + smallWaypointsCount; i++)
                         {
+                            if (i >= _smallWaypoints.Count)
+                            {
+                                yield break;
+                            }
                             oldMaterial = _smallWaypoints[i].DefaultMaterial;
                             _smallWaypoints[i].MeshRenderer.material = GetMaterialForWaypoint(false, true);
 
