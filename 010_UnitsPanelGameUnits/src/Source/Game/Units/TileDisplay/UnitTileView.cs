@@ -561,13 +561,13 @@ namespace Garrolor.Game
                 unitType = unitInfo.UnitType;
 
                 IUserInfo user;
-                if (unitInfo.Group.Id == _gameInfo.Player.Id)
+                if (unitInfo.Group.UserId == _gameInfo.Player.Id)
                 {
                     user = _gameInfo.Player;
                 }
                 else
                 {
-                    _gameInfo.Users.TryGetValue(unitInfo.Group.Id, out user);
+                    _gameInfo.Users.TryGetValue(unitInfo.Group.UserId, out user);
                 }
                 int level = (user != null) ? user.Realm.GetUnitTypeLevel(unitType) : 1;
                 resourceId = _gameResources.GetUnitTypeId(unitType, level, false);
