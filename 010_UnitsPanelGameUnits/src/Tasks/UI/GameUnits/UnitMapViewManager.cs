@@ -198,6 +198,7 @@ namespace Garrolor.Game
                     (view as UnitGroupView).SetSelection(true);
                 _selectedGroupId = value;
                 UpdateView();
+                UpdateRoutView();
             }
         }
 
