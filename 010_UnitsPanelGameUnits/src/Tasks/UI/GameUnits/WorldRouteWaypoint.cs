@@ -75,6 +75,11 @@ namespace Garrolor.Game
                     neighbourSide = turn;
                     break;
                 case WaypointType.Last:
+                    if (_tileIndex == 0)
+                    {
+                        resourceType = _gameResources.GetWorldMapRouteTypeId(0);
+                        break;
+                    }
                     backTile = _route[_tileIndex - 1].Position;
                     Int32 backSide_ = TileHelpers.GetTileNeighborSideId(tile, backTile);
 
@@ -108,11 +113,11 @@ namespace Garrolor.Game
 
         private WaypointType GetWaypointType()
         {
-            if (_route.CurrentWaypointIndex == _tileIndex)
-                return WaypointType.First;
-            
             if (_route.Count - 1 == _tileIndex)
                 return WaypointType.Last;
+
+            if (_route.CurrentWaypointIndex == _tileIndex)
+                return WaypointType.First;
 
             return WaypointType.Middle;
         }
