@@ -72,9 +72,14 @@ namespace Garrolor.Game
                 {
                     lock (_readyQueue)
                     {
-                        if (_readyQueue.Peek() == args)
+                        if (_readyQueue.Contains(args))
                         {
-                            _readyQueue.Dequeue();
+                            for (var i = _readyQueue.Count; i > 0; i--)
+                            {
+                                var item = _readyQueue.Dequeue();
+                                if (item != args)
+                                    _readyQueue.Enqueue(item);
+                            }
                             yield break;
                         }
                     }
