@@ -334,11 +334,14 @@ namespace Garrolor.Game
 
         private void OnCloseInternal(object sender, CloseEventArgs e)
         {
-            _requests.Clear();            
-            _socket = null;
-
             UnityUtility.RunOnMainThread(() =>
             {
+                if (_socket == sender)
+                {
+                    _requests.Clear();
+                    _socket = null;
+                }
+
                 var s = sender as WebSocket;
                 if (s != null)
                 {
