@@ -28,7 +28,7 @@ namespace Garrolor.Game {
 			var enemy = default(UnitGroup);
 			if(_gameInfo.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Walls) == 2) {
 				if(closestTile.UserId != _gameInfo.Player.Id) {
-					enemy = SelectGroup(closestTile.UserId, group => !group.IsInGarrison && group.Position != enemyCapital.Position);
+					enemy = SelectGroup(closestTile.UserId, group => !group.IsInGarrison && (enemyCapital == null || group.Position != enemyCapital.Position));
 				}
 				
 				if(enemy == null) {
@@ -64,7 +64,7 @@ namespace Garrolor.Game {
 				return null;
 			}
 			
-			enemy = SelectGroup(closestTile.UserId, group => !group.IsInGarrison && group.Position != enemyCapital.Position);
+			enemy = SelectGroup(closestTile.UserId, group => !group.IsInGarrison && (enemyCapital == null || group.Position != enemyCapital.Position));
 			if(enemy == null) {
 				var rukArray = new UnitArray(new[] { new UnitTypeCountPair(UnitTypeId.Warrior, 10), new UnitTypeCountPair(UnitTypeId.Archer, 20) });
 				var helpScenario = _scenarioRoot.AddComponent<CreateBackupTutorialScenario>();
