@@ -32,6 +32,12 @@ namespace Garrolor.Tests.Model
             JsonHelpers.Serialize(text, new TileId(-3, 4));
             var tile = JsonHelpers.DeserializeTileId(SimpleJSON.JSON.Parse(text.ToString()));
             Assert.Equal(new TileId(-3, 4), tile);
+
+            // a battle's state with the seed 0 (its default) is still an object
+            text.Clear();
+            JsonHelpers.Serialize(text, new BattleState { Seed = 0, ArmyState = new BattleArmyState { Score = 5 } });
+            var battle = JsonHelpers.DeserializeBattleState(SimpleJSON.JSON.Parse(text.ToString()));
+            Assert.Equal(5, battle.ArmyState.Score);
         }
     }
 }

@@ -107,9 +107,12 @@ namespace Garrolor.Tests.Screens
                 UnityPlayer.Run(0.1);
                 Field<Slider>(view, "_soundVolumeSlider").value = 0.7f;
                 view.OnSoundValueChanged();
+                Field<Toggle>(view, "_mapViewRotationToggle").isOn = true;
+                view.OnMapViewRotationEnabledChanged();
 
                 TestApp.Start(Application.persistentDataPath, server.MainUrl);
                 Assert.Equal(0.7f, UnityUtility.ResolveService<IGameSettings>().SoundVolume);
+                Assert.True(UnityUtility.ResolveService<IGameSettings>().MapViewRotationEnabled);
 
                 // the settings page shows it again
                 var states = UnityUtility.ResolveService<IUnityAppServices>().StateManager;

@@ -198,6 +198,8 @@ namespace Garrolor.Tests.Screens
                 Text error = Search(world, "", "12").GetComponentsInChildren<Text>(true).First(t => t.name == "_errorText");
                 Assert.True(error.gameObject.activeSelf);
                 Assert.Equal("world_map.search_coordinates_window.error_text".Localized(), error.text);
+                Search(world, "-", "12"); // a minus typed alone: no number
+                Assert.Equal("world_map.search_coordinates_window.error_uncorrect_text".Localized(), error.text);
                 Search(world, "95", "12"); // past the 60 tiles wide world's edge: its last column
                 RunUntilFound(world, new TileId(59, 12));
 

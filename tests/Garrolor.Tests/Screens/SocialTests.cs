@@ -126,6 +126,25 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
+        public void TheEmbassysInfoButtonOpensTheNeighboursProfileWhoseOfferStaysWhenAnotherUserChanges()
+        {
+            using (GameServerHost server = ServerWithEmbassy(neighboursOffer: false))
+            {
+                Tap(NeighbourInEmbassy(server), "_infoButton");
+                var profile = View<UserProfileState, UserProfileBehaviour>();
+                var offerPending = ArmyDialogTests.Field<GameObject>(profile, "_offerPendingRoot");
+                Assert.True(ArmyDialogTests.Field<GameObject>(profile, "_offerAllianceButton").activeInHierarchy);
+                profile.OnOfferAllianceClicked();
+                TestApp.RunUntil(() => offerPending.activeSelf, 5);
+
+                // the player changes (the profile is the neighbour's)
+                server.Push("UsersAddedOrUpdated", "{\"users\":[{\"id\":1,\"version\":" + long.MaxValue + ",\"name\":\"Player\",\"relation\":\"Player\"}]}");
+                TestApp.RunUntil(() => GameInfo.Instance.Player.Version == long.MaxValue, 5);
+                Assert.True(offerPending.activeSelf);
+            }
+        }
+
+        [Fact]
         public void AChatMessageSentFromAProfileIsShownInThePrivateChat()
         {
             using (GameServerHost server = TestServer.Start())
