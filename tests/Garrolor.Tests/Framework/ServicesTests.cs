@@ -116,6 +116,19 @@ namespace Garrolor.Tests.Framework
         }
 
         [Fact]
+        public void AnActionRunOnTheMainThreadRunsOnceAlsoWhenItQueuesAnother()
+        {
+            IThreadManager threads = TestApp.Start().ThreadManager;
+            int first = 0, second = 0;
+
+            threads.RunOnMainThread(() => { first++; threads.RunOnMainThread(() => second++); });
+            UnityPlayer.Run(0.5);
+
+            Assert.Equal(1, first);
+            Assert.Equal(1, second);
+        }
+
+        [Fact]
         public void UserSettingsAreKeptAcrossARestart()
         {
             string dataPath = TestApp.NewDataPath();

@@ -161,6 +161,16 @@ namespace Garrolor.Tests.Screens
                 // (the stand-in pushes the upgrade's and the cancel's events a little later: they pass before the next dialog)
                 UnityPlayer.Run(2 * GameServerHost.EventDelay.TotalSeconds + 0.2);
 
+                // upgraded again and boosted: the tile of the boost's event has the new level
+                Until<GameMapState>();
+                Tap(SubtileButtonId.UpgradeRoadsMenuSwitch);
+                roads = Until<UpgradeRoadsDialogState>().ContentManager.GetComponent<UpgradeRoadDialogBehaviour>();
+                Tap(ArmyDialogTests.Field<UnityEngine.UI.Button>(roads, "_upgradeButton"), roads.OnUpgradeButtonClicked);
+                TestApp.RunUntil(() => tile.Task is TileRoadsConstruction && tile.Task.IsInitialized);
+                Until<GameMapState>();
+                Tap(SubtileButtonId.Boost);
+                TestApp.RunUntil(() => tile.RoadsLevel == 2);
+
                 Until<GameMapState>();
                 Tap(SubtileButtonId.UpgradeRoadsMenuSwitch);
                 roads = Until<UpgradeRoadsDialogState>().ContentManager.GetComponent<UpgradeRoadDialogBehaviour>();
