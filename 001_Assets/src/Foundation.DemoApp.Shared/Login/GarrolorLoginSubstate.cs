@@ -423,6 +423,10 @@ namespace Garrolor.Game
                 yield break;
             }
             yield return LoadTileMap(mapStart, progressEndValue, loginInfo);
+            if (_loadFailed)
+            {
+                yield break;
+            }
             yield return LoadHints();
             yield return LoadStoreData();
             yield return LoginFacebook();
@@ -576,6 +580,7 @@ namespace Garrolor.Game
                 }
                 else
                 {
+                    _loadFailed = true;
                     ReportError(loadOp, RetryLoginMain);
                 }
 
