@@ -495,6 +495,7 @@ namespace Garrolor.Tests.Screens
                     Position = enemyCapital.Position, Type = enemyCapital.Type } });
                 server.Push("TilesUpdated", json.Append("}").ToString());
                 TestApp.RunUntil(() => TapWaiterShown && CharacterText == "tutorial.scenario.third.king_say_goodbye", 10);
+                TestApp.RunUntil(() => ((HintCharacter)_hints.CharacterHint).Stat == ContainerStateId.Opened); // shown again right after the order's hiding
                 TapPastHint();
                 TestApp.RunUntil(() => _states.ActiveState is WorldFinishDialogState && _states.ActiveState.IsActive, 10);
                 ((WorldFinishDialogState)_states.ActiveState).ContentManager.GetComponent<WorldFinishDialogBehaviour>().OnContinueClicked();
