@@ -421,6 +421,7 @@ namespace Garrolor.Tests.Screens
                 TapPastHint();
                 TestApp.RunUntil(() => !TapWaiterShown && _hints.Arrow.IsVisible);
                 TileMenuTests.Tap(Hole);
+                Assert.False(_hints.Arrow.IsVisible); // the tap on the boost ends its hint at once
                 TestApp.RunUntil(() => Scenario() is SwitchFarmResourceTutorialScenario, 10);
                 Assert.Equal(6, (int)palace.Building.Level);
 
