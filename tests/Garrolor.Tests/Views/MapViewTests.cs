@@ -182,6 +182,11 @@ namespace Garrolor.Tests.Views
                 UnitRoute route = game.TaskManager.Routes.First(r => r.Group == group);
                 Assert.Equal(target, route.EndTile);
                 Assert.Same(route, groups.RouteView.Model);
+
+                // another group of the player's selected: the moving group's route leaves the map
+                TapTile(controller, new TileId(9, 9));
+                Assert.Equal(4, groups.SelectedGroupId);
+                Assert.False(groups.RouteView.Enabled);
             }
         }
 
