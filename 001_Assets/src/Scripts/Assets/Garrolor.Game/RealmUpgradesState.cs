@@ -1,84 +1,102 @@
 namespace Garrolor.Game
 {
-    using System;
-    using PrineFen.Foundation;
-    using PrineFen.Foundation.Unity;
-    using UnityEngine;
-    using UnityEngine.UI;
-    public class RealmUpgradeProgressBehaviour : MonoBehaviour
+    public class RealmUpgradesState : GarrolorFullscreenStateWithBoostButton
     {
+        public ITileBuilding Building { get { return _tile.Building; } }
+        public virtual void OpenUpgradeDialog(RealmUpgradeId upgradeId)
+        {
+            StateManager.PushState<RealmInfoDialogState>(_gameCommands, _tile, upgradeId);
+        }
+        public void CancelUpgrade(RealmUpgrade task)
+        {
+            _gameCommands.Realm.CancelUpgrade(_tile, task);
+        }
+        protected override bool CanBoost
+        {
+            get
+            {
+                ITileBuilding building = Building;
+                if(building != null && building.IsTaskAssigned)
+                {
+                    return _gameInfo.Rules.GetBoostPrice(building.Task).Boosters <= _gameInfo.RealmStats.Resources.Boosters;
+                }
+
+                return false;
+            }
+        }
+        protected override void Boost()
+        {
+            ITileBuilding building = Building;
+            if (building != null && building.IsTaskAssigned)
+            {
+                _gameCommands.Boost.BoostTask(_tile, building.Task);
+            }
+        }
+        protected sealed override string GetLevelName()
+        {
+            return "RealmUpgrades";
+        }
+        protected override void OnPush(params object[] args)
+        {
+            base.OnPush(args);
+
+            foreach(object p in args)
+            {
+                if(p is IGameCommands)
+                {
+                    _gameCommands = p as IGameCommands;
+                }
+                else if(p is TileInfo)
+                {
+                    _tile = p as TileInfo;
+                }
+            }
+
+            if(_gameCommands == null || _tile == null)
+            {
+                throw new System.Exception("IGameCommands and TileInfo are expected as state arguments");
+            }
+
+            _gameInfo = GameInfo.Instance;
+            if(_tile.BuildingType == TileBuildingId.Palace)
+            {
+                _analyticsGameEvents.LogScreenToGoogleAnalytics("Palace_screen");
+            }
+        }
+        protected override void OnPop()
+        {
+            base.OnPop();
+
+            _gameInfo.Map.Buildings.ObjectRemoved -= OnBuildingRemoved;
+
+            _gameInfo = null;
+            _gameCommands = null;
+            _tile = null;
+            _behaviour = null;
+        }
+        protected override void OnLevelLoaded()
+        {
+            base.OnLevelLoaded();
+
+            _behaviour = ContentManager.GetComponent<RealmUpgradesBehaviour>();
+            _behaviour.Initialize(_gameInfo);
+
+            _gameInfo.Map.Buildings.ObjectRemoved += OnBuildingRemoved;
+        }
+
+        private void OnBuildingRemoved(object sender, RemoteObjectEventArgs<ITileBuilding> e)
+        {
+            if(_tile != null && _tile.Position == e.Object.Position)
+            {
+                Exit();
+            }
+        }
         // ------------------------------------------------------------------------------------------------
         #region Fields
-        [SerializeField] private RealmUpgradesBehaviour _parent;
-        [SerializeField] private Text _nameText;
-        [SerializeField] private Text _levelText;
-        [SerializeField] private Slider _progresSlider;
-        [SerializeField] private Text _progresText;
-        [SerializeField] private Button _bustButton;
-        [SerializeField] private Text _bustPriceText;
-        [SerializeField] private Button _cancelButton;
+        protected GameInfo _gameInfo;
+        protected TileInfo _tile;
+        protected IGameCommands _gameCommands;
+        protected RealmUpgradesBehaviour _behaviour;
         #endregion
-        // ------------------------------------------------------------------------------------------------
-        public void UpdateView()
-        {
-            FillData();
-            Update();
-        }
-        private void OnEnable()
-        {
-            UpdateView();
-        }
-        private void Update()
-        {
-            RealmUpgrade currentTask = _parent.CurrentTask;
-            if (currentTask != null
-                && !currentTask.IsFinished
-                && !currentTask.IsDisposed)
-            {
-                var building = _parent.Building;
-                var tile = building != null ? building.Tile : null;
-                _progresSlider.value = currentTask.Progress;
-                int time = currentTask.TimeToNextEvent;
-                if (!currentTask.IsInitialized)
-                {
-                    time = _parent.GameInfo.Rules.GetRealmUpgradeCosts(currentTask.Type, currentTask.TargetLevel, building.Type).UpgradeTime;
-                }
-                bool isCanChange = building != null && !building.IsSuspended && !tile.IsSuspended;
-                _progresText.text = MessageHelpers.GetLocalizedTimeSpan(TimeSpan.FromSeconds(time));
-                _bustButton.interactable = isCanChange;
-                _cancelButton.interactable = isCanChange;
-                if (!gameObject.activeSelf)
-                {
-                    gameObject.SetActive(true);
-                }
-            }
-            else
-            {
-                if (gameObject.activeSelf)
-                {
-                    gameObject.SetActive(false);
-                    currentTask = null;
-                }
-            }
-        }
-        private void FillData()
-        {
-            RealmUpgrade currentTask = _parent.CurrentTask;
-            if (currentTask != null)
-            {
-                var price = _parent.GameInfo.Rules.GetRealmUpgradeBoostPrice(currentTask.Type, currentTask.Building.Type, currentTask.TargetLevel);
-                _nameText.text = MessageHelpers.GetLocalizedRealmUpgradeName(currentTask.Type);
-                _levelText.text = currentTask.TargetLevel.ToString();
-                _bustPriceText.text = price.Boosters.ToString();
-            }
-            else
-            {
-                _nameText.text = string.Empty;
-                _levelText.text = string.Empty;
-                _bustPriceText.text = string.Empty;
-            }
-           
-           
-        }
     }
 }
