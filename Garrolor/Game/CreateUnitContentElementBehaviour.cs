@@ -152,15 +152,15 @@ namespace Garrolor.Game
 			if (_needUpdateRequiredBuildings)
 			{
 				RequiredBuildingData building;
-				bool isMissingBuilding = !_gameRules.TryGetMisingUnitRequiredBuilding(_unitType, _tile.Building, _playerId, _buildings, out building);
+				bool hasRequiredBuildings = !_gameRules.TryGetMisingUnitRequiredBuilding(_unitType, _tile.Building, _playerId, _buildings, out building);
 
-				if (!_lockObject.activeSelf != isMissingBuilding)
+				if (!_lockObject.activeSelf != hasRequiredBuildings)
 				{
-					_lockObject.SetActive(!isMissingBuilding);
-					_resourceRoot.SetActive(isMissingBuilding);
-					_createTime.Root.SetActive(isMissingBuilding);
+					_lockObject.SetActive(!hasRequiredBuildings);
+					_resourceRoot.SetActive(hasRequiredBuildings);
+					_createTime.Root.SetActive(hasRequiredBuildings);
 
-					if (!isMissingBuilding)
+					if (!hasRequiredBuildings)
 					{
 						string message = MessageHelpers.GetLocalizedBuildingName(building.Type, 0);
 						int needLevel = building.Level;

@@ -40,16 +40,16 @@ namespace Garrolor.Game
         protected override void OnUpdateFrame(Transform anchorTransform)
         {
 
-            bool isPvp = _unitBattle.PreparationEnded;
+            bool isPreparationEnded = _unitBattle.PreparationEnded;
 
 
             Transform anchorOne = anchorTransform;
-            float yOffset = isPvp ? 1.2f : 0.2f;
+            float yOffset = isPreparationEnded ? 1.2f : 0.2f;
             Vector3 pos1 = new Vector3(anchorOne.position.x, anchorOne.position.y + 2f + yOffset, anchorOne.position.z);
             Vector3 pos2 = new Vector3(_secondAnchor.position.x, _secondAnchor.position.y + 2f + yOffset, _secondAnchor.position.z);
 
 
-            float lerpedLen = isPvp ? 0.75f : 0.5f;
+            float lerpedLen = isPreparationEnded ? 0.75f : 0.5f;
             Vector3 lerpedPos = Vector3.Lerp(pos1, pos2, lerpedLen);
 
 

@@ -486,15 +486,15 @@ namespace Garrolor.Game
 			for (int i = 0; i < unitRequiredBuildings.Length && misingBuilding == null; i++) {
 				var rBuilding = unitRequiredBuildings[i];
 				if(rBuilding.Type != tileBuildingType) {
-					var isExistMissingBuildingHigerLevel = false;
+					var hasRequiredBuilding = false;
 					buildings.GetBuildings(rBuilding.Type, playerId);
 					foreach (ITileBuilding b in buildings) {
 						if(b.UserId == playerId && b.Type == rBuilding.Type && b.Level >= rBuilding.Level) {
-							isExistMissingBuildingHigerLevel = true;
+							hasRequiredBuilding = true;
 							break;
 						}
 					}
-					if(!isExistMissingBuildingHigerLevel) {
+					if(!hasRequiredBuilding) {
 						misingBuilding = rBuilding;
 					}
 				} else if(tileBuilding.Level < rBuilding.Level) {

@@ -481,10 +481,10 @@ namespace Garrolor.Game
 		private void UpdateAttackView(UnitBattle task)
 		{
 			var isStatOwner = task.Group == _unitGroup;
-			var isPrepairing = task.PreparationEnded;
+			var isPreparationEnded = task.PreparationEnded;
 			var isAttackerVictory = task.ResultStatus == BattleResultStatusId.VictoryAttacker;
 
-			_targetPosition = UnitGroupViewHelper.GetAttackPosition(task.Position, task.DefenderPosition, isStatOwner, isPrepairing, _pivotTileId);
+			_targetPosition = UnitGroupViewHelper.GetAttackPosition(task.Position, task.DefenderPosition, isStatOwner, isPreparationEnded, _pivotTileId);
 
 			Quaternion rotation;
 			if (UnitGroupViewHelper.GetAttackRotation(task.Position, task.DefenderPosition, isStatOwner, _pivotTileId, out rotation))
@@ -502,7 +502,7 @@ namespace Garrolor.Game
 				else
 					_targetAnimation = UnitAnimationStates.Idle;
 			}
-			else if (isPrepairing)
+			else if (isPreparationEnded)
 				_targetAnimation = UnitAnimationStates.Fight;
 			else
 				_targetAnimation = UnitAnimationStates.Idle;

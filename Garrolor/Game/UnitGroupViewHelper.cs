@@ -45,9 +45,9 @@ namespace Garrolor.Game
             return globalPos;
         }
 
-        public static Vector3 GetAttackPosition(TileId attackerPosition, TileId defenderPosition, bool isAttacker, bool isPrepareted, TileId pivotTileId)
+        public static Vector3 GetAttackPosition(TileId attackerPosition, TileId defenderPosition, bool isAttacker, bool isPreparationEnded, TileId pivotTileId)
         {
-            if (isPrepareted)
+            if (isPreparationEnded)
             {
                 if (isAttacker)
                 {
