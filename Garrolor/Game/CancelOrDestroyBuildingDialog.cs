@@ -40,7 +40,7 @@ namespace Garrolor.Game
 
             bool isCancelDialog = building.IsTaskAssigned && building.Task is TileBuildingConstruction;
             TileBuildingConstruction buildingTask = isCancelDialog ? building.Task as TileBuildingConstruction : null;
-            int buidingLevel = buildingTask != null ? buildingTask.Level : building.Level;
+            int buildingLevel = buildingTask != null ? buildingTask.Level : building.Level;
 
             TileBuildingId id = building.Type;
             bool isManorCancel = id == TileBuildingId.Manor && !isCancelDialog;
@@ -49,7 +49,7 @@ namespace Garrolor.Game
             RealmStatistics realmStat = GameInfo.RealmStats;
 
             ResourceArray manorCapacity = new ResourceArray();
-            ResourceArray resourcesPriceToDestroy = isCancelDialog ? rules.GetBuildingCancelPrice(id, buidingLevel) : rules.GetBuildingDestroyPrice(id, buidingLevel);
+            ResourceArray resourcesPriceToDestroy = isCancelDialog ? rules.GetBuildingCancelPrice(id, buildingLevel) : rules.GetBuildingDestroyPrice(id, buildingLevel);
             ResourceArray resources = resourcesPriceToDestroy;
             int freeSpace = realmStat.TotalStorageCapacity - realmStat.StorageFilling;
 
@@ -57,7 +57,7 @@ namespace Garrolor.Game
             {
                 manorCapacity = realmStat.GetStorage(tile.Position);
                 resources += manorCapacity;
-                freeSpace = realmStat.TotalStorageCapacity - rules.GetBuildingStorageCapacity(id, buidingLevel) - realmStat.StorageFilling + manorCapacity.SumOfStorageResources;
+                freeSpace = realmStat.TotalStorageCapacity - rules.GetBuildingStorageCapacity(id, buildingLevel) - realmStat.StorageFilling + manorCapacity.SumOfStorageResources;
             }
 
             ResourceArray lostResources = resources - resources.CalculateResourcesExcess(freeSpace);

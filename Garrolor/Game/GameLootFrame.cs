@@ -45,15 +45,15 @@ namespace Garrolor.Game
             float offsetSizeY = currentRectTransform.sizeDelta.y * 0.5f;
             float offsetSizeX = Mathf.Abs(endTransform.sizeDelta.x - endTransform.sizeDelta.y) > 50 ? currentRectTransform.sizeDelta.x * 0.5f : 0;
 
-            Vector2 screenDistation = new Vector2(endVScreenPointSize.x * parentRect.sizeDelta.x - offsetSizeX,
+            Vector2 screenDestination = new Vector2(endVScreenPointSize.x * parentRect.sizeDelta.x - offsetSizeX,
                 endVScreenPointSize.y * parentRect.sizeDelta.y - offsetSizeY);
 
-            Vector2 serdingP1 = new Vector2(screenDistation.x , startVScreenPoint.y + (screenDistation.y - startVScreenPoint.y) / 8);
+            Vector2 serdingP1 = new Vector2(screenDestination.x , startVScreenPoint.y + (screenDestination.y - startVScreenPoint.y) / 8);
 
             _scaleAnimation = targetTransform.GetComponent<ScaleUiAnimation>();
             _delay = delay;
 
-            _moveAnimation.Initialize(startVScreenPoint, serdingP1, screenDistation);
+            _moveAnimation.Initialize(startVScreenPoint, serdingP1, screenDestination);
             _lootedResource.gameObject.SetActive(delay == 0);
         }
 

@@ -574,7 +574,7 @@ namespace Garrolor.Game
 		}
 		private IEnumerator LoadMapResources()
 		{
-			yield return LoadResourcePrafab<GameMapResources>(GameMapResources.FileName, result =>
+			yield return LoadResourcePrefab<GameMapResources>(GameMapResources.FileName, result =>
 			{
 				this._mapResources = result;
 			});
@@ -582,7 +582,7 @@ namespace Garrolor.Game
 
 		private IEnumerator LoadUnitsResources()
 		{
-			yield return LoadResourcePrafab<GameUnitsResources>(GameUnitsResources.FileName, result =>
+			yield return LoadResourcePrefab<GameUnitsResources>(GameUnitsResources.FileName, result =>
 			{
 				this._unitResources = result;
 			});
@@ -590,7 +590,7 @@ namespace Garrolor.Game
 
 		private IEnumerator LoadHeroesResources()
 		{
-			yield return LoadResourcePrafab<GameHeroesResources>(GameHeroesResources.FileName, result =>
+			yield return LoadResourcePrefab<GameHeroesResources>(GameHeroesResources.FileName, result =>
 			{
 				this._heroResources = result;
 			});
@@ -598,7 +598,7 @@ namespace Garrolor.Game
 
 		private IEnumerator LoadAudioResources()
 		{
-			yield return LoadResourcePrafab<AudioResources>(AudioResources.FileName, result =>
+			yield return LoadResourcePrefab<AudioResources>(AudioResources.FileName, result =>
 			{
 				this.ResolveDependency<AudioService>().SetAudioResource(result);
 			});
@@ -606,7 +606,7 @@ namespace Garrolor.Game
 
 		private IEnumerator LoadProfileResources()
 		{
-			yield return LoadResourcePrafab<GameProfileResources>(GameProfileResources.FileName, result =>
+			yield return LoadResourcePrefab<GameProfileResources>(GameProfileResources.FileName, result =>
 			{
 				this._profileResources = result;
 			});
@@ -614,7 +614,7 @@ namespace Garrolor.Game
 
 		private IEnumerator LoadBuildingsResources()
 		{
-			yield return LoadResourcePrafab<GameBuildingsResources>(GameBuildingsResources.FileName, result =>
+			yield return LoadResourcePrefab<GameBuildingsResources>(GameBuildingsResources.FileName, result =>
 			{
 				this._buildingsResources = result;
 			});
@@ -622,7 +622,7 @@ namespace Garrolor.Game
 
 		private IEnumerator LoadWorldMapResources()
 		{
-			yield return LoadResourcePrafab<GameWorldMapResources>(GameWorldMapResources.FileName, result =>
+			yield return LoadResourcePrefab<GameWorldMapResources>(GameWorldMapResources.FileName, result =>
 			{
 				this._worldMapResources = result;
 			});
@@ -630,7 +630,7 @@ namespace Garrolor.Game
 		
 		private IEnumerator LoadEffectsResources()
 		{
-			yield return LoadResourcePrafab<GameEffectsResources>(GameEffectsResources.FileName, result =>
+			yield return LoadResourcePrefab<GameEffectsResources>(GameEffectsResources.FileName, result =>
 			{
 				this._effectsResources = result;
 			});
@@ -638,7 +638,7 @@ namespace Garrolor.Game
 		
 		private IEnumerator LoadMapObjectsResources()
 		{
-			yield return LoadResourcePrafab<GameMapObjectsResources>(GameMapObjectsResources.FileName, result =>
+			yield return LoadResourcePrefab<GameMapObjectsResources>(GameMapObjectsResources.FileName, result =>
 			{
 				this._mapObjectsResources = result;
 			});
@@ -646,13 +646,13 @@ namespace Garrolor.Game
 		
 		private IEnumerator LoadUiResources()
 		{
-			yield return LoadResourcePrafab<GameUiResources>(GameUiResources.FileName, result =>
+			yield return LoadResourcePrefab<GameUiResources>(GameUiResources.FileName, result =>
 			{
 				this._uiResources = result;
 			});
 		}
 
-		private IEnumerator LoadResourcePrafab<T>(string fileName, Action<T> callback) 
+		private IEnumerator LoadResourcePrefab<T>(string fileName, Action<T> callback) 
 			where T : GameObjectsResourcesBase
 		{
 			var loadOp = _assetBundle.LoadAssetAsync<GameObject>(fileName);

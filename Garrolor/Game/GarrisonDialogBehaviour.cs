@@ -197,12 +197,12 @@ namespace Garrolor.Game
 			UpdateCollection(_garrisonContentRoot, _garrisonUnits, GetAvaliableGarrisonPositions(), true);
 		}
 
-		private void UpdateCollection(Transform rootTransform, SortedDictionary<CombatUnitId, int> collection, int avelibleCels = -1,
+		private void UpdateCollection(Transform rootTransform, SortedDictionary<CombatUnitId, int> collection, int availableCells = -1,
 			bool isGarrison = false)
 		{
 			_tempSortedCollection.Clear();
 			PrepareCollection(rootTransform, collection);
-			FillContent(rootTransform, collection, avelibleCels, isGarrison);
+			FillContent(rootTransform, collection, availableCells, isGarrison);
 		}
 
 		private void PrepareCollection(Transform rootTransform, SortedDictionary<CombatUnitId, int> collection)

@@ -163,7 +163,7 @@ namespace Garrolor.Game
 			ReleaseTileCoasts();
 			ReleaseTilePatches();
 			ReleaseDebugFrame();
-			ReleaseConstructionProgrssFrame();
+			ReleaseConstructionProgressFrame();
 
 			_tileBuilding.Dispose();
 			_children.Release();
@@ -546,13 +546,13 @@ namespace Garrolor.Game
 			}
 			else
 			{
-				ReleaseConstructionProgrssFrame();
+				ReleaseConstructionProgressFrame();
 			}
 		}
 
 		void ReleaseBasement()
 		{
-			ReleaseConstructionProgrssFrame();
+			ReleaseConstructionProgressFrame();
 			ReleaseRoadsScaffolding();
 			ReleaseTilePatches();
 
@@ -704,7 +704,7 @@ namespace Garrolor.Game
 			}
 		}
 
-		void ReleaseConstructionProgrssFrame()
+		void ReleaseConstructionProgressFrame()
 		{
 			if( _constructionProgressFrame != null )
 			{

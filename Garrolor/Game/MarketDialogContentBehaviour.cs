@@ -59,8 +59,8 @@ namespace Garrolor.Game
         {
 
             bool isEnoughResource = _marketOffer.SellResourceAmount <= _userBalance.Resources[_marketOffer.SellResourceType];
-            bool isEnouthStorage = (_marketOffer.PurchaseResourceType == ResourceTypeId.Gold) || (_marketOffer.PurchaseResourceAmount + _userBalance.StorageFilling <= _userBalance.TotalStorageCapacity);
-            bool isAvailable = !_marketOffer.IsUsed && isEnoughResource && isEnouthStorage;
+            bool isEnoughStorage = (_marketOffer.PurchaseResourceType == ResourceTypeId.Gold) || (_marketOffer.PurchaseResourceAmount + _userBalance.StorageFilling <= _userBalance.TotalStorageCapacity);
+            bool isAvailable = !_marketOffer.IsUsed && isEnoughResource && isEnoughStorage;
             _sellResource.SetValue(_marketOffer.SellResourceAmount, isEnoughResource);
             _soldIcon.SetActive(_marketOffer.IsUsed);
 
@@ -85,8 +85,8 @@ namespace Garrolor.Game
 
             if (!_marketOffer.IsUsed)
             {
-                _lockStoragePanel.SetActive(!isEnouthStorage);
-                _buyForText.gameObject.SetActive(isEnouthStorage);
+                _lockStoragePanel.SetActive(!isEnoughStorage);
+                _buyForText.gameObject.SetActive(isEnoughStorage);
             }
         }
 

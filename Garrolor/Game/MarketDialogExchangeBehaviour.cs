@@ -421,9 +421,9 @@ namespace Garrolor.Game
         }
 
 
-        private int GetMaxExchangeSteps(int fromeResourceCount, ResourceTypeId fromResource, ResourceTypeId toResource, MarketResourceExchangeRate tradeData)
+        private int GetMaxExchangeSteps(int fromResourceCount, ResourceTypeId fromResource, ResourceTypeId toResource, MarketResourceExchangeRate tradeData)
         {
-            var maxNumSteps = tradeData.Value1 != 0 ? fromeResourceCount/tradeData.Value1 : 0;
+            var maxNumSteps = tradeData.Value1 != 0 ? fromResourceCount/tradeData.Value1 : 0;
             var rules = _gameInfo.Rules;
 
             if (rules.IsStorageResource(toResource))

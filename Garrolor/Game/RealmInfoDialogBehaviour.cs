@@ -84,7 +84,7 @@ namespace Garrolor.Game
 			_upgradeButtonText.text = "building_actions.upgrading".Localized();
 		}
 
-		void InitializeCharacteristics(RealmUpgradeId realmId, int curentLevel, int targetLevel, IGameResources resources, GameRules gameRules)
+		void InitializeCharacteristics(RealmUpgradeId realmId, int currentLevel, int targetLevel, IGameResources resources, GameRules gameRules)
 		{
 			BattleStatId[] unitStats = gameRules.GetRealmUpgradeBattleStats(realmId);
 			int iterationCount = Mathf.Max(_characteristics.Length, unitStats.Length);
@@ -96,17 +96,17 @@ namespace Garrolor.Game
 				if (i < unitStats.Length)
 				{
 					BattleStatId battleStat = unitStats[i];
-					int currectStatValue = gameRules.GetRealmUpgradeBattleState(battleStat, realmId, curentLevel);
+					int currentStatValue = gameRules.GetRealmUpgradeBattleState(battleStat, realmId, currentLevel);
 					int targetStatValue = gameRules.GetRealmUpgradeBattleState(battleStat, realmId, targetLevel);
 
-					if (currectStatValue != 0 || targetStatValue != 0)
+					if (currentStatValue != 0 || targetStatValue != 0)
 					{
 						charView.gameObject.SetActive(true);
 						charView.Initialize(
 							MessageHelpers.GetLocalizedUnitStat(battleStat),
 							resources.GetUnitStatIcon(battleStat),
-							currectStatValue,
-							targetStatValue - currectStatValue);
+							currentStatValue,
+							targetStatValue - currentStatValue);
 					}
 				}
 				else
@@ -197,9 +197,9 @@ namespace Garrolor.Game
 			{
 				byte currentLevel = tileInfo.Building.Level;
 				bool enoughBuildingLevel = targetBuildingLevel <= currentLevel;
-				bool builderAvaible = gameInfo.RealmStats.AvailableBuilders > 0 || upgradeId != RealmUpgradeId.Town;
+				bool builderAvailable = gameInfo.RealmStats.AvailableBuilders > 0 || upgradeId != RealmUpgradeId.Town;
 				bool hasConstructionTask = tileInfo.IsTaskAssigned || tileInfo.Building.IsTaskAssigned;
-				var isBuildable = enoughBuildingLevel && !hasConstructionTask && builderAvaible;
+				var isBuildable = enoughBuildingLevel && !hasConstructionTask && builderAvailable;
 				_upgradeButton.interactable = _upgradeButton.interactable && isBuildable;
 				_warningMessagePanel.SetActive(!isBuildable);
 
@@ -211,7 +211,7 @@ namespace Garrolor.Game
 				{
 					_warningText.text = "unit_upgrade.updatde_in_progras".Localized();
 				}
-				else if (!builderAvaible)
+				else if (!builderAvailable)
 				{
 					_warningText.text = "upgrades.upgrade_builders_limit_message".Localized();
 				}

@@ -11,7 +11,7 @@ namespace Garrolor.Game
 		private IServerApi _serverApi;
 		private GameInfo _gameInfo;
 		private EventHandler<WorldFinishedEventArgs> _worldFinishedReceived;
-		private EventHandler<DisconnectFromServerEventArgs> _disconectReceived;
+		private EventHandler<DisconnectFromServerEventArgs> _disconnectReceived;
 		private EventHandler<BonusChestCollectedEventArgs> _bonusChestCollected;
 		private int _nextSystemMessageId = -1;
 
@@ -35,9 +35,9 @@ namespace Garrolor.Game
 		}
 		public void Disconnect(string reason, long timestamp)
 		{
-			if (_disconectReceived != null)
+			if (_disconnectReceived != null)
 			{
-				_disconectReceived(this, new DisconnectFromServerEventArgs(reason));
+				_disconnectReceived(this, new DisconnectFromServerEventArgs(reason));
 			}
 		}
 
@@ -369,11 +369,11 @@ namespace Garrolor.Game
 		{
 			add
 			{
-				_disconectReceived += value;
+				_disconnectReceived += value;
 			}
 			remove
 			{
-				_disconectReceived -= value;
+				_disconnectReceived -= value;
 			}
 		}
 
@@ -391,7 +391,7 @@ namespace Garrolor.Game
 
 		private void OnDestroy()
 		{
-			_disconectReceived = null;
+			_disconnectReceived = null;
 			_worldFinishedReceived = null;
 			_bonusChestCollected = null;
 		}

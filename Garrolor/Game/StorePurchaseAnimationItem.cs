@@ -20,7 +20,7 @@ namespace Garrolor.Game
 
         private float _delay;
         private float _delayTimer;
-        private bool _isPLaying;
+        private bool _isPlaying;
 
         public float Duration { get { return _moveAnimation.Duration; } }
 
@@ -72,13 +72,13 @@ namespace Garrolor.Game
 
         public void Play()
         {
-            _isPLaying = true;
+            _isPlaying = true;
             _moveAnimation.Play();
         }
 
         private void Update()
         {
-            if (!_isPLaying)
+            if (!_isPlaying)
             {
                 return;
             }
@@ -111,7 +111,7 @@ namespace Garrolor.Game
         private void Hide()
         {
             _moveAnimation.Stop();
-            _isPLaying = false;
+            _isPlaying = false;
             _rectTransorm.anchoredPosition = _startPosition;
             gameObject.SetActive(false);
         }

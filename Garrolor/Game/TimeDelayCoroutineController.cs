@@ -27,7 +27,7 @@ namespace Garrolor.Game
 			// move to first time.
 			newTimeDelayCoroutin.MoveNext();
 			_timeDelayCoroutine.Add(newTimeDelayCoroutin);
-			_timeAcumulator.Add(0);
+			_timeAccumulator.Add(0);
 		}
 
 		public void Update()
@@ -39,12 +39,12 @@ namespace Garrolor.Game
 		{
 			_currentFrameTime = frameTime;
 			// iterate only for index within List scope.
-			for (int index = _timeAcumulator.Count - 1; index >= 0; index--)
+			for (int index = _timeAccumulator.Count - 1; index >= 0; index--)
 			{
 				if (!Update(index))
 				{
 					// object destroed.
-					_timeAcumulator.RemoveAt(index);
+					_timeAccumulator.RemoveAt(index);
 					_timeDelayCoroutine[index]?.Reset();
 					_timeDelayCoroutine.RemoveAt(index);
 				} // if destroyed
@@ -54,7 +54,7 @@ namespace Garrolor.Game
 		public void StopAll()
 		{
 			_timeDelayCoroutine.Clear();
-			_timeAcumulator.Clear();
+			_timeAccumulator.Clear();
 		}
 
 		public void Dispose()
@@ -67,34 +67,34 @@ namespace Garrolor.Game
 		/// <summary>
 		/// Make all simple logic, update time and start Coroutin method. remove finished Coroutin methods.
 		/// </summary>
-		/// <param name="inxdex">inter of curent Coroutin.</param>
+		/// <param name="index">inter of curent Coroutin.</param>
 		/// <returns>false if object destoyed.</returns>
-		private bool Update(int inxdex)
+		private bool Update(int index)
 		{
-			_timeAcumulator[inxdex] += _currentFrameTime;
+			_timeAccumulator[index] += _currentFrameTime;
 
 			// time to run.
-			if (_timeDelayCoroutine[inxdex] != null &&
-				_timeAcumulator[inxdex] >= _timeDelayCoroutine[inxdex].Current)
+			if (_timeDelayCoroutine[index] != null &&
+				_timeAccumulator[index] >= _timeDelayCoroutine[index].Current)
 			{
 				// signature like: yield return newDelayTime; 
 				// or finished Counine method.
-				if (!_timeDelayCoroutine[inxdex].MoveNext())
+				if (!_timeDelayCoroutine[index].MoveNext())
 				{
 					// Counine method finished.
-					_timeDelayCoroutine[inxdex] = null;
+					_timeDelayCoroutine[index] = null;
 				} // if continue
 
-				_timeAcumulator[inxdex] = 0;
+				_timeAccumulator[index] = 0;
 			} // if time of impact.
 
-			return _timeDelayCoroutine[inxdex] != null;
+			return _timeDelayCoroutine[index] != null;
 		}
 		#endregion
 		#region private fields.
 
 		private float _currentFrameTime;
-		private List<float> _timeAcumulator = new List<float>();
+		private List<float> _timeAccumulator = new List<float>();
 		private List<IEnumerator<float>> _timeDelayCoroutine = new List<IEnumerator<float>>();
 		#endregion
 	} // class TimeDelayCoroutineController

@@ -124,12 +124,12 @@ namespace Garrolor.Game {
 			return result;
 		}
 		
-		ITileBuilding GetClosestToEnemyBuilding(TileId enemyPosition, TileBuildingId buiildingId) {
+		ITileBuilding GetClosestToEnemyBuilding(TileId enemyPosition, TileBuildingId buildingId) {
 			var dist = int.MaxValue;
 			var result = (ITileBuilding)_gameInfo.Map.CapitalTile.Building;
 			foreach(var tile in _gameInfo.Map) {
 				if(tile.UserId == _gameInfo.Player.Id) {
-					if(tile.BuildingType == buiildingId || buiildingId == default(TileBuildingId)) {
+					if(tile.BuildingType == buildingId || buildingId == default(TileBuildingId)) {
 						var currentDistance = TileHelpers.GetTileDistance(enemyPosition, tile.Position);
 						if(currentDistance < dist) {
 							dist = currentDistance;

@@ -59,7 +59,7 @@ namespace Garrolor.Game
 		private TileId _pivotTileId;
 
 		private UnitAnimationStates _currentAnimation;
-		private float _currrentAnimationPhase;
+		private float _currentAnimationPhase;
 
 		private UnitGroup _unitGroup;
 		private UnitAnimationStates _minorTargetAnimation;
@@ -67,7 +67,7 @@ namespace Garrolor.Game
 		private Vector3 _targetPosition = _defoultPosition;
 		private Quaternion _targetRotation = _defoultRotation;
 		private Color _currentResourceColor = Color.white;
-		private UnitTask _previusTask;
+		private UnitTask _previousTask;
 
 		private UnitTypeId _unitTypeId = UnitTypeId.Swordsman;
 		private int _unitLevel = 1;
@@ -84,7 +84,7 @@ namespace Garrolor.Game
 		#endregion
 		#region Initialization
 
-		internal UnitGroupResourceController(UnitGroup unitGroup, Transform perent, bool isSelected, IGameResources resources)
+		internal UnitGroupResourceController(UnitGroup unitGroup, Transform parent, bool isSelected, IGameResources resources)
 		{
 			_gameInfo = GameInfo.Instance;
 			_gameResources = resources;
@@ -103,8 +103,8 @@ namespace Garrolor.Game
 
 			GetResourceTypes(out _unitTypeId, out _heroTypeId, out _unitLevel);
 
-			_resource = new SceneModel(CreateResource(perent));
-			_previusTask = _unitGroup.Task;
+			_resource = new SceneModel(CreateResource(parent));
+			_previousTask = _unitGroup.Task;
 
 			UpdateTaskView();
 
@@ -138,9 +138,9 @@ namespace Garrolor.Game
 		{
 			get
 			{
-				if (_previusTask != null)
-					if (_previusTask.Type == UnitTaskTypeId.Marge ||
-						_previusTask.Type == UnitTaskTypeId.Attack)
+				if (_previousTask != null)
+					if (_previousTask.Type == UnitTaskTypeId.Marge ||
+						_previousTask.Type == UnitTaskTypeId.Attack)
 						return true;
 
 				if (_currentAnimation == UnitAnimationStates.Walk)
@@ -149,7 +149,7 @@ namespace Garrolor.Game
 				if (_currentAnimation == UnitAnimationStates.Marge)
 					return true;
 
-				if (_currentAnimation == UnitAnimationStates.Die && _currrentAnimationPhase < 0.99f)
+				if (_currentAnimation == UnitAnimationStates.Die && _currentAnimationPhase < 0.99f)
 					return true;
 
 				return false;
@@ -201,7 +201,7 @@ namespace Garrolor.Game
 				_gameResources = null;
 
 				_unitGroup = null;
-				_previusTask = null;
+				_previousTask = null;
 
 				_resource.Dispose();
 			}
@@ -213,7 +213,7 @@ namespace Garrolor.Game
 
 		private void UpdateAnimation()
 		{
-			_currentAnimation = GetCurrentAnimation(out _currrentAnimationPhase);
+			_currentAnimation = GetCurrentAnimation(out _currentAnimationPhase);
 
 			if (_currentAnimation == UnitAnimationStates.Fight)
 			{
@@ -229,7 +229,7 @@ namespace Garrolor.Game
 			if (_currentAnimation != _targetAnimation)
 				if (SetAnimation(_targetAnimation))
 				{
-					_currrentAnimationPhase = 0;
+					_currentAnimationPhase = 0;
 					_currentAnimation = _targetAnimation;
 				}
 		}
@@ -399,36 +399,36 @@ namespace Garrolor.Game
 		{
 			if(_unitGroup.Count == 0)
 			{
-				if (_previusTask != null &&  _previusTask.Type == UnitTaskTypeId.Marge)
-					_targetPosition = UnitGroupViewHelper.GetTileLocalPosition(_previusTask.TargetGroup.Position, _resource.UnitResource.ParentTransform, _pivotTileId);
-				else if (_previusTask != null && _previusTask.Type == UnitTaskTypeId.Attack)
+				if (_previousTask != null &&  _previousTask.Type == UnitTaskTypeId.Marge)
+					_targetPosition = UnitGroupViewHelper.GetTileLocalPosition(_previousTask.TargetGroup.Position, _resource.UnitResource.ParentTransform, _pivotTileId);
+				else if (_previousTask != null && _previousTask.Type == UnitTaskTypeId.Attack)
 					_targetAnimation = UnitAnimationStates.Die;
-				_previusTask = null;
+				_previousTask = null;
 				return;
 			}
 
-			if (_previusTask == null)
+			if (_previousTask == null)
 				UpdateIdleView();
-			else if (_previusTask.Type == UnitTaskTypeId.Capture)
-				 UpdateCatureView();
-			else if (_previusTask.Type == UnitTaskTypeId.Marge)
-				UpdateMargeView(_previusTask as UnitMerge);
-			else if (_previusTask.Type == UnitTaskTypeId.Route)
+			else if (_previousTask.Type == UnitTaskTypeId.Capture)
+				 UpdateCaptureView();
+			else if (_previousTask.Type == UnitTaskTypeId.Marge)
+				UpdateMargeView(_previousTask as UnitMerge);
+			else if (_previousTask.Type == UnitTaskTypeId.Route)
 			{
-				if(_previusTask is UnitRoute)
-					UpdateMoveView(_previusTask as UnitRoute);
+				if(_previousTask is UnitRoute)
+					UpdateMoveView(_previousTask as UnitRoute);
 			}
-			else if (_previusTask.Type == UnitTaskTypeId.Attack)
-				UpdateAttackView(_previusTask as UnitBattle);
+			else if (_previousTask.Type == UnitTaskTypeId.Attack)
+				UpdateAttackView(_previousTask as UnitBattle);
 
-			_previusTask = _unitGroup.Task;
+			_previousTask = _unitGroup.Task;
 		}
 		private void UpdateIdleView()
 		{
 			_targetPosition = _defoultPosition;
 			_targetAnimation = UnitAnimationStates.Idle;
 		}
-		private void UpdateCatureView()
+		private void UpdateCaptureView()
 		{
 			_targetPosition = _defoultPosition;
 			_targetRotation = _defoultRotation;
@@ -437,13 +437,13 @@ namespace Garrolor.Game
 		private void UpdateMargeView(UnitMerge task)
 		{
 			IUnityResource unitModel = _resource.UnitResource;
-			Transform perent = unitModel.ParentTransform;
+			Transform parent = unitModel.ParentTransform;
 			_targetPosition = _defoultPosition;
 
 			if (task.Group == _unitGroup)
 			{
 				Quaternion rotation;
-				if (UnitGroupViewHelper.GetTargetRotation(unitModel.Position, task.TargetGroup.Position, perent, _pivotTileId, out rotation))
+				if (UnitGroupViewHelper.GetTargetRotation(unitModel.Position, task.TargetGroup.Position, parent, _pivotTileId, out rotation))
 					_targetRotation = rotation;
 
 				_targetAnimation = UnitAnimationStates.Idle;
@@ -452,7 +452,7 @@ namespace Garrolor.Game
 			{
 				Quaternion tileRotation;
 				if (!task.IsFinished)
-					if (UnitGroupViewHelper.GetTargetRotation(unitModel.Position, task.Position, perent, _pivotTileId, out tileRotation))
+					if (UnitGroupViewHelper.GetTargetRotation(unitModel.Position, task.Position, parent, _pivotTileId, out tileRotation))
 						_targetRotation = tileRotation;
 
 				if (task.IsFinished)
@@ -468,12 +468,12 @@ namespace Garrolor.Game
 		private void UpdateMoveView(UnitRoute task)
 		{
 			IUnityResource unitModel = _resource.UnitResource;
-			Transform perent = unitModel.ParentTransform;
+			Transform parent = unitModel.ParentTransform;
 			_targetPosition = _defoultPosition;
 
 			Quaternion rotation;
 			if (task.EndTile != task.CurrentTile)
-				if (UnitGroupViewHelper.GetTargetRotation(unitModel.Position, task.NextTile, perent, _pivotTileId, out rotation))
+				if (UnitGroupViewHelper.GetTargetRotation(unitModel.Position, task.NextTile, parent, _pivotTileId, out rotation))
 					_targetRotation = rotation;
 
 			_targetAnimation = UnitAnimationStates.Idle;
@@ -693,7 +693,7 @@ namespace Garrolor.Game
 
 		#region Create resource
 
-		private IUnityResource CreateResource(Transform perent)
+		private IUnityResource CreateResource(Transform parent)
 		{
 			try
 			{
@@ -702,7 +702,7 @@ namespace Garrolor.Game
 					: _gameResources.GetUnitTypeId(_heroTypeId, true);
 
 				IUnityResource resource = _gameResources.GetResource(resourceType);
-				resource.RootTransform.SetParent(perent, false);
+				resource.RootTransform.SetParent(parent, false);
 				resource.Rotation = Quaternion.Euler(0, 180, 0);
 				_currentAnimation = UnitAnimationStates.Idle;
 

@@ -106,7 +106,7 @@ namespace Garrolor.Game
             ViewRemoved?.Invoke(this, new GameViewEventArgs<IGameView>(view));
         }
 
-        private void UpdateRoutView()
+        private void UpdateRouteView()
         {
             if (_selectedGroupId == 0)
             {
@@ -198,7 +198,7 @@ namespace Garrolor.Game
                     (view as UnitGroupView).SetSelection(true);
                 _selectedGroupId = value;
                 UpdateView();
-                UpdateRoutView();
+                UpdateRouteView();
             }
         }
 
@@ -264,7 +264,7 @@ namespace Garrolor.Game
         {
             UpdateView();
             UpdateRealmSelectedView();
-            UpdateRoutView();
+            UpdateRouteView();
         }
 
         private void OnUsersObjectChanged(object sender, RemoteObjectEventArgs<IUserInfo> e)

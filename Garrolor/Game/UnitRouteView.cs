@@ -13,7 +13,7 @@ namespace Garrolor.Game
         private IGameResources _gameResources;
         private IGameUi _gameUi;
         private IGarrolorMapView _mapView;
-        private float _miniApasyty = 1f;
+        private float _minOpacity = 1f;
         private TimeDelayCoroutineController _coroutineController = new TimeDelayCoroutineController();
 
         private const float _waypointHeight = 0.03f;
@@ -50,7 +50,7 @@ namespace Garrolor.Game
 
             _estimatedTimeFrame = gameUi?.MapFrames.CreateSimpleTextFrame(RootTransform, new Vector3(0f, _distanceBetweenSmallWaypoints,0f));
 
-            _miniApasyty = _gameResources.GetWaypointMaterial(WaypointMaterialTypeId.LastPoint).color.a;
+            _minOpacity = _gameResources.GetWaypointMaterial(WaypointMaterialTypeId.LastPoint).color.a;
         }
 
 
@@ -334,7 +334,7 @@ namespace Garrolor.Game
             {
                 if (_timeAccumulator >= _hideAnimationDuration)
                 {
-                    if (_blendParam > _miniApasyty)
+                    if (_blendParam > _minOpacity)
                     {
                         _blendParam -= Time.deltaTime;
                     }
@@ -407,7 +407,7 @@ namespace Garrolor.Game
             //Two cycles
             for (var cycleIndex = 0; cycleIndex < 2; cycleIndex++)
             {
-                var smallWaypintIndex = 0;
+                var smallWaypointIndex = 0;
                 //Playing animation for a big object
                 for (var bigWaypointIndex = 0; bigWaypointIndex < _bigWaypoints.Count; bigWaypointIndex++)
                 {
@@ -431,7 +431,7 @@ namespace Garrolor.Game
                         var smallWaypointsCount = GetSmallWaypointCountBetweenTwoBigWaypoints(
                                                       _bigWaypoints[bigWaypointIndex],
                                                       _bigWaypoints[bigWaypointIndex + 1]) - 1;
-                        for (var i = smallWaypintIndex; i < smallWaypintIndex + smallWaypointsCount; i++)
+                        for (var i = smallWaypointIndex; i < smallWaypointIndex + smallWaypointsCount; i++)
                         {
                             if (i >= _smallWaypoints.Count)
                             {
@@ -451,7 +451,7 @@ namespace Garrolor.Game
                                 yield break;
                             }
                         }
-                        smallWaypintIndex += smallWaypointsCount;
+                        smallWaypointIndex += smallWaypointsCount;
                     }
                 }
                 yield return 1f;

@@ -56,7 +56,7 @@ namespace Garrolor.Game
         private readonly List<ISubtileBuildingResource> _warriorTents = new List<ISubtileBuildingResource>();
         private readonly List<ISubtileBuildingResource> _archerTents = new List<ISubtileBuildingResource>();
         private readonly List<ISubtileBuildingResource> _wizardTents = new List<ISubtileBuildingResource>();
-        private List<Vector3> _aveliblePositionForUnit = new List<Vector3>(7);
+        private List<Vector3> _availablePositionsForUnit = new List<Vector3>(7);
 
         //information
         private UnitManager _unitManager;
@@ -105,7 +105,7 @@ namespace Garrolor.Game
                 controller.UnitUniqueTypeId != GetUnitUniqueTypeId(UnitTypeId.Catapult))
             {
                 int index = Mathf.Abs(unitId.GetHashCode()) % _viewedUnitCount;
-                _aveliblePositionForUnit.Clear();
+                _availablePositionsForUnit.Clear();
                 MonoBehaviour[] behaviours = _basement.RootTransform.GetComponents<MonoBehaviour>();
                 foreach (MonoBehaviour behaviour in behaviours)
                 {
@@ -115,21 +115,21 @@ namespace Garrolor.Game
                         foreach (Transform pos in res.UnitPosition)
                         {
                             Vector3 pos3 = _basement.RootTransform.InverseTransformPoint(pos.position);
-                            if (AllovedUnitRespovnPosition(pos3))
+                            if (IsAllowedUnitRespawnPosition(pos3))
                             {
-                                _aveliblePositionForUnit.Add(pos3);
+                                _availablePositionsForUnit.Add(pos3);
                             }
                         }
                     }
                 }
 
-                if (index < _aveliblePositionForUnit.Count)
+                if (index < _availablePositionsForUnit.Count)
                 {
-                    return _aveliblePositionForUnit[index];
+                    return _availablePositionsForUnit[index];
                 }
 
             }
-            return _unitViewManager.UnitTileBattleUtil.GetRandomGraphPoint(AllovedUnitRespovnPosition);
+            return _unitViewManager.UnitTileBattleUtil.GetRandomGraphPoint(IsAllowedUnitRespawnPosition);
         }
 
         public Vector3 GetNewRespawnPosition(UnitRemoteId unitId)
@@ -140,11 +140,11 @@ namespace Garrolor.Game
         public Vector3 GetNewAttackPosition(UnitRemoteId unitId)
         {
             TileId target = _defaultTileId;
-            UnitBattle battele = null;
+            UnitBattle battle = null;
             bool isAttacker = false;
-            if (HasWar(out battele, out isAttacker))
+            if (HasWar(out battle, out isAttacker))
             {
-                target = isAttacker ? battele.TargetPosition : battele.AttackerPosition;
+                target = isAttacker ? battle.TargetPosition : battle.AttackerPosition;
             }
             UnitModelController unitModelController;
             if (target != _defaultTileId && _viewedUnits.TryGetValue(unitId, out unitModelController))
@@ -209,11 +209,11 @@ namespace Garrolor.Game
         public Quaternion? GetAttackRotation(UnitRemoteId unitId)
         {
             TileId target = _defaultTileId;
-            UnitBattle battele = null;
+            UnitBattle battle = null;
             bool isAttacker = false;
-            if (HasWar(out battele, out isAttacker))
+            if (HasWar(out battle, out isAttacker))
             {
-                target = isAttacker ? battele.TargetPosition : battele.AttackerPosition;
+                target = isAttacker ? battle.TargetPosition : battle.AttackerPosition;
             }
             if (target != _defaultTileId)
             {
@@ -463,9 +463,9 @@ namespace Garrolor.Game
         private void UpdateBattleFog()
         {
             bool inBattle = _battleFog != null;
-            UnitBattle battele = null;
+            UnitBattle battle = null;
             bool isAttacker = false;
-            bool needBattle = _viewMode == GameViewModeId.Map && HasWar(out battele, out isAttacker);
+            bool needBattle = _viewMode == GameViewModeId.Map && HasWar(out battle, out isAttacker);
             if (needBattle != inBattle)
             {
                 if (!needBattle)
@@ -476,7 +476,7 @@ namespace Garrolor.Game
                 {
                     if (isAttacker)
                     {
-                        InitBattleFog(battele);
+                        InitBattleFog(battle);
                     }
                 }
             }
@@ -604,7 +604,7 @@ namespace Garrolor.Game
                 if (GetInitPosition(unitInfo, out newPosition))
                 {
                     unitModelController.SetAction(ActionForUnit.Idle, newPosition);
-                    if (!AllovedUnitRespovnPosition(newPosition))
+                    if (!IsAllowedUnitRespawnPosition(newPosition))
                     {
                         unitModelController.SetAction(ActionForUnit.GoTo, newRespPosition);
                     }
@@ -688,18 +688,18 @@ namespace Garrolor.Game
         /// юниты будут убегать от предназначеной для них точки
         /// </summary>
         /// <param name="point">Проверяемая точка 3D Вектор в localspace</param>
-        private bool AllovedUnitRespovnPosition(Vector3 point)
+        private bool IsAllowedUnitRespawnPosition(Vector3 point)
         {
             if (point.magnitude > 0.866f)
             {
                 return false; // локальное вычисление: миномально позволительная сторона: должна быть вне шестиугольника
             }
             TileId target = _defaultTileId;
-            UnitBattle battele = null;
+            UnitBattle battle = null;
             bool isAttacker = false;
-            if (HasWar(out battele, out isAttacker))
+            if (HasWar(out battle, out isAttacker))
             {
-                target = isAttacker ? battele.TargetPosition : battele.AttackerPosition;
+                target = isAttacker ? battle.TargetPosition : battle.AttackerPosition;
             }
 
             if (target == _defaultTileId) return true; // Если нет войны то не важно в каком секторе юниты появляются
@@ -725,13 +725,13 @@ namespace Garrolor.Game
         {
             if (fromBuilding)
             {
-                _aveliblePositionForUnit.Clear();
+                _availablePositionsForUnit.Clear();
                 ISubtileBuildingResource[] buildings = _basement.RootTransform.GetComponents<ISubtileBuildingResource>();
                 foreach (ISubtileBuildingResource subtileBuildingResource in buildings)
                 {
                     foreach (Transform unitPos in subtileBuildingResource.UnitRespawn)
                     {
-                        _aveliblePositionForUnit.Add(_basement.RootTransform.InverseTransformPoint(unitPos.position));
+                        _availablePositionsForUnit.Add(_basement.RootTransform.InverseTransformPoint(unitPos.position));
                     }
                 }
 
@@ -750,19 +750,19 @@ namespace Garrolor.Game
                         {
                             foreach (Transform respTransoform in tentController.UnitRespawn)
                             {
-                                _aveliblePositionForUnit.Add(_basement.RootTransform.InverseTransformPoint(respTransoform.position));
+                                _availablePositionsForUnit.Add(_basement.RootTransform.InverseTransformPoint(respTransoform.position));
                             }
                         }
                     }
                 }
             }
 
-            if (!fromBuilding || _aveliblePositionForUnit.Count == 0)
+            if (!fromBuilding || _availablePositionsForUnit.Count == 0)
             {
-                return _unitViewManager.UnitTileBattleUtil.GetRandomGraphPoint(AllovedUnitRespovnPosition);
+                return _unitViewManager.UnitTileBattleUtil.GetRandomGraphPoint(IsAllowedUnitRespawnPosition);
 
             }
-            return _aveliblePositionForUnit[UnityEngine.Random.Range(0, _aveliblePositionForUnit.Count)];
+            return _availablePositionsForUnit[UnityEngine.Random.Range(0, _availablePositionsForUnit.Count)];
         }
         #endregion
 
