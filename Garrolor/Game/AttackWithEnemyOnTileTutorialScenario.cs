@@ -48,7 +48,7 @@ namespace Garrolor.Game {
 				else {
 					StartCoroutine(WatchBattle());
 				}
-                ((IAppServices)AppTools).UserSettings.RemoveValue(DefeatEnemyKingdomTutorialScenario.DestoryHimMessageShown);
+                AppTools.UserSettings.RemoveValue(DefeatEnemyKingdomTutorialScenario.DestoryHimMessageShown);
 			}
 			else if(TileHelpers.GetTileDistance(_enemyGroup.Position, _attackTarget.Position) == 1) {
 				StartBattle();
@@ -97,7 +97,7 @@ namespace Garrolor.Game {
 		}
 
 		IEnumerator WaitForMapStateActiveAndFinish() {
-			while(!(((IAppServices)AppTools).StateManager.ActiveState is GameMapState)) {
+			while(!(AppTools.StateManager.ActiveState is GameMapState)) {
 				yield return null;
 			}
 			ShowLevelUpDialog(_gameInfo.Player.Level.Level);

@@ -48,7 +48,7 @@ namespace Garrolor.Game
                 TileId defenderTileId = ub.DefenderPosition;
 
                 // create or update
-                if (!this.Contains(attackerTileId) && ((ITileMapView)mapView).ContainsView(attackerTileId))
+                if (!this.Contains(attackerTileId) && mapView.ContainsView(attackerTileId))
                 {
                     IGarrolorTileView attackerTileView = mapView.GetView(attackerTileId);
                     IGarrolorTileView defenderTileView = mapView.GetView(defenderTileId);

@@ -45,7 +45,7 @@ namespace Garrolor.Game
             GameRules rules = GameInfo.Rules;
             RealmStatistics realmStat = GameInfo.RealmStats;
 
-            ResourceArray resourcesPriceToDestroy = isCancelDialog ? rules.GetRoadsCancelPrice((tile.Task as TileRoadsConstruction).Level) : rules.GetRoadsDestroyPrice((int)tile.RoadsLevel);
+            ResourceArray resourcesPriceToDestroy = isCancelDialog ? rules.GetRoadsCancelPrice((tile.Task as TileRoadsConstruction).Level) : rules.GetRoadsDestroyPrice(tile.RoadsLevel);
             ResourceArray lostResources = resourcesPriceToDestroy - resourcesPriceToDestroy.CalculateResourcesExcess(realmStat.TotalStorageCapacity - realmStat.StorageFilling);
 
             CancelOrDestroyDialogBehaviour behaviour = StateBehaviour;

@@ -33,7 +33,7 @@ namespace Garrolor.Game {
 			if(_enemyCapitalTile == null || _enemyCapitalTile.Building == null) {
 				SayLastWords();
 			}
-			else if(!((IAppServices)AppTools).UserSettings.HasValue(DestoryHimMessageShown)) {
+			else if(!AppTools.UserSettings.HasValue(DestoryHimMessageShown)) {
 				_hints.CharacterHint.Show(HintCharacterId.King, "tutorial.scenario.third.king_say_kill_enemy".Localized());
 				_hints.TapWaiter.Show();
 				_hints.TapWaiter.Tap += OnFirstMessageShown;
@@ -57,7 +57,7 @@ namespace Garrolor.Game {
 
 		void OnFirstMessageShown(object sender, System.EventArgs e) {
 			_analyticsGameEvents.LogTutorialScreenToGoogleAnalytics("Tutorial_world_2_free_1");
-			((IAppServices)AppTools).UserSettings.SetValue(DestoryHimMessageShown, true);
+			AppTools.UserSettings.SetValue(DestoryHimMessageShown, true);
 			_hints.TapWaiter.Tap -= OnFirstMessageShown;
 			_hints.TapWaiter.Hide();
 			_hints.CharacterHint.HideAsync();
@@ -72,7 +72,7 @@ namespace Garrolor.Game {
 		}
 		
 		IEnumerator WaitForMapStateActiveAndFinish() {
-			while(!(((IAppServices)AppTools).StateManager.ActiveState is GameMapState)) {
+			while(!(AppTools.StateManager.ActiveState is GameMapState)) {
 				yield return null;
 			}
 			SayLastWords();
@@ -89,7 +89,7 @@ namespace Garrolor.Game {
 			_hints.TapWaiter.Tap -= OnLastMessageShown;
 			_hints.TapWaiter.Hide();
 			_hints.CharacterHint.HideAsync();
-			((IAppServices)AppTools).UserSettings.RemoveValue(DestoryHimMessageShown);
+			AppTools.UserSettings.RemoveValue(DestoryHimMessageShown);
 			
 			FinishWorld(HeroTypeId.King, "Tutorial_world_2_win");
 		}

@@ -279,7 +279,7 @@ namespace Garrolor.Game {
 		protected override void OnPush(params object[] args) {
 			base.OnPush(args);
 			if (_gameInfo == null) {
-				((IAppServices)AppTools).Console.Log("No GameInfo is supplied; creating dummy GameInfo");
+				AppTools.Console.Log("No GameInfo is supplied; creating dummy GameInfo");
 				_gameInfo = CreateDummyGameInfo();
 			}
 			_currentPlayerState = _gameInfo.Player.State;

@@ -160,7 +160,7 @@ namespace Garrolor.Game
 				timePenalty = _notFriendlyTileTimePenalty;
 			}
 
-			return Math.Max((Int32)timeToPassTile * timePenalty, timePenalty);
+			return Math.Max(timeToPassTile * timePenalty, timePenalty);
 		}
 
 		private Boolean IsTilePassableByGroup(TileInfo tile, UnitGroup group)

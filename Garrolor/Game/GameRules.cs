@@ -185,8 +185,7 @@ namespace Garrolor.Game
 		public ResourceArray GetBuildingLevelIncomeSchema( IUserRealmInfo realmInfo, TileBuildingId buildingId, int level, int levelSchem ) {
 			var buildingIncome = this.GetBuildingEstimations(buildingId, level).Income[levelSchem];
 			var multiplier = GetBuildingIncomeMultiplayer(realmInfo, buildingId);
-			var result = buildingIncome * multiplier;
-			return result;
+			return buildingIncome * multiplier;
 		}
 
 		public int GetBuildingStorageCapacity( TileBuildingId building, int level ) {
@@ -399,7 +398,7 @@ namespace Garrolor.Game
 
 		public int GetTimeToPassTile( IUserRealmInfo realmInfo, UnitTypeId slowestUnit, HeroInfo hero, TileInfo tile ) {
 			int timeToPassTile = 0;
-			var tileMoveMultiplier = (int)this._tileEstimations[(int)tile.Type].MoveSpeedMultiplier;
+			var tileMoveMultiplier = this._tileEstimations[(int)tile.Type].MoveSpeedMultiplier;
 			var roadsLevel = tile.RoadsLevel;
 			var logisticsLevel = realmInfo.GetRealmUpgradeLevel(RealmUpgradeId.Logistics);
 			float multiplier = this.GetRealmUpgradeBonusMultiplier(RealmUpgradeId.Logistics, logisticsLevel);
@@ -409,13 +408,13 @@ namespace Garrolor.Game
 			var heroMoveSpeedBasic = 0;
 
 			if(slowestUnit != UnitTypeId.Undefined) {
-				unitMoveMultiplier = (int)this._unitEstimations.TypeEstimations[(int)slowestUnit].MoveSpeedMultiplier;
-				unitMoveSpeedBasic = (int)this._unitEstimations.BasicMoveSpeed;
+				unitMoveMultiplier = this._unitEstimations.TypeEstimations[(int)slowestUnit].MoveSpeedMultiplier;
+				unitMoveSpeedBasic = this._unitEstimations.BasicMoveSpeed;
 			}
 
 			if(hero != null) {
-				heroMoveMultiplier = (int)this._heroEstimations.TypeEstimations[(int)hero.Type].MoveSpeedMultiplier;
-				heroMoveSpeedBasic = (int)this._heroEstimations.BasicMoveSpeed;
+				heroMoveMultiplier = this._heroEstimations.TypeEstimations[(int)hero.Type].MoveSpeedMultiplier;
+				heroMoveSpeedBasic = this._heroEstimations.BasicMoveSpeed;
 			}
 
 			var heroOrUnitMoveMultiplier = Math.Max(unitMoveMultiplier, heroMoveMultiplier);
@@ -992,8 +991,7 @@ namespace Garrolor.Game
 
 		public int GetHeroMoveSpeedValue( HeroTypeId heroType ) {
 			var moveSpeedHeroLevel = _heroEstimations.TypeEstimations[(int)heroType].MoveSpeedMultiplier;
-			var speedHeroValue = (10 - moveSpeedHeroLevel) * 2;
-			return speedHeroValue;
+			return (10 - moveSpeedHeroLevel) * 2;
 		}
 
 		[System.Diagnostics.Conditional("DEBUG")]
@@ -1174,8 +1172,7 @@ namespace Garrolor.Game
 					}
 			}
 			var level = realmInfo.GetRealmUpgradeLevel(realmUpgradeType);
-			var multiplier = this.GetRealmUpgradeBonusMultiplier(realmUpgradeType, level);
-			return multiplier;
+			return this.GetRealmUpgradeBonusMultiplier(realmUpgradeType, level);
 		}
 
 		private void InitializeBuildingLevelsStats() {

@@ -63,7 +63,7 @@ namespace Garrolor.Game
             {
                 if(_tileView != null)
                 {
-                    return new Vector3(0, ((IUnityGameView)_tileView).Position.y + _tileView.LocalBounds.size.y, 0);
+                    return new Vector3(0, _tileView.Position.y + _tileView.LocalBounds.size.y, 0);
                 }
                 return base.CameraPivot;
             }

@@ -373,7 +373,7 @@ namespace Garrolor.Game
 			this._embassyButton.Buttton.interactable = isEnabledButtons;
 			this._cancelButton.Buttton.interactable = hasBuildingTask && !interactableTasks;
 			GameInfo info = GameInfo.Instance;
-			if(!isPlayerTile && tile.Building.Type == TileBuildingId.Garrison && info.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Unkn, (ITileBuilding)null) > 0 && info.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.TroopsAttr6, (ITileBuilding)null) > 0)
+			if(!isPlayerTile && tile.Building.Type == TileBuildingId.Garrison && info.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.Unkn, null) > 0 && info.Player.Realm.GetRealmUpgradeLevel(RealmUpgradeId.TroopsAttr6, null) > 0)
 			{
 				for(int i = 0; i < 6; i++)
 				{

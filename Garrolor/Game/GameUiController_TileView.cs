@@ -45,7 +45,7 @@ namespace Garrolor.Game
 		{
 			if(_onInfoButtonClicked != null)
 			{
-				_onInfoButtonClicked(this, (EventArgs)null);
+				_onInfoButtonClicked(this, null);
 			}
 		}
 
@@ -53,7 +53,7 @@ namespace Garrolor.Game
 		{
 			if(_onMapSignsClicked != null)
 			{
-				_onMapSignsClicked(this, (EventArgs)null);
+				_onMapSignsClicked(this, null);
 			}
 		}
 

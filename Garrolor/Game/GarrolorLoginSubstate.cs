@@ -480,7 +480,7 @@ namespace Garrolor.Game
             if (Application.isMobilePlatform == true)
             {
                 var gameInfo = GameInfo.Instance;
-                var player = (gameInfo != null) ? (IUserInfo)gameInfo.Player : GameInfo.GlobalPlayer;
+                var player = (gameInfo != null) ? gameInfo.Player : GameInfo.GlobalPlayer;
                 var userConnectedFbId = player.FacebookId;
                 var playerId = player.Id;
                 var facebookService = this.ResolveDependency<FacebookController>();

@@ -82,7 +82,7 @@ namespace Garrolor.Game
         {
             IMapObject mapObject = view as IMapObject;
 
-            return mapObject != null && ((ITileMapView)_mapView).ContainsView(mapObject.MapPosition);
+            return mapObject != null && _mapView.ContainsView(mapObject.MapPosition);
         }
 
         /// <summary>

@@ -95,7 +95,7 @@ namespace Garrolor.Game
         
 		private IEnumerator ShowBanditsPositionAndReturn()
         {
-			_helpTools.MapNavigationTools.MoveCameraOnTile(((IGroupNavigationTutorialScenario)this).TargetMapPosition, 2);
+			_helpTools.MapNavigationTools.MoveCameraOnTile(TargetMapPosition, 2);
 			yield return new WaitForSeconds(3);
 
 			_analyticsGameEvents.LogTutorialScreenToGoogleAnalytics("Tutorial_world_3_help_3");
@@ -147,11 +147,11 @@ namespace Garrolor.Game
 
 			_helpTools.LockMapMovement();
 
-			yield return _helpTools.MapNavigationTools.MoveCameraOnTile(((IGroupNavigationTutorialScenario)this).TargetMapPosition, 0.5f);
+			yield return _helpTools.MapNavigationTools.MoveCameraOnTile(TargetMapPosition, 0.5f);
 
 			IGarrolorMapView mapView = _helpTools.MapView as IGarrolorMapView;
 
-			IGarrolorSubtileView neutralCampView = mapView.GetView(((IGroupNavigationTutorialScenario)this).TargetMapPosition).Building;
+			IGarrolorSubtileView neutralCampView = mapView.GetView(TargetMapPosition).Building;
 
 			const float heightOverNeutralCamp = 0;
 			Vector3 worldPos = neutralCampView.WorldPosition + new Vector3(0, neutralCampView.RoofOffset + heightOverNeutralCamp, 0);

@@ -126,7 +126,7 @@ namespace Garrolor.Game {
 		
 		ITileBuilding GetClosestToEnemyBuilding(TileId enemyPosition, TileBuildingId buildingId) {
 			var dist = int.MaxValue;
-			var result = (ITileBuilding)_gameInfo.Map.CapitalTile.Building;
+			var result = _gameInfo.Map.CapitalTile.Building;
 			foreach(var tile in _gameInfo.Map) {
 				if(tile.UserId == _gameInfo.Player.Id) {
 					if(tile.BuildingType == buildingId || buildingId == default(TileBuildingId)) {

@@ -126,8 +126,7 @@ namespace Garrolor.Game
         {
             IAppStateManager stateManager = this.ResolveDependency<IAppStateManager>();
 
-            ITutorialUiButtonHolder button = stateManager.ActiveState as ITutorialUiButtonHolder;
-            return button;
+            return stateManager.ActiveState as ITutorialUiButtonHolder;
         }
 
         /// <summary>

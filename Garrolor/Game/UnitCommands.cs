@@ -604,7 +604,7 @@ namespace Garrolor.Game
 
         void LogError(string method, object context)
         {
-            _console.LogWarning(GetComponent<IGameCommands>() as INamedContext, "{0} failed for {1}", method, context);
+            _console.LogWarning(GetComponent<IGameCommands>(), "{0} failed for {1}", method, context);
         }
     }
 }

@@ -201,7 +201,7 @@ namespace Garrolor.Game
             _isLocked = isDisposeLocked;
             if (isUnlocked)
             {
-                ((IMvcView)ViewManager).UpdateView();
+                ViewManager.UpdateView();
                 _resource?.UpdateResource();
             }
         }

@@ -54,9 +54,7 @@ namespace Garrolor.Game
                     Vector3 attackerPos = CalcTilePosition3d(attackerPosition, pivotTileId);
                     Vector3 defenderPos = CalcTilePosition3d(defenderPosition, pivotTileId);
 
-                    var result = (defenderPos - attackerPos) / 2f;
-
-                    return result;
+                    return (defenderPos - attackerPos) / 2f;
                 }
             }
 

@@ -290,8 +290,7 @@ namespace Garrolor.Game
         Vector3 PivotToBasement(Vector3 position)
         {
             var pos1 = _unit.ParentTransform.TransformPoint(position);
-            var pos = _basement.InverseTransformPoint(pos1);
-            return pos;
+            return _basement.InverseTransformPoint(pos1);
         }
 
         Vector3 BasementToPivot(Vector3 position)

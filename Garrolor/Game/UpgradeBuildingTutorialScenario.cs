@@ -132,7 +132,7 @@ namespace Garrolor.Game
       yield return _helpTools.MapNavigationTools.MoveCameraOnTile(TargetTilePosition, 0.5f);
 
       var mapView = _helpTools.MapView as IGarrolorMapView;
-      var tileView = (IGarrolorTileView)mapView.GetView(TargetTilePosition);
+      var tileView = mapView.GetView(TargetTilePosition);
       var buildingView = tileView.Building;
 
       var worldPos = buildingView.WorldPosition + new Vector3(0, buildingView.RoofOffset, 0);

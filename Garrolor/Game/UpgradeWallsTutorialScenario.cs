@@ -43,7 +43,7 @@ namespace Garrolor.Game
       _hints.CharacterHint.HideAsync();
 
       var mapView = _helpTools.MapView as IGarrolorMapView;
-      var tileView = (IGarrolorTileView)mapView.GetView(TargetTilePosition);
+      var tileView = mapView.GetView(TargetTilePosition);
       if (tileView != null && tileView.IsSelected) {
         StartCoroutine(ShowArrowOnButton(SubtileButtonId.AddResource, "Tutorial_world_2_wall_3"));
       } else {

@@ -68,7 +68,7 @@ namespace Garrolor.Game
 
         private void ApplyTileBasement(TileInfo tile)
         {
-            var resourceType = _gameResources.GetTileWorldTypeId(tile.IsEnabled ? tile.Type : TileTypeId.NonActive, (int)tile.Seed, tile.IsStronghold, tile.IsNeturalCamp);
+            var resourceType = _gameResources.GetTileWorldTypeId(tile.IsEnabled ? tile.Type : TileTypeId.NonActive, tile.Seed, tile.IsStronghold, tile.IsNeturalCamp);
             if (_basement == null || _basement.TypeId != resourceType)
             {
                 ReleaseBasement();
