@@ -41,11 +41,11 @@ namespace Garrolor.Game
 
 		public void Sync(int[] stats)
 		{
-			_attackRange = stats[0];
-			_attackStrength = stats[1];
-			_defenseStrength = stats[2];
-			_health = stats[3];
-			_speed = (10 - stats[4]) * 2;
+			_attackRange = stats[(int)BattleStatId.AttackRange];
+			_attackStrength = stats[(int)BattleStatId.AttackStrength];
+			_defenseStrength = stats[(int)BattleStatId.DefenseStrength];
+			_health = stats[(int)BattleStatId.Health];
+			_speed = (10 - stats[(int)BattleStatId.Speed]) * 2;
 		}
 	}
 }

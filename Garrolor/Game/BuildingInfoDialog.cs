@@ -109,7 +109,7 @@ namespace Garrolor.Game
         {
             bool hasBuilding = _pushParams.Tile.HasBuilding;
             int level = _pushParams.Level;
-            int clampedLevel = Mathf.Clamp(level, 1, 10);
+            int clampedLevel = Mathf.Clamp(level, 1, GameConstants.MaxBuildingLevel);
 
             if (_pushParams.ViewMode == UpgradeDialogViewModeId.Info || !hasBuilding)
             {
@@ -130,7 +130,7 @@ namespace Garrolor.Game
         private void SetPreviewImage()
         {
             int level = _pushParams.ViewMode == UpgradeDialogViewModeId.Info ? _pushParams.Level : _pushParams.Level + 1;
-            level = Mathf.Clamp(level, 1, 10);
+            level = Mathf.Clamp(level, 1, GameConstants.MaxBuildingLevel);
             Sprite image = GameResources.GetBuildingPreviewImage(_pushParams.BuildingType, level);
             _stateBehaviour.SetPreviewImage(image);
         }
@@ -145,7 +145,7 @@ namespace Garrolor.Game
             bool hasBuilding = _pushParams.Tile.HasBuilding;
             int level = _pushParams.Level;
             int resultLevel = hasBuilding ? level + 1 : level;
-            int clampedResLevel = Mathf.Clamp(resultLevel, 1, 10);
+            int clampedResLevel = Mathf.Clamp(resultLevel, 1, GameConstants.MaxBuildingLevel);
             UpgradeCosts upgradeCosts = _gameInfo.Rules.GetBuildingCosts(_gameInfo.Player.Realm, _pushParams.BuildingType, resultLevel, hasBuilding);
             ResourceArray pricePerLevel = upgradeCosts.Price.BasePrice;
             bool isEnoughResources = _gameInfo.RealmStats.Resources.IsGreater(pricePerLevel);
@@ -195,7 +195,7 @@ namespace Garrolor.Game
             TileBuildingId buildingType = _pushParams.BuildingType;
             int level = _pushParams.Level;
             int resultLevel = hasBuilding ? level + 1 : level;
-            int clampedResLevel = Mathf.Clamp(resultLevel, 1, 10);
+            int clampedResLevel = Mathf.Clamp(resultLevel, 1, GameConstants.MaxBuildingLevel);
             IUserRealmInfo realm = _gameInfo.Player.Realm;
             GameRules.BuildingStat[] buildingStats = hasBuilding ? _gameInfo.Rules.GetBuildingStats(realm, buildingType, level) : new GameRules.BuildingStat[0];
             GameRules.BuildingStat[] nextBuildingStats = _gameInfo.Rules.GetBuildingStats(realm, buildingType, clampedResLevel);
@@ -362,7 +362,7 @@ namespace Garrolor.Game
         {
             List<UnlockedObjectViewData> unlockedObjects = new List<UnlockedObjectViewData>();
             int level = _pushParams.Level;
-            int resultLevel = Mathf.Clamp(level + 1, 1, 10);
+            int resultLevel = Mathf.Clamp(level + 1, 1, GameConstants.MaxBuildingLevel);
 
             if (_pushParams.BuildingType == TileBuildingId.Palace)
             {

@@ -71,7 +71,7 @@ namespace Garrolor.Game {
                 _needLevelPalaceText.text = string.Format(UnityExtensions.Localized("upgrades.need_palace_level_pattern"), initializeData.NearPalaceLevelToBuildMore);
             }
             _name.text = localizedBuildingName;
-            _previewImage.sprite = resources.GetBuildingPreviewImage(_buildingType, Mathf.Clamp(_buildingLevel, 1, 10));
+            _previewImage.sprite = resources.GetBuildingPreviewImage(_buildingType, Mathf.Clamp(_buildingLevel, 1, GameConstants.MaxBuildingLevel));
             _createTime.SetValue(MessageHelpers.GetLocalizedTimeSpan(TimeSpan.FromSeconds(initializeData.CreateCost.UpgradeTime)));
             if (!_enabled) {
                 if (_isOutOfBuildingsLimit)

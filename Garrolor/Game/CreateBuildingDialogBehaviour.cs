@@ -57,7 +57,7 @@ namespace Garrolor.Game {
                     Enabled = rules.CanCreateBuildingOnTile(buildingType, tile) && buildingCount < maxBuildingForCurrentBuildingPalaceLevel,
                     BuidlingsTotal = buildings.GetBuildingsCount(buildingType, gameInfo.Player.Id),
                     MaxBuildings =  maxBuildingForCurrentBuildingPalaceLevel,
-                    CanBuildMoreThanMaxBuildings = maxBuildingForCurrentBuildingPalaceLevel < rules.GetMaxBuildingNumber(buildingType, 10),
+                    CanBuildMoreThanMaxBuildings = maxBuildingForCurrentBuildingPalaceLevel < rules.GetMaxBuildingNumber(buildingType, GameConstants.MaxBuildingLevel),
                     NearPalaceLevelToBuildMore = resultPalaceLevel
                 };
                 go.Initialize(properties);

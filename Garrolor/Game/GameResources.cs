@@ -306,17 +306,17 @@ namespace Garrolor.Game
 		{
 			var resCount = _mapResources.GetTileModelsCount(type, (int)ResourceTypeGroupId.Tile + 1);
 			var tile = (resCount > 0) ? seed % resCount : 0;
-			return 1000 + (int)type * 100 + tile + 10;
+			return (int)ResourceTypeGroupId.Tile + (int)type * 100 + tile + 10;
 		}
 		
 				public int GetTileStrongholdTypeId(TileTypeId type, int seed)
 		{
-			return 1000;
+			return (int)ResourceTypeGroupId.Tile;
 		}
 		
 		public int GetTileCoastsTypeId(TileTypeId type, int seed, int sideId)
 		{
-			return 1000 + (seed % _mapResources.CoastModelsCount) + 2;
+			return (int)ResourceTypeGroupId.Tile + (seed % _mapResources.CoastModelsCount) + 2;
 		}
 		
 		public int GetTileBuildingTypeId(TileBuildingId buildingId, int level, int seed)

@@ -201,7 +201,7 @@ namespace Garrolor.Game
 
 		public int GetBuildingDamage(TileBuildingId buildingId,int level) {
 			if(buildingId == TileBuildingId.Watchtower || buildingId == TileBuildingId.Palace ) {
-				return this.GetBuildingEstimations(buildingId, level).BattleStats[1];
+				return this.GetBuildingEstimations(buildingId, level).BattleStats[(int)BattleStatId.AttackStrength];
 			}
 			return 0;
 		}
@@ -1039,7 +1039,7 @@ namespace Garrolor.Game
 				});
 			}
 
-			if(buildingEstimations.BattleStats[3] > 0) {
+			if(buildingEstimations.BattleStats[(int)BattleStatId.Health] > 0) {
 				list.Add(new ResourceStat {
 					Stat = TileBuildingStatId.Health
 				});
@@ -1126,7 +1126,7 @@ namespace Garrolor.Game
 							break;
 						}
 					case TileBuildingStatId.Health: {
-							value = buildingEstimations.BattleStats[3];
+							value = buildingEstimations.BattleStats[(int)BattleStatId.Health];
 							break;
 						}
 					case TileBuildingStatId.UnitCapacity: {

@@ -285,12 +285,12 @@ namespace Garrolor.Game
 			var gameRules = GameInfo.Instance.Rules;
 			var typeId = _building.Type;
 
-			for (var level = _building.Level + 1; level <= 10; level++) {
+			for (var level = _building.Level + 1; level <= GameConstants.MaxBuildingLevel; level++) {
 				if (gameRules.GetBuildingUnitCapacity(typeId,level) >= cellIndex)
 					return level;
 			}
 
-			return 10;
+			return GameConstants.MaxBuildingLevel;
 		}
 		
 		private void MoveUnitsClicked(CombatUnitId typeId, bool toGarrison) {

@@ -43,7 +43,7 @@ namespace Garrolor.Game
         {
             transform.localPosition = UnityTileHelpers.CalcTilePosition3d(Model);
             transform.localRotation = Quaternion.Euler(0.0f, 30.0f, 0.0f);
-            _localBounds = new Bounds(transform.localPosition, UnityTileHelpers.Tile2UnityPosition(new Vector2(1.7320508f, 2.0f), 2.0f));
+            _localBounds = new Bounds(transform.localPosition, UnityTileHelpers.Tile2UnityPosition(new Vector2(TileHelpers.TileWidth, 2.0f), 2.0f));
         }
 
         protected override void OnFrameUpdate()

@@ -29,7 +29,7 @@ namespace Garrolor.Game
 			{
 				DiplomacyOfferBehaviour diplomacyOfferBehaviour = Instantiate( _diplomacyOfferPrefab );
 				diplomacyOfferBehaviour.Initialize( gameResources, userInfo, diplomacyOffer );
-				diplomacyOfferBehaviour.transform.SetParent( _notificationContents[1], false );
+				diplomacyOfferBehaviour.transform.SetParent( _notificationContents[(int)MailboxTabId.Personal], false );
 				diplomacyOfferBehaviour.gameObject.SetActive( true );
 				diplomacyOfferBehaviour.transform.SetAsFirstSibling();
 				_diplomacyOffers.Add( diplomacyOffer.Id, diplomacyOfferBehaviour );
@@ -56,7 +56,7 @@ namespace Garrolor.Game
 			{
 				MessageNotificationBehaviour notificationBehaviour = Instantiate( _messageNitificationPrefab );
 				notificationBehaviour.Initialize( message, gameResources, userInfo );
-				notificationBehaviour.transform.SetParent( _notificationContents[1], false );
+				notificationBehaviour.transform.SetParent( _notificationContents[(int)MailboxTabId.Personal], false );
 				notificationBehaviour.gameObject.SetActive( true );
 				// Place new notifications at the top of list view.
 				notificationBehaviour.transform.SetAsFirstSibling();
@@ -90,7 +90,7 @@ namespace Garrolor.Game
 			{
 				BattleResultNotificationBehaviour battleResultNotification = Instantiate( _battleResultNotificationPrefab );
 				battleResultNotification.Initialize( gameResources, gameInfo, player, userInfo, notification, enemyName, isBandits );
-				battleResultNotification.transform.SetParent( _notificationContents[0], false );
+				battleResultNotification.transform.SetParent( _notificationContents[(int)MailboxTabId.Battles], false );
 				battleResultNotification.gameObject.SetActive( true );
 				// Place new notifications at the top of list view.
 				battleResultNotification.transform.SetAsFirstSibling();
@@ -120,7 +120,7 @@ namespace Garrolor.Game
 			{
 				StoppedRouteNotificationBehaviour notificationBehaviour = Instantiate( _stoppedRouteNotificationPrefab );
 				notificationBehaviour.Initialize( stoppedRouteInfo );
-				notificationBehaviour.transform.SetParent( _notificationContents[1], false );
+				notificationBehaviour.transform.SetParent( _notificationContents[(int)MailboxTabId.Personal], false );
 				notificationBehaviour.gameObject.SetActive( true );
 				// Place new notifications at the top of list view.
 				notificationBehaviour.transform.SetAsFirstSibling();
@@ -145,11 +145,11 @@ namespace Garrolor.Game
 		{
 			base.Start();
 
-			_menus[0].Caption.text = "notifications_state.battle_header".Localized();
-			_menus[1].Caption.text = "notifications_state.message_header".Localized();
+			_menus[(int)MailboxTabId.Battles].Caption.text = "notifications_state.battle_header".Localized();
+			_menus[(int)MailboxTabId.Personal].Caption.text = "notifications_state.message_header".Localized();
 
-			_noContentHolder[0].text = "notifications_state.battles_help".Localized();
-			_noContentHolder[1].text = "notifications_state.messages_help".Localized();
+			_noContentHolder[(int)MailboxTabId.Battles].text = "notifications_state.battles_help".Localized();
+			_noContentHolder[(int)MailboxTabId.Personal].text = "notifications_state.messages_help".Localized();
 
 			_deleteAllButtonText.text = "buttons.delete_all".Localized().ToUpper();
 			_deleteAllButton.onClick.AddListener( OnButtonClick );
@@ -198,8 +198,8 @@ namespace Garrolor.Game
 
 		private IEnumerator ShowBattleResult( BattleResultNotificationBehaviour notificationView )
 		{
-			var battleNotificationsroot = _notificationContents[0];
-			var scrollRect = _menus[0].MenuContent.GetComponent<ScrollRect>();
+			var battleNotificationsroot = _notificationContents[(int)MailboxTabId.Battles];
+			var scrollRect = _menus[(int)MailboxTabId.Battles].MenuContent.GetComponent<ScrollRect>();
 			var layout = battleNotificationsroot.gameObject.GetComponent<VerticalLayoutGroup>();
 
 			scrollRect.enabled = false;
@@ -212,8 +212,8 @@ namespace Garrolor.Game
 
 		private IEnumerator HideBattleResult( BattleResultNotificationBehaviour notificationView )
 		{
-			var battleNotificationsroot = _notificationContents[0];
-			var scrollRect = _menus[0].MenuContent.GetComponent<ScrollRect>();
+			var battleNotificationsroot = _notificationContents[(int)MailboxTabId.Battles];
+			var scrollRect = _menus[(int)MailboxTabId.Battles].MenuContent.GetComponent<ScrollRect>();
 			var layout = battleNotificationsroot.gameObject.GetComponent<VerticalLayoutGroup>();
 
 			yield return notificationView.PlayHideResultAnimation();

@@ -320,7 +320,7 @@ namespace Garrolor.Game
 		{
 			int tabIndex = e.Value;
 			List<int> notificationsList = new List<int>();
-			if( tabIndex == 0 )
+			if( tabIndex == (int)MailboxTabId.Battles )
 			{
 				// Battle notifications.
 				foreach( IBattleResultInfo notification in _gameInfo.NotificationManager.BattleResults )
@@ -333,7 +333,7 @@ namespace Garrolor.Game
 				_gameCommands.BattleResult.DeleteBattleResults( notificationsList.ToArray() );
 				notificationsList.Clear();
 			}
-			else if( tabIndex == 1 )
+			else if( tabIndex == (int)MailboxTabId.Personal )
 			{
 				NotificationManager notificationManager = _gameInfo.NotificationManager;
 

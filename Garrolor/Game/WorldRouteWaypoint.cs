@@ -98,7 +98,7 @@ namespace Garrolor.Game
         {
             Vector2 pos = Vector2.zero;
             TileHelpers.GetTilePosition2d(position, TileId.Zero, out pos.x, out pos.y);
-            return UnityTileHelpers.Tile2UnityPosition(pos, -1.8f);
+            return UnityTileHelpers.Tile2UnityPosition(pos, UnityTileHelpers.DefaultTileY);
         }
 
         private void DisposeView()
