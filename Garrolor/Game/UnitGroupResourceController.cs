@@ -365,7 +365,7 @@ namespace Garrolor.Game
 					if (UnitGroupViewHelper.GetTargetRotation(currentPosition, _targetPosition, out centerRotation))
 						targetRotationY = centerRotation.eulerAngles.y;
 
-					if (Mathf.Abs(Mathf.DeltaAngle(currentRotationY, targetRotationY)) < 10)
+					if (Mathf.Abs(UnitRotationHelper.ClampAngle(targetRotationY - currentRotationY)) < 10)
 					{
 						Vector3 point = _targetPosition - currentPosition;
 						float deltaMove = Mathf.Min(deltaTime * 0.75f, point.magnitude);
@@ -378,7 +378,7 @@ namespace Garrolor.Game
 					}
 				}
 
-				if (Mathf.Abs(Mathf.DeltaAngle(currentRotationY, targetRotationY)) > 10)
+				if (Mathf.Abs(UnitRotationHelper.ClampAngle(targetRotationY - currentRotationY)) > 10)
 				{
 					float rotate = UnitRotationHelper.GetNextRotation(currentRotationY, targetRotationY, 180, deltaTime);
 

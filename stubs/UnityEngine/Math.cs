@@ -407,14 +407,6 @@ namespace UnityEngine
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-
-        // The shortest signed turn from current to target, in degrees (-180 .. 180].
-        public static float DeltaAngle(float current, float target)
-        {
-            float delta = (target - current) % 360f;
-            if (delta < 0f) delta += 360f;
-            return delta > 180f ? delta - 360f : delta;
-        }
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
