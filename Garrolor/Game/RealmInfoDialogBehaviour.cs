@@ -87,9 +87,8 @@ namespace Garrolor.Game
 		void InitializeCharacteristics(RealmUpgradeId realmId, int currentLevel, int targetLevel, IGameResources resources, GameRules gameRules)
 		{
 			BattleStatId[] unitStats = gameRules.GetRealmUpgradeBattleStats(realmId);
-			int iterationCount = Mathf.Max(_characteristics.Length, unitStats.Length);
 
-			for (int i = 0, j = 0; i < iterationCount && i < _characteristics.Length; i++)
+			for (int i = 0; i < _characteristics.Length; i++)
 			{
 				CharacteristicView charView = _characteristics[i];
 
