@@ -62,7 +62,7 @@ namespace Garrolor.Game {
     IEnumerator DeleteBattleResultInternal(int[] ids) {
       var request = this._serverApi.RemoveBattleResults(ids);
       yield return request.WaitHandle;
-      if (request.IsCompleted) {
+      if (request.IsCompletedSuccessfully) {
         this._notificationManager.BattleResults.Remove(ids);
       }
     }

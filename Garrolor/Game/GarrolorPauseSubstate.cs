@@ -70,7 +70,7 @@ namespace Garrolor.Game
             var waitbox = AppTools.WaitBox();
             var request = _serverApi.ExitWorld();
             yield return request.WaitHandle;
-            if(request.IsCompleted)
+            if(request.IsCompletedSuccessfully)
             {
                 AppTools.StateManager.PopAll();
                 AppTools.StateManager.PushState<MainMenuState>();

@@ -134,7 +134,7 @@ namespace Garrolor.Game
 
             yield return request.WaitHandle;
 
-            if (request.IsCompleted)
+            if (request.IsCompletedSuccessfully)
             {
                 _needEnableHudBack = false;
                 AppTools.StateManager.PopAll();

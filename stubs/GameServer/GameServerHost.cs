@@ -46,8 +46,10 @@ namespace Garrolor.GameServer
 
         // Test switches. LoginError: when set, both logins answer success:false with this message.
         // ClientOutdated: the logins answer clientVersion 99.0.0, which the client reports as error.client_outdate.
+        // ExitWorldError: when set, leaving the world answers success:false with this message.
         public string LoginError { get; set; }
         public bool ClientOutdated { get; set; }
+        public string ExitWorldError { get; set; }
 
         // NewPlayer: the player is in no world (state NotInWorld, so the main login answers no world URL) and has
         // tutorial progress 0, as the world file's "state" and "tutorialProgress" of the player would say.

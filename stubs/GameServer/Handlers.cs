@@ -97,6 +97,10 @@ namespace Garrolor.GameServer
             On("/game/world/get-info", a => One(sb => JsonHelpers.Serialize(sb, WorldInfo())));
             On("/game/world/exit", a =>
             {
+                if (!string.IsNullOrEmpty(_host.ExitWorldError))
+                {
+                    throw new ServerError(_host.ExitWorldError);
+                }
                 _w.Player.State = UserStateId.NotInWorld;
                 _w.Stamp(_w.Player);
                 return WithoutEmptyNotifications(One(sb => JsonHelpers.Serialize(sb, _w.Player)));

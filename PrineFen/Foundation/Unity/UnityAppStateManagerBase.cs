@@ -70,7 +70,8 @@ namespace PrineFen.Foundation.Unity
         #region Methods
 
         // Pops the state and those above it, unless the pops already asked for do (a state leaves right after closing
-        // its wait box, or just before); while other operations are pending, pops it only when it is on top.
+        // its wait box, or just before); while other operations are pending, pops it only when it is on top, before
+        // them (a wait box closed just after its message box was asked for).
         internal void PopStateAndAbove(UnityAppStateBase state)
         {
             int n = _states.Count;
@@ -78,8 +79,11 @@ namespace PrineFen.Foundation.Unity
             {
                 if (op.Operation != PdaStackOperationId.Pop)
                 {
-                    n = ReferenceEquals(GetTopState(), state) ? _states.Count : 0;
-                    break;
+                    if (n == _states.Count && ReferenceEquals(GetTopState(), state))
+                    {
+                        _stackOperations.Insert(0, new PdaStackOperation() { Operation = PdaStackOperationId.Pop });
+                    }
+                    return;
                 }
                 n--;
             }

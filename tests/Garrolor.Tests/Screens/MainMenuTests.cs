@@ -73,7 +73,7 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
-        public void ThePausePageContinuesOrLeavesTheWorldForTheWorldList()
+        public void ThePausePageContinuesOrLeavesTheWorldForTheWorldListOnceTheServerLetsItLeave()
         {
             using (GameServerHost server = TestServer.Start())
             {
@@ -93,10 +93,16 @@ namespace Garrolor.Tests.Screens
                 ((SettingsState)states.ActiveState).ContentManager.GetComponent<SettingsBehaviour>().OnHomeButtonClicked();
                 TestApp.RunUntil(() => states.ActiveState is MainMenuState);
                 _menu = (MainMenuState)states.ActiveState;
+                server.ExitWorldError = "error.unknown";
                 Tap(UntilPage<GarrolorPauseSubstate, GarrolorPauseBehaviour>(), "_exitButton");
                 TestApp.RunUntil(() => states.ActiveState is MessageBoxState && states.ActiveState.IsActive);
                 ((MessageBoxState)states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>().OnOk();
 
+                // the refused exit shows its error, and closing the error asks again
+                TestApp.RunUntil(() => states.ActiveState is MessageBoxState box && box.IsActive && box.Controller.PopupType == PopupTypeId.Inform, 20);
+                server.ExitWorldError = null;
+                var error = ((MessageBoxState)states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>();
+                TileMenuTests.Tap(ArmyDialogTests.Field<Button>(error, "_okMiddleButton"), error.OnOk);
                 TestApp.RunUntil(() => states.ActiveState is MainMenuState && states.ActiveState != _menu, 20);
                 _menu = (MainMenuState)states.ActiveState;
                 UntilPage<GarrolorWorldSelectionSubstate, GarrolorWorldSelectionBehaviour>();
