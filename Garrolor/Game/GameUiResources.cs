@@ -143,7 +143,7 @@ namespace Garrolor.Game
                 case ResourceTypeId.Hexanite:
                     return _hexanite;
                 case ResourceTypeId.Iron:
-                    return _stone;
+                    return _iron;
                 case ResourceTypeId.Lumber:
                     return _wood;
                 case ResourceTypeId.Plank:
@@ -157,7 +157,7 @@ namespace Garrolor.Game
                 case ResourceTypeId.Beer:
                     return _ale;
                 case ResourceTypeId.Brick:
-                    return _iron;
+                    return _stone;
                 case ResourceTypeId.Ore:
                     return _ore;
                 default:

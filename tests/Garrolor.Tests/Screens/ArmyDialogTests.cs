@@ -91,6 +91,9 @@ namespace Garrolor.Tests.Screens
             using (GameServerHost server = TestServer.Start())
             {
                 var view = Open<BlacksmithDialogState, BlacksmithDialogBehaviour>(server, 8, 9, SubtileButtonId.Blacksmith, out TileInfo tile);
+                // the warrior's next level costs iron, shown by its icon
+                var warrior = view.GetComponentsInChildren<BlacksmithContentElementBehaviour>(true).First(e => Field<UnitTypeId>(e, "_unitType") == UnitTypeId.Warrior);
+                Assert.Equal("_iron", Field<ResourceValueBehaviour[]>(warrior, "_resourceBehaviours")[0].Icon.sprite.name);
                 view.OnUpgradeClicked(UnitTypeId.Warrior);
                 Tap(Until<UnitInfoDialogNewState, UnitInfoDialogNewStateBehaviour>(), "_upgradeButton");
                 TestApp.RunUntil(() => tile.Building.Task is UnitUpgrade task && task.IsInitialized && _states.ActiveState is BlacksmithDialogState);
