@@ -66,10 +66,10 @@ namespace Garrolor.Game
 					ChangeUiVisibility(_hudElements, true);
 					break;
 				case UiDisplayMode.RealmNotNamed:
-					ChangeUiVisibility(_hideIfRealNotCreated, true);
+					ChangeUiVisibility(_hideIfRealNotCreated, false);
 					break;
 				case UiDisplayMode.RealmDefault:
-					ChangeUiVisibility(_hideIfRealNotCreated, false);
+					ChangeUiVisibility(_hideIfRealNotCreated, true);
 					break;
 				case UiDisplayMode.WorldTutorial:
 				case UiDisplayMode.WorldTutorialBattleWin:
