@@ -37,19 +37,19 @@ namespace Garrolor.Game
         }
         _unitResource = _gameResources.GetResource<IWorldUnitResource>(unitResourseTypeId);
         _unitResource.ParentTransform = transform;
-        _unitResource.TintColor = _gameResources.GetUserColor(relation);
-        if (relation != UserRelationTypeId.None)
-        {
-          var emblemId = _gameInfo.Users.GetEmblemId(group.UserId);
-          var emblem = _gameResources.UserEmblems[emblemId];
-          _unitResource.Emblem = emblem;
-        }
-        else
-        {
-          _unitResource.Emblem = null;
-        }
-        _unitResource.SetGarrisonIconVisible(group.UserId == _gameInfo.Player.Id && group.Status == UnitStatusId.InGarrison);
       }
+      _unitResource.TintColor = _gameResources.GetUserColor(relation);
+      if (relation != UserRelationTypeId.None)
+      {
+        var emblemId = _gameInfo.Users.GetEmblemId(group.UserId);
+        var emblem = _gameResources.UserEmblems[emblemId];
+        _unitResource.Emblem = emblem;
+      }
+      else
+      {
+        _unitResource.Emblem = null;
+      }
+      _unitResource.SetGarrisonIconVisible(group.UserId == _gameInfo.Player.Id && group.Status == UnitStatusId.InGarrison);
     }
 
     protected override void Dispose(bool disposing)

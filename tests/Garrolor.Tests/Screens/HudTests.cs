@@ -212,6 +212,28 @@ namespace Garrolor.Tests.Screens
         }
 
         [Fact]
+        public void AGroupLeavingItsGarrisonWhileTheWorldMapShowsItLosesItsGarrisonIcon()
+        {
+            string garrison = "{\"id\": 2, \"userId\": 1, \"position\": {\"x\": 12, \"y\": 12}, \"status\": \"InGarrison\"";
+            using (GameServerHost server = TestServer.Start(TestServer.WorldFile(world => world.Replace(garrison.Replace("InGarrison", "Idle"), garrison))))
+            {
+                StartMap(server);
+                _map.ContentManager.GetComponent<GameUiBehaviour>().OnOpenWorldMapClick();
+                RunUntilActive<WorldMapState>();
+                var units = ArmyDialogTests.Field<IWorldUnitViewManager>(_map.StateManager.ActiveState, "_worldUnitManager");
+                UnitGroup group = GameInfo.Instance.UnitManager.Groups.First(g => g.Id == 2);
+                TestApp.RunUntil(() => units.GetView(group.Id) != null);
+                var icon = ArmyDialogTests.Field<GameObject>(ArmyDialogTests.Field<GameWorldUnitBehaviour>(units.GetView(group.Id), "_unitResource"), "_garrisonIcon");
+                TestApp.RunUntil(() => icon.activeSelf);
+
+                server.Push("UnitsAddedOrUpdated", "{\"groups\":[{\"id\":2,\"version\":" + (group.Version + 1) + ",\"userId\":1,\"position\":{\"x\":12,\"y\":12}," +
+                    "\"status\":\"Idle\",\"level\":1,\"units\":{\"Warrior\":3}}],\"tasks\":[]}");
+                TestApp.RunUntil(() => group.Status == UnitStatusId.Idle);
+                TestApp.RunUntil(() => !icon.activeSelf);
+            }
+        }
+
+        [Fact]
         public void GoToCapitalOnTheHudBringsTheRealmMapBackFromATileChosenOnTheWorldMap()
         {
             using (GameServerHost server = StartLargeWorld())
