@@ -112,10 +112,12 @@ namespace Garrolor.Game
             _serverApi = serverApi;
             _name = name;
 
+            // the URL carries the session token: over TLS as the server API is
+            var scheme = serverApi.MainServerUrl.StartsWith("https://") ? "wss" : "ws";
             if (wsInfo.WsPort > 0)
-                _url = string.Format("ws://{0}:{1}/?{2}", WwwServerApi.NormalizeServerUrl(wsInfo.WsAddress), wsInfo.WsPort, token);
+                _url = string.Format("{0}://{1}:{2}/?{3}", scheme, WwwServerApi.NormalizeServerUrl(wsInfo.WsAddress), wsInfo.WsPort, token);
             else
-                _url = string.Format("ws://{0}/?{1}", WwwServerApi.NormalizeServerUrl(wsInfo.WsAddress), token);
+                _url = string.Format("{0}://{1}/?{2}", scheme, WwwServerApi.NormalizeServerUrl(wsInfo.WsAddress), token);
 
             if (wsInfo.WsDisconnectTimeout > 0)
                 _maxPingTimeout = wsInfo.WsDisconnectTimeout;

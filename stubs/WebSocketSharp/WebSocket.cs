@@ -1,8 +1,9 @@
 // Plain stand-in for the websocket-sharp library (not its code): a small RFC 6455 client over a
-// TcpClient with the members the game calls. Unlike System.Net.WebSockets it shows the server's
+// TcpClient (in TLS for wss://) with the members the game calls. Unlike System.Net.WebSockets it shows the server's
 // pings, which the game's idle timeout counts. Events are raised on a background thread.
 using System;
 using System.IO;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -164,6 +165,12 @@ namespace WebSocketSharp
                 _client = new TcpClient();
                 _client.Connect(_uri.Host, _uri.Port);
                 _stream = _client.GetStream();
+                if (_uri.Scheme == "wss")
+                {
+                    var tls = new SslStream(_stream);
+                    tls.AuthenticateAsClient(_uri.Host);
+                    _stream = tls;
+                }
 
                 string key = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
                 string request = "GET " + _uri.PathAndQuery + " HTTP/1.1\r\nHost: " + _uri.Authority +

@@ -103,7 +103,7 @@ namespace Garrolor.Tests.Screens
                 server.ExitWorldError = null;
                 var error = ((MessageBoxState)states.ActiveState).ContentManager.GetComponent<MessageBoxBehaviour>();
                 TileMenuTests.Tap(ArmyDialogTests.Field<Button>(error, "_okMiddleButton"), error.OnOk);
-                TestApp.RunUntil(() => states.ActiveState is MainMenuState && states.ActiveState != _menu, 20);
+                TestApp.RunUntil(() => states.ActiveState is MainMenuState && (object)states.ActiveState != _menu, 20);
                 _menu = (MainMenuState)states.ActiveState;
                 UntilPage<GarrolorWorldSelectionSubstate, GarrolorWorldSelectionBehaviour>();
             }
